@@ -1,0 +1,9 @@
+namespace MELLAFEN
+{
+    /// <summary>
+    /// Marker component; it has no data.
+    /// </summary>
+    public class AllowPutInVestItemComp : PickupItemComponent
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace MELLAFEN
+{ 
+    public class CreatureGroupInfo : DroppableInfo
+    {
+        //group may consist of multiple creatures, used for pooling generation
+        public List<string> creatures = new List<string>();
+    }
+}

@@ -1,0 +1,15 @@
+using System.Collections;
+using UnityEngine;
+
+namespace MELLAFEN
+{
+	[Scenario("FlowerWar", "stage3")]
+	public class FlowerWar_stage3 : BaseDungeonScenario
+	{
+		[Checkpoint(0)]
+		public IEnumerator Greeting()
+		{
+			yield return ProcessShowTerminal(Data.JanePortrait, "ui.triggerdialog.jane", Localization.Get("ui.dialog.flowerWar_stage3_greeting"));
+		}
+	}
+}

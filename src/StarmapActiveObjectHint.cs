@@ -1,0 +1,42 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace MELLAFEN
+{
+    public class StarmapActiveObjectHint : MonoBehaviour
+    {
+        [SerializeField]
+        private string _spaceObjectId;
+
+        [SerializeField]
+        private RectTransform _tooltipTransform;
+
+        [SerializeField]
+        private TMPro.TextMeshProUGUI _description;
+
+        [SerializeField]
+        private ContentSizeFitter _descContentSizeFitter;
+
+        /// <summary>
+        /// Shows the Bramfatura name when the mode is on, otherwise the normal name, and keeps the
+        /// current text if the key is missing.
+        /// </summary>
+        public void SetBramfaturaMode(bool val)
+        {
+            var objectDescLocka = $"spaceobject.{_spaceObjectId}.name";
+            var bramfDescLocka = $"spaceobject.{_spaceObjectId}.bramfatura.name";
+            
+            var locKa = val ? bramfDescLocka : objectDescLocka;
+            if (Localization.HasKey(locKa))
+            {
+                _description.text = FormatHelper.ColorFirstLetter(Localization.Get(locKa), Colors.White).ToUpper();
+            }
+
+            Localization.ActualizeFontAndSize(_description, TextContext.None);
+            _descContentSizeFitter.SetLayoutHorizontal();
+            // The tooltip grows with the text plus 16 units of horizontal padding; the fitter must
+            // lay out first so the width is current.
+            _tooltipTransform.sizeDelta = new Vector2(_description.rectTransform.sizeDelta.x + 16, _tooltipTransform.sizeDelta.y);
+        }
+    }
+}

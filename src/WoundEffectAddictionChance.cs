@@ -1,0 +1,23 @@
+namespace MELLAFEN
+{
+    public class WoundEffectAddictionChance : WoundEffect
+    {
+        [Save]
+        public float Value { get; private set; }
+
+        public override float ViewValue => Value;
+
+        public override string LocalizedDesc => FormatHelper.SafeFormat(EffectTag);
+
+        public WoundEffectAddictionChance()
+        {
+        }
+
+        public WoundEffectAddictionChance(string slotType, string parentWoundId, string effectId, float value)
+            : base(slotType, parentWoundId, effectId)
+        {
+            Value = value;
+            Endless = true;
+        }
+    }
+}

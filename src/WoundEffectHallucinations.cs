@@ -1,0 +1,38 @@
+namespace MELLAFEN
+{
+	/// <summary>
+	/// Endless effect with a chance value that is not saved, so it is reset to 0 when loaded.
+	/// </summary>
+	public class WoundEffectHallucinations : WoundEffect
+	{
+		public float ChanceValue { get; private set; }
+
+		public override string LocalizedDesc => EffectTag;
+
+		public override float ViewValue => ChanceValue;
+
+		public WoundEffectHallucinations()
+		{
+		}
+
+		public WoundEffectHallucinations(string slotType, string parentWoundId, string effectId, float value) : base(slotType, parentWoundId, effectId)
+		{
+			ChanceValue = value;
+			Endless = true;
+		}
+
+
+		/// <summary>
+		/// Only turn starts reach base processing.
+		/// </summary>
+		public override void ProcessActionPoint()
+		{
+			if (!IsTurnStart)
+			{
+				return;
+			}
+			
+			base.ProcessActionPoint();
+		}
+	}
+}
