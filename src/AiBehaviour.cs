@@ -220,13 +220,13 @@ namespace MELLAFEN
             }
         }
 
-        public bool TryAddState<TState>(AIFactory aIFactory, bool isFirst = false) where TState : AIState
+        public bool TryAddState<TState>(AIFactory aIFactory, bool isEntryState = false) where TState : AIState
         {
             // Keeps at most one state per type. The check matches subclasses too, so a derived
             // state blocks adding its base type.
             if(!_aiStates.Any(state => state is TState))
             {
-                AddState<TState>(aIFactory, isFirst);
+                AddState<TState>(aIFactory, isEntryState);
                 return true;
             }
             return false;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using JetBrains.Annotations;
-using Lavender.Systems;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,5 +1,4 @@
 using System;
-using Rewired.Utils;
 using Random = UnityEngine.Random;
 using UnityEngine;
 namespace MELLAFEN

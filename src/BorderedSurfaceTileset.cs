@@ -6,7 +6,7 @@ using UnityEngine;
 public class BorderedSurfaceTileset : SurfaceTileset
 {
     [SerializeField]
-    private List<MapCellType> _validCellTypes = new List<MapCellType>() { MapCellType.Room };
+    private List<MapCellType> _validCellTypes = new List<MapCellType>() { MapCellType.Floor };
     [SerializeField]
     private bool _sameTilesetCheck;
     [SerializeField]

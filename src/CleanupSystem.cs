@@ -1,4 +1,3 @@
-using Assets.Scripts.Content;
 
 namespace MELLAFEN
 {

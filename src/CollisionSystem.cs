@@ -1,6 +1,3 @@
-using Assets.Scripts.Content;
-using Assets.Scripts.Content.Bodyparts;
-using BodyParts;
 using UnityEngine;
 
 namespace MELLAFEN

@@ -8,7 +8,7 @@ namespace MELLAFEN
     [AttributeUsage(AttributeTargets.Class)]
     public class ConsoleCommandAttribute : Attribute
     {
-        public ConsoleCommandAttribute(string[] _Names)
+        public ConsoleCommandAttribute(params string[] _Names)
         {
             this.names = _Names;
         }

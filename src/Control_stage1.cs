@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using MELLAFEN.Scenario;
 using UnityEngine;
 
 namespace MELLAFEN

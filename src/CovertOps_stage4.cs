@@ -1,4 +1,3 @@
-using Droptable;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

@@ -275,7 +275,7 @@ namespace MELLAFEN
             return GetMeleeAccuracyNorm(weapon);
         }
         
-        public float GetMeleeAccuracyNorm(BasePickupItem weapon, bool ignoreFiremode = false, bool ignoreAmmo = false)
+        public float GetMeleeAccuracyNorm(BasePickupItem weapon = null, bool ignoreFiremode = false, bool ignoreAmmo = false)
         {
             float accuracy = BaseMeleeAccuracy;
             float bonus = 1f;
@@ -365,7 +365,7 @@ namespace MELLAFEN
             return PerkSystem.GetPerkParameterSumFloat(this, "FRestoreAP");
         }
 
-        public float GetRangeAccuracyNorm(BasePickupItem weapon, bool ignoreFiremode = false, bool ignoreAmmo = false, bool shotFromCover = false)
+        public float GetRangeAccuracyNorm(BasePickupItem weapon = null, bool ignoreFiremode = false, bool ignoreAmmo = false, bool shotFromCover = false)
         {
             // Checked before anything else, so BrokenFocus also wins over the laser sight cap
             // below.
@@ -455,7 +455,7 @@ namespace MELLAFEN
             return i;
         }
 
-        public float OverallMeleeDamageMult(BasePickupItem item, bool ignoreFiremode = false)
+        public float OverallMeleeDamageMult(BasePickupItem item = null, bool ignoreFiremode = false)
         {
             // The base part is multiplied by fire mode and ammo, while perk and effect bonuses are
             // added on top afterwards; e.g. base 1 * ammo 1.2 plus a 0.3 bonus gives 1.5, not

@@ -1,4 +1,3 @@
-using MELLAFEN.Data.Tilesets;
 using UnityEngine;
 using UnityEngine.Tilemaps;
 

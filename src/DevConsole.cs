@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using I2.Loc;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -184,7 +184,7 @@ namespace MELLAFEN
                 Mission mission = missions.Get(raidMetadata);
                 if (mission != null && mission.ProcMissionType != ProceduralMissionType.BramfaturaInvasion)
                 {
-                    locationMetadata.EventId = IngameEventSystem.RandomizeDungeonEvent(missions, factions, stations.Get(raidMetadata.StationId, nullValid: true), raidMetadata);
+                    locationMetadata.EventId = IngameEventSystem.RandomizeDungeonEvent(missions, factions, stations.Get(raidMetadata.StationId, logMissing: false), raidMetadata);
                 }
             }
         }
@@ -569,7 +569,7 @@ namespace MELLAFEN
             Mission mission = _state.Get<Missions>().Get(raid);
             Mercenaries mercenaries = _state.Get<Mercenaries>();
             Faction missionFaction = ((mission == null) ? null : _state.Get<Factions>().Get(mission.VictimFactionId, true));
-            Station missionFactionStation = ((mission == null) ? null : _state.Get<Stations>().Get(mission.StationId, nullValid: true));
+            Station missionFactionStation = ((mission == null) ? null : _state.Get<Stations>().Get(mission.StationId, logMissing: false));
             switch (raid.RaidType)
             {
             case RaidType.EditorTestGeneration:

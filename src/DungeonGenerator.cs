@@ -78,28 +78,28 @@ namespace MELLAFEN
             return _horDoorIds[index];
         }
 
-        [Inject(isOptional: false)]
+        [Inject(allowNull: false)]
         protected PerkFactory _perkFactory;
-        [Inject(isOptional: false)]
+        [Inject(allowNull: false)]
         protected Difficulty _difficulty;
-        [Inject(isOptional: false)]
+        [Inject(allowNull: false)]
         protected Statistics _statistics;
-        [Inject(isOptional: false)]
+        [Inject(allowNull: false)]
         protected Creatures _creatures;
-        [Inject(isOptional: false)]
+        [Inject(allowNull: false)]
         protected TurnController _turnController;
-        [Inject(isOptional: false)]
+        [Inject(allowNull: false)]
         protected ItemsOnFloor _itemsOnFloor;
-        [Inject(isOptional: false)]
+        [Inject(allowNull: false)]
         protected MapObstacles _mapObstacles;
-        [Inject(isOptional: false)]
+        [Inject(allowNull: false)]
         protected Visibilities _visibilities;
-        [Inject(isOptional: false)]
+        [Inject(allowNull: false)]
         protected DungeonGeneratedDebugData _debugData;
 
-        [Inject(isOptional: false)]
+        [Inject(allowNull: false)]
         protected RaidMetadata _raidMetadata;
-        [Inject(isOptional: false)]
+        [Inject(allowNull: false)]
         protected ItemsPrices _itemsPrices;
 
         protected MapGrid _mapGridCanvas;
@@ -208,6 +208,7 @@ namespace MELLAFEN
 
         public virtual void SpawnMonsters(DungeonGenerationPlan plan, List<Unit> units) { }
         public virtual void SpawnItems(DungeonGenerationPlan plan, List<GeneratedItemData> itemIds, float remainsPoints) { }
+        public virtual bool SpawnSpecialItems(List<string> itemIds) { return true; }
         public virtual void SpawnManualItemDropForContainers(DungeonGenerationPlan plan, int techLevelLimit, ref int totalPoints) { }
         public virtual void ExcludeMonstersFromRoomAt(CellPosition cellPosition) { }
 
@@ -280,7 +281,7 @@ namespace MELLAFEN
             {
                 for (int x = 0; x < CanvasWidth; x++)
                 {
-                    Canvas[x, y] = (int)MapCellType.Empty;
+                    Canvas[x, y] = (int)MapCellType.None;
                     ReservedCells[x, y] = false;
                     NoConnectionCells[x, y] = false;
                 }
@@ -311,7 +312,7 @@ namespace MELLAFEN
                         continue;
                     MapCell cellToSet = presetHeader.MapGrid.GetCell(x, y);
                     MapCell receptionCell = _mapGridCanvas.GetCell(canvasX, canvasY);
-                    if (receptionCell.Type != MapCellType.Empty && cellToSet.Type != MapCellType.Empty)
+                    if (receptionCell.Type != MapCellType.None && cellToSet.Type != MapCellType.None)
                     {
                         bool offlineWall = receptionCell.IsWallSurfaceType;
                         bool diffTile = receptionCell.Type == cellToSet.Type && receptionCell.Type == MapCellType.Deep;
@@ -320,7 +321,7 @@ namespace MELLAFEN
                         if (!offlineWall && !diffTile)
                             return false;
                     }
-                    if (putTiles && cellToSet.Type != MapCellType.Empty)
+                    if (putTiles && cellToSet.Type != MapCellType.None)
                     {
                         bool ok = true;
                         // An incoming plain wall never replaces a facade wall already on the
@@ -533,7 +534,7 @@ namespace MELLAFEN
                 for (int x = 0; x < CanvasWidth; x++)
                 {
                     MapCell cell = FinalMapGrid.GetCell(x, y);
-                    if (cell.Type == MapCellType.Empty)
+                    if (cell.Type == MapCellType.None)
                     {
                         MakeCaveWall(x, y);
                     }
@@ -559,7 +560,7 @@ namespace MELLAFEN
                 for (int x = 0; x < CanvasWidth; x++)
                 {
                     MapCell cell = FinalMapGrid.GetCell(x, y);
-                    if (cell.Type == MapCellType.Empty)
+                    if (cell.Type == MapCellType.None)
                     {
                         MakeCaveDeep(x, y);
                     }
@@ -592,7 +593,7 @@ namespace MELLAFEN
                 for (int x = 0; x < CanvasWidth; x++)
                 {
                     MapCell cell = FinalMapGrid.GetCell(x, y);
-                    if (cell.Type == MapCellType.Empty)
+                    if (cell.Type == MapCellType.None)
                     {
                         if (RoomForbidenCells[x, y])
                             continue;
@@ -608,7 +609,7 @@ namespace MELLAFEN
                 for (int x = 0; x < CanvasWidth; x++)
                 {
                     MapCell cell = FinalMapGrid.GetCell(x, y);
-                    if (cell.Type == MapCellType.Empty)
+                    if (cell.Type == MapCellType.None)
                     {
                         MakeCaveDeep(x, y);
                     }
@@ -631,7 +632,7 @@ namespace MELLAFEN
                 MapCell usedCell = FinalMapGrid.GetCell(centerX, y);
                 if (usedCell.GetTilesetId(1) == SB5().CurrentTileset.ShortId)
                     break; // Остановка, если встретили деп
-                if (usedCell.Type != MapCellType.Empty)
+                if (usedCell.Type != MapCellType.None)
                 {
                     final1 = true; // Найдена непустая ячейка сверху
                     break;
@@ -644,7 +645,7 @@ namespace MELLAFEN
                 MapCell usedCell = FinalMapGrid.GetCell(centerX, y);
                 if (usedCell.GetTilesetId(1) == SB5().CurrentTileset.ShortId)
                     break; // Остановка, если встретили деп
-                if (usedCell.Type != MapCellType.Empty)
+                if (usedCell.Type != MapCellType.None)
                 {
                     final2 = true; // Найдена непустая ячейка снизу
                     break;
@@ -668,7 +669,7 @@ namespace MELLAFEN
                 MapCell usedCell = FinalMapGrid.GetCell(x, centerY);
                 if (usedCell.GetTilesetId(1) == SB5().CurrentTileset.ShortId)
                     break; // Остановка, если встретили деп
-                if (usedCell.Type != MapCellType.Empty)
+                if (usedCell.Type != MapCellType.None)
                 {
                     final1 = true; // Найдена непустая ячейка слева
                     break;
@@ -681,7 +682,7 @@ namespace MELLAFEN
                 MapCell usedCell = FinalMapGrid.GetCell(x, centerY);
                 if (usedCell.GetTilesetId(1) == SB5().CurrentTileset.ShortId)
                     break; // Остановка, если встретили деп
-                if (usedCell.Type != MapCellType.Empty)
+                if (usedCell.Type != MapCellType.None)
                 {
                     final2 = true; // Найдена непустая ячейка справа
                     break;
@@ -704,7 +705,7 @@ namespace MELLAFEN
                 for (int x = 0; x < CanvasWidth; x++)
                 {
                     MapCell cell = FinalMapGrid.GetCell(x, y);
-                    if (cell.Type == MapCellType.Empty)
+                    if (cell.Type == MapCellType.None)
                     {
                         if (RoomForbidenCells[x, y])
                             continue;
@@ -721,7 +722,7 @@ namespace MELLAFEN
                 for (int y = 0; y < CanvasHeight; y++)
                 {
                     MapCell cell = FinalMapGrid.GetCell(x, y);
-                    if (cell.Type == MapCellType.Empty || cell.GetTilesetId(1) == CWB5().CurrentTileset.ShortId)
+                    if (cell.Type == MapCellType.None || cell.GetTilesetId(1) == CWB5().CurrentTileset.ShortId)
                     {
                         TryFillLowerVoid(x, y, UnityEngine.Random.Range(1, 4));
                     }
@@ -730,7 +731,7 @@ namespace MELLAFEN
                 for (int y = CanvasHeight - 1; y >= 0; y--)
                 {
                     MapCell cell = FinalMapGrid.GetCell(x, y);
-                    if (cell.Type == MapCellType.Empty || cell.GetTilesetId(1) == CWB5().CurrentTileset.ShortId)
+                    if (cell.Type == MapCellType.None || cell.GetTilesetId(1) == CWB5().CurrentTileset.ShortId)
                     {
                         TryFillUpperVoid(x, y, UnityEngine.Random.Range(1, 4));
                     }
@@ -741,7 +742,7 @@ namespace MELLAFEN
                 for (int x = 0; x < CanvasWidth; x++)
                 {
                     MapCell cell = FinalMapGrid.GetCell(x, y);
-                    if (cell.Type == MapCellType.Empty || cell.GetTilesetId(1) == CWB5().CurrentTileset.ShortId)
+                    if (cell.Type == MapCellType.None || cell.GetTilesetId(1) == CWB5().CurrentTileset.ShortId)
                     {
                         TryFillLeftVoid(x, y, UnityEngine.Random.Range(1, 4));
                     }
@@ -749,7 +750,7 @@ namespace MELLAFEN
                 for (int x = CanvasWidth - 1; x >= 0; x--)
                 {
                     MapCell cell = FinalMapGrid.GetCell(x, y);
-                    if (cell.Type == MapCellType.Empty || cell.GetTilesetId(1) == CWB5().CurrentTileset.ShortId)
+                    if (cell.Type == MapCellType.None || cell.GetTilesetId(1) == CWB5().CurrentTileset.ShortId)
                     {
                         TryFillRightVoid(x, y, UnityEngine.Random.Range(1, 4));
                     }
@@ -760,7 +761,7 @@ namespace MELLAFEN
                 for (int x = 0; x < CanvasWidth; x++)
                 {
                     MapCell cell = FinalMapGrid.GetCell(x, y);
-                    if (cell.Type == MapCellType.Empty)
+                    if (cell.Type == MapCellType.None)
                     {
                         MakeCaveDeep(x, y);
                     }
@@ -776,7 +777,7 @@ namespace MELLAFEN
         void TryFillUpperVoid(int centerX, int centerY, int depth)
         {
             MapCell cell = FinalMapGrid.GetCell(centerX, centerY - 1);
-            if (cell == null || cell.Type == MapCellType.Empty || RoomForbidenCells[centerX, centerY] || cell.GetTilesetId(1) == SB5().CurrentTileset.ShortId)
+            if (cell == null || cell.Type == MapCellType.None || RoomForbidenCells[centerX, centerY] || cell.GetTilesetId(1) == SB5().CurrentTileset.ShortId)
                 return;
             int y = centerY - 1;
             while (y < centerY + depth - 1)
@@ -785,7 +786,7 @@ namespace MELLAFEN
                 cell = FinalMapGrid.GetCell(centerX, y);
                 if (cell == null)
                     break;
-                if (cell.Type == MapCellType.Empty)
+                if (cell.Type == MapCellType.None)
                 {
                     MakeCaveWall(centerX, y);
                 }
@@ -799,7 +800,7 @@ namespace MELLAFEN
         void TryFillLowerVoid(int centerX, int centerY, int depth)
         {
             MapCell cell = FinalMapGrid.GetCell(centerX, centerY + 1);
-            if (cell == null || cell.Type == MapCellType.Empty || RoomForbidenCells[centerX, centerY] || cell.GetTilesetId(1) == SB5().CurrentTileset.ShortId)
+            if (cell == null || cell.Type == MapCellType.None || RoomForbidenCells[centerX, centerY] || cell.GetTilesetId(1) == SB5().CurrentTileset.ShortId)
                 return;
             int y = centerY + 1;
             while (y > centerY - depth + 1)
@@ -808,7 +809,7 @@ namespace MELLAFEN
                 cell = FinalMapGrid.GetCell(centerX, y);
                 if (cell == null)
                     break;
-                if (cell.Type == MapCellType.Empty)
+                if (cell.Type == MapCellType.None)
                 {
                     MakeCaveWall(centerX, y);
                 }
@@ -822,7 +823,7 @@ namespace MELLAFEN
         void TryFillLeftVoid(int centerX, int centerY, int depth)
         {
             MapCell cell = FinalMapGrid.GetCell(centerX + 1, centerY);
-            if (cell == null || cell.Type == MapCellType.Empty || RoomForbidenCells[centerX, centerY] || cell.GetTilesetId(1) == SB5().CurrentTileset.ShortId)
+            if (cell == null || cell.Type == MapCellType.None || RoomForbidenCells[centerX, centerY] || cell.GetTilesetId(1) == SB5().CurrentTileset.ShortId)
                 return;
             int x = centerX + 1;
             while (x > centerX - depth + 1)
@@ -831,7 +832,7 @@ namespace MELLAFEN
                 cell = FinalMapGrid.GetCell(x, centerY);
                 if (cell == null)
                     break;
-                if (cell.Type == MapCellType.Empty)
+                if (cell.Type == MapCellType.None)
                 {
                     MakeCaveWall(x, centerY);
                 }
@@ -846,7 +847,7 @@ namespace MELLAFEN
         void TryFillRightVoid(int centerX, int centerY, int depth)
         {
             MapCell cell = FinalMapGrid.GetCell(centerX - 1, centerY);
-            if (cell == null || cell.Type == MapCellType.Empty || RoomForbidenCells[centerX, centerY] || cell.GetTilesetId(1) == SB5().CurrentTileset.ShortId)
+            if (cell == null || cell.Type == MapCellType.None || RoomForbidenCells[centerX, centerY] || cell.GetTilesetId(1) == SB5().CurrentTileset.ShortId)
                 return;
             int x = centerX - 1;
             while (x < centerX + depth - 1)
@@ -855,7 +856,7 @@ namespace MELLAFEN
                 cell = FinalMapGrid.GetCell(x, centerY);
                 if (cell == null)
                     break;
-                if (cell.Type == MapCellType.Empty)
+                if (cell.Type == MapCellType.None)
                 {
                     MakeCaveWall(x, centerY);
                 }

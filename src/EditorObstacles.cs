@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using MELLAFEN.MapParsing;
 
 #nullable enable
 

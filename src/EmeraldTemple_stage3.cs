@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Linq;
-using FOW;
 using UnityEngine;
 
 namespace MELLAFEN

@@ -1,5 +1,4 @@
 using System.Collections;
-using MELLAFEN.Scenario;
 using UnityEngine;
 
 namespace MELLAFEN

@@ -78,7 +78,7 @@ namespace MELLAFEN
 			Station arg = _stations.Get(_stationId);
 			if (!_showedTooltip)
 			{
-				SingletonMonoBehaviour<TooltipFactory>.Instance.BuildStationTooltip(arg, StationSystem.GetStationStatus(_missions, _factions, _spaceTime, arg), _missions.Get(arg.Id, needLocalize: false));
+				SingletonMonoBehaviour<TooltipFactory>.Instance.BuildStationTooltip(arg, StationSystem.GetStationStatus(_missions, _factions, _spaceTime, arg), _missions.Get(arg.Id, false));
 				_showedTooltip = true;
 			}
 		}

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MELLAFEN.Contexts.RestFactory;
 using UnityEngine.Pool;
 
 namespace MELLAFEN

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MELLAFEN.Station;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -165,7 +164,7 @@ namespace MELLAFEN
             _blueMarkTooltipHandler.SetTag(blueFramesEnables ? "ui.label.bluemark_enabled" : "ui.label.bluemark_disabled");
 
             InitStatisticView();
-            _spaceStationsWindow.Initialize(_travelMetadata.CurrentSpaceObject);
+            _spaceStationsWindow.Initialize(_travelMetadata.CurrentSpaceObject, true);
             _spaceStationsWindow.Show();
             
 

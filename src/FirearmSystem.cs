@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MoreMountains.Tools;
 using UnityEngine;
 using UnityEngine.Pool;
 using Debug = UnityEngine.Debug;

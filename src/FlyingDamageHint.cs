@@ -1,4 +1,3 @@
-using MELLAFEN.Graphics;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

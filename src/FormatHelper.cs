@@ -213,7 +213,7 @@ namespace MELLAFEN
         /// Each space-separated word gets its first letter colored; ToUpper runs after tagging, so
         /// hex digits in the tag are uppercased too.
         /// </summary>
-        public static string FormatCreditsName(this string text, Color firstLetterColor, bool isNewLineSeparator)
+        public static string FormatCreditsName(this string text, Color firstLetterColor, bool isNewLineSeparator = false)
         {
             if (text.Contains(' '))
             {

@@ -6,18 +6,6 @@ using UnityEngine.Serialization;
 
 namespace MELLAFEN
 {
-    public enum CameraMode
-    {
-        None,
-        PlayerMoving,
-        BorderMove,
-        Shaking,
-        ShuttleFollow,
-        ObstacleInteraction,
-        CutScene,
-		GameFinished
-    }
-
     [RegisterInState, RequireComponent(typeof(Camera))]
     public class GameCamera : MonoBehaviour
     {

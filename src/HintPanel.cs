@@ -23,7 +23,7 @@ namespace MELLAFEN
         /// The layout fitter runs before the width is read, so the background is 16 wider than the
         /// fitted text and the offset centres the tooltip horizontally.
         /// </summary>
-        public void Initialize(string desc, bool yellow) {
+        public void Initialize(string desc, bool yellow = false) {
             ResetFade();
             // Action panels from the previous hint go back to the pool before the new text is set.
             RemoveAllActions();

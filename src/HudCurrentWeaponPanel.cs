@@ -1,7 +1,6 @@
 using System;
 using DG.Tweening;
 using TMPro;
-using UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

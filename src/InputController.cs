@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Data;
 using Rewired;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,6 +1,5 @@
 using System.Collections;
 using DG.Tweening;
-using MELLAFEN.Data;
 using TMPro;
 using UnityEngine;
 

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using MELLAFEN.Items.Pickup;
-using MELLAFEN.Loot;
 using UnityEngine;
 using UnityEngine.Pool;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MELLAFEN.Items.Pickup;
 using UnityEngine;
 
 namespace MELLAFEN

@@ -52,7 +52,7 @@ namespace MELLAFEN
         /// Width above one picks the two-slot placeholder, but a record's own icon always wins over
         /// either placeholder.
         /// </summary>
-        public Sprite ResolveIcon(ItemContentDescriptor desc, int widthSize)
+        public Sprite ResolveIcon(ItemContentDescriptor desc, int widthSize = 1)
         {
             Sprite sizedPlaceholder = widthSize > 1 ? _iconTwoSlotPlaceholder : _iconOneSlotPlaceholder;
             if(desc.Icon != null) 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using UI.Staff;
 using UnityEngine;
 
 namespace MELLAFEN

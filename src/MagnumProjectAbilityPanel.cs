@@ -1,6 +1,5 @@
 using System;
 using DG.Tweening;
-using MELLAFEN.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using MELLAFEN.UI;
 using TMPro;
 using UnityEngine.UI;
 

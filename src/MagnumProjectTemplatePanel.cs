@@ -1,5 +1,4 @@
 using System;
-using MELLAFEN.PartsUtility;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,4 +1,3 @@
-using Core.Meta.Items;
 using DG.Tweening;
 using UnityEngine;
 using JetBrains.Annotations;

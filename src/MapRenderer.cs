@@ -305,7 +305,7 @@ namespace MELLAFEN
         /// Returns the cell centre plus an offset; z is y / 10 so objects lower on screen get a
         /// smaller z. Example: cell (2,3), zero offset gives (0.70, 0.98, 0.098).
         /// </summary>
-        public Vector3 ConvertPosToWorld(CellPosition cell, Vector2 offset)
+        public Vector3 ConvertPosToWorld(CellPosition cell, Vector2 offset = default)
         {
             Vector3 originalCellSize = LevelGrid.cellSize;
             var worldX = cell.X * originalCellSize.x + offset.x + _tileSizeX / 2;

@@ -1,4 +1,3 @@
-using ColonyCommon;
 using DG.Tweening;
 using TMPro;
 using UnityEngine;

@@ -22,7 +22,7 @@ namespace MELLAFEN
         /// <summary>
         /// Returns the first mission for the station, or null when none matches.
         /// </summary>
-        public Mission Get(string stationId, bool reversed)
+        public Mission Get(string stationId, bool reversed = false)
         {
             List<Mission> missions = reversed ? Reversed : Values;
             foreach (Mission mission in missions)

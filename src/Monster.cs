@@ -12,7 +12,7 @@ namespace MELLAFEN
 
         [Save] public int GroupIndex { get; private set; } = -1;
         [Save] public bool IsLeader { get; private set; }
-        [Inject(isOptional: false)] private AIFactory _aiFactory;
+        [Inject(allowNull: false)] private AIFactory _aiFactory;
         [Save] public int ActionPoints { get; set; } = 1;
         [Save] public bool IsTransferable { get; set; }
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DungeonMapGeneration;
 using UnityEngine.Pool;
 
 namespace MELLAFEN

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using DG.Tweening;
-using MELLAFEN.Tutorial;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Serialization;

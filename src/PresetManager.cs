@@ -1,6 +1,5 @@
 using System;
 using MELLAFEN;
-using MELLAFEN.Icetula;
 
 // ReSharper disable once CheckNamespace
 

@@ -1,4 +1,3 @@
-using Rewired.Utils;
 using UnityEngine;
 
 namespace MELLAFEN

@@ -1,6 +1,4 @@
 using System;
-using MELLAFEN.Logger;
-using GameLogicId;
 using UnityEngine;
 
 namespace MELLAFEN

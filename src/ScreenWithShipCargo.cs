@@ -7,7 +7,7 @@ using Rewired;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Pool;
-using UI = MELLAFEN.ui.UI;
+using UI = MELLAFEN.UI;
 #region PreserveOriginal
 
 namespace MELLAFEN
@@ -513,7 +513,7 @@ namespace MELLAFEN
             if(_manageTabButton != null) _manageTabButton.SetInteractable(!isRecyclingStorage);
             if (isRecyclingStorage)
             {
-                _cargoCaption.text = FormatHelper.ColorFirstLetter(Localization.Get("mgperk.store_constructor_department.name"));
+                _cargoCaption.text = FormatHelper.ColorFirstLetter(Localization.Get("mgperk.store_constructor_department.name"), Colors.White);
                 Localization.ActualizeFontAndSize(_cargoCaption, TextContext.WindowCaption);
                 // While recycling runs, the grid and recycle button are hidden and replaced by the
                 // remaining time until FinishRecycling.
@@ -555,9 +555,9 @@ namespace MELLAFEN
                 // An unnamed tab falls back to a numbered localized caption counting from 1, so
                 // index 0 uses "ui.magnum.cargo1".
                 if(string.IsNullOrEmpty(tab.Name))
-                    _cargoCaption.text = FormatHelper.ColorFirstLetter(Localization.Get($"ui.magnum.cargo{index + 1}"));
+                    _cargoCaption.text = FormatHelper.ColorFirstLetter(Localization.Get($"ui.magnum.cargo{index + 1}"), Colors.White);
                 else
-                    _cargoCaption.text = FormatHelper.ColorFirstLetter(tab.Name);
+                    _cargoCaption.text = FormatHelper.ColorFirstLetter(tab.Name, Colors.White);
                 Localization.ActualizeFontAndSize(_cargoCaption, TextContext.WindowCaption);
                 _recycleInProgressBlock.gameObject.SetActive(false);
                 _recycleButton.gameObject.SetActive(false);

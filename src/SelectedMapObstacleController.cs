@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GameLib.Random;
-using MapStorySystem;
 using UnityEngine;
 using UnityEngine.Rendering.Universal;
 
@@ -19,7 +17,7 @@ namespace MELLAFEN
             OnlyTriggers = 3,
         }
 
-        [Inject(toleranceIfMissing: false)] private readonly MapRenderer _mapRenderer;
+        [Inject(allowNull: false)] private readonly MapRenderer _mapRenderer;
         private Dictionary<KeyCode, Timer> _arrowButtonsTimers = new();
 
         public event Action<int, SelectionMode> OnRemoveFromMapObject = (i, _1) => {};

@@ -1,8 +1,4 @@
-using Core.Services;
 using JetBrains.Annotations;
-using MELLAFEN.Paperdolls;
-using MELLAFEN.Reload;
-using MELLAFEN.Sound;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

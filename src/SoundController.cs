@@ -214,14 +214,14 @@ namespace MELLAFEN
             
         }
 
-        public void PlayUiSound(AudioClip clip, bool isUnique = false, float uniquePauseAfter = 0f)
+        public void PlayUiSound(AudioClip clip, bool waitPrevious = false, float uniquePauseAfter = 0f)
         {
             if (clip == null)
             {
                 return;
             }
 
-            if (isUnique)
+            if (waitPrevious)
             {
                 // last ban
                 if (_clipBanUntil.TryGetValue(clip, out var previousBan))
@@ -238,7 +238,7 @@ namespace MELLAFEN
 
             _uiSource.volume = _masterVolume * _baseUiVolume;
             _uiSource.PlayOneShot(clip);
-            if (isUnique)
+            if (waitPrevious)
             {
                 _clipBanUntil[clip] = Time.time + clip.length + uniquePauseAfter;
             }
@@ -249,7 +249,7 @@ namespace MELLAFEN
         /// One cooldown shared by every clip: any clip played here blocks all others until the
         /// previous one ends plus the pause.
         /// </summary>
-        public void TryPlayUniqueUiSound(AudioClip clip, float pauseAfter)
+        public void TryPlayUniqueUiSound(AudioClip clip, float pauseAfter = 0f)
         {
             if (clip == null)
             {

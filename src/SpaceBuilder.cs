@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MELLAFEN.Space;
 using SimpleJSON;
 using UnityEngine;
 using UnityEngine.SceneManagement;

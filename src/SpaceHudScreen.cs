@@ -1,4 +1,3 @@
-using Core.Services;
 using JetBrains.Annotations;
 using UnityEngine;
 

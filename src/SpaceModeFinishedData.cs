@@ -1,6 +1,5 @@
 using System;
 using MELLAFEN;
-using UI;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

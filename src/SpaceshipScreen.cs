@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using UI.Navigation;
 using UnityEngine;
 
 namespace MELLAFEN

@@ -1,5 +1,4 @@
 using System;
-using GameLogicId;
 using SimpleJSON;
 
 namespace MELLAFEN

@@ -27,7 +27,7 @@ namespace MELLAFEN
         private int _prevStage;
 
         private ObstacleHealth _obstacleHealth;
-        [Inject(dependencyRequired: false)] private readonly LocationMetadata _locationMetadata;
+        [Inject(allowNull: true)] private readonly LocationMetadata _locationMetadata;
 
         public List<string> BatteryIds => Data.Global.ValidRechargeBatteries;
 

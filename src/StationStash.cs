@@ -8,9 +8,9 @@ namespace MELLAFEN
     /// </summary>
     public class StationStash : Store, IManualSave, IManualLoad
     {
-        [Inject(dependencyRequired: false)]
+        [Inject(allowNull: true)]
         private readonly Stations _stations;
-        [Inject(dependencyRequired: false)]
+        [Inject(allowNull: true)]
         private readonly RaidMetadata _raidMetadata;
         public override void Initialize(MapObstacle mapObstacle)
         {

@@ -1718,7 +1718,7 @@ namespace MELLAFEN
             Faction victimFaction = factions.Get(mission.VictimFactionId);
             // The second mission of the same station is shown after the break line as the other
             // side, for the victim faction.
-            Mission anotherMission = missions.Get(mission.StationId);
+            Mission anotherMission = missions.Get(mission.StationId, true);
 
             if (mission.ProcMissionType != ProceduralMissionType.CEOElimination)
             {

@@ -16,7 +16,7 @@ namespace MELLAFEN
 
         public override bool IsInteractable => false;
 
-        [Inject(dependencyRequired: false)] private readonly MapObstacles _mapObstacles;
+        [Inject(allowNull: true)] private readonly MapObstacles _mapObstacles;
 
         [Serializable]
         public struct StateByHealth

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using MELLAFEN.Space;
 using UnityEngine;
 
 namespace MELLAFEN

@@ -147,9 +147,9 @@ namespace MELLAFEN
 				return this;
 			}
 
-			public CmdChain<T> SetBackOnBackgroundClick(bool value)
+			public CmdChain<T> SetBackOnBackgroundClick(bool on = true)
 			{
-				Instance._clickOnBackgroundHandler.enabled = value;
+				Instance._clickOnBackgroundHandler.enabled = on;
 				return this;
 			}
 		}

@@ -11,7 +11,7 @@ namespace MELLAFEN
 
         public override bool IsInteractable => false;
 
-        [Inject(dependencyRequired: false)] private readonly RaidMetadata _raidMetadata;
+        [Inject(allowNull: true)] private readonly RaidMetadata _raidMetadata;
 
         public void TeleportPlayerBack()
         {

@@ -13,7 +13,7 @@ namespace MELLAFEN
         [SerializeField] private SoundBank _sfxHit;
         [SerializeField] private SoundBank _sfxCrack;
         [SerializeField] private SoundBank _sfxBreak;
-        [Inject(dependencyRequired: false)] private readonly MapGrid _mapGrid;
+        [Inject(allowNull: true)] private readonly MapGrid _mapGrid;
         private int _previousIndex;
         private int _lastIndex;
         private bool _glassIsBroken;

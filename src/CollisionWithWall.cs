@@ -1,0 +1,9 @@
+namespace MELLAFEN
+{
+    /// <summary>
+    /// Marks a projectile entity that has hit a wall.
+    /// </summary>
+    public struct CollisionWithWall
+    {
+    }
+}

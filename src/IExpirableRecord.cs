@@ -1,0 +1,9 @@
+namespace MELLAFEN
+{
+    /// <summary>
+    /// Marks item records whose items expire; ItemFactory gives them an ExpireComponent.
+    /// </summary>
+    public interface IExpirableRecord
+    {
+    }
+}

@@ -1,0 +1,14 @@
+namespace MELLAFEN
+{
+    /// <summary>
+    /// How a status effect's level changes each turn.
+    /// </summary>
+    public enum StatusEffectProgressionType
+    {
+        None,
+        Static,
+        Increment,
+        Decrement,
+        PeakHold
+    }
+}

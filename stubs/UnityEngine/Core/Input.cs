@@ -1,0 +1,132 @@
+// Stand-in for the engine's Input and KeyCode: keys and the mouse as the host sets them for one frame.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum KeyCode
+    {
+        None = 0,
+        Backspace = 8,
+        Tab = 9,
+        Return = 13,
+        Escape = 27,
+        Space = 32,
+        Alpha0 = 48,
+        Alpha1 = 49,
+        Alpha2 = 50,
+        Alpha3 = 51,
+        Alpha4 = 52,
+        Alpha5 = 53,
+        Alpha6 = 54,
+        Alpha7 = 55,
+        Alpha8 = 56,
+        Alpha9 = 57,
+        Less = 60,
+        Greater = 62,
+        BackQuote = 96,
+        A = 97,
+        B = 98,
+        C = 99,
+        D = 100,
+        E = 101,
+        F = 102,
+        G = 103,
+        H = 104,
+        I = 105,
+        J = 106,
+        K = 107,
+        L = 108,
+        M = 109,
+        N = 110,
+        O = 111,
+        P = 112,
+        Q = 113,
+        R = 114,
+        S = 115,
+        T = 116,
+        U = 117,
+        V = 118,
+        W = 119,
+        X = 120,
+        Y = 121,
+        Z = 122,
+        Delete = 127,
+        KeypadEnter = 271,
+        UpArrow = 273,
+        DownArrow = 274,
+        RightArrow = 275,
+        LeftArrow = 276,
+        Home = 278,
+        End = 279,
+        PageUp = 280,
+        PageDown = 281,
+        F1 = 282,
+        F2 = 283,
+        F3 = 284,
+        F4 = 285,
+        F5 = 286,
+        F6 = 287,
+        F7 = 288,
+        F8 = 289,
+        F9 = 290,
+        F10 = 291,
+        F11 = 292,
+        F12 = 293,
+        RightShift = 303,
+        LeftShift = 304,
+        RightControl = 305,
+        LeftControl = 306,
+        RightAlt = 307,
+        LeftAlt = 308,
+        Mouse0 = 323,
+        Mouse1 = 324,
+        Mouse2 = 325
+    }
+
+    /// <summary>A key pressed by the host (PressKey) is down during the next Step and up after it.</summary>
+    public static class Input
+    {
+        private static readonly HashSet<KeyCode> _queued = new HashSet<KeyCode>();
+        private static readonly HashSet<KeyCode> _down = new HashSet<KeyCode>();
+        private static readonly HashSet<KeyCode> _up = new HashSet<KeyCode>();
+
+        public static Vector3 mousePosition { get; set; }
+        public static Vector2 mouseScrollDelta => Vector2.zero;
+        public static bool anyKeyDown => _down.Count > 0;
+
+        public static void PressKey(KeyCode key)
+        {
+            _queued.Add(key);
+        }
+
+        public static bool GetKey(KeyCode key) => _down.Contains(key);
+        public static bool GetKeyDown(KeyCode key) => _down.Contains(key);
+        public static bool GetKeyUp(KeyCode key) => _up.Contains(key);
+        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
+
+        public static float GetAxis(string axisName) => 0f;
+
+        internal static void BeginFrame()
+        {
+            _down.UnionWith(_queued);
+            _queued.Clear();
+        }
+
+        internal static void EndFrame()
+        {
+            _up.Clear();
+            _up.UnionWith(_down);
+            _down.Clear();
+        }
+
+        internal static void Reset()
+        {
+            _queued.Clear();
+            _down.Clear();
+            _up.Clear();
+            mousePosition = Vector3.zero;
+        }
+    }
+}

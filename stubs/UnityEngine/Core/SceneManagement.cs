@@ -1,0 +1,95 @@
+// Stand-in for the engine's UnityEngine.SceneManagement: named scenes that hold nothing.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode
+    {
+        Single,
+        Additive
+    }
+
+    internal struct Scene : IEquatable<Scene>
+    {
+        internal Scene(string name)
+        {
+            this.name = name;
+        }
+
+        public string name { get; }
+
+        internal GameObject[] GetRootGameObjects()
+        {
+            List<GameObject> roots = new List<GameObject>();
+            foreach (GameObject go in GameObject.SceneRoots())
+            {
+                if (go.scene == this)
+                {
+                    roots.Add(go);
+                }
+            }
+            return roots.ToArray();
+        }
+
+        public static bool operator ==(Scene a, Scene b) => a.name == b.name;
+        public static bool operator !=(Scene a, Scene b) => a.name != b.name;
+        public bool Equals(Scene other) => name == other.name;
+        public override bool Equals(object obj) => obj is Scene s && Equals(s);
+        public override int GetHashCode() => name?.GetHashCode() ?? 0;
+    }
+
+    /// <summary>Scenes are names only: loading one adds the name, unloading destroys the objects that belong to it.</summary>
+    public static class SceneManager
+    {
+        private const string MainSceneName = "main";
+
+        private static readonly List<string> _loaded = new List<string> { MainSceneName };
+        private static Scene _active = new Scene(MainSceneName);
+
+        internal static Scene DontDestroyOnLoadScene => new Scene("DontDestroyOnLoad");
+
+        internal static Scene GetActiveScene() => _active;
+
+        public static void LoadScene(string sceneName, LoadSceneMode mode)
+        {
+            if (mode == LoadSceneMode.Single)
+            {
+                foreach (GameObject root in GameObject.SceneRoots())
+                {
+                    if (root.scene != DontDestroyOnLoadScene)
+                    {
+                        Object.Destroy(root);
+                    }
+                }
+                _loaded.Clear();
+                _active = new Scene(sceneName);
+            }
+            if (!_loaded.Contains(sceneName))
+            {
+                _loaded.Add(sceneName);
+            }
+        }
+
+        public static bool UnloadScene(string sceneName)
+        {
+            if (!_loaded.Remove(sceneName))
+            {
+                return false;
+            }
+            Scene scene = new Scene(sceneName);
+            foreach (GameObject root in scene.GetRootGameObjects())
+            {
+                Object.DestroyImmediate(root);
+            }
+            return true;
+        }
+
+        internal static void Reset()
+        {
+            _loaded.Clear();
+            _loaded.Add(MainSceneName);
+            _active = new Scene(MainSceneName);
+        }
+    }
+}

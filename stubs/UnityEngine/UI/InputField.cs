@@ -1,0 +1,162 @@
+// Stands in for the engine's UnityEngine.UI.InputField (and the text-entry part shared with TMPro.TMP_InputField): text, focus, typing and the edit events.
+using System;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public abstract class TextEntryField : Selectable
+    {
+        [Serializable]
+        public class TextEvent : UnityEvent<string>
+        {
+        }
+
+        [SerializeField] private string _text = string.Empty;
+        [SerializeField] private TextEvent _onValueChanged = new TextEvent();
+        [SerializeField] private TextEvent _onEndEdit = new TextEvent();
+        [SerializeField] private TextEvent _onSubmit = new TextEvent();
+        private bool _focused;
+
+        public TextEvent onValueChanged
+        {
+            get => _onValueChanged;
+            set => _onValueChanged = value;
+        }
+
+        public TextEvent onEndEdit
+        {
+            get => _onEndEdit;
+            set => _onEndEdit = value;
+        }
+
+        public TextEvent onSubmit
+        {
+            get => _onSubmit;
+            set => _onSubmit = value;
+        }
+
+        public string text
+        {
+            get => _text;
+            set => SetText(value, true);
+        }
+
+        public bool isFocused => _focused;
+
+        public void SetTextWithoutNotify(string input)
+        {
+            SetText(input, false);
+        }
+
+        public void ActivateInputField()
+        {
+            if (IsActive() && IsInteractable())
+            {
+                _focused = true;
+            }
+        }
+
+        public void DeactivateInputField()
+        {
+            if (!_focused)
+            {
+                return;
+            }
+            _focused = false;
+            _onEndEdit.Invoke(_text);
+        }
+
+        public override void OnPointerDown(PointerEventData eventData)
+        {
+            base.OnPointerDown(eventData);
+            ActivateInputField();
+        }
+
+        // Typed text from the host: each character passes validation and raises onValueChanged, as keystrokes do.
+        internal void Type(string input)
+        {
+            ActivateInputField();
+            if (!_focused)
+            {
+                return;
+            }
+            foreach (char c in input)
+            {
+                char accepted = Validate(_text, _text.Length, c);
+                if (accepted != '\0')
+                {
+                    SetText(_text + accepted, true);
+                }
+            }
+        }
+
+        protected virtual char Validate(string current, int index, char added)
+        {
+            return added;
+        }
+
+        protected virtual void OnTextSet()
+        {
+        }
+
+        // Return submits and ends the edit; losing the selection ends it too.
+        protected void Update()
+        {
+            if (!_focused)
+            {
+                return;
+            }
+            if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter))
+            {
+                _onSubmit.Invoke(_text);
+                DeactivateInputField();
+            }
+            else if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject != gameObject)
+            {
+                DeactivateInputField();
+            }
+        }
+
+        protected override void OnDisable()
+        {
+            _focused = false;
+            base.OnDisable();
+        }
+
+        private void SetText(string input, bool notify)
+        {
+            input = input ?? string.Empty;
+            if (input == _text)
+            {
+                return;
+            }
+            _text = input;
+            OnTextSet();
+            if (notify)
+            {
+                _onValueChanged.Invoke(input);
+            }
+        }
+    }
+
+    public class InputField : TextEntryField
+    {
+        [SerializeField] private Text _textComponent;
+
+        public Text textComponent
+        {
+            get => _textComponent;
+            set => _textComponent = value;
+        }
+
+        protected override void OnTextSet()
+        {
+            if (_textComponent != null)
+            {
+                _textComponent.text = text;
+            }
+        }
+    }
+}
