@@ -337,7 +337,7 @@ public static class ActiveAbilitySystem
             // Each rocket is a separate ballistic entity with a 15-cell range and no loot roll.
             // Each one aims at the same target cell.
             Ballistic ballistic = BallisticSystem.CreateBallistic(mapGrid, cd.Position, targetCell,
-                muzzlePos, projectileRecord.Speed, 15f, -1, 0, makeLootRoll: false);
+                muzzlePos, projectileRecord.Speed, 15f, -1, 0, false);
             ballistic.OwnerUid = cd.UniqueId;
 
             int entity = entities.CreateEntity();

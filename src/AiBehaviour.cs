@@ -278,9 +278,9 @@ namespace MELLAFEN
             // The mask is rebuilt from scratch on every call and re-rolls its random parts, so
             // each call can give a different result.
             DefaultPassMask = ObstacleType.None;
-            DefaultPassMask |= AiPreset.CanOpenDoor ? ObstacleType.NonOpenableDoor : ObstacleType.None;
+            DefaultPassMask |= AiPreset.CanOpenDoor ? ObstacleType.BlockedDoor : ObstacleType.None;
             DefaultPassMask |= AiPreset.CanOpenDoor || AiPreset.CanMeleeAttackDoor || _qmorphos.Now.CanMeleeAttackDoor ? ObstacleType.Door : ObstacleType.None;
-            DefaultPassMask |= Monster.CreatureData.CanFly ? ObstacleType.Obstacle : ObstacleType.None;
+            DefaultPassMask |= Monster.CreatureData.CanFly ? ObstacleType.Obj : ObstacleType.None;
             // This mine bit comes from its own roll and is independent of the value stored in
             // _avoidMines.
             DefaultPassMask |= UnityEngine.Random.Range(Mathf.Epsilon, 1f) > AiPreset.AvoidMineChance ? ObstacleType.Mine : ObstacleType.None;
@@ -1317,7 +1317,7 @@ namespace MELLAFEN
         
         
 
-        public bool GetNextPosToTarget(ref int x, ref int y, CellPosition targetPos, bool ignoreDestObjOccupy, ObstacleType passMask, AiTarget aiTarget = default)
+        public bool GetNextPosToTarget(ref int x, ref int y, CellPosition targetPos, bool targetIsObstacle, ObstacleType passMask, AiTarget aiTarget = default)
         {
 
             // Monster and entity flags are refreshed around the target before the target cell's
@@ -1327,7 +1327,7 @@ namespace MELLAFEN
             // The target cell's block flag is saved here and may be cleared below. Every return
             // path must restore it, or the cell stays passable for all later pathfinding.
             var saveTargetFlag = targetCell.IsObjBlockPass;
-            if (ignoreDestObjOccupy)
+            if (targetIsObstacle)
             {
                 targetCell.IsObjBlockPass = false;
             }

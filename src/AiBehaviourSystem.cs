@@ -675,7 +675,7 @@ namespace MELLAFEN
                 return false;
             }
 
-            foreach (var monster in creatures.Monsters)
+            foreach (Monster monster in creatures.Monsters)
             {
                 if (monster.GroupIndex != aiBehaviour.Monster.GroupIndex)
                 {

@@ -122,13 +122,13 @@ public static class AmputationSystem
 		string woundTypeIdByDmgType = WoundSystem.GetWoundTypeIdByDmgType(damageType);
 		WoundSystem.AddCorpseWound(slotToAmputate, woundTypeIdByDmgType, effectsController, WoundCategory.Amputation);
 		// A lost arm cannot hold the primary weapon, so the weapon is moved to the floor,
-		// switching away from the left arm slot first.
+		// switching away from the primary slot first.
 		if (record.AmputationCoreEffects.ContainsKey("arm_slot_unavailable"))
 		{
 			ItemOnFloor floorItem = itemsOnFloor.GetOrCreate(floorPosition);
 			if (!inventory.PrimarySlot.Empty)
 			{
-				if (inventory.CurrentSlotType == SlotType.LeftArm)
+				if (inventory.CurrentSlotType == WeaponSlotType.Primary)
 				{
 					inventory.SwapCurrentWeapon();
 				}

@@ -39,15 +39,15 @@ namespace MELLAFEN
             }
             
             var armorsAvailable = 0;
-            // Light, medium and heavy armor and shields all count; every other project type is
+            // Armor, helmet, leggings and boots projects all count; every other project type is
             // ignored.
             foreach (var project in _magnumProjects.Values)
             {
                 if (project.ProjectType is 
-                    MagnumProjectType.LightArmor or 
-                    MagnumProjectType.MediumArmor or 
-                    MagnumProjectType.HeavyArmor or 
-                    MagnumProjectType.Shield)
+                    MagnumProjectType.Armor or 
+                    MagnumProjectType.Helmet or 
+                    MagnumProjectType.Leggings or 
+                    MagnumProjectType.Boots)
                 {
                     armorsAvailable++;
                 }

@@ -68,7 +68,7 @@ namespace MELLAFEN
         /// </summary>
         protected void ShowHud()
         {
-            UI.Chain<SpaceHudScreen>().HideAll().Show(ignoreBan: true);
+            UI.Chain<SpaceHudScreen>().HideAll().Show(true);
         }
     }
 }

@@ -156,7 +156,7 @@ namespace MELLAFEN
         private IEnumerator SendReportWithScreenshot(string subject, string input)
         {
             _canvasGroup.alpha = 0;
-            UI.Show(UI.DefaultView, force: true);
+            UI.Show(UI.DefaultView, warnAlreadyShowing: false);
 
             // Capture must wait until the frame has finished rendering, otherwise the image may be
             // incomplete.

@@ -66,7 +66,7 @@ namespace MELLAFEN
                 try
                 {
                     Debug.Log("Creating a report save before sending the bug report...");
-                    state.Get<SaveManager>().SaveGame(isAutosave: false, ignoreGameAlreadySaved: false, isReport: true);
+                    state.Get<SaveManager>().SaveGame(isAutoSave: false, isReport: true);
                 }
                 catch (Exception e)
                 {

@@ -11,7 +11,7 @@ namespace MELLAFEN
     /// </summary>
     public static class CloneHelper
     {
-        public static T DeepClone<T>(T obj)
+        public static T DeepClone<T>(this T obj)
         {
             if (obj is null)
             {

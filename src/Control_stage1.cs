@@ -241,7 +241,7 @@ namespace MELLAFEN
 
             // Every hostile monster targets the newly seen objective, including any that were
             // already on the map before this wave.
-            foreach (var monster in _creatures.Monsters)
+            foreach (Monster monster in _creatures.Monsters)
             {
                 if (monster.IsAlly(_creatures.Player))
                     continue;

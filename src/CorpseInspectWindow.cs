@@ -495,7 +495,7 @@ namespace MELLAFEN
                     continue;
                 }
 
-                UI.Get<InventoryScreen>().DisassembleItem(item);
+                UI.Get<InventoryScreen>().DisassembleItem(item, -1, false, false);
                 // Only the ammo flag picks the sound. Any disassembly at all ends the turn once,
                 // however many items were taken apart.
                 ammoAny |= UI.Get<InventoryScreen>().TryUnloadWeapon(item, false);

@@ -676,7 +676,7 @@ namespace MELLAFEN
             CreatureData.ClearDependencies();
         }
 
-        public virtual void Highlight(bool val, bool destroyable)
+        public virtual void Highlight(bool val, bool destroyable = false)
         {
         }
 
@@ -783,8 +783,8 @@ namespace MELLAFEN
                 return;
             }
 
-            // An Unknown death reason suppresses the death explosion.
-            if (CreatureData.DeathExplosionDamage > 0 && CreatureData.Health.ReasonOfDeath != HealthInfo.DeathReason.Unknown)            {
+            // An unknown (None) death reason suppresses the death explosion.
+            if (CreatureData.DeathExplosionDamage > 0 && CreatureData.Health.ReasonOfDeath != HealthInfo.DeathReason.None)            {
                 var explData = new ExplosionEntity.ExplosionParameters()
                 {
                     Damage = CreatureData.DeathExplosionDamage,
@@ -1396,7 +1396,7 @@ namespace MELLAFEN
             }
         }
 
-        public void MeleeAttack(int x, int y, MapObstacle obj, bool instant)
+        public void MeleeAttack(int x, int y, MapObstacle obj, bool instant = false)
         {
             MeleeAttack(x, y, obj, CreatureData.Inventory.CurrentWeapon, instant);
         }
@@ -1433,7 +1433,7 @@ namespace MELLAFEN
             }
         }
 
-        public void MeleeAttackDoor(Door door, bool instant)
+        public void MeleeAttackDoor(Door door, bool instant = false)
         {
             MeleeAttackDoor(door, instant, CreatureData.Inventory.CurrentWeapon);
         }
@@ -1991,7 +1991,7 @@ namespace MELLAFEN
             return !finalPos.Equals(default);
         }
 
-        public void ThrowBack(int x, int y, float delay, bool instant)
+        public void ThrowBack(int x, int y, float delay = 0f, bool instant = false)
         {
             var meCell = _mapGrid.GetCell(CreatureData.Position);
             var dstCell = _mapGrid.GetCell(x, y);
@@ -2003,8 +2003,8 @@ namespace MELLAFEN
             blockPassMask &= ~ObstacleType.Floor;
             blockPassMask &= ~ObstacleType.Fence;
             blockPassMask &= ~ObstacleType.Cover;
-            blockPassMask &= ~ObstacleType.WallLow;
-            blockPassMask &= ~ObstacleType.WallHigh;
+            blockPassMask &= ~ObstacleType.LowWall;
+            blockPassMask &= ~ObstacleType.Wall;
             // Dropping from higher ground into low ground, other than by a ladder, is blocked by
             // fences. In every other case holes no longer block, so a creature can be knocked into
             // one.
@@ -2015,7 +2015,7 @@ namespace MELLAFEN
             }
             else
             {
-                blockPassMask &= ~ObstacleType.Hole;
+                blockPassMask &= ~ObstacleType.Deep;
             }
 
             var passable = _mapGrid.IsPassable(meCell, dstCell, (int) blockPassMask);

@@ -333,11 +333,11 @@ namespace MELLAFEN
             }
         }
 
-        public void SetGrayscale(bool val)
+        public void SetGrayscale(bool isOn)
         {
             foreach (var mat in _materials)
             {
-                if (val)
+                if (isOn)
                 {
                     mat.EnableKeyword("VISUAL_STUN");
                 }
@@ -380,29 +380,29 @@ namespace MELLAFEN
             }
         }
 
-        public void SetFrozen(bool val)
+        public void SetFrozen(bool isFrozen)
         {
-            SetMaterialKeyword("VISUAL_FROZEN", val);
+            SetMaterialKeyword("VISUAL_FROZEN", isFrozen);
         }
 
-        public void SetBurning(bool val)
+        public void SetBurning(bool isBurning)
         {
-            SetMaterialKeyword("VISUAL_BURNING", val);
+            SetMaterialKeyword("VISUAL_BURNING", isBurning);
         }
 
-        public void SetPoisoned(bool val)
+        public void SetPoisoned(bool isActive)
         {
-            SetMaterialKeyword("VISUAL_POISONED", val);
+            SetMaterialKeyword("VISUAL_POISONED", isActive);
         }
 
-        public void SetPhantom(bool val)
+        public void SetPhantom(bool isActive)
         {
-            SetMaterialKeyword("VISUAL_PHANTOM", val);
+            SetMaterialKeyword("VISUAL_PHANTOM", isActive);
         }
 
-        public void SetMatrix(bool val)
+        public void SetMatrix(bool isActive)
         {
-            SetMaterialKeyword("VISUAL_MATRIX", val);
+            SetMaterialKeyword("VISUAL_MATRIX", isActive);
         }
 
         /// <summary>
@@ -564,7 +564,7 @@ namespace MELLAFEN
             return _animatorController.CanPlay(animationType);
         }
 
-        public void PlayAnimation(AnimationType animationType, bool isInstant = false)
+        public void PlayAnimation(AnimationType animationType, bool force = false)
         {
             _animatorController.Play(animationType);
             if (animationType == AnimationType.Death && _descriptor.DeathDissolveEffect)

@@ -115,7 +115,7 @@ namespace MELLAFEN
 			foreach (Gender gender in Enum.GetValues(typeof(Gender)))
 			{
 				String locTag;
-				if (gender == Gender.Nonbinary)
+				if (gender == Gender.None)
 				{
 					locTag = (Localization.HasKey("monster." + mobClassId + "_" + factionId + ".name")) ? mobClassId + "_" + factionId : mobClassId;
 				}
@@ -238,7 +238,7 @@ namespace MELLAFEN
 
 			// Nonbinary actors use a tag with no gender part. Others try mob_faction_gender first
 			// and fall back to mob_gender even when that key is missing.
-			if (creatureData.Gender == Gender.Nonbinary)
+			if (creatureData.Gender == Gender.None)
 			{
 				var tag = mobClassRecord.Id + "_" + factionId;
 				if (Localization.HasKey("monster." + tag + ".name"))
@@ -559,7 +559,7 @@ namespace MELLAFEN
 			}
 		}
 
-		public static void GenerateEquipment(Action<BasePickupItem> addItem, MobClassRecord mobClass, string factionTag, int techLevelLimit)
+		public static void GenerateEquipment(Action<BasePickupItem> addItem, MobClassRecord mobClass, string factionTag, int techLevelLimit = -1)
 		{
 			void AddItem(string itemId)
 			{
@@ -928,7 +928,7 @@ namespace MELLAFEN
 			SetBareHandSlot(mutated.CreatureData);
 			SetArmStumpSlot(mutated.CreatureData);
 			GenerateEquipment(item => { mutated.CreatureData.Inventory.TakeOrEquip(item); }, mobClassRecord, string.Empty, -1);
-			creature.MutateToQuasimorph(mutated, true);
+			creature.MutateToQuasimorph(mutated, true, true);
 			creature.CreatureData.EffectsController.Add(new MutatedToQuasimorph(duration, killAfterMutationEnd), true);
 
 			UI.Get<DungeonHudScreen>().RefreshAllHud(true);

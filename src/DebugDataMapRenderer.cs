@@ -40,7 +40,7 @@ namespace MELLAFEN
         /// </summary>
         public void DrawDebugTile(int x, int y, short sysTileId)
         {
-            _sysLayer.SetTile(new Vector3Int(x, y, 0), SysTileset.GetTile(sysTileId));
+            _sysLayer.SetTile(new Vector3Int(x, y, 0), Data.Tilesets.SysTileset.GetTile(sysTileId));
         }
 
         public void RedrawDebugLayer()

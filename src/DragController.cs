@@ -260,9 +260,9 @@ namespace MELLAFEN
 			bool validStorage = Inventory.ValidStorageForItem(_draggableItem, slot.Storage);
 			if (slot.Item != null && slot.Item.Is<WeaponRecord>() && _draggableItem.Is<AmmoRecord>())
 			{
-				// Weapons in object, unknown or station-cargo storage are never offered as reload
+				// Weapons in object, floor or station-cargo storage are never offered as reload
 				// targets.
-				if (slot.Item.Storage.Source == ItemStorageSource.Object || slot.Item.Storage.Source == ItemStorageSource.Unknown || slot.Item.Storage.Source == ItemStorageSource.StationCargo)
+				if (slot.Item.Storage.Source == ItemStorageSource.Object || slot.Item.Storage.Source == ItemStorageSource.Floor || slot.Item.Storage.Source == ItemStorageSource.StationCargo)
 				{
 					return false;
 				}
@@ -275,7 +275,7 @@ namespace MELLAFEN
 			}
 			if (slot.Item != null && slot.Item.Is<WeaponRecord>() && _draggableItem.Is<GrenadeRecord>())
 			{
-				if (slot.Item.Storage.Source == ItemStorageSource.Object || slot.Item.Storage.Source == ItemStorageSource.Unknown || slot.Item.Storage.Source == ItemStorageSource.StationCargo)
+				if (slot.Item.Storage.Source == ItemStorageSource.Object || slot.Item.Storage.Source == ItemStorageSource.Floor || slot.Item.Storage.Source == ItemStorageSource.StationCargo)
 				{
 					return false;
 				}
@@ -461,7 +461,7 @@ namespace MELLAFEN
 			// The item leaves its storage here, so from now on this controller holds it; every
 			// path that ends a drag must place it, return it or hand it to the drop-outside
 			// callback, or it is lost.
-			item.Storage.Remove(item, updateExistingCells: true);
+			item.Storage.Remove(item, true);
 			Vector3 position = draggableSlot.Icon.transform.position;
 			_refreshCallback?.Invoke();
 			Sprite iconSprite = SingletonMonoBehaviour<ItemFactory>.Instance.ResolveIcon(item.View<ItemContentDescriptor>());
@@ -546,7 +546,7 @@ namespace MELLAFEN
 				{
 					// A drop on a grid background places the item through TryPutItem starting from
 					// cell zero, without ignoring invalid space.
-					if (itemGrid.Storage.TryPutItem(_draggableItem, CellPosition.Zero, ignoreInvalidSpace: false, fillWholeSize: true))
+					if (itemGrid.Storage.TryPutItem(_draggableItem, CellPosition.Zero, false, true))
 					{
 						if (InputHelper.GetKey(KeyCode.LeftShift) && !InputHelper.GetKey(KeyCode.LeftControl))
 						{
@@ -710,10 +710,10 @@ namespace MELLAFEN
 			// counts as an interaction.
 			if (destroyed)
 			{
-				otherSlot.Storage?.Remove(otherSlot.Item, updateExistingCells: true);
+				otherSlot.Storage?.Remove(otherSlot.Item, true);
 				BasePickupItem basePickupItem = SingletonMonoBehaviour<ItemFactory>.Instance.CreateForInventory(Data.Global.BrokenWeaponItemId);
 				basePickupItem.StackCount = 1;
-				if (_mercenary == null || !_mercenary.CreatureData.Inventory.TakeOrEquip(basePickupItem, forEquip: false))
+				if (_mercenary == null || !_mercenary.CreatureData.Inventory.TakeOrEquip(basePickupItem, false))
 				{
 					_dropOutsideCallback?.Invoke(basePickupItem);
 				}
@@ -839,7 +839,7 @@ namespace MELLAFEN
 			// Returning ignores invalid space so the item can go back to the cell it came from
 			// even if the layout changed meanwhile; if that still fails it is dropped outside
 			// rather than lost.
-			if (!_lastStorage.TryPutItem(_draggableItem, _specPosition, ignoreInvalidSpace: true, fillWholeSize: true))
+			if (!_lastStorage.TryPutItem(_draggableItem, _specPosition, true, true))
 			{
 				_dropOutsideCallback?.Invoke(_draggableItem);
 			}

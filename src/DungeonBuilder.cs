@@ -461,11 +461,11 @@ namespace MELLAFEN
             {
                 // A stored mutation or a changed mercenary is applied after spawning. Appearance
                 // recalculation and sound are both suppressed.
-                player.MutateToQuasimorph(mutatedQuasimorph, recalculateAppereance: false, makeSound: false);
+                player.MutateToQuasimorph(mutatedQuasimorph, false, false);
             }
             if (mercenaries.ChangedMercenary != null)
             {
-                player.SetMercenary(mercenaries.ChangedMercenary, recalculateAppereance: false);
+                player.SetMercenary(mercenaries.ChangedMercenary, false);
             }
         }
 
@@ -600,7 +600,7 @@ namespace MELLAFEN
             string locationId = _state.Get<LocationMetadata>().LocationCustomId;
             HyperwaveScannerDepartment department = magnumProgression.GetDepartment<HyperwaveScannerDepartment>();
             // Hyperwave scanner bonuses apply to every raid type except dev debug tests.
-            if (raid.RaidType != RaidType.DevDebugTest && department.TryScanFloor(locationId))
+            if (raid.RaidType != RaidType.EditorTestGeneration && department.TryScanFloor(locationId))
             {
                 monsterPoints += magnumProgression.HyperWaveEnemyFloorBonus;
                 itemPoints += magnumProgression.HyperWaveItemDropBonus;
@@ -695,7 +695,7 @@ namespace MELLAFEN
             {
                 dunGen.SpawnMonsters(plan, monstersDrop);
             }
-            if (raid.RaidType != RaidType.EditorTestGeneration && raid.RaidType != RaidType.DevDebugTest)
+            if (raid.RaidType != RaidType.EditorTestGeneration)
             {
                 // Defense missions swap in a fresh generator built from the final grid and run it
                 // as a static location. Items are then spawned through that generator rather than
@@ -799,7 +799,7 @@ namespace MELLAFEN
             PerkFactory perkFactory = _state.Get<PerkFactory>();
             Mission mission = _state.Get<Missions>().Get(raidMetadata);
             ProxyCorpDepartment department = magnumProgression.GetDepartment<ProxyCorpDepartment>();
-            if (raidMetadata.RaidType != RaidType.EditorTestGeneration && raidMetadata.RaidType != RaidType.DevDebugTest && mission.BeneficiaryFactionId == department.ProxyFactionId && raidMetadata.RaidType == RaidType.ProcMission && magnumProgression.ProxyCompanyAllySquad)
+            if (raidMetadata.RaidType != RaidType.EditorTestGeneration && mission.BeneficiaryFactionId == department.ProxyFactionId && raidMetadata.RaidType == RaidType.ProcMission && magnumProgression.ProxyCompanyAllySquad)
             {
                 Faction faction = _state.Get<Factions>().Get(mission.BeneficiaryFactionId, true);
                 Unit unit = new Unit
@@ -818,7 +818,7 @@ namespace MELLAFEN
                 TurnController turnController = _state.Get<TurnController>();
                 DungeonGeneratedDebugData dungeonGeneratedDebugData = _state.Get<DungeonGeneratedDebugData>();
                 MapGrid mapGrid = _state.Get<MapGrid>();
-                foreach (Monster monster in SpawnSystem.SpawnFixedGroup(perkFactory, difficulty, turnController, dungeonGeneratedDebugData, mapGrid, creatures, raidMetadata, creatures.Player.CreatureData.Position, unit, 2, 2, 6, 6, ignoreObstacleAboveYorFence: true, "Proxy company ally squad (" + faction.Id + ")"))
+                foreach (Monster monster in SpawnSystem.SpawnFixedGroup(perkFactory, difficulty, turnController, dungeonGeneratedDebugData, mapGrid, creatures, raidMetadata, creatures.Player.CreatureData.Position, unit, 2, 2, 6, 6, true, "Proxy company ally squad (" + faction.Id + ")"))
                 {
                     // Spawned guards are switched to the player's alliance after they spawn.
                     monster.CreatureData.CreatureAlliance = CreatureAlliance.PlayerAlliance;

@@ -290,6 +290,11 @@ namespace MELLAFEN
 			return flag;
 		}
 
+		public void Kill()
+		{
+			Destroy(gameObject);
+		}
+
 		/// <summary>
 		/// Unsubscribes before releasing so no event reaches a released system. Removes this
 		/// instance last.

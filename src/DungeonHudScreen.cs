@@ -202,7 +202,7 @@ namespace MELLAFEN
             return false;
         }
 
-        public void AddFlyingDamage(Creature creature, int damage, bool isCrit, string wound)
+        public void AddFlyingDamage(Creature creature, int damage, bool isCrit = false, string wound = "")
         {
             if (!SingletonMonoBehaviour<GameSettings>.Instance.MobHudFlyingText)
             {
@@ -225,7 +225,7 @@ namespace MELLAFEN
 
         public void TrackMonsterBar(Creature creature)
         {
-            if (SingletonMonoBehaviour<GameSettings>.Instance.MobHudHealth == MobHudHealthType.None)
+            if (SingletonMonoBehaviour<GameSettings>.Instance.MobHudHealth == CreatureHealthBarHint.GameSetting.Off)
             {
                 return;
             }
@@ -380,7 +380,7 @@ namespace MELLAFEN
                 // No cooldown effect means a cooldown of 0.
                 int ultimateCooldownDuration = player.CreatureData.EffectsController.First<UltimateCooldown>()?.Duration ?? 0;
                 _activePerkSlot.Initialize(player.Mercenary, ultimatePerk,
-                    Data.Perks.GetRecord(ultimatePerk.PerkId, isMandatory: true),
+                    Data.Perks.GetRecord(ultimatePerk.PerkId, ignoreLog: false),
                     ultimateCooldownDuration);
                 _activePerkSlot.gameObject.SetActive(true);
             }
@@ -700,7 +700,7 @@ namespace MELLAFEN
                 _creatureHealthBarHintsPool.Put(bar.gameObject);
             }
             
-            if (SingletonMonoBehaviour<GameSettings>.Instance.MobHudHealth != MobHudHealthType.None)
+            if (SingletonMonoBehaviour<GameSettings>.Instance.MobHudHealth != CreatureHealthBarHint.GameSetting.Off)
             {
                 foreach (var creature in _creatures.Monsters)
                 {

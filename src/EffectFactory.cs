@@ -12,7 +12,7 @@ namespace MELLAFEN
 		/// is read only by the four damage cases, but it is dereferenced there, so it must not be
 		/// null when effectName is one of them.
 		/// </summary>
-		public WoundEffect CreateWoundEffect(string effectName, string slotId, string woundId, float parameter1, WoundBonus bonus)
+		public WoundEffect CreateWoundEffect(string effectName, string slotId, string woundId, float parameter1, WoundBonus bonus = default)
 		{
 			WoundEffect woundEffect = null;
 			// Matching is exact and case-sensitive. The status_immune_ names mix in upper case, so

@@ -46,7 +46,7 @@ namespace MELLAFEN
 			_isCurrent = current;
 			// Passed with forcible, so the state is applied even if the button would otherwise
 			// keep its own.
-			_button.SetInteractable(!_isCurrent, forcible: true);
+			_button.SetInteractable(!_isCurrent, true);
 			if (current)
 			{
 				_yellowBorder.enabled = true;

@@ -79,7 +79,7 @@ namespace MELLAFEN
                 Localization.Get("ui.dialog.Eradication_stage2_Urparp_monolith_room"));
 
             var nextLocation = _raidMetadata.World.GetLocationByCustomID("stage3");
-            InvokeLocationFinishRaid(TransitionType.None, new LocationAddress(nextLocation.UniqueInternalID));
+            InvokeLocationFinishRaid(TransitionType.None, new LocationAddress(nextLocation.UniqueInternalID, 0));
         }
 
         public override void ProcessOnTurnChanged()

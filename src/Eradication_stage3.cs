@@ -101,17 +101,17 @@ namespace MELLAFEN
 			_turnController,
 			"quest_tezctlan",
 			_tezctlanSpawner.MapObstacle.pos,
-			spawnSize: -1,
-			getBonus: true,
-			spawnTime: -1,
-			alwaysKnowPlayerPosition: false,
-			minTechLevel: Mathf.Max(mission.MinTechLevel, victim.CurrentTechLevel),
-			unitDropTableId: -1,
-			unitDropTable: null,
-			spawnActions: "",
-			unitsTable: "",
-			defaultFactionId: victim.Id,
-			diversityFactions: null);
+			-1,
+			true,
+			-1,
+			false,
+			Mathf.Max(mission.MinTechLevel, victim.CurrentTechLevel),
+			-1,
+			null,
+			"",
+			"",
+			victim.Id,
+			null);
 
 			// Endless hunt keeps the quest enemy chasing the player through the whole fight.
 			tezctlanQuestMonster.Behaviour.SetEndlessHunt(true);

@@ -47,9 +47,9 @@ namespace MELLAFEN
             {
                 var game = SingletonMonoBehaviour<DungeonGameMode>.Instance;
                 
-                // First() throws if Scenarios is empty, so at least one scenario is expected here.
-                // A null first entry is treated the same as one that does not lock evacuation.
-                var scenario = game.Scenarios.First();
+                // First<T>() gives null when no dungeon scenario is present, which is treated the
+                // same as one that does not lock evacuation.
+                var scenario = game.Scenarios.First<BaseDungeonScenario>();
                 if (scenario == null || !scenario.LockEvacuation)
                 {
                     _abortMissionBtn.gameObject.SetActive(true);

@@ -492,7 +492,7 @@ namespace MELLAFEN {
                 if (!mapCell.IsDoor && UnityEngine.Random.Range(0f, 1f) <= fireChance) {
                     var isLarge = UnityEngine.Random.Range(0f, 1f) < _expParameters.LargeFireChance;
                     _fireController.AddFire(new CellPosition(x, y),
-                        isLarge ? EFireType.Large : EFireType.Small, null, false, _expParameters.IsPlayerFire);
+                        isLarge ? EFireType.StrongFire : EFireType.WeakFire, null, false, _expParameters.IsPlayerFire);
                 }
             }
 
@@ -564,7 +564,7 @@ namespace MELLAFEN {
             if (suppressChance == 0f || suppressChance < UnityEngine.Random.Range(0f, 1f)) {
                 var hitEntity = _entities.CreateEntity();
                 var noiseProp = new PropagatesNoise {
-                    NoiseType = NoiseIndicator.FNoiseType.Earsplitting,
+                    NoiseType = NoiseType.Explosion,
                     Position = _position
                 };
                 _entities.Add(hitEntity, noiseProp);

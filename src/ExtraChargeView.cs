@@ -36,7 +36,7 @@ namespace MELLAFEN
 			IsShowedTooltip = true;
 			string str = Localization.Get((_chargePercent < 0f) ? "ui.label.discount" : "ui.label.extracharge");
 			// The tooltip uses the undivided format, while the label uses the default one.
-			string str2 = FormatHelper.To100Percent(_chargePercent, undivided: false);
+			string str2 = FormatHelper.To100Percent(_chargePercent, false);
 			SingletonMonoBehaviour<TooltipFactory>.Instance.ShowSimpleTextTooltip(str + " " + str2);
 		}
 

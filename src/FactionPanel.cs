@@ -58,7 +58,7 @@ namespace MELLAFEN
 			return _button.GetPointOnRectEdge(rect, dir);
 		}
 
-		public void Initialize(Faction faction, bool subscribed, bool proxy, bool selectedFaction)
+		public void Initialize(Faction faction, bool subscribed, bool proxy, bool selectedFaction = false)
 		{
 			FactionId = faction.Id;
 			// A leading asterisk marks a proxy faction.

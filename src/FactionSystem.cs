@@ -108,7 +108,7 @@ namespace MELLAFEN
         public static void RevealFaction(
             Factions factions, Missions missions, Stations stations,
             TravelMetadata travelMetadata, SpaceTime spaceTime,
-            string factionId, string startStationId, float startReputation)
+            string factionId, string startStationId, float startReputation = 0f)
         {
             var faction = factions.Get(factionId);
             faction.PlayerReputation = startReputation;
@@ -134,7 +134,7 @@ namespace MELLAFEN
             // The revealed faction starts with the integer average power of the other enabled
             // factions. For example, powers 100 and 51 give 151 / 2 = 75. With no other factions
             // the divisor is forced to 1, so base power becomes 0.
-            faction.BasePower = (power / factionsCount).RoundToInt();
+            faction.BasePower = UnityEngine.Mathf.RoundToInt(power / factionsCount);
 
             var startStation = stations.Get(startStationId);
             StationSystem.CaptureStation(stations, spaceTime, travelMetadata, factions, startStation.Id, faction.Id);
@@ -200,7 +200,7 @@ namespace MELLAFEN
                             mercenaries, magnumCargo, magnumProgression, record.FailConditions))
                     {
                         QuestlineSystem.AdvanceQuestline(spaceTime, faction, factions, storyTriggers, stations,
-                            magnumProgression, magnumCargo, mercenaries);
+                            magnumProgression, magnumCargo, mercenaries, false);
                     }
                 }
 
@@ -630,7 +630,7 @@ namespace MELLAFEN
 
             foreach (var faction in factions.Values)
             {
-                if (faction.FactionType != FactionType.Corporation)
+                if (faction.FactionType != FactionType.Corp)
                 {
                     continue;
                 }

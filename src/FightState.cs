@@ -119,9 +119,9 @@ namespace MELLAFEN
                 }
 
                 var result = foundNextPosToTarget &&
-                             _aiBehaviour.MoveToPosition(x, y, ref wasFocus, ref wasAttack, attackMonsters: false,
-                                 attackNonMonsters: true, avoidActiveFires: false, withRotation: true,
-                                 avoidGrenades: avoidGrenades);
+                             _aiBehaviour.MoveToPosition(x, y, ref wasFocus, ref wasAttack, false,
+                                 true, false, true,
+                                 avoidGrenades);
                 // When no step was found or the move failed, the monster at least turns to face
                 // the target.
                 if (!result)

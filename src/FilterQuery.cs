@@ -46,6 +46,30 @@ namespace MELLAFEN
             _without = without;
             _includeDead = includeDead;
         }
+
+        /// <summary>
+        /// True when the entity holds every With type and no Without type; an entity scheduled
+        /// for destruction matches only when dead ones are included.
+        /// </summary>
+        public bool Matches(int entity)
+        {
+            if (!_includeDead && !_entities.IsAlive(entity))
+                return false;
+
+            foreach (var type in _with)
+            {
+                if (!_entities.Has(entity, type))
+                    return false;
+            }
+
+            foreach (var type in _without)
+            {
+                if (_entities.Has(entity, type))
+                    return false;
+            }
+
+            return true;
+        }
     }
     
     public class FilterQuery

@@ -366,7 +366,7 @@ namespace MELLAFEN
             {
                 var ballisticPathWithoutWalls = TrajectoryCalculator.CalculateWayWithRicochets(mapGrid, mapRenderer,
                     ballisticPath, shooter.CreatureData.Position, target, false, scatterAngle, weaponRecord.Range,
-                    maxRicochetCount: 4, isPrecised: isPrecise);
+                    maxRicochets: 4, isPrecise: isPrecise);
                 var distance = CellPosition.Distance(shooter.CreatureData.Position, target);
                 // Stops the grenade at the target distance unless a ricochet happened first, so it
                 // lands at the aimed cell and does not keep flying.
@@ -379,7 +379,7 @@ namespace MELLAFEN
             switch (AmmoBallisticType.Richoshet)
             {
                 case AmmoBallisticType.Ballistic:
-                    return TrajectoryCalculator.CalculateDirectWay(mapGrid, ballisticPath, shooter.CreatureData.Position, target, scatterAngle, isPrecised: isPrecise);
+                    return TrajectoryCalculator.CalculateDirectWay(mapGrid, ballisticPath, shooter.CreatureData.Position, target, scatterAngle, isPrecise: isPrecise);
 
                 case AmmoBallisticType.Richoshet:
                     return TrajectoryCalculator.CalculateWayWithRicochets(mapGrid, mapRenderer, ballisticPath, shooter.CreatureData.Position, target, true, scatterAngle, 25, 4, isPrecise);
@@ -387,7 +387,7 @@ namespace MELLAFEN
                 case AmmoBallisticType.Flame:
                 case AmmoBallisticType.ToxicFlame:
                     delayAfterShot = 0.5f;
-                    return TrajectoryCalculator.CalculateFlamerWay(mapGrid, mapRenderer, ballisticPath, shooter.CreatureData.Position, target, scatterAngle, isPrecised: isPrecise);
+                    return TrajectoryCalculator.CalculateFlamerWay(mapGrid, mapRenderer, ballisticPath, shooter.CreatureData.Position, target, scatterAngle, isPrecise: isPrecise);
             }
 
             return null;

@@ -394,7 +394,7 @@ namespace MELLAFEN
 
             // May attack something not revealed only when neither the current nor the destination
             // cell has been seen.
-            _owner.Move((int)bestCellToMove.X, (int)bestCellToMove.Y, attackNonRevealed: !cell.isSeen && !currentCell.isSeen);
+            _owner.Move((int)bestCellToMove.X, (int)bestCellToMove.Y, instant: !cell.isSeen && !currentCell.isSeen);
             _turnLogger.Log(_owner,"Following");
             return true;
         }
@@ -615,16 +615,16 @@ namespace MELLAFEN
 
                 var moveFlag = false;
                 return _aiBehaviour.MoveToPosition(x, y, ref wasAttack, ref moveFlag,
-                    attackMonsters: false, attackNonMonsters: false, avoidActiveFires: false,
-                    withRotation: true, avoidGrenades: false);
+                    false, false, false,
+                    true, false);
             }
 
             if (_owner.CreatureData.Position.IsAdjacent(targetPos))
             {
                 var moveFlag = false;
                 return _aiBehaviour.MoveToPosition(targetPos.X, targetPos.Y, ref wasAttack, ref moveFlag,
-                    attackMonsters: false, attackNonMonsters: false, avoidActiveFires: false,
-                    withRotation: true, avoidGrenades: false);
+                    false, false, false,
+                    true, false);
             }
 
             return false;
@@ -647,7 +647,7 @@ namespace MELLAFEN
 
             if (AiBehaviourSystem.IsNoiseInRange(_aiBehaviour, noiseEvent))
             {
-                _owner.ChangeDirection(noiseEvent.NoisePosition, focus: false);
+                _owner.ChangeDirection(noiseEvent.NoisePosition, false);
                 if (!_heardNoise)
                 {
                     _heardNoise = true;

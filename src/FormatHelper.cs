@@ -50,7 +50,7 @@ namespace MELLAFEN
             {
                 case Localization.Lang.Russian:
                 case Localization.Lang.Spanish:
-                case Localization.Lang.Portuguese:
+                case Localization.Lang.BrazilianPortugal:
                     return $"{plus}{Mathf.RoundToInt(normalizedValue * 100)} %";
                 case Localization.Lang.Turkish:
                     return $"%{plus}{Mathf.RoundToInt(normalizedValue * 100)}";

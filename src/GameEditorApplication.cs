@@ -677,7 +677,7 @@ namespace MELLAFEN
 				{
 					if (Input.GetKeyDown(KeyCode.BackQuote))
 					{
-						UI.Get<MELLAFEN.DevConsole.DevConsole>().ToggleConsole();
+						UI.Get<DevConsole>().ToggleConsole();
 					}
 				}
 			}

@@ -60,7 +60,7 @@ namespace MELLAFEN
             float num;
             switch (SingletonMonoBehaviour<InputController>.Instance.Mode)
             {
-                case InputController.InputMode.Default:
+                case InputController.InputMode.KeyboardOnly:
                 case InputController.InputMode.KeyboardAndMouse:
                     arg = gameKey.Record.ImmutableBind1;
                     arg2 = gameKey.Record.ImmutableBind2;

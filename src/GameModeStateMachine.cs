@@ -419,9 +419,8 @@ namespace MELLAFEN
 
         private IEnumerator GoToSpacemode(DungeonFinishedData dungeonFinishedData)
         {
-            // Only the first scenario decides the fade. First() throws if the dungeon has no
-            // scenarios.
-            var scenario = _state.Get<DungeonGameMode>().Scenarios.First();
+            // Only the first dungeon scenario decides the fade; with none, the fade is done.
+            var scenario = _state.Get<DungeonGameMode>().Scenarios.First<BaseDungeonScenario>();
 
             if (scenario == null || scenario.DoFadeInAtFinish)
             {

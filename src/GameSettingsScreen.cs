@@ -95,7 +95,7 @@ namespace MELLAFEN
 
         private void ConfirmResetToDefaultDialog(ConfirmDialogWindow.Option obj)
         {
-            if (obj == ConfirmDialogWindow.Option.Cancel)
+            if (obj == ConfirmDialogWindow.Option.No)
             {
                 return;
             }

@@ -156,17 +156,17 @@ namespace MELLAFEN
         private void InitLangsDropdown()
         {
             var list = new List<TMP_Dropdown.OptionData>();
-            list.Add(new TMP_Dropdown.OptionData(Localization.Get("ui.lang", Localization.Lang.English), _langSprites[0]));
-            list.Add(new TMP_Dropdown.OptionData(Localization.Get("ui.lang", Localization.Lang.Polish), _langSprites[1]));
+            list.Add(new TMP_Dropdown.OptionData(Localization.Get("ui.lang", Localization.Lang.EnglishUS), _langSprites[0]));
+            list.Add(new TMP_Dropdown.OptionData(Localization.Get("ui.lang", Localization.Lang.Russian), _langSprites[5]));
+            list.Add(new TMP_Dropdown.OptionData(Localization.Get("ui.lang", Localization.Lang.German), _langSprites[7]));
             list.Add(new TMP_Dropdown.OptionData(Localization.Get("ui.lang", Localization.Lang.French), _langSprites[2]));
             list.Add(new TMP_Dropdown.OptionData(Localization.Get("ui.lang", Localization.Lang.Spanish), _langSprites[3]));
-            list.Add(new TMP_Dropdown.OptionData(Localization.Get("ui.lang", Localization.Lang.Portuguese), _langSprites[4]));
-            list.Add(new TMP_Dropdown.OptionData(Localization.Get("ui.lang", Localization.Lang.Russian), _langSprites[5]));
-            list.Add(new TMP_Dropdown.OptionData(Localization.Get("ui.lang", Localization.Lang.PolishRu), _langSprites[6]));
-            list.Add(new TMP_Dropdown.OptionData(Localization.Get("ui.lang", Localization.Lang.German), _langSprites[7]));
-            list.Add(new TMP_Dropdown.OptionData(Localization.Get("ui.lang", Localization.Lang.ChienseChina), _langSprites[8]));
+            list.Add(new TMP_Dropdown.OptionData(Localization.Get("ui.lang", Localization.Lang.Polish), _langSprites[1]));
+            list.Add(new TMP_Dropdown.OptionData(Localization.Get("ui.lang", Localization.Lang.Turkish), _langSprites[6]));
+            list.Add(new TMP_Dropdown.OptionData(Localization.Get("ui.lang", Localization.Lang.BrazilianPortugal), _langSprites[4]));
+            list.Add(new TMP_Dropdown.OptionData(Localization.Get("ui.lang", Localization.Lang.Korean), _langSprites[10]));
             list.Add(new TMP_Dropdown.OptionData(Localization.Get("ui.lang", Localization.Lang.Japanese), _langSprites[9]));
-            list.Add(new TMP_Dropdown.OptionData(Localization.Get("ui.lang", Localization.Lang.Italian), _langSprites[10]));
+            list.Add(new TMP_Dropdown.OptionData(Localization.Get("ui.lang", Localization.Lang.ChineseSimp), _langSprites[8]));
             
             _langDropdown.ClearOptions();
             _langDropdown.AddOptions(list);

@@ -238,7 +238,7 @@ public class GhouldShip_stage2 : BaseDungeonScenario
                 continue;
             }
             monster.CreatureData.CreatureAlliance = CreatureAlliance.VictimFaction;
-            monster.Behaviour.SetEndlessHunt();
+            monster.Behaviour.SetEndlessHunt(true);
         }
     }
     

@@ -241,7 +241,7 @@ namespace MELLAFEN {
             parameters.IsPlayerFire = _isPlayerOwner;
 
             var creId = _uniqueUserId;
-            var creature = aiw.GetCreature(creId);
+            var creature = _creatures.GetCreature(creId);
 
             var explosionEntity = SingletonMonoBehaviour<ExplosionFactory>.Instance.CreateExplosion(
                 Position, parameters, visualParameters, creature);

@@ -103,7 +103,7 @@ namespace MELLAFEN
             // throw.
             _ballisticPath.Clear();
             FirearmSystem.ThrowGrenade(_mapGrid, _mapRenderer, _owner, _ballisticPath, grenade, target);
-            TutorialSystem.ShowTutorialMessage(_missions, _raidMetadata, _storyTriggers, "tutorial.mob_throw_grenade", speaker: "ui.triggerdialog.jane");
+            TutorialSystem.ShowTutorialMessage(_missions, _raidMetadata, _storyTriggers, "tutorial.mob_throw_grenade", captionTag: "ui.triggerdialog.jane");
         }
 
         private bool HasGrenades()

@@ -127,7 +127,7 @@ namespace MELLAFEN
             {
                 return;
             }
-            SingletonMonoBehaviour<SoundController>.Instance.PlaySound(base.transform.position, useSoundBank, random: false, additive: false, 0f);
+            SingletonMonoBehaviour<SoundController>.Instance.PlaySound(base.transform.position, useSoundBank, false, false, 0f);
             EnergyCellsCount--;
             _mapObstacle.RefreshVisual();
             if (_animate)
@@ -160,7 +160,7 @@ namespace MELLAFEN
             {
                 return;
             }
-            SingletonMonoBehaviour<SoundController>.Instance.PlaySound(base.transform.position, useSoundBank, random: false, additive: false, 0f);
+            SingletonMonoBehaviour<SoundController>.Instance.PlaySound(base.transform.position, useSoundBank, false, false, 0f);
             EnergyCellsCount--;
             _mapObstacle.RefreshVisual();
             if (_animate)

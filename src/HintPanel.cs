@@ -28,7 +28,7 @@ namespace MELLAFEN
             // Action panels from the previous hint go back to the pool before the new text is set.
             RemoveAllActions();
             description.text = desc.FirstLetterToUpperCase();
-            description.ActualizeFontAndSize(TextContext.ButtonCaption);
+            Localization.ActualizeFontAndSize(description, TextContext.ButtonCaption);
             descContentSizeFitter.SetLayoutHorizontal();
             tooltipTransform.sizeDelta = new Vector2(description.rectTransform.sizeDelta.x+16, tooltipTransform.sizeDelta.y);
             _tooltipOffset = new Vector2(-tooltipTransform.sizeDelta.x / 2, _tooltipOffset.y);

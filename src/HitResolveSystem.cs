@@ -139,7 +139,7 @@ namespace MELLAFEN
 						break;
 					}
 				}
-			}, null);
+			});
 		}
 
 		/// <summary>
@@ -206,7 +206,7 @@ namespace MELLAFEN
 					}
 					creature.ActivateDodgedTrigger();
 				}
-			}, null);
+			});
 		}
 
 		/// <summary>
@@ -237,7 +237,7 @@ namespace MELLAFEN
 						int entity2 = HitResolveSystem._cacheEntities.CreateEntity();
 						PropagatesNoise component = new PropagatesNoise
 						{
-							NoiseType = NoiseType.Hit,
+							NoiseType = NoiseType.Gunshot,
 							Position = hitEvent.PreviousPosition
 						};
 						HitResolveSystem._cacheEntities.Add<PropagatesNoise>(entity2, component);
@@ -275,12 +275,12 @@ namespace MELLAFEN
 					int entity5 = HitResolveSystem._cacheEntities.CreateEntity();
 					PropagatesNoise component4 = new PropagatesNoise
 					{
-						NoiseType = NoiseType.Hit,
+						NoiseType = NoiseType.Gunshot,
 						Position = hitEvent.PreviousPosition
 					};
 					HitResolveSystem._cacheEntities.Add<PropagatesNoise>(entity5, component4);
 				}
-			}, null);
+			});
 		}
 
 		/// <summary>
@@ -362,7 +362,7 @@ namespace MELLAFEN
 					return;
 				}
 				HitResolveSystem._cacheEntities.ScheduleDestroy(hitEvent.ProjEntityId);
-			}, null);
+			});
 		}
 
 		/// <summary>
@@ -389,7 +389,7 @@ namespace MELLAFEN
 					return;
 				}
 				HitResolveSystem._cacheEntities.ScheduleDestroy(hitEvent.ProjEntityId);
-			}, null);
+			});
 		}
 
 		/// <summary>
@@ -435,7 +435,7 @@ namespace MELLAFEN
 				}
 				HitResolveSystem._cacheEntities.Add<DamageRequest>(entity2, item);
 				HitResolveSystem._cacheEntities.Add<DamageRequestWall>(entity2, default(DamageRequestWall));
-			}, null);
+			});
 		}
 
 		private static void TempHitEventCleaner()

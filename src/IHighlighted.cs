@@ -4,6 +4,6 @@ namespace MELLAFEN
 	public interface IHighlighted
 	{
 		// Token: 0x06002E33 RID: 11827
-		void Highlight(bool val, bool isDestroyable);
+		void Highlight(bool val, bool isDestroyable = false);
 	}
 }

@@ -51,7 +51,7 @@ namespace MELLAFEN
         /// </summary>
         private Monster InitializeCharacter(string mobClassId)
         {
-            foreach (var creature in _creatures.Monsters)
+            foreach (Monster creature in _creatures.Monsters)
             {
                 if (creature.CreatureData.MobClassId == mobClassId)
                 {

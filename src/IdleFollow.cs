@@ -102,7 +102,7 @@ namespace MELLAFEN
       }
       else
       {
-        passMask &= ~ObstacleType.DoorCover;
+        passMask &= ~ObstacleType.Door;
       }
 
       var xToMove = 0;
@@ -137,7 +137,7 @@ namespace MELLAFEN
       }
       else
       {
-        passMask &= ~ObstacleType.DoorCover;
+        passMask &= ~ObstacleType.Door;
       }
 
       _cellCache.Clear();

@@ -71,7 +71,7 @@ namespace MELLAFEN
 			// still animates.
 			if (!(_stopAnimationOnDamaged != null) || _stopAnimationOnDamaged.Animate)
 			{
-				PortraitRecord portraitRecord = Data.Portraits.GetRecord(_portraitId);
+				ConfigTableRecord portraitRecord = Data.Portraits.GetRecord(_portraitId);
 				PortraitDescriptor portrait = portraitRecord.ContentDescriptor as PortraitDescriptor;
 				string message = Localization.Get("terminal." + _selectedTag + ".desc");
 				UI.Chain<NarrativeTextScreen>().Invoke(delegate(NarrativeTextScreen v)

@@ -61,7 +61,7 @@ namespace MELLAFEN
                 string.Empty
             };
 
-            foreach (var gameKeyConfig in Keybinding.Records)
+            foreach (var gameKeyConfig in Data.Keybinding.Records)
             {
                 var key = new GameKey(gameKeyConfig, i++);
                 if (!layouts.Contains(gameKeyConfig.Layout))
@@ -168,7 +168,7 @@ namespace MELLAFEN
         /// For as long as the pause timer reads at or below the given threshold, GetAxis returns
         /// zero whatever is held.
         /// </summary>
-        public void PauseAxisInput(float pauseAxisThreshold)
+        public void PauseAxisInput(float pauseAxisThreshold = 0.25f)
         {
             _pauseAxisThreshold = pauseAxisThreshold;
             _pauseAxisTimer.Start();
@@ -422,11 +422,11 @@ namespace MELLAFEN
 
             if (guid != Guid.Empty)
             {
-                if (Global.PlaystationGuids.Contains(guid))
+                if (Data.Global.PlaystationGuids.Contains(guid))
                 {
                     ControllerFamilyType = ControllerFamily.Playstation;
                 }
-                else if (Global.NintendoGuids.Contains(guid))
+                else if (Data.Global.NintendoGuids.Contains(guid))
                 {
                     ControllerFamilyType = ControllerFamily.Nintendo;
                 }

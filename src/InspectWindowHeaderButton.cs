@@ -58,7 +58,7 @@ namespace MELLAFEN {
         /// Switches pages without raising OnSelected or OnUnselected, but still raises
         /// OnSilentSelected and still deselects the other buttons when val is true.
         /// </summary>
-        public void SelectSilent(bool val) {
+        public void SelectSilent(bool val = true) {
             Select(val, false);
             OnSilentSelected();
         }

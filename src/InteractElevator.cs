@@ -392,7 +392,7 @@ namespace MELLAFEN
                 player.transform.position = creatureWorldPos;
                 // Pushes the 3D view behind the elevator sprite while inside.
                 _creatures.Player.Creature3dView.transform.localPosition = new Vector3(0f, 0f, base.transform.position.z + 2f);
-                MapSystem.RefreshFogAndMinimap(_mapController, _creatures, _itemsOnFloor, _mapObstacles, _mapRenderer, _mapEntities, _mapGrid, _fireController, _visibilities, forceRefresh: false);
+                MapSystem.RefreshFogAndMinimap(_mapController, _creatures, _itemsOnFloor, _mapObstacles, _mapRenderer, _mapEntities, _mapGrid, _fireController, _visibilities, false);
             }
         }
 
@@ -420,7 +420,7 @@ namespace MELLAFEN
             {
                 time = 0f;
                 player.Creature3dView.PlayAnimation(AnimationType.Walk, force: false);
-                player.Creature3dView.UpdateDirection(player.CreatureData.Position.CalcDirection(_correctInitialPosition), force: false);
+                player.Creature3dView.UpdateDirection(player.CreatureData.Position.CalcDirection(_correctInitialPosition), silent: false);
                 while (time < movePlayerDuration)
                 {
                     // The curve is read with elapsed seconds, so its time axis should cover
@@ -437,7 +437,7 @@ namespace MELLAFEN
             // Moves the player's grid position to the elevator cell before the walk into the lift.
             CreatureSystem.UpdatePosition(_mapRenderer, _creatures.Player, _mapObstacle.Position);
             player.Creature3dView.PlayAnimation(AnimationType.Walk, force: false);
-            player.Creature3dView.UpdateDirection(_correctInitialPosition.CalcDirection(new CellPosition(_correctInitialPosition.X, _correctInitialPosition.Y + 1)), force: false);
+            player.Creature3dView.UpdateDirection(_correctInitialPosition.CalcDirection(new CellPosition(_correctInitialPosition.X, _correctInitialPosition.Y + 1)), silent: false);
             while (time < movePlayerDuration)
             {
                 float t2 = movePlayerCurve.Evaluate(time);
@@ -471,7 +471,7 @@ namespace MELLAFEN
             player.transform.position = elevatorPosition;
             player.gameObject.SetActive(value: true);
             player.Creature3dView.PlayAnimation(AnimationType.Walk, force: false);
-            player.Creature3dView.UpdateDirection(player.CreatureData.Position.CalcDirection(new CellPosition(player.CreatureData.Position.X, player.CreatureData.Position.Y - 1)), force: false);
+            player.Creature3dView.UpdateDirection(player.CreatureData.Position.CalcDirection(new CellPosition(player.CreatureData.Position.X, player.CreatureData.Position.Y - 1)), silent: false);
             // A short pause before walking out.
             yield return new WaitForSeconds(0.25f);
             time = 0f;

@@ -111,17 +111,17 @@ namespace MELLAFEN
 				_turnController,
 				"quest_moon_fokerma",
 				_arena.MapObstacle.pos,
-				spawnSize: -1,
-				getBonus: true,
-				spawnTime: -1,
-				alwaysKnowPlayerPosition: false,
-				minTechLevel: Mathf.Max(mission.MinTechLevel, victim.CurrentTechLevel),
-				unitDropTableId: -1,
-				unitDropTable: null,
-				spawnActions: "",
-				unitsTable: "",
-				defaultFactionId: victim.Id,
-				diversityFactions: null);
+				-1,
+				true,
+				-1,
+				false,
+				Mathf.Max(mission.MinTechLevel, victim.CurrentTechLevel),
+				-1,
+				null,
+				"",
+				"",
+				victim.Id,
+				null);
 
 			// Sets the cooldown of Fokerma's warp_accelerator to 1, so it can use that ability far
 			// more often.
@@ -172,10 +172,10 @@ namespace MELLAFEN
 					_raidMetadata,
 					_creatures.Player.CreatureData.Position,
 					unit,
-					spawnOnLevel: 2,
-					maxSize: 2,
-					spawnTime: 10,
-					actionPointsMod: 0,
+					2,
+					2,
+					10,
+					0,
 					true,
 					$"Scenario script (spawn squad № {i})");
 			}
@@ -183,7 +183,7 @@ namespace MELLAFEN
 			// Brings the monsters just spawned in line with the current Qmorphos stage.
 			foreach (var monster in _creatures.Monsters)
 			{
-				monster.OnQmorphStageChanged(_qmorphosController.Now);
+				monster.OnQmorphStageChanged(_qmorphosController.Now, true);
 			}
 
 

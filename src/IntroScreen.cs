@@ -54,7 +54,7 @@ namespace MELLAFEN
 
             // With Global.SkipIntro set, the skip button is not shown and the loop below exits on
             // its first frame.
-            if (!Global.SkipIntro)
+            if (!Data.Global.SkipIntro)
             {
                 _skipCutsceneButton.Show(true);
                 UI.Navigation.Select(_skipCutsceneButton);
@@ -77,7 +77,7 @@ namespace MELLAFEN
                     ShowNextBubble();
                 }
 
-                if (Global.SkipIntro)
+                if (Data.Global.SkipIntro)
                 {
                     _skipCutsceneButton.Hide();
                     _forceEndIntro = true;

@@ -186,7 +186,7 @@ namespace MELLAFEN
         /// <summary>
         /// The vest starts one row high. Only its width ever changes.
         /// </summary>
-        public Inventory(int defaultBackpackWidth, int defaultBackpackHeight, int defaultVestWidth, BackpackMode backpackMode, bool canHaveVest)
+        public Inventory(int defaultBackpackWidth, int defaultBackpackHeight, int defaultVestWidth = 0, BackpackMode backpackMode = BackpackMode.Normal, bool canHaveVest = false)
         {
             _defaultBackpackWidth = defaultBackpackWidth;
             _defaultBackpackHeight = defaultBackpackHeight;
@@ -455,7 +455,7 @@ namespace MELLAFEN
             OnWeaponChanged -= RecalculateCurrentWeight;
         }
 
-        public void InitializeItemsOnFloor(IFloorItemsGetter floorItemsGetter)
+        public void InitializeItemsOnFloor(IFloorItemsGetter floorItemsGetter = null)
         {
             _floorItemsGetter = floorItemsGetter;
         }
@@ -744,7 +744,7 @@ namespace MELLAFEN
             // This must happen before the Move, since the slot holds only one item and the Move
             // would fail against an occupied slot.
             target.Remove(itemInHand);
-            if (ItemInteractionSystem.Move(item, target, CellPosition.Zero))
+            if (ItemInteractionSystem.Move(item, target, CellPosition.Zero, true))
             {
                 if (!TryAddItemToAnyStorage(itemInHand, CellPosition.Zero))
                 {

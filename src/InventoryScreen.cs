@@ -94,7 +94,7 @@ namespace MELLAFEN
             {
                 if (obstacleToInteract.TryGetComponent<Shuttle>(out var interactedShuttle))
                 {
-                    if (interactedShuttle.InteractionInventoryType == ShuttleInteractionInventoryType.ShipCargo)
+                    if (interactedShuttle.InteractionInventoryType == EShuttleInteractionInventoryType.ShipCargo)
                     {
                         for (int t = 0; t < _magnumCargo.ShipCargo.Count; t++)
                         {
@@ -403,7 +403,7 @@ namespace MELLAFEN
             // Either the firearm or the launcher reload rule is enough. StartReload runs the
             // reload, and this method does not end the turn.
             if (TurnSystem.CanProcessPlayerTurn(_turnController, _turnMetadata, _creatures) &&
-                (ReloadWeaponSystem.CanReload(_inventory, item, _inventory.Storages, playSound: true) ||
+                (ReloadWeaponSystem.CanReload(_inventory, item, _inventory.Storages, true) ||
                  ReloadLauncherSystem.CanReload(_inventory, item, _inventory.Storages)))
             {
                 _creatures.Player.StartReload(item, null);
@@ -1525,7 +1525,7 @@ namespace MELLAFEN
 
             // Items in world or cargo storages get Take. Of those, only armour-like gear also gets
             // Equip; weapons there must be taken first.
-            if (item.Storage.Source == ItemStorageSource.Unspecified
+            if (item.Storage.Source == ItemStorageSource.Floor
                 || item.Storage.Source == ItemStorageSource.Object
                 || item.Storage.Source == ItemStorageSource.StationCargo
                 || item.Storage.Source == ItemStorageSource.ShipCargo)
@@ -1615,9 +1615,9 @@ namespace MELLAFEN
                 }
             }
 
-            // Items in Unspecified storage are already on the floor, so Drop is not offered for
+            // Items in Floor storage are already on the floor, so Drop is not offered for
             // them.
-            if (item.Storage.Source != ItemStorageSource.Unspecified)
+            if (item.Storage.Source != ItemStorageSource.Floor)
                 AppendCommand(ContextMenuCommand.Drop);
 
             // Nothing is shown when no command was added. The split command is not counted, so a

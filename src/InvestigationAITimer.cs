@@ -31,7 +31,7 @@ namespace MELLAFEN
             base.ReactToEvent(aiEvent);
 
             // A new sound refills the budget in full instead of adding to it.
-            if (aiEvent.EventType == AIEventType.Sound)
+            if (aiEvent.EventType == AIEventType.Noise)
             {
                 APLeft = _behaviour.Monster.GetActualActionPoints() *
                          _behaviour.AiPreset.InvestigateMemory;

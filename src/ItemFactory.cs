@@ -164,8 +164,8 @@ namespace MELLAFEN
             var itemRecordGroup = Data.Items.GetRecord(itemId, false) as CompositeItemRecord;
             if (itemRecordGroup != null)
             {
-                var sizeClass = itemRecordGroup.PrimaryRecord.InventoryWidthSize;
-                var weight = itemRecordGroup.PrimaryRecord.Weight;
+                var sizeClass = ((ItemRecord)itemRecordGroup.PrimaryRecord).InventoryWidthSize;
+                var weight = ((ItemRecord)itemRecordGroup.PrimaryRecord).Weight;
                 var result = new PickupItem(itemId, sizeClass, weight);
                 foreach (var itemRecord in itemRecordGroup.Records)
                 {
@@ -439,7 +439,7 @@ namespace MELLAFEN
                     case BackpackSize.X4:
                         extendedHeight *= 4;
                         break;
-                    case BackpackSize.Default:
+                    case BackpackSize.X1:
                     default:
                         break;
                 }

@@ -494,7 +494,7 @@ namespace MELLAFEN
         /// <summary>
         /// True only for an in-range index whose override entry is not "none".
         /// </summary>
-        public static bool HasOverrideAmmo(WeaponRecord record, int index)
+        public static bool HasOverrideAmmo(WeaponRecord record, int index = 0)
         {
             return index <= record.OverrideAmmo.Count - 1 && index >= 0 && record.OverrideAmmo[index] != "none";
         }
@@ -778,9 +778,9 @@ namespace MELLAFEN
 
             creature = CreatureSystem.SpawnMonsterFromMobClass(perkFactory, difficulty, creatures, raidMetadata, turnController,
                 corpse.CorpseStorage.CreatureData.MobClassId,
-                new CellPosition(cell.Position.X, cell.Position.Y), bodyTypeId: corpse.CorpseStorage.CreatureData.BodyTypeId,
-                firstConfigTag: corpse.CorpseStorage.CreatureData.SkinIndex,
-                hairType: corpse.CorpseStorage.CreatureData.HairType, hairColorHex: corpse.CorpseStorage.CreatureData.HairColorHex, factionId: corpse.CorpseStorage.CreatureData.FactionId);
+                new CellPosition(cell.Position.X, cell.Position.Y), specificBodyTypeId: corpse.CorpseStorage.CreatureData.BodyTypeId,
+                skinIndex: corpse.CorpseStorage.CreatureData.SkinIndex,
+                hairType: corpse.CorpseStorage.CreatureData.HairType, hairColor: corpse.CorpseStorage.CreatureData.HairColorHex, factionId: corpse.CorpseStorage.CreatureData.FactionId);
 
             creature.CreatureData.CreatureAlliance = user.CreatureData.CreatureAlliance;
 
@@ -830,11 +830,11 @@ namespace MELLAFEN
         /// Gives perk experience to up to ExpPerkCount randomly kept perks that can still advance.
         /// "all" matches every learnable or trigger perk; other ids match by substring.
         /// </summary>
-        public static bool UseExpGainer(BasePickupItem item, Mercenary mercenary, PerkFactory perkFactory, bool spendCount)
+        public static bool UseExpGainer(BasePickupItem item, Mercenary mercenary, PerkFactory perkFactory, bool isUse = true)
         {
             if (!item.Is<ExpGainerRecord>()) return false;
 
-            if (spendCount)
+            if (isUse)
             {
                 item.StackCount--;
                 if (item.StackCount == 0)
@@ -851,14 +851,14 @@ namespace MELLAFEN
                 foreach (var perk in mercenary.CreatureData.Perks)
                 {
                     if (string.IsNullOrEmpty(perk.NextPerkId)) continue;
-                    if (perk.PerkType != PerkType.Learnable && perk.PerkType != PerkType.Trigger) continue;
+                    if (perk.PerkType != PerkType.Passive && perk.PerkType != PerkType.Trigger) continue;
                     eligiblePerks.Add(perk.PerkId);
                 }
             else
                 foreach (var perk in mercenary.CreatureData.Perks)
                 {
                     if (string.IsNullOrEmpty(perk.NextPerkId)) continue;
-                    if (perk.PerkType != PerkType.Learnable && perk.PerkType != PerkType.Trigger) continue;
+                    if (perk.PerkType != PerkType.Passive && perk.PerkType != PerkType.Trigger) continue;
                     var contains = false;
                     foreach (var id in record.AllowedPerkIds)
                         if (perk.PerkId.Contains(id))
@@ -1085,7 +1085,7 @@ namespace MELLAFEN
                 if (magnumCargo.UnlockedProductionItems.IndexOf(datadisk.UnlockId) == -1)
                 {
                     magnumCargo.UnlockedProductionItems.Add(datadisk.UnlockId);
-                    NotificationPanel.AddUnlockDatadiskNotify(item);
+                    UI.Staff.NotificationPanel.AddUnlockDatadiskNotify(item);
                     statistics.IncreaseStatistic(StatisticType.ChipUnlock, 1);
                     item.Storage.Remove(item);
                 }
@@ -1098,7 +1098,7 @@ namespace MELLAFEN
                     {
                         mercenaries.UnlockedMercenaries.Add(datadisk.UnlockId);
                         MercenarySystem.CloneMercenary(spaceTime, magnumProjects, mercenaries, datadisk.UnlockId, false, difficulty, perkFactory, false);
-                        NotificationPanel.AddUnlockDatadiskNotify(item);
+                        UI.Staff.NotificationPanel.AddUnlockDatadiskNotify(item);
                         statistics.IncreaseStatistic(StatisticType.ChipUnlock, 1);
                         item.Storage.Remove(item);
                     }
@@ -1108,7 +1108,7 @@ namespace MELLAFEN
                     if (mercenaries.UnlockedClasses.IndexOf(datadisk.UnlockId) == -1)
                     {
                         mercenaries.UnlockedClasses.Add(datadisk.UnlockId);
-                        NotificationPanel.AddUnlockDatadiskNotify(item);
+                        UI.Staff.NotificationPanel.AddUnlockDatadiskNotify(item);
                         statistics.IncreaseStatistic(StatisticType.ChipUnlock, 1);
                         item.Storage.Remove(item);
                     }
@@ -1143,12 +1143,12 @@ namespace MELLAFEN
                     else if (headwearRecord != null || armorRecord != null || needLegsRecord != null || needBootsRecord != null)
                     {
                         var isSet = false;
-                        var sets = Data.ArmorSets.Records;
+                        var sets = new List<ArmorSetRecord>(Data.ArmorSets.Records);
                         for (var i = 0; i < sets.Count; i++)
                         {
                             if (sets[i].Items.Contains(datadisk.UnlockId))
                             {
-                                NotificationPanel.AddUnlockDatadiskNotify(item);
+                                UI.Staff.NotificationPanel.AddUnlockDatadiskNotify(item);
                                 statistics.IncreaseStatistic(StatisticType.ChipUnlock, 1);
                                 item.Storage.Remove(item);
 
@@ -1285,7 +1285,7 @@ namespace MELLAFEN
                     if (record != null && breakable != null)
                     {
                         var mult = pickupItem.Is<WeaponRecord>() ? weaponMult : armorMult;
-                        breakable.SetMaxDurability(Mathf.RoundToInt(record.MaxDurability * mult));
+                        breakable.SetMaxDurability(Mathf.RoundToInt(record.MaxDurability * mult), false);
                     }
                 }
         }

@@ -76,7 +76,7 @@ namespace MELLAFEN
             Storage.OnItemSwitched += StorageOnOnItemSwitched;
         }
 
-        public void Highlight(bool val, bool destroyable)
+        public void Highlight(bool val, bool destroyable = false)
         {
             // An empty pile never shows an outline.
             if (Storage.Empty)

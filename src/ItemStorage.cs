@@ -172,7 +172,7 @@ namespace MELLAFEN
         /// Array.Resize keeps the old cells at the same indexes, which stays right only because
         /// Width does not change; new cells are null.
         /// </summary>
-        public void ExpandHeight(int height)
+        public void ExpandHeight(int height = 1)
         {
             Height += height;
             Array.Resize(ref _positions, MaxCapacity);
@@ -628,7 +628,7 @@ namespace MELLAFEN
             }
         }
 
-        public bool TryPutItem(BasePickupItem item, CellPosition specialPos, bool hasSpecialPos = false, bool sendEvent = true)
+        public bool TryPutItem(BasePickupItem item, CellPosition specialPos = default, bool hasSpecialPos = false, bool sendEvent = true)
         {
             // Capacity is checked against the total cell count, so it can pass even when no two
             // free cells sit next to each other.

@@ -349,7 +349,7 @@ namespace MELLAFEN
             _tooltip = _factory.BuildEmptyTooltip();
             
             string id = item == null? record.Id : item.Id;
-            _tooltip.SetCaption1(Localization.Get($"item.{id}.name"));
+            _tooltip.SetCaption1(Localization.Get($"item.{id}.name"), _factory.FirstLetterColor);
                 _tooltip.SetCaption2(Localization.Get($"item.{id}.shortdesc"));
                 
                 _factory.AddPriceBlock(id);
@@ -467,7 +467,7 @@ namespace MELLAFEN
         public void BuildAmmoSlot(BasePickupItemRecord record, string captionId)
         {
             _tooltip = _factory.BuildEmptyTooltip(false);
-            _tooltip.SetCaption1(Localization.Get($"item.{captionId}.name"));
+            _tooltip.SetCaption1(Localization.Get($"item.{captionId}.name"), _factory.FirstLetterColor);
             _tooltip.SetCaption2(Localization.Get($"item.{captionId}.shortdesc"));
 
             InitRecord(record);
@@ -476,7 +476,7 @@ namespace MELLAFEN
         public void BuildAmmoSlotAdditional(BasePickupItemRecord record, string captionId)
         {
             _tooltip = _factory.BuildEmptyTooltip(false);
-            _tooltip.SetCaption1(Localization.Get($"item.{captionId}.name"));
+            _tooltip.SetCaption1(Localization.Get($"item.{captionId}.name"), _factory.FirstLetterColor);
             _tooltip.SetCaption2(Localization.Get($"item.{captionId}.shortdesc"));
 
             var ammoRecord = record as AmmoRecord;
@@ -1680,12 +1680,12 @@ namespace MELLAFEN
 
         private void InitConsumable(ConsumableRecord record, Mercenary mercenary)
         {
-            // Drugs and general action drugs share one row. The duration is shown only when it is
+            // Pills and syringes share one row. The duration is shown only when it is
             // positive.
             switch (record.ItemClass)
             {
-                case ItemClass.Drugs:
-                case ItemClass.GeneralActionDrugs:
+                case ItemClass.Pills:
+                case ItemClass.Syringe:
                     _factory.AddPanelToTooltip()
                         .SetIcon("common_pills")
                         .LocalizeName("tooltip.GeneralActionDrugs")

@@ -26,7 +26,7 @@ namespace MELLAFEN
         {
             foreach (string traitId in traitIds)
             {
-                ItemTraitRecord record = Data.ItemTraits.GetRecord(traitId, silent: true);
+                ItemTraitRecord record = Data.ItemTraits.GetRecord(traitId, ignoreLog: true);
                 if (record == null)
                 {
                     continue;

@@ -167,7 +167,7 @@ namespace MELLAFEN
 
 			var basePoint = _uiLineRenderer.transform.position;
 			
-			var offset = _uiLineRenderer.Offset;
+			Vector3 offset = _uiLineRenderer.Offset;
 
 			for (var index = 0; index < _connections.Count; index++)
 			{

@@ -23,7 +23,7 @@ namespace MELLAFEN
         {
             // Adds a full MaxExp worth of experience before LevelUpRank runs, so the level-up has
             // the experience it needs. Keep this order.
-            _creatures.Player.CreatureData.RankPerk.AddExp(_creatures.Player.CreatureData.RankPerk.MaxExp, levelOnUnclaimedManual: 1);
+            _creatures.Player.CreatureData.RankPerk.AddExp(_creatures.Player.CreatureData.RankPerk.MaxExp, 1);
             MercenarySystem.LevelUpRank(_magnumSpaceship, _creatures.Player.Mercenary, _perkFactory);
 
             return "done!";

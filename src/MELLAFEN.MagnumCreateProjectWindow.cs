@@ -197,7 +197,7 @@ public class MagnumCreateProjectWindow : MonoBehaviour {
 	{
 		foreach (MagnumProjectPricePanel pricePanel in _pricePanels)
 		{
-			_pricesPool.Put(pricePanel.gameObject, add: false);
+			_pricesPool.Put(pricePanel.gameObject, false);
 		}
 		_pricePanels.Clear();
 	}

@@ -123,7 +123,7 @@ public class MagnumModuleTechTreeWindow : MonoBehaviour, IProcessable
 	{
 		foreach (MagnumTechTreeArrow arrow in _arrows)
 		{
-			_arrowsPool.Put(arrow.gameObject, add: false);
+			_arrowsPool.Put(arrow.gameObject, false);
 		}
 		_arrows.Clear();
 	}
@@ -184,7 +184,7 @@ public class MagnumModuleTechTreeWindow : MonoBehaviour, IProcessable
 		{
 			SingletonMonoBehaviour<SoundController>.Instance.PlayUISound(SingletonMonoBehaviour<SoundsStorage>.Instance.MagnumMinorUpgrade);
 		}
-		_magnumSpaceship.AddPerk(_panelToUpgrade.Record.Id, remove: false);
+		_magnumSpaceship.AddPerk(_panelToUpgrade.Record.Id, false);
 		// Redrawn after the purchase so panels and links show the new state.
 		RefreshGrid();
 	}

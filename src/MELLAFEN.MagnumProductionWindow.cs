@@ -80,7 +80,7 @@ public class MagnumProductionWindow : MonoBehaviour
 			panel.OnCancelProduction -= OnCancelProduction;
 			panel.OnCancelQueuedProduction -= OnCancelQueuedProduction;
 			// The pool holds the panel's parent object, so the parent is what goes back.
-			_panelsPool.Put(panel.transform.parent.gameObject, add: false);
+			_panelsPool.Put(panel.transform.parent.gameObject, false);
 		}
 		_panels.Clear();
 		// Slot and queue counts are read again on every rebuild, so new upgrades show on the next

@@ -37,7 +37,7 @@ public class MagnumProjectSelectAbilityWindow : MonoBehaviour
 	/// </summary>
 	public List<string> IgnoreIds { get; } = new List<string>();
 
-	public void Show(MagnumProjectParameter parameter, ISelectAbilityListener listener, bool showOriginalAbility)
+	public void Show(MagnumProjectParameter parameter, ISelectAbilityListener listener, bool showOriginalAbility = false)
 	{
 		FreePanels();
 		_listener = listener;
@@ -122,7 +122,7 @@ public class MagnumProjectSelectAbilityWindow : MonoBehaviour
 		foreach (MagnumProjectAbilityPanel panel in _panels)
 		{
 			panel.Clicked -= AbilityPanelOnClicked;
-			_abilityPanelsPool.Put(panel.gameObject, add: false);
+			_abilityPanelsPool.Put(panel.gameObject, false);
 		}
 		_panels.Clear();
 	}

@@ -279,7 +279,7 @@ namespace MELLAFEN
         /// A perk can be upgraded only if not already bought, enabled, affordable unless items are
         /// ignored, and linked to a bought parent or child or has no parents.
         /// </summary>
-        public bool CanUpgradePerk(string id, bool ignoreRequiredItems = false)
+        public bool CanUpgradePerk(string id, bool skipSkillsCheck = false)
         {
             var record = Data.MagnumPerks.GetRecord(id);
             var cargo = _state.Get<MagnumCargo>();
@@ -302,7 +302,7 @@ namespace MELLAFEN
                     }
                 }
 
-                if (!ignoreRequiredItems && ItemInteractionSystem.Count(mercenaries, cargo, price) < simularRequiredItemsCount)
+                if (!skipSkillsCheck && ItemInteractionSystem.Count(mercenaries, cargo, price) < simularRequiredItemsCount)
                 {
                     return false;
                 }

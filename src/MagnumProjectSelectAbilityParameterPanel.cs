@@ -42,9 +42,9 @@ namespace MELLAFEN{
             base.Initialize( layoutBlock , project , stepBonus, levelLimit, overallMult );
             MagnumProjectParameterType parameterType = this._projectParameter.ParameterType;
             switch ( parameterType ) {
-            case MagnumProjectParameterType.CommanderAbility: 
-            case MagnumProjectParameterType.MercenaryAbility:
-                // Commander and mercenary abilities start as "none" with no original value to
+            case MagnumProjectParameterType.RangeWeaponTrait: 
+            case MagnumProjectParameterType.MeleeWeaponTrait:
+                // Weapon traits start as "none" with no original value to
                 // compare against.
                 this._value.text = Localization.Get( "ui.label.none" );
                 Localization.ActualizeFontAndSize( _value );
@@ -62,7 +62,7 @@ namespace MELLAFEN{
             _icon.sprite = Data.TooltipIcons.GetSpriteByTag( this._iconId );
             _icon.SetNativeSize();
 
-            this._selectButton.InitializePlus();
+            this._selectButton.InitializePlus(false);
         }
 
         public override string GetCurrentValue() {

@@ -15,8 +15,8 @@ namespace MELLAFEN
                 if(hasAmmo == false)
                 {
                     // Reload duration and magazine capacity only apply to weapons that use ammo.
-                    if(panel.ProjectParameter.ParameterName == nameof(StateMagnumProject.Data.ReloadDuration) ||
-                        panel.ProjectParameter.ParameterName == nameof(StateMagnumProject.Data.MagazineCapacity))
+                    if(panel.ProjectParameter.ParameterName == nameof(WeaponRecord.ReloadDuration) ||
+                        panel.ProjectParameter.ParameterName == nameof(WeaponRecord.MagazineCapacity))
                     {
                         panel.InitializeDisabled();
                     }

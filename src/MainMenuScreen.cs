@@ -45,10 +45,10 @@ namespace MELLAFEN
 		{
 			// Runs on each enable, not just once, so the logo portrait is reapplied every time the
 			// menu comes back.
-			this._logoPortaitView.SetPortrait(this._logoPortrait, null);
+			this._logoPortaitView.SetPortrait(this._logoPortrait);
 			// Focus goes back to Start Game every time the menu is enabled, so controller
 			// navigation always starts from a known button.
-			UI.Navigation.Select(this._startGameBtn, default(SelectionArguments));
+			UI.Navigation.Select(this._startGameBtn);
 		}
 
 		private void StartGameBtnOnClick(CommonButton obj, int clickCount)
@@ -93,7 +93,7 @@ namespace MELLAFEN
 			UI.Chain<ConfirmDialogWindow>().Invoke(delegate(ConfirmDialogWindow v)
 			{
 				v.Configure(new Action<ConfirmDialogWindow.Option>(this.ConfirmExitDialog), "ui.dialog.exit_desc", true, null, null, null);
-			}, false).Show();
+			}).Show();
 		}
 
 		private void ConfirmExitDialog(ConfirmDialogWindow.Option obj)

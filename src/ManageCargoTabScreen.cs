@@ -68,12 +68,12 @@ namespace MELLAFEN
 			AddAllToggle(_tab.ExcludeFilter.Count == 0);
 			AddIncludeToSortToggle(_tab.IncludeToSort);
 
-			// Toggles are added in enum order, which also sets the navigation order; Empty gets
+			// Toggles are added in enum order, which also sets the navigation order; None gets
 			// none, and Weapon is split into separate melee and ranged toggles instead of an
 			// ExcludeFilter entry.
 			foreach (ItemClass value in Enum.GetValues(typeof(ItemClass)))
 			{
-				if (value == ItemClass.Empty)
+				if (value == ItemClass.None)
 					continue;
 
 				if (value == ItemClass.Weapon)

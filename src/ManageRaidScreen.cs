@@ -123,7 +123,7 @@ namespace MELLAFEN
             // raid that is not a story raid.
             var canCapsule = department != null &&
                              department.CanSpawnCapsuleInStation(_raidMetadata.StationId) &&
-                             _raidMetadata.RaidType != RaidType.Story;
+                             _raidMetadata.RaidType != RaidType.StoryMission;
 
             // This story mission forbids the capsule even when the department would allow it, so
             // the override runs after the general check.

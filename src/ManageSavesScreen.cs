@@ -51,7 +51,7 @@ namespace MELLAFEN
 
         private void BackBtnOnClick(CommonButton obj, int clickCount)
         {
-            Features.UI.Main.UI.Back();
+            UI.Back();
         }
 
         private void CreateSaveSlotPanel(int slotId, SavedGameMetadata gameMetadata, ELoadResult slotError)

@@ -46,7 +46,7 @@ namespace MELLAFEN
             // Spawns the agent at the ustas_room trigger and sets its health to zero at once, so
             // it is present as a body.
             var agent = CreatureSystem.SpawnMonsterFromMobClass(_perkFactory, _difficulty, _creatures, _raidMetadata, _turnController,
-                "quest_cresist_agent", _ustasRoom.MapObstacle.pos, faction: victim.Id, techLevel: Mathf.Max(missionData.MinTechLevel, victim.CurrentTechLevel));
+                "quest_cresist_agent", _ustasRoom.MapObstacle.pos, factionId: victim.Id, techLevelLimit: Mathf.Max(missionData.MinTechLevel, victim.CurrentTechLevel));
             agent.CreatureData.Health.Value = 0;
             
             yield return ProcessShowTerminal(

@@ -376,7 +376,7 @@ namespace MELLAFEN
         /// Layers 1 and 2 are the tile layers. Any other layer reads as ZERO_TILE, even layer 4,
         /// which SetTileIndex writes to LiquidDecalsTileId.
         /// </summary>
-        public byte GetTileIndex(int layer)
+        public byte GetTileIndex(int layer = 1)
         {
             switch (layer)
             {
@@ -409,7 +409,7 @@ namespace MELLAFEN
             }
         }
 
-        public short GetTilesetId(int layer)
+        public short GetTilesetId(int layer = 1)
         {
             switch (layer)
             {

@@ -47,7 +47,7 @@ namespace MELLAFEN
                     ExploreLevelFull();
                 }
             }
-            else if (_raidMetadata.RaidType == RaidType.Test)
+            else if (_raidMetadata.RaidType == RaidType.EditorTestGeneration)
             {
                 ExploreLevelFull();
             }
@@ -235,7 +235,7 @@ namespace MELLAFEN
         /// A null cell, or an opened door, takes no damage. Any other special flag except
         /// DoorRemains passes the damage to the door obstacle in that cell.
         /// </summary>
-        public void DoDamageToCell(int x, int y, int damage, bool isCleaned)
+        public void DoDamageToCell(int x, int y, int damage, bool isCleaned = false)
         {
             var cell = _mapGrid.GetCell(x, y);
             if (cell == null)

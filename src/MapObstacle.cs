@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MELLAFEN.Ld48;
-using MELLAFEN.Ld48.Quest;
 using SimpleJSON;
 using UnityEngine;
 
@@ -627,7 +625,7 @@ namespace MELLAFEN
 			}
 		}
 
-		public void Highlight(bool val, bool isDestroyable)
+		public void Highlight(bool val, bool isDestroyable = false)
 		{
 			// Destroyed objects without remains are never highlighted. Remains can only be
 			// outlined when the object is an elevator.

@@ -355,7 +355,7 @@ namespace MELLAFEN
         }
 
 
-        public static bool FindBaronSpawnPos(MapGrid mapGrid, Creatures creatures, ItemsOnFloor itemsOnFloor, MapObstacles mapObstacles, out CellPosition position, int minRadiusInCells, ValidCellRule validCellRule)
+        public static bool FindBaronSpawnPos(MapGrid mapGrid, Creatures creatures, ItemsOnFloor itemsOnFloor, MapObstacles mapObstacles, out CellPosition position, int minRadiusInCells = 15, ValidCellRule validCellRule = ValidCellRule.Baron)
         {
             var attempts = 1000;
             var found = false;

@@ -72,7 +72,7 @@ namespace MELLAFEN
 
         private void BackButtonOnClick(CommonButton obj, int clickCount)
         {
-            Features.UI.Main.UI.Back(playHideAnim: true);
+            UI.Back(true);
         }
 
         private void ClearPanels()
@@ -94,22 +94,22 @@ namespace MELLAFEN
                 case MercenaryPanel.IconSelected.Backpack:
                     // Each icon hides this screen and opens its own editor. Fallback brings this
                     // screen back when the editor closes, and OnEnable then refreshes the list.
-                    Features.UI.Main.UI.Hide<MercenariesScreen>();
-                    Features.UI.Main.UI.Chain<ArsenalScreen>().Invoke(v =>
+                    UI.Hide<MercenariesScreen>();
+                    UI.Chain<ArsenalScreen>().Invoke(v =>
                     {
                         v.Configure(merc, false);
                     }).Show().Fallback<MercenariesScreen>();
                     break;
                 case MercenaryPanel.IconSelected.Class:
-                    Features.UI.Main.UI.Hide<MercenariesScreen>();
-                    Features.UI.Main.UI.Chain<SelectClassScreen>().Invoke(v =>
+                    UI.Hide<MercenariesScreen>();
+                    UI.Chain<SelectClassScreen>().Invoke(v =>
                     {
                         v.Configure(merc);
                     }).Show().Fallback<MercenariesScreen>();
                     break;
                 case MercenaryPanel.IconSelected.Implants:
-                    Features.UI.Main.UI.Hide<MercenariesScreen>();
-                    Features.UI.Main.UI.Chain<AugmentationScreen>().Invoke(v =>
+                    UI.Hide<MercenariesScreen>();
+                    UI.Chain<AugmentationScreen>().Invoke(v =>
                     {
                         v.Configure(merc);
                     }).Show().Fallback<MercenariesScreen>();

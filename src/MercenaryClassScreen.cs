@@ -65,7 +65,7 @@ namespace MELLAFEN
         {
             interruptProcessing = false;
             
-            Features.UI.Main.UI.Get<DungeonHudScreen>().ProcessScreensHotkeyMap(ref interruptProcessing);
+            UI.Get<DungeonHudScreen>().ProcessScreensHotkeyMap(ref interruptProcessing);
         }
         
         private void Awake()
@@ -156,7 +156,7 @@ namespace MELLAFEN
         {
             // Closing goes straight back to the default screen instead of stepping back one
             // screen.
-            Features.UI.Main.UI.BackToDefault();
+            UI.BackToDefault();
         }
     }
 }

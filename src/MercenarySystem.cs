@@ -79,7 +79,7 @@ namespace MELLAFEN
                         // reaches the end time.
                         if (mercenary.StateEndTime <= spaceTime.Time)
                         {
-                            NotificationPanel.AddMercFinishedActivityNotify(mercenary.ProfileId, mercenary.State);
+                            UI.Staff.NotificationPanel.AddMercFinishedActivityNotify(mercenary.ProfileId, mercenary.State);
                             mercenary.State = MercenaryState.None;
                         }
                         break;
@@ -94,7 +94,7 @@ namespace MELLAFEN
                             {
                                 // The notice shows the perk being reached (NextPerkId), not the
                                 // one that is being replaced.
-                                NotificationPanel.AddMercenaryTrainedPerk(mercenary.ProfileId, Data.Perks.GetRecord(lastPerk.NextPerkId));
+                                UI.Staff.NotificationPanel.AddMercenaryTrainedPerk(mercenary.ProfileId, Data.Perks.GetRecord(lastPerk.NextPerkId));
                                 LevelUpPerk(mercenary, lastPerk, perkFactory);
                             }
 
@@ -670,7 +670,7 @@ namespace MELLAFEN
             merc.CreatureData.Inventory.InitializeItemsOnFloor();
             switch (difficulty.Preset.DropPenalty)
             {
-                case DropPenalty.FullLose:
+                case DropPenalty.None:
                     // drop all equip to floor from slots
                     // add all equip to items to drop list
                     foreach (ItemStorage storage in merc.CreatureData.Inventory.Slots)

@@ -126,7 +126,7 @@ public class MineEntity : BaseEntity
             {
                 for (int y = Position.Y - 1; y <= Position.Y + 1; y++)
                 {
-                    if (aiw.GetCreature(x, y) != null)
+                    if (_creatures.GetCreature(x, y) != null)
                     {
                         trigger = true;
                         // This break leaves only the inner loop; the outer loop keeps scanning,

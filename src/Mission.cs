@@ -557,14 +557,14 @@ namespace MELLAFEN
             }
 
             EvacRules rules = difficulty.Preset.EvacRules;
-            // ByFlee also allows chip evacuation, so the flee rule includes the chip rule.
-            return rules == EvacRules.ByChip || rules == EvacRules.ByFlee;
+            // CanFlee also allows chip evacuation, so the flee rule includes the chip rule.
+            return rules == EvacRules.ByChip || rules == EvacRules.CanFlee;
         }
 
         public bool IsAllowedFleeEvacuation(RaidMetadata raidMetadata, Difficulty difficulty)
         {
             EvacRules rules = difficulty.Preset.EvacRules;
-            return rules == EvacRules.ByFlee && !(raidMetadata.RaidType == RaidType.StoryMission);
+            return rules == EvacRules.CanFlee && !(raidMetadata.RaidType == RaidType.StoryMission);
         }
 
         /// <summary>

@@ -265,7 +265,7 @@ namespace MELLAFEN
 			Store component = mapObstacle.GetComponent<Store>();
 			foreach (string tweakId in Data.Global.TutorialItemsInLocker)
 			{
-				Item item = SingletonMonoBehaviour<ItemFactory>.Instance.CreateForInventory(tweakId, false);
+				BasePickupItem item = SingletonMonoBehaviour<ItemFactory>.Instance.CreateForInventory(tweakId, false);
 				// Items go in one at a time, and the storage is rearranged after each one.
 				component.storage.AddItemAndReshuffle(item, true);
 			}

@@ -41,7 +41,7 @@ namespace MELLAFEN
 			UI.Get<DungeonHudScreen>().LowerRightBlock.gameObject.SetActive(false);
 			// Stores the starting monster count under the "stage2" key of the win condition. It
 			// must be set before the save so a reload keeps it.
-			this._raidMetadata.WinCondition.StageCounters["stage2"] = (float)this.GetAliveMonstersCount(false, true);
+			this._raidMetadata.WinCondition.StageCounters["stage2"] = this.GetAliveMonstersCount(false, true);
 			this._saveManager.SaveGame(true, true, false);
 			yield break;
 		}

@@ -38,7 +38,7 @@ namespace MELLAFEN
 			UI.Get<DungeonHudScreen>().LowerRightBlock.gameObject.SetActive(false);
 			// Stores the starting monster count under the "stage3" key of the win condition,
 			// before the save.
-			this._raidMetadata.WinCondition.StageCounters["stage3"] = (float)this.GetAliveMonstersCount(false, true);
+			this._raidMetadata.WinCondition.StageCounters["stage3"] = this.GetAliveMonstersCount(false, true);
 			this._saveManager.SaveGame(true, true, false);
 			yield break;
 		}

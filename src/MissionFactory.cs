@@ -257,11 +257,11 @@ namespace MELLAFEN
                     List<string> itemsPool = new List<string>();
                     // The candidate pool is barter-resource trash items that are not also usable
                     // items.
-                    foreach (TrashRecord trashRecord in from r in Data.Items.Records
+                    foreach (TrashRecord trashRecord in from CompositeItemRecord r in Data.Items.Records
                                                         let trashRecord = r.GetRecord<TrashRecord>()
                                                         let isUsableItem = r.GetRecord<UsableItemRecord>() != null
                                                         where trashRecord != null && !isUsableItem &&
-                                                              trashRecord.SubType == TrashType.BarterResource
+                                                              trashRecord.SubType == TrashSubtype.BartherResource
                                                         select trashRecord)
                     {
                         itemsPool.Add(trashRecord.Id);
@@ -680,9 +680,9 @@ namespace MELLAFEN
             }
 
             // Only these four fill types add a rule. Any other value adds no fill.
-            if (fillType == PresetRuleType.FillWalls
-                || fillType == PresetRuleType.FillRooms
-                || fillType == PresetRuleType.FillCorrs
+            if (fillType == PresetRuleType.FillBordersSolid
+                || fillType == PresetRuleType.FillBordersSpace
+                || fillType == PresetRuleType.FillBordersAsteroid
                 || fillType == PresetRuleType.FillBordersStation)
             {
                 var fillRule = plan.AddRule();
@@ -779,7 +779,7 @@ namespace MELLAFEN
             {
                 foreach (string itemId in item.ContentIds)
                 {
-                    Item createdItem = MissionSystem.AddReward(SingletonMonoBehaviour<ItemFactory>.Instance, mission, itemId);
+                    BasePickupItem createdItem = MissionSystem.AddReward(SingletonMonoBehaviour<ItemFactory>.Instance, mission, itemId);
 
                     if (createdItem == null)
                     {
@@ -812,7 +812,7 @@ namespace MELLAFEN
 
                 foreach (string itemId in station.CurrentReceipts)
                 {
-                    BarterReceiptRecord itemRecord = Data.BarterReceipts.GetRecord(itemId);
+                    BarterReceipt itemRecord = Data.BarterReceipts.GetRecord(itemId);
 
                     foreach (ItemQuantity item in itemRecord.OutputItems)
                     {
@@ -835,7 +835,7 @@ namespace MELLAFEN
             }
             
             int itemIndex = UnityEngine.Random.Range(0, stationItems.Count);
-            Item createdItem = MissionSystem.AddReward(SingletonMonoBehaviour<ItemFactory>.Instance, mission, stationItems[itemIndex]);
+            BasePickupItem createdItem = MissionSystem.AddReward(SingletonMonoBehaviour<ItemFactory>.Instance, mission, stationItems[itemIndex]);
 
             // Points are deducted only when the item was actually created.
             if (createdItem != null)

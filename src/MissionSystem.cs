@@ -568,7 +568,7 @@ namespace MELLAFEN
                     // 2.7 gives two items.
                     for (int i = 0; i < (int) magnumSpaceship.PurgeBrigadeResourcesBonus; i++)
                     {
-                        string rewardItemId = ItemDropSystem.Randomize<CompositeItemRecord>(record =>
+                        string rewardItemId = ItemDropSystem.Randomize(record =>
                             record.GetRecord<TrashRecord>() != null, _ => 1f,
                             () => "", rewardItemDropCategories, victim.CurrentTechLevel, victim.Id);
                         if (!string.IsNullOrEmpty(rewardItemId))
@@ -583,7 +583,7 @@ namespace MELLAFEN
 
                     for (int i = 0; i < (int)magnumSpaceship.PurgeBrigadeArmorWeaponBonus; i++)
                     {
-                        string rewardItemId = ItemDropSystem.Randomize<CompositeItemRecord>(record =>
+                        string rewardItemId = ItemDropSystem.Randomize(record =>
                             record.GetRecord<WeaponRecord>() != null ||
                             record.GetRecord<HelmetRecord>() != null ||
                             record.GetRecord<ArmorRecord>() != null ||
@@ -601,7 +601,7 @@ namespace MELLAFEN
                     }
                     for (int i = 0; i < (int)magnumSpaceship.PurgeBrigadeFoodMedsBonus; i++)
                     {
-                        string rewardItemId = ItemDropSystem.Randomize<CompositeItemRecord>(record =>
+                        string rewardItemId = ItemDropSystem.Randomize(record =>
                             record.GetRecord<ConsumableRecord>() != null ||
                             record.GetRecord<FixationMedicineRecord>() != null, _ => 1f,
                             () => "", rewardItemDropCategories, victim.CurrentTechLevel, victim.Id);
@@ -616,7 +616,7 @@ namespace MELLAFEN
                     }
                     for (int i = 0; i < (int)magnumSpaceship.PurgeBrigadeAmmoGrenadesBonus; i++)
                     {
-                        string rewardItemId = ItemDropSystem.Randomize<CompositeItemRecord>(record =>
+                        string rewardItemId = ItemDropSystem.Randomize(record =>
                             record.GetRecord<AmmoRecord>() != null ||
                             record.GetRecord<GrenadeRecord>() != null, _ => 1f,
                             () => "", rewardItemDropCategories, victim.CurrentTechLevel, victim.Id);

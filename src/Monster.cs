@@ -434,7 +434,7 @@ namespace MELLAFEN
             CreatureData.RefreshResists();
         }
 
-        public override void Highlight(bool val, bool destroyable)
+        public override void Highlight(bool val, bool destroyable = false)
         {
             // Dead creatures are never highlighted, whatever the caller asks.
             if (CreatureData.Health.Dead)
@@ -760,16 +760,16 @@ namespace MELLAFEN
             }
 
             dmgHit = DamageSystem.CalculateHitInfo(
-                enemyCount: 1,
-                accuracyNorm: CreatureData.GetMeleeAccuracyNorm(weapon),
-                enemyDodge: enemyDodge,
-                critChance: enemy.CreatureData.GetIncomeCritChanceBonus() + CreatureData.GetCritChanceBonus(),
-                dmg: dmg,
-                dmgMult: CreatureData.OverallMeleeDamageMult(),
-                woundChance: CreatureData.GetAttackWoundChanceBonus(),
-                stunChance: 0, silenceChance: 1, pushMult: 0,
-                autoCrit: input.AutoCrit, shellProtectionAutohit: false, doubleCritDamageBonus: CreatureData.GetCritDamageBonus(),
-                attackWoundChanceMult: CreatureData.AttackWoundChanceMult, hasOcularBionics: false, hasEyeReflectorImplant: false);
+                1,
+                CreatureData.GetMeleeAccuracyNorm(weapon),
+                enemyDodge,
+                enemy.CreatureData.GetIncomeCritChanceBonus() + CreatureData.GetCritChanceBonus(),
+                dmg,
+                CreatureData.OverallMeleeDamageMult(),
+                CreatureData.GetAttackWoundChanceBonus(),
+                0, 1, 0,
+                input.AutoCrit, false, CreatureData.GetCritDamageBonus(),
+                CreatureData.AttackWoundChanceMult, false, false);
             dmgHit.damageDealer = this;
             dmgHit.dangerPosition = CreatureData.Position;
             dmgHit.weaponArmorPen = dmgHit.weaponArmorPen + CreatureData.GetArmorPenetration();
@@ -932,8 +932,8 @@ namespace MELLAFEN
             // Objects cannot dodge, so enemy dodge is 0 and no target crit bonus is added.
             dmgHit = DamageSystem.CalculateHitInfo(1, CreatureData.GetMeleeAccuracyNorm(weapon), 0,
                 CreatureData.GetCritChanceBonus(), dmg, CreatureData.OverallMeleeDamageMult(), CreatureData.GetAttackWoundChanceBonus(),
-                0, 1, 0, pushMult: 0, autoCrit: false, shellProtectionAutohit: false, doubleCritDamageBonus: CreatureData.GetCritDamageBonus(),
-                attackWoundChanceMult: CreatureData.AttackWoundChanceMult, hasOcularBionics: false, hasEyeReflectorImplant: false);
+                0, 1, 0, false, false, CreatureData.GetCritDamageBonus(),
+                CreatureData.AttackWoundChanceMult, false, false);
             dmgHit.damageDealer = this;
             dmgHit.dangerPosition = CreatureData.Position;
             dmgHit.weaponArmorPen = dmgHit.weaponArmorPen + CreatureData.GetArmorPenetration();
@@ -1019,7 +1019,7 @@ namespace MELLAFEN
                 if (Creature3dView.Descriptor.ShakeCameraOnMove)
                 {
                     var player = _creatures.Player;
-                    player.Shake(player.CreatureData.Position.X, player.CreatureData.Position.Y, duration: 0.45f, intensity: 0.05f);
+                    player.Shake(player.CreatureData.Position.X, player.CreatureData.Position.Y, shakeDuration: 0.45f, shakeStrength: 0.05f);
                 }
             }
         }

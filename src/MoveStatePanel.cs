@@ -239,13 +239,13 @@ namespace MELLAFEN
             // Old segments go back to the pool before new ones are taken, so they can be reused.
             foreach (var segment in _apBarSegments)
             {
-                Pools.ApBarSlices.Put(segment.gameObject, true);
+                UI.Pools.ApBarSlices.Put(segment.gameObject, true);
             }
             _apBarSegments.Clear();
 
             for (var i = 0; i < maxAP; i++)
             {
-                var segmentObj = Pools.ApBarSlices.Take();
+                var segmentObj = UI.Pools.ApBarSlices.Take();
 
                 segmentObj.transform.SetParent(_apBarTransform, false);
                 var segment = segmentObj.GetComponent<APBarSegment>();

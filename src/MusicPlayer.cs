@@ -67,7 +67,7 @@ namespace MELLAFEN
             _stateTime = 0f;
         }
 
-        public void FadeToNextTrack(Track nextTrack, float nextTrackDefaultVolume, float fadeInDuration, float fadeOutDuration)
+        public void FadeToNextTrack(Track nextTrack, float nextTrackDefaultVolume = 1f, float fadeInDuration = 1f, float fadeOutDuration = 1f)
         {
             FadeToNextTrack(nextTrack, this._currentBramfaturaId, nextTrackDefaultVolume, fadeInDuration, fadeOutDuration);
         }

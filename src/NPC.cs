@@ -17,7 +17,7 @@ namespace MELLAFEN
         {
             if (_creature3dView != null)
             {
-                _creature3dView.Highlight(val);
+                _creature3dView.Highlight(val, true);
             }
         }
 

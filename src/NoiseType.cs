@@ -7,6 +7,7 @@ namespace MELLAFEN
 	{
 		None,
 		Explosion,
-		Gunshot
+		Gunshot,
+		Vomiting
 	}
 }

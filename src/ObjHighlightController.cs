@@ -28,7 +28,7 @@ namespace MELLAFEN
         /// Priority order is obstacle, monster, item, hazard; the first match wins and the others
         /// are skipped.
         /// </summary>
-        public void Process(CellPosition cellUnderCursor, MapObstacle mapObstacleUnderCursor, bool altPressed, bool altUp)
+        public void Process(CellPosition cellUnderCursor, MapObstacle mapObstacleUnderCursor, bool altPressed, bool altUp = false)
         {
             var inputController = SingletonMonoBehaviour<InputController>.Instance;
 

@@ -22,6 +22,21 @@ namespace MELLAFEN
 		OneWayCorridor = 0x400,
 		Player = 0x800,
 		BlockedDoor = 0x1000,
-		ClosedDoor = 0x2000
+		ClosedDoor = 0x2000,
+		Door = BlockedDoor | ClosedDoor,
+		Jumper = 0x4000,
+		Floor = 0x8000,
+		Cover = 0x10000,
+		LowWall = 0x20000,
+		Grass = 0x40000,
+		Chest = 0x80000,
+		Cave = 0x100000,
+		Spikes = 0x200000,
+		Port = 0x400000,
+		Explosive = 0x800000,
+		FlashMine = 0x1000000,
+		StasisMine = 0x2000000,
+		ShootTimer = 0x4000000,
+		Creature = 0x8000000
 	}
 }

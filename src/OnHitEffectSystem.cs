@@ -192,7 +192,7 @@ namespace MELLAFEN
         {
             _cacheEntities.Filter().ForEach((int entity, ref PropagatesNoise noise) =>
             {
-                CreatureSystem.PropagateNoise(_cacheCreatures, noise.Position, noise.NoiseType);
+                CreatureSystem.PropagateNoise(_cacheCreatures, noise.Position, (int)noise.NoiseType);
                 _cacheEntities.ScheduleDestroy(entity);
             });
         }

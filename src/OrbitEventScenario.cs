@@ -30,7 +30,7 @@ namespace MELLAFEN
             {
                 // One point budget, drawn once, is shared by the equipment draw and every
                 // consumable draw, because each draw spends from it by reference.
-                var victoryPoints = giftEvent.PointsRange.RandomValue;
+                float victoryPoints = giftEvent.PointsRange.RandomValue;
 
                 var faction = _factions.Get(giftEvent.FactionId);
 

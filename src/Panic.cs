@@ -71,7 +71,7 @@ namespace MELLAFEN
 			// TryMoveAway.
 			CellPosition.ChangePositionByDir(dir, ref x, ref y);
 
-			if (_aiBehaviour.TryMoveAway(GetDangerPosition(), out _, out _, findShortestStraightStep: false, canRunCustom: true))
+			if (_aiBehaviour.TryMoveAway(GetDangerPosition(), out _, out _, false, true))
 			{
 				_turnLogger.Log(_owner, $"Moved away from target ({dir})");
 			}
@@ -85,9 +85,9 @@ namespace MELLAFEN
 
 		private CellPosition GetDangerPosition()
 		{
-			// A position-type target has no position of its own, so it relies on SetDangerPos
+			// A target of type None has no position of its own, so it relies on SetDangerPos
 			// having been called first. Otherwise the default cell is used.
-			return CurrentTarget.Type == AiTargetType.Position ? _dangerPosition : CurrentTarget.GetPosition(_owner.CreatureData.Position);
+			return CurrentTarget.Type == AiTargetType.None ? _dangerPosition : CurrentTarget.GetPosition(_owner.CreatureData.Position);
 		}
 
 		public void SetDangerPos(CellPosition cellPosition)

@@ -89,8 +89,8 @@ namespace MELLAFEN
                 case InputController.InputMode.KeyboardAndMouse:
                     ProcessUpdate();
                     break;
-                case InputController.InputMode.GamepadXbox:
-                case InputController.InputMode.GamepadPS4:
+                case InputController.InputMode.Controller:
+                case InputController.InputMode.KeyboardOnly:
                     ProcessControllerUpdate();
                     break;
             }
@@ -268,8 +268,8 @@ namespace MELLAFEN
                 passMask &= ~ObstacleType.PlayerAlly;
                 passMask &= ~ObstacleType.ShootTimer;
                 var color = destinationCell.IsPassable(passMask) && (destinationCell.IsExplored || destinationCell.isSeen || hitHintActivated)
-                    ? SelectTargetView.BorderColor.Enabled
-                    : SelectTargetView.BorderColor.Disabled;
+                    ? SelectTargetView.BorderColor.White
+                    : SelectTargetView.BorderColor.Red;
 
                 _view.DrawSingleCell(destinationCell.X, destinationCell.Y, color);
             }

@@ -102,7 +102,8 @@ namespace MELLAFEN
 		OnMedicalCraft,
 		AnyKill,
 		AnyThrowKill,
-		IdleKill
+		IdleKill,
+		Combat
 	}
 	/// <summary>
 	/// Normal is 0, the default.

@@ -579,7 +579,7 @@ namespace MELLAFEN
 
         public override void ActivateAmputationTrigger(bool victim)
         {
-            RaisePerkAction(victim ? PerkLevelUpActionType.AmputationVictim : PerkLevelUpActionType.AmputationPerformer);
+            RaisePerkAction(victim ? PerkLevelUpActionType.GetAmputationInCombat : PerkLevelUpActionType.RipLimbInCombat);
             _statistics.IncreaseStatistic(victim ? StatisticType.AmputatedFromMe : StatisticType.AmputationsByMe, 1);
         }
 
@@ -1565,13 +1565,13 @@ namespace MELLAFEN
                     }
                 }
 
-                dmgHit = DamageSystem.CalculateHitInfo(attacksCount: 1,
-                    accuracy: CreatureData.GetMeleeAccuracyNorm(weapon),
-                    dodge: enemy.CreatureData.GetDodge(_difficulty.Preset.EnemyDodgeMult), critChance: critChanceBonus,
-                    damage: damage, overallMod: overallDmgMult, CreatureData.GetAttackWoundChanceBonus(),
-                    ignoreArmorAttackCounts: 0, armorWasteModifier: 1, armorWasteModifierWounds: 0f,
-                    autoCrit: autoCrit, autoHit: autoHit, critDamageBonus: critDamageBonus, CreatureData.AttackWoundChanceMult, 
-                    isImplicitAttack: false, isAi: false, isThrow: input.IsThrow);
+                dmgHit = DamageSystem.CalculateHitInfo(1,
+                    CreatureData.GetMeleeAccuracyNorm(weapon),
+                    enemy.CreatureData.GetDodge(_difficulty.Preset.EnemyDodgeMult), critChanceBonus,
+                    damage, overallDmgMult, CreatureData.GetAttackWoundChanceBonus(),
+                    0, 1, 0f,
+                    autoCrit, autoHit, critDamageBonus, CreatureData.AttackWoundChanceMult, 
+                    false, false, input.IsThrow);
 
                 ItemTraitSystem.TryGetValue(weaponRecord.Traits, "BMutilate", out bool doAmp);
                 ItemTraitSystem.TryGetValue(weaponComp.OverridenAmmo.Traits, "FDoWoundChance", out float woundChanceBonus);
@@ -1608,11 +1608,11 @@ namespace MELLAFEN
                 var damage = CreatureData.MeleeDamage;
                 damage += CreatureData.GetMeleeAddedFlatDamage();
 
-                dmgHit = DamageSystem.CalculateHitInfo(attacksCount: 1,
-                    accuracy: CreatureData.GetMeleeAccuracyNorm(),
-                    dodge: enemy.CreatureData.GetDodge(_difficulty.Preset.EnemyDodgeMult), critChance: enemy.CreatureData.GetIncomeCritChanceBonus() + CreatureData.GetCritChanceBonus(),
-                    damage: damage, overallMod: CreatureData.OverallMeleeDamageMult(), CreatureData.GetAttackWoundChanceBonus(), ignoreArmorAttackCounts: 0, armorWasteModifier: 1,
-                    armorWasteModifierWounds: 0f,
+                dmgHit = DamageSystem.CalculateHitInfo(1,
+                    CreatureData.GetMeleeAccuracyNorm(),
+                    enemy.CreatureData.GetDodge(_difficulty.Preset.EnemyDodgeMult), enemy.CreatureData.GetIncomeCritChanceBonus() + CreatureData.GetCritChanceBonus(),
+                    damage, CreatureData.OverallMeleeDamageMult(), CreatureData.GetAttackWoundChanceBonus(), 0, 1,
+                    0f,
                     autoCrit: input.AutoCrit, critDamageBonus: CreatureData.GetCritDamageBonus(), woundChanceMult: CreatureData.AttackWoundChanceMult);
 
                 dmgHit.ampChanceBonus += CreatureData.GetAmputationChanceBonus();
@@ -1789,7 +1789,7 @@ namespace MELLAFEN
                 {
                     ActivateBrokeObstacleTrigger();
                 }
-                mapObj.Injure(dmgHit, out brokenFully, CreatureData.Position, pivotHeight: 0f);
+                mapObj.Injure(dmgHit, out brokenFully, CreatureData.Position, 0f);
             }
             else
             {
@@ -1804,7 +1804,7 @@ namespace MELLAFEN
                 {
                     ActivateBrokeObstacleTrigger();
                 }
-                mapObj.Injure(dmgHit, out brokenFully, CreatureData.Position, pivotHeight: 0f);
+                mapObj.Injure(dmgHit, out brokenFully, CreatureData.Position, 0f);
             }
 
             if (!dmgHit.wasMiss)
@@ -1963,7 +1963,7 @@ namespace MELLAFEN
                         RaisePerkAction(PerkLevelUpActionType.UseDrugs);
                         break;
                     }
-                case ItemClass.Syringes:
+                case ItemClass.Syringe:
                     {
                         RaisePerkAction(PerkLevelUpActionType.UsingSyringeMeds);
                         RaisePerkAction(PerkLevelUpActionType.UsingAnyMeds);

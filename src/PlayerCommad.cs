@@ -158,7 +158,7 @@ namespace MELLAFEN
         public Creature target;
         public bool showAfterSelectShoot;
 
-        public ShowOptionsMonsterCommand(Creature monster, bool fallbackSelectShoot)
+        public ShowOptionsMonsterCommand(Creature monster, bool fallbackSelectShoot = false)
         {
             target = monster;
             showAfterSelectShoot = fallbackSelectShoot;

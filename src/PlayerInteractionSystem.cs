@@ -131,8 +131,7 @@ namespace MELLAFEN
                 return;
             }
 
-            // Stealth, and any other state not listed, is left unchanged by this switch, so the
-            // cycle stops there.
+            // Stealth is the Slow state; a state not listed (None) is left unchanged by this switch.
             switch (movementState)
             {
                 case CreatureMovementState.Slow:
@@ -140,10 +139,10 @@ namespace MELLAFEN
                     break;
                 case CreatureMovementState.Normal:
                     movementState = canRun ? CreatureMovementState.Run :
-                        (canStealth ? CreatureMovementState.Stealth : CreatureMovementState.Slow);
+                        (canStealth ? CreatureMovementState.Slow : CreatureMovementState.Slow);
                     break;
                 case CreatureMovementState.Run:
-                    movementState = (canStealth ? CreatureMovementState.Stealth : CreatureMovementState.Slow);
+                    movementState = (canStealth ? CreatureMovementState.Slow : CreatureMovementState.Slow);
                     break;
             }
 
@@ -804,7 +803,7 @@ namespace MELLAFEN
                         break;
                 }
             
-                UI.Get<InventoryScreen>().PutConsumableInCharacter(item);
+                UI.Get<InventoryScreen>().PutConsumableInCharacter(item, false);
                 player.CreatureData.EffectsController.PropagateAction(PlayerActionHappened.HandAction);
                 EndPlayerTurn(creatures, PlayerEndTurnContext.InventoryInteraction);
                 return;
@@ -819,7 +818,7 @@ namespace MELLAFEN
                 }
                 else
                 {
-                    UI.Get<InventoryScreen>().FixWound(item);    
+                    UI.Get<InventoryScreen>().FixWound(item, true);    
                 }
             }
             

@@ -439,7 +439,7 @@ namespace MELLAFEN
                 baseObjectivesText = baseObjectivesText.Replace("%BENEFICIARY_NAME%", Localization.Get($"faction.{_mission.BeneficiaryFactionId}.name"));
                 baseObjectivesText = baseObjectivesText.Replace("%VICTIM_NAME%", Localization.Get($"faction.{_mission.VictimFactionId}.name"));
                 if (_mission.ProcMissionType == ProceduralMissionType.Defense
-                    || _mission.ProcMissionType == ProceduralMissionType.Default
+                    || _mission.ProcMissionType == ProceduralMissionType.RaiderCapture
                     || _mission.ProcMissionType == ProceduralMissionType.Infiltration
                     || _mission.ProcMissionType == ProceduralMissionType.Control
                     || _mission.ProcMissionType == ProceduralMissionType.Espionage

@@ -257,7 +257,7 @@ namespace MELLAFEN
             {
                 for (int z = 0; z < mapGrid.MaxHeight; z++)
                 {
-                    Cell cell = mapGrid.GetCell(x, z, true);
+                    MapCell cell = mapGrid.GetCell(x, z, true);
                     cell.IsObjBlockPass = false;
                 }
             }
@@ -265,7 +265,7 @@ namespace MELLAFEN
             // Mark blocked cells
             foreach (CellPosition cellPos in obstacles.GetAllObstaclesOccupiedCells())
             {
-                Cell cell = mapGrid.GetCell(cellPos, true);
+                MapCell cell = mapGrid.GetCell(cellPos, true);
                 cell.IsObjBlockPass = true;
             }
 

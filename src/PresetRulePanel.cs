@@ -77,7 +77,7 @@ namespace MELLAFEN
 
         private void OnAddPresetButtonClicked()
         {
-            var filter = PresetRule.RuleType == PresetRuleType.StaticLocation ? PresetGridRoomTypeFilter.Locations : PresetGridRoomTypeFilter.RoomsNoSpecials;
+            var filter = PresetRule.RuleType == PresetRuleType.StaticLocation ? PresetGridRoomTypeFilter.Locations : PresetGridRoomTypeFilter.Rooms;
             // Presets already in the rule are passed as hidden so the same id cannot be added
             // twice through this picker.
             var dontShow = new List<int>();

@@ -20,7 +20,7 @@ namespace MELLAFEN
         public void Initialize(PresetHeader preset)
         {
             Header = preset;
-            _presetIcon.Initialize(Header);
+            _presetIcon.Initialize(Header, null, null);
         }
 
         private void Start()

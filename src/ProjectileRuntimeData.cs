@@ -104,7 +104,7 @@ namespace MELLAFEN
 	}
 	public struct PropagatesNoise
 	{
-		public int NoiseType;
+		public NoiseType NoiseType;
 
 		public CellPosition Position;
 	}

@@ -169,8 +169,8 @@ namespace MELLAFEN
 						_raidMetadata,
 						_turnController,
 						mobClassId,
-						spawnPos: pos, 
-						techLevel: techLevel);
+						pos, 
+						techLevelLimit: techLevel);
 
 					monster.CreatureData.CreatureAlliance = mobAlliance;
 					monster.Behaviour.SetEndlessHunt(true);
@@ -343,7 +343,7 @@ namespace MELLAFEN
 			var victimFaction = _factions.Get(mission.VictimFactionId);
 			var techLevel = Mathf.Max(mission.MinTechLevel, victimFaction.CurrentTechLevel);
 
-			var spawned = CreatureSystem.SpawnMonsterFromMobClass(_perkFactory, _difficulty, _creatures, _raidMetadata, _turnController, monsterToSpawn, position, techLevel: techLevel);
+			var spawned = CreatureSystem.SpawnMonsterFromMobClass(_perkFactory, _difficulty, _creatures, _raidMetadata, _turnController, monsterToSpawn, position, techLevelLimit: techLevel);
 			spawned.CreatureData.CreatureAlliance = GetQuasimorphAlliance();
 			spawned.Behaviour.Eccolapse();
 

@@ -40,7 +40,7 @@ public class RuinsOfABrams_stage4 : BaseDungeonScenario
         CreatureSystem.SpawnMonsterFromMobClass(_perkFactory, _difficulty,
                 _creatures, _raidMetadata, _turnController, "urparp_boss",
                 new CellPosition(_urparp.pos.X, _urparp.pos.Y + 3),
-                techLevelRoll: techLevel, factionId: faction.Id)
+                techLevelLimit: techLevel, factionId: faction.Id)
             .ChangeDirection(new CellPosition(_urparp.pos.X, _urparp.pos.Y + 2), true, true, true);
         // Turns the player to face +Y, the boss's side.
         _creatures.Player.ChangeDirection(new CellPosition(

@@ -185,10 +185,10 @@ namespace MELLAFEN
                 monsterClassTableIds, victimFaction, 
                 mission, 
                 customMonsterPointsLimits,
-                forGodBuilders: false,
-                reasonMessage: $"scenario wave: {wave}");
+                0, false,
+                $"scenario wave: {wave}");
             
-            foreach (var creature in _creatures.Monsters)
+            foreach (Monster creature in _creatures.Monsters)
             {
                 // Every hostile not already attacking is retargeted, including survivors of
                 // earlier waves.
@@ -196,7 +196,7 @@ namespace MELLAFEN
                     !(creature.Behaviour.CurrentState is Attack))
                 {
                     // 60% of these go after the escort and 40% after the player.
-                    var randomChoice = UnityEngine.Random.Range(0, 1f) < PROMESEFS_ATTACK_RATIO ? _promesefs : _creatures.Player;
+                    Creature randomChoice = UnityEngine.Random.Range(0, 1f) < PROMESEFS_ATTACK_RATIO ? _promesefs : _creatures.Player;
                     creature.Behaviour.SelectTarget(randomChoice);
                 }
             }

@@ -27,7 +27,7 @@ namespace MELLAFEN
             // and reading the price below throws.
             var pickupItemRecord = Data.Items.GetRecord(itemId, true) as CompositeItemRecord;
             ItemId = itemId;
-            BasicPrice = pickupItemRecord.PrimaryRecord.Price;
+            BasicPrice = ((ItemRecord)pickupItemRecord.PrimaryRecord).Price;
             CurrentPrice = Mathf.RoundToInt(spaceGameMode.Get<ItemsPrices>().GetPrice(ItemId));
             if (Localization.HasKey($"item.{ItemId}.name"))
             {

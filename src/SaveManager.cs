@@ -557,8 +557,8 @@ namespace MELLAFEN
                         raidMetadata.World = GameWorldStructure.LoadWorldStructure(string.Empty, textAsset);
                     }
                     break;
-                case RaidType.Mission:
-                case RaidType.Emergency:
+                case RaidType.ProcMission:
+                case RaidType.StoryMission:
                     {
                         // Throws if the mission lookup returns null.
                         raidMetadata.World = missions.Get(raidMetadata).WorldStructure;

@@ -76,7 +76,7 @@ namespace MELLAFEN
             Localization.ActualizeFontAndSize(_date, TextContext.None);
             Localization.ActualizeFontAndSize(_playedTime, TextContext.None);
 
-            if (slotError == ELoadResult.OK)
+            if (slotError == ELoadResult.Success)
             {
                 SetSlotName(_gameSlotId);
             }

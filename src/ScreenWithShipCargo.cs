@@ -584,7 +584,7 @@ namespace MELLAFEN
             CommonContextMenu contextMenu = UI.Get<CommonContextMenu>();
             // Take and Equip are offered only for items lying loose, in an object, or in ship
             // cargo. Items already in a merc's slots get Unequip or Equip by slot type instead.
-            bool showTakeCommand = item.Storage.Source == ItemStorageSource.None ||
+            bool showTakeCommand = item.Storage.Source == ItemStorageSource.Floor ||
                                    item.Storage.Source == ItemStorageSource.Object || 
                                    item.Storage.Source == ItemStorageSource.ShipCargo;
             
@@ -685,7 +685,7 @@ namespace MELLAFEN
             {
                 // Reload is hidden for broken weapons and for weapons lying on the floor or in an
                 // object.
-                if (weaponComponent.NeedReload && !itemBreak.IsBroken && item.Storage.Source != ItemStorageSource.None && item.Storage.Source != ItemStorageSource.Object)
+                if (weaponComponent.NeedReload && !itemBreak.IsBroken && item.Storage.Source != ItemStorageSource.Floor && item.Storage.Source != ItemStorageSource.Object)
                 {
                     SetupCmd(ContextMenuCommand.Reload);
                 }
@@ -1041,7 +1041,7 @@ namespace MELLAFEN
             // it is forced into the active cargo tab, so the split never loses units.
             if (!sourceItem.Storage.TryPutItem(cloneItem, CellPosition.Zero))
             {
-                MagnumCargoSystem.AddCargo(_magnumCargo, _spaceTime, cloneItem, _activeShipCargo, forceAdd: true);
+                MagnumCargoSystem.AddCargo(_magnumCargo, _spaceTime, cloneItem, _activeShipCargo, splittedItem: true);
             }
             RefreshView();
         }

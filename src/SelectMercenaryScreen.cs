@@ -59,8 +59,8 @@ namespace MELLAFEN
 
             foreach (var merc in _mercenaries.Values)
             {
-                // Training targets must be in state At, have a class, and pass the training check.
-                if (_filter == Filter.SelectTrainingTarget && ((merc.State != MercenaryState.At ||  string.IsNullOrEmpty(merc.MercClassId))))
+                // Training targets must be in state None, have a class, and pass the training check.
+                if (_filter == Filter.SelectTrainingTarget && ((merc.State != MercenaryState.None ||  string.IsNullOrEmpty(merc.MercClassId))))
                 {
                     continue;
                 }
@@ -127,9 +127,9 @@ namespace MELLAFEN
                 return;
             }
             
-            // For a mission, any state other than At is refused with an error sound. For any
+            // For a mission, any state other than None is refused with an error sound. For any
             // filter, a cloning member is refused the same way.
-            if (_filter == Filter.SelectForMission && merc.State != MercenaryState.At)
+            if (_filter == Filter.SelectForMission && merc.State != MercenaryState.None)
             {
                 SoundController.Instance.PlayUiSound(SoundsStorage.Instance.EmptyAttack);
                 return;

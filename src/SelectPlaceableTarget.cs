@@ -95,7 +95,7 @@ namespace MELLAFEN
                     HasClearPlacementLine(_creatures.Player.CreatureData.Position, targetPosition, _maxRange);
             }
 
-            _view.DrawSingleCell(targetPosition.X, targetPosition.Y, _isAvailable ? SelectTargetView.BorderColor.Green : SelectTargetView.BorderColor.Red);
+            _view.DrawSingleCell(targetPosition.X, targetPosition.Y, _isAvailable ? SelectTargetView.BorderColor.PlaceableSelected : SelectTargetView.BorderColor.Red);
         }
 
         private void Awake()

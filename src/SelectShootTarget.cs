@@ -77,7 +77,7 @@ namespace MELLAFEN
                 Creature targetMonster = _creatures.GetCreature(_x, _y);
                 if (targetMonster != null && targetMonster != _creatures.Player)
                 {
-                    ShowOptionsMonsterCommand command = new ShowOptionsMonsterCommand(targetMonster);
+                    ShowOptionsMonsterCommand command = new ShowOptionsMonsterCommand(targetMonster, true);
                     _playerCommandQueue.Add(command);
                     UI.Hide<SelectShootTarget>();
                     return;

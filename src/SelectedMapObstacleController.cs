@@ -211,7 +211,7 @@ namespace MELLAFEN
             ResetSelection();
             _currentObstacle = first;
             _snapToEdge = first.gameObject.GetComponentInChildren<SnapToCenter>() != null;
-            first.Highlight(state: true, updatePositions: false);
+            first.Highlight(true, false);
             OnSelected(_currentObstacle.UniqueId);
         }
 
@@ -224,7 +224,7 @@ namespace MELLAFEN
                 {
                     RefreshPosition();
                 }
-                _currentObstacle.Highlight(state: false, updatePositions: false);
+                _currentObstacle.Highlight(false, false);
                 OnDiselected();
             }
 

@@ -22,7 +22,7 @@ public class SetEndlessHuntCommand
         // Every entry in Monsters must be a Monster, because the cast throws on any other type.
         foreach (Creature monster in _creatures.Monsters)
         {
-            ((Monster)monster).Behaviour.SetEndlessHunt(true, reHunt: true);
+            ((Monster)monster).Behaviour.SetEndlessHunt(true, force: true);
         }
 
         return "done!";

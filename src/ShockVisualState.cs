@@ -47,12 +47,12 @@ namespace MELLAFEN
             {
                 Direction direction = CellPosition.RandomDirectionWithoutCenter();
                 // The facing is turned to a random direction only to start the hit, then restored
-                // with forceUpdate.
+                // silently (applied at the next animation start).
                 Direction direction2 = _creatureView.Direction;
                 _creatureView.UpdateDirection(direction);
-                _creatureView.PlayAnimation(AnimationType.TakeHit, playImmediately: false);
+                _creatureView.PlayAnimation(AnimationType.TakeHit, force: false);
                 _creatureView.PlayDamageFade();
-                _creatureView.UpdateDirection(direction2, forceUpdate: true);
+                _creatureView.UpdateDirection(direction2, silent: true);
                 // The next gap is picked between x and y seconds. For example, x = 1 and y = 3
                 // gives 1 to 3 s.
                 _nextHit = Random.Range(_playHitIntervalInSecs.x, _playHitIntervalInSecs.y);

@@ -58,6 +58,11 @@ namespace MELLAFEN
             StartCoroutine(Initialization(fallbackFromDungeon, dungeonFinishedData));
         }
 
+        public void Kill()
+        {
+            Destroy(gameObject);
+        }
+
         /// <summary>
         /// The spaceship reference is taken before its state entry is removed, because it is needed
         /// afterwards to destroy the game object.
@@ -166,7 +171,7 @@ namespace MELLAFEN
             // The win condition object is the mission's own instance, not a copy, so resetting it
             // also resets the mission's parameters.
             raidMetadata.WinCondition.ResetProcMissionParameters();
-            raidMetadata.RaidType = mission.IsStoryMission ? RaidType.Story : RaidType.Procedural;
+            raidMetadata.RaidType = mission.IsStoryMission ? RaidType.StoryMission : RaidType.ProcMission;
             raidMetadata.World = mission.WorldStructure;
             data.locationId = raidMetadata.World.StartLocation.UniqueInternalID;
 
@@ -415,7 +420,7 @@ namespace MELLAFEN
             
             // Scenarios held in the Scenarios state are run directly and are separate from the
             // queued ones.
-            foreach (var scenario in _state.Get<Scenarios>().Values)
+            foreach (BaseSpacemodeScenario scenario in _state.Get<Scenarios>().Values)
             {
                 scenario.Run();
                 scenario.StartMission += StartMission;

@@ -54,11 +54,11 @@ public class SpawnBaronCommand
             int num = Mathf.Max(mission.MinTechLevel, faction.CurrentTechLevel);
             string mobClassId = tokens[0];
             Monster monster = CreatureSystem.SpawnMonsterFromMobClass(_perkFactory, _difficulty, _creatures,
-                _raidMetadata, _turnController, mobClassId, spawnPos, techLevel: num);
+                _raidMetadata, _turnController, mobClassId, spawnPos, techLevelLimit: num);
             // tokens[1] is the record id of an item created and given to the new baron. Both
             // arguments are required.
             string recordId = tokens[1];
-            Item item = SingletonMonoBehaviour<ItemFactory>.Instance.CreateForInventory(recordId);
+            BasePickupItem item = SingletonMonoBehaviour<ItemFactory>.Instance.CreateForInventory(recordId);
             monster.AddItem(item);
         }
         else

@@ -39,7 +39,7 @@ namespace MELLAFEN
 
         private void FindBoss()
         {
-            foreach (var monster in _creatures.Monsters)
+            foreach (Monster monster in _creatures.Monsters)
             {
                 if (monster.CreatureData.MobClassId == _bossClassId)
                 {

@@ -36,7 +36,7 @@ namespace MELLAFEN
 
         private void FindBoss()
         {
-            foreach (var monster in _creatures.Monsters)
+            foreach (Monster monster in _creatures.Monsters)
             {
                 if (monster.CreatureData.MobClassId == _bossClassId)
                 {

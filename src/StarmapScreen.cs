@@ -298,7 +298,6 @@ namespace MELLAFEN
             SpacemapContainer spacemapContainer = SpacemapContainer.Instance;
             spacemapContainer.FakeSun.SetActive(false);
             spacemapContainer.FakeBlackHole.SetActive(false);
-            spacemapContainer.StarmapCamera.enabled = false;
 
             Transform camera = spacemapContainer.StarmapCamera;
             var camComp = camera.GetComponent<CinemachineVirtualCamera>();

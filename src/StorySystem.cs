@@ -108,7 +108,7 @@ namespace MELLAFEN
         /// </summary>
         public static void MissionFinished(Missions missions, StoryTriggers storyTriggers, MagnumCargo magnumCargo, Stations stations, Factions factions,
             SpaceTime spaceTime, TravelMetadata travelMetadata, RaidMetadata raidMetadata, Mercenaries mercenaries, FactionCachedData factionCachedData,
-            SpaceObjects spaceObjects, News news, Mission mission, bool success, bool evacuate)
+            SpaceObjects spaceObjects, News news, Mission mission, bool success, bool evacuate = false)
         {
             // Each story id is handled in at most one branch of this chain. The gift handling at
             // the end runs for every mission, including a null one.

@@ -9,7 +9,7 @@ namespace MELLAFEN
         private readonly CornerWallBrush _cornerWallBrush;
         private bool _ignoreFacadeWallCheck;
 
-        public SurfaceBrush(CornerWallBrush cornerWallBrush)
+        public SurfaceBrush(CornerWallBrush cornerWallBrush = null)
         {
             _cornerWallBrush = cornerWallBrush;
         }

@@ -57,7 +57,7 @@ namespace MELLAFEN
                 return true;
             }
 
-            _owner.ChangeDirection(CurrentTarget.GetPosition(_owner.CreatureData.Position), rotateInstantly: true);
+            _owner.ChangeDirection(CurrentTarget.GetPosition(_owner.CreatureData.Position), true);
             _turnDebugLogger.Log(_owner, "Looking at target");
             return true;
         }

@@ -1333,7 +1333,7 @@ namespace MELLAFEN
             tooltip.SetCaption1(bodyPartWound.IsAmputation ? Localization.Get("woundtype.amputated") : Localization.Get("woundtype." + bodyPartWound.DmgType), FirstLetterRedColor);
             tooltip.SetCaption2(Localization.Get("ui.label.wound"));
 
-            WoundSystem.GetAllWoundsFilter filter = bodyPartWound.IsAmputation ? WoundSystem.GetAllWoundsFilter.Amputations : WoundSystem.GetAllWoundsFilter.AllWounds;
+            WoundSystem.GetAllWoundsFilter filter = bodyPartWound.IsAmputation ? WoundSystem.GetAllWoundsFilter.OnlyAmputations : WoundSystem.GetAllWoundsFilter.OnlyRegularWoundsWithMinor;
             List<BodyPartWound> allWoundsByDmgType = WoundSystem.GetAllWoundsByDmgType(bodyPartWound.DmgType, filter, effectsController);
 
             string slotNature = Data.WoundSlots.GetRecord(bodyPartWound.WoundSlotId).NatureType;

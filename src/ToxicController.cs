@@ -231,7 +231,7 @@ namespace MELLAFEN
                     itemOnFloor.Storage.Remove(item);
                 }
 
-                itemOnFloor.Storage.Reshuffle(fromEnd: true);
+                itemOnFloor.Storage.Reshuffle(true);
             }
 
             _itemsCache.Clear();

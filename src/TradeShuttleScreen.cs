@@ -28,7 +28,7 @@ namespace MELLAFEN
         public void Configure(string spaceObjectId)
         {
             _spaceObjectId = spaceObjectId;
-            _tradeShuttleDepartment = Spaceship.GetDepartment<TradeShuttleDepartment>();
+            _tradeShuttleDepartment = apc.GetDepartment<TradeShuttleDepartment>();
 
             _merc = null;
             SingletonMonoBehaviour<ItemFactory>.Instance.SetConsumablesStackBonus(0);
@@ -108,7 +108,7 @@ namespace MELLAFEN
                 if (_tradeShuttleDepartment.TradeShuttleStorage.Empty) break;
 
                 if (_factions.Get(station.OwnerFactionId).PlayerReputation < Data.Global.TradeMinReputationToExchange) continue;
-                TradeSystem.SellItems(Spaceship, _factions, _itemsPrices, _statistics, station, resOuput, _tradeShuttleDepartment.TradeShuttleStorage, _difficulty, true, Spaceship.TradeShuttleValueOfItems, out _);
+                TradeSystem.SellItems(apc, _factions, _itemsPrices, _statistics, station, resOuput, _tradeShuttleDepartment.TradeShuttleStorage, _difficulty, true, apc.TradeShuttleValueOfItems, out _);
                 // resOuput is never cleared between stations, so items from an earlier station are
                 // added to the result storage again on each later pass.
                 foreach (var resultItem in resOuput)

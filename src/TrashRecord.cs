@@ -5,6 +5,10 @@ namespace MELLAFEN
         Loot,
         Furniture,
         Statues,
+        Container,
+        Resource,
+        BartherResource,
+        QuestItem,
     }
     
     /// <summary>

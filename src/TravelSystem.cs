@@ -338,7 +338,7 @@ namespace MELLAFEN
                     // Idle is set before the scales are restored. The engine sound is interrupted
                     // on every tick with t >= 1, not only once.
                     travelData.State = TravelState.Idle;
-                    if (objGroup.CurrentScaleMode == SpaceObjectGroup.ScaleMode.Single)
+                    if (objGroup.CurrentScaleMode == SpaceObjectGroup.ScaleMode.All)
                     {
                         objGroup.SetScaleFull();
                     }

@@ -260,6 +260,7 @@ namespace MELLAFEN
 
     public enum ContextMenuCommand
     {
+        None = -1,
         Drop,
         Take,
         Equip,

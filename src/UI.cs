@@ -532,8 +532,8 @@ namespace MELLAFEN
 				case InputController.InputMode.KeyboardAndMouse:
 					_navigation.ExecuteHotkey(out interruptProcessing);
 					break;
-				case InputController.InputMode.Gamepad:
-				case InputController.InputMode.GamepadCentered:
+				case InputController.InputMode.Controller:
+				case InputController.InputMode.KeyboardOnly:
 					_navigation.Process(out interruptProcessing);
 					break;
 				default:

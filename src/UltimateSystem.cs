@@ -230,7 +230,7 @@ namespace MELLAFEN
                             {
                                 if (cell.IsPassable(user.DefaultPassMask))
                                 {
-                                    if (cell.LiquidType == LiquidType.Blood)
+                                    if (cell.LiquidType == LiquidType.Red)
                                     {
                                         if (cell.LiquidLevel >= 1)
                                         {
@@ -571,7 +571,7 @@ namespace MELLAFEN
                     if (CellPosition.Distance(currentPos, pos) <= radius)
                     {
                         MapCell cell = mapGrid.GetCell(currentPos);
-                        if (cell != null && cell.LiquidType == LiquidType.Blood && cell.LiquidLevel >= 1)
+                        if (cell != null && cell.LiquidType == LiquidType.Red && cell.LiquidLevel >= 1)
                         {
                             count += 1;
                             mapRenderer.RemoveLiquid(cell);
@@ -631,7 +631,7 @@ namespace MELLAFEN
                     // Scans the whole square without a distance check, so corners beyond the
                     // radius count too.
                     MapCell cell = mapGrid.GetCell(x, y);
-                    if (cell != null && cell.LiquidLevel > 0 && cell.LiquidType == LiquidType.Blood)
+                    if (cell != null && cell.LiquidLevel > 0 && cell.LiquidType == LiquidType.Red)
                     {
                         positions.Add(new CellPosition(x, y));
                     }

@@ -147,8 +147,8 @@ namespace MELLAFEN
             bool showInventory = UI.IsShowing<InventoryScreen>();
             switch (inputMode)
             {
-                case InputController.InputMode.MouseAndKeyboard:
-                case InputController.InputMode.MouseAndKeyboardFpv:
+                case InputController.InputMode.KeyboardAndMouse:
+                case InputController.InputMode.KeyboardOnly:
                     _vestModeHotkey.gameObject.SetActive(false);
                     _vestIndexesRoot.gameObject.SetActive(!isEmpty && !showInventory);
                     break;

@@ -256,7 +256,7 @@ namespace MELLAFEN
 
                         if (!obstacle.IsRendering)
                         {
-                            obstacle.SetRendering();
+                            obstacle.SetRendering(true);
                         }
                         if (visibilities.IdToDecoy.TryGetValue(obstacle.UniqueId, out var renderDecoy))
                         {
@@ -405,7 +405,7 @@ namespace MELLAFEN
                         continue;
                     }
                 } 
-                decoy.UpdateVisuals(obstacle, isVisualOnly: true);
+                decoy.UpdateVisuals(obstacle, onRestore: true);
             }
         }
 

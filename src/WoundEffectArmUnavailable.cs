@@ -38,8 +38,8 @@ namespace MELLAFEN
             {
                 // Switch off the primary before removing it so the current weapon does not point
                 // at an empty slot.
-                if (inventory.CurrentSlotType == Inventory.SlotType.Primary)
-                    inventory.SwapCurrentWeapon(silent: true);
+                if (inventory.CurrentSlotType == WeaponSlotType.Primary)
+                    inventory.SwapCurrentWeapon(force: true);
 
                 if (_creature is Player player)
                 {
@@ -47,7 +47,7 @@ namespace MELLAFEN
                 }
 
                 var item = inventory.PrimarySlot.First;
-                _ = item.Storage.Remove(item);
+                item.Storage.Remove(item);
 
                 var weaponRecord = item.Record<WeaponRecord>();
                 var isImplicit = weaponRecord != null && weaponRecord.IsImplicit;

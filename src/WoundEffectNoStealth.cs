@@ -27,7 +27,7 @@ namespace MELLAFEN
 
 			// A creature in stealth is forced to normal movement; None is passed in every other
 			// case.
-			var moveState = _creature.MovementState == CreatureMovementState.Stealth
+			var moveState = _creature.MovementState == CreatureMovementState.Slow
 				? CreatureMovementState.Normal
 				: CreatureMovementState.None;
 

@@ -242,7 +242,7 @@ namespace MELLAFEN
 
 
         // WOUNDS ACTIONS //
-        public static void AddWound(string woundSlotId, string woundTypeId, Creature creature, WoundCategory woundCategory, WoundBonus woundBonus = default)
+        public static void AddWound(string woundSlotId, string woundTypeId, Creature creature, WoundCategory woundCategory = WoundCategory.Normal, WoundBonus woundBonus = default)
         {
             var woundSlotRecord = Data.WoundSlots.GetRecord(woundSlotId);
             var woundTypeRecord = Data.Wounds.GetRecord(woundTypeId);

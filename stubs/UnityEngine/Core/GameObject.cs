@@ -83,6 +83,9 @@ namespace UnityEngine
 
         public static GameObject Find(string name) => EngineLoop.FindGameObject(name);
 
+        // For the host: a prefab built in code, outside the scene (no lifecycle until it is instantiated).
+        public static GameObject CreatePrefab(string name) => new GameObject(name, true, typeof(Transform));
+
         public static IReadOnlyList<GameObject> SceneRoots() => EngineLoop.SceneRoots();
 
         internal void Attach(Component component)

@@ -51,7 +51,6 @@ namespace UnityEngine.Animations
     {
         private readonly List<ConstraintSource> _sources = new List<ConstraintSource>();
 
-
         public int AddSource(ConstraintSource source)
         {
             _sources.Add(source);

@@ -81,6 +81,5 @@ namespace UnityEngine.Audio
             _parameters[name] = value;
             return true;
         }
-
     }
 }

@@ -18,7 +18,6 @@ namespace UnityEngine
         private ParticleSystemSimulationSpace _simulationSpace;
         private Transform _customSimulationSpace;
 
-
         public MainModule main => new MainModule(this);
         public EmissionModule emission => new EmissionModule(this);
 

@@ -6,30 +6,40 @@ namespace UnityEngine
 {
     public class Renderer : Component
     {
+        private Material _material;
         private bool _ownsMaterial;
 
         public bool enabled { get; set; } = true;
-        public Material sharedMaterial { get; set; }
+        public int sortingOrder { get; set; }
+
+        public Material sharedMaterial
+        {
+            get => _material;
+            set
+            {
+                _material = value;
+                _ownsMaterial = false;
+            }
+        }
 
         /// <summary>The renderer's own copy of its shared material, made on first use.</summary>
         public Material material
         {
             get
             {
-                if (sharedMaterial != null && !_ownsMaterial)
+                if (_material != null && !_ownsMaterial)
                 {
-                    sharedMaterial = new Material(sharedMaterial);
+                    _material = new Material(_material);
                     _ownsMaterial = true;
                 }
-                return sharedMaterial;
+                return _material;
             }
             set
             {
-                sharedMaterial = value;
+                _material = value;
                 _ownsMaterial = true;
             }
         }
-        public int sortingOrder { get; set; }
 
         /// <summary>World box of what is drawn; a point at the object's position unless the kind of renderer knows a size.</summary>
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);

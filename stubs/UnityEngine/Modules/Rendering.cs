@@ -57,7 +57,7 @@ namespace UnityEngine.Rendering
             _commands.Add(() => Shader.SetGlobalVector(Shader.PropertyToID(name), value));
         }
 
-        public void Clear() => _commands.Clear();
+        internal void Clear() => _commands.Clear();
     }
 
     public static class CommandBufferPool

@@ -33,8 +33,8 @@ namespace UnityEngine
 
     public class Texture : Object
     {
-        public virtual int width { get; set; }
-        public virtual int height { get; set; }
+        public int width { get; set; }
+        public int height { get; set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; }
     }
@@ -61,13 +61,12 @@ namespace UnityEngine
             Reset(width, height, textureFormat);
         }
 
-
         private int PixelSize => _format == TextureFormat.RGB24 ? 3 : 4;
 
         private void Reset(int w, int h, TextureFormat textureFormat)
         {
-            base.width = w;
-            base.height = h;
+            width = w;
+            height = h;
             _format = textureFormat;
             _data = new byte[w * h * PixelSize];
         }
@@ -77,7 +76,7 @@ namespace UnityEngine
             return new NativeArray<T>(_data);
         }
 
-        public Color32 GetPixel32(int x, int y)
+        internal Color32 GetPixel32(int x, int y)
         {
             x = Math.Clamp(x, 0, width - 1);
             y = Math.Clamp(y, 0, height - 1);
@@ -93,7 +92,7 @@ namespace UnityEngine
             }
         }
 
-        public void SetPixel32(int x, int y, Color32 c)
+        internal void SetPixel32(int x, int y, Color32 c)
         {
             if (x < 0 || y < 0 || x >= width || y >= height)
                 return;
@@ -112,7 +111,7 @@ namespace UnityEngine
             }
         }
 
-        public Color GetPixel(int x, int y)
+        internal Color GetPixel(int x, int y)
         {
             Color32 c = GetPixel32(x, y);
             return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
@@ -307,7 +306,6 @@ namespace UnityEngine
         /// <summary>In pixels from the rect's lower-left corner.</summary>
         public Vector2 pivot { get; }
         public float pixelsPerUnit { get; }
-
     }
 }
 

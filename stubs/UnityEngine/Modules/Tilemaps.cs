@@ -25,10 +25,9 @@ namespace UnityEngine.Tilemaps
         public Sprite sprite;
     }
 
-    /// <summary>Stand-in for the animated tile of the engine's 2D extras: a tile showing its sprites in turn.</summary>
+    /// <summary>Stand-in for the animated tile of the engine's 2D extras; nothing is animated.</summary>
     public class AnimatedTile : TileBase
     {
-        public Sprite[] m_AnimatedSprites;
     }
 
     /// <summary>Cells run from origin over size; a tile set outside them grows them.</summary>
@@ -76,8 +75,6 @@ namespace UnityEngine.Tilemaps
         {
             return _tiles.TryGetValue(position, out TileBase tile) ? tile : null;
         }
-
-
 
         public void ClearAllTiles()
         {

@@ -31,7 +31,6 @@ namespace UnityEngine.EventSystems
             _lastClickTime = now;
             PointerEventData data = NewData(target);
             data.clickCount = _clickCount;
-            data.pointerPress = target;
             data.pointerPressRaycast = data.pointerCurrentRaycast;
             if (EventSystem.current != null && target.GetComponentInParent<Selectable>() == null)
             {
@@ -116,12 +115,10 @@ namespace UnityEngine.EventSystems
                 return;
             }
             PointerEventData data = NewData(from);
-            data.pointerPress = from;
             data.pointerPressRaycast = data.pointerCurrentRaycast;
             Send<IPointerDownHandler>(from, h => h.OnPointerDown(data));
-            GameObject dragged = Send<IInitializePotentialDragHandler>(from, h => h.OnInitializePotentialDrag(data));
-            dragged = Send<IBeginDragHandler>(from, h => h.OnBeginDrag(data)) ?? dragged;
-            data.pointerDrag = dragged;
+            Send<IInitializePotentialDragHandler>(from, h => h.OnInitializePotentialDrag(data));
+            Send<IBeginDragHandler>(from, h => h.OnBeginDrag(data));
             if (to != null)
             {
                 PointerEnter(to);

@@ -11,13 +11,6 @@ namespace UnityEngine.EventSystems
         }
 
         public EventSystem eventSystem { get; }
-
-        public bool used { get; private set; }
-
-        public void Use()
-        {
-            used = true;
-        }
     }
 
     public class PointerEventData : BaseEventData
@@ -35,13 +28,10 @@ namespace UnityEngine.EventSystems
 
         public InputButton button { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
         public Vector2 scrollDelta { get; set; }
         public int clickCount { get; set; }
         public bool useDragThreshold { get; set; } = true;
         public GameObject pointerEnter { get; set; }
-        public GameObject pointerPress { get; set; }
-        public GameObject pointerDrag { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
         public RaycastResult pointerPressRaycast { get; set; }
         public Camera enterEventCamera => null;
