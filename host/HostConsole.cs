@@ -69,6 +69,11 @@ namespace MELLAFEN.Host
         /// </summary>
         public static void PrintScreen(TextWriter output)
         {
+            if (SingletonMonoBehaviour<UI>.Instance == null)
+            {
+                output.WriteLine("No views yet.");
+                return;
+            }
             foreach (MonoBehaviour view in UI.GetActiveViews())
             {
                 output.WriteLine($"[{view.GetType().Name}]");

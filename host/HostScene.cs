@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using TMPro;
 using UnityEngine;
 
 namespace MELLAFEN.Host
@@ -13,9 +14,10 @@ namespace MELLAFEN.Host
     public static class HostScene
     {
         /// <summary>
-        /// Singletons that the game's code finds in the scene (SingletonMonoBehaviour.Instance).
+        /// The scene's services, made as module prefabs that Bootstrap instantiates after the configs
+        /// load, in an order where each finds the ones it reads in Awake.
         /// </summary>
-        private static readonly Type[] SceneSingletons =
+        private static readonly Type[] Services =
         {
             typeof(FileManager), typeof(SteamWrapper), typeof(GameSettings), typeof(InputController),
             typeof(CoroutineRunner), typeof(Colors), typeof(SoundsStorage), typeof(SoundController),
@@ -26,34 +28,27 @@ namespace MELLAFEN.Host
 
         public static void Build(bool editor)
         {
-            foreach (Type type in SceneSingletons)
+            var modules = new List<GameObject>();
+            foreach (Type type in Services)
             {
-                CreateInScene(type.Name, type);
+                modules.Add(Prefab(type));
             }
+            // The music player plays through an audio source on its own object.
+            modules[Array.IndexOf(Services, typeof(MusicPlayer))].AddComponent<AudioSource>();
+            // One blank font covers every language.
+            Set(modules[Array.IndexOf(Services, typeof(LocalizationFontKeeper))].GetComponent<LocalizationFontKeeper>(), "_fontPresets",
+                new List<FontPreset> { new FontPreset { FontAsset = ScriptableObject.CreateInstance<TMP_FontAsset>(), AvaialableLangs = new List<Localization.Lang>((Localization.Lang[])Enum.GetValues(typeof(Localization.Lang))) } });
 
             var mainMenu = Prefab(typeof(MainMenuGameMode));
-            var modules = new List<GameObject>
-            {
-                Prefab(typeof(GameModeStateMachine)),
-                Prefab(typeof(GameModeFactory), ("_mainMenuPrefab", mainMenu.GetComponent<MainMenuGameMode>())),
-                Prefab(typeof(SpaceBuilder)),
-                Prefab(typeof(DungeonBuilder))
-            };
+            modules.Add(Prefab(typeof(GameModeStateMachine)));
+            modules.Add(Prefab(typeof(GameModeFactory), ("_mainMenuPrefab", mainMenu.GetComponent<MainMenuGameMode>())));
+            modules.Add(Prefab(typeof(SpaceBuilder)));
+            modules.Add(Prefab(typeof(DungeonBuilder)));
 
             var bootstrap = new GameObject("Bootstrap");
             bootstrap.SetActive(false);
             Set(bootstrap.AddComponent<Bootstrap>(), "_modulesToInstantiate", modules);
             bootstrap.SetActive(true);
-        }
-
-        private static GameObject CreateInScene(string name, Type component)
-        {
-            var go = new GameObject(name);
-            go.SetActive(false);
-            go.AddComponent(component);
-            Resources.FillPlaceholders(go);
-            go.SetActive(true);
-            return go;
         }
 
         private static GameObject Prefab(Type component, params (string field, object value)[] values)

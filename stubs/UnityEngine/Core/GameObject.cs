@@ -10,6 +10,7 @@ namespace UnityEngine
         internal readonly List<Component> _components = new List<Component>();
         internal bool _activeSelf = true;
         internal bool _isAsset;
+        internal bool _isPlaceholder;
         internal Scene _scene;
         private Transform _transform;
 
@@ -150,7 +151,7 @@ namespace UnityEngine
                     return found;
                 }
             }
-            return default;
+            return Supply(typeof(T)) is T supplied ? supplied : default;
         }
 
         public Component GetComponent(Type type)
@@ -162,7 +163,18 @@ namespace UnityEngine
                     return c;
                 }
             }
-            return null;
+            return Supply(type);
+        }
+
+        // A blank placeholder stands for an object the scene would have built: asked for an engine
+        // component it does not have, it adds a blank one.
+        private Component Supply(Type type)
+        {
+            if (!_isPlaceholder || _destroyed || type.Assembly != typeof(GameObject).Assembly || type.IsAbstract || !typeof(Component).IsAssignableFrom(type))
+            {
+                return null;
+            }
+            return AddComponent(type);
         }
 
         public bool TryGetComponent<T>(out T component)

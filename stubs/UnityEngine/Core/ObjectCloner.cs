@@ -77,6 +77,7 @@ namespace UnityEngine
             copy.tag = source.tag;
             copy.layer = source.layer;
             copy._activeSelf = source._activeSelf;
+            copy._isPlaceholder = source._isPlaceholder;
             copy.transform.CopyPlacement(source.transform);
             map[source] = copy;
             map[source.transform] = copy.transform;

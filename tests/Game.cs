@@ -1,0 +1,41 @@
+using System;
+using System.IO;
+using System.Reflection;
+using MELLAFEN;
+using MELLAFEN.Host;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MELLAFEN.Tests
+{
+    /// <summary>
+    /// Boots the game the way the host does, in a fresh engine and a fresh save folder.
+    /// </summary>
+    internal static class Game
+    {
+        public static void Boot(bool editor = false)
+        {
+            EngineLoop.Reset();
+            // Bootstrap keeps its state in a static field that outlives one boot.
+            typeof(Bootstrap).GetField("_state", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new State());
+            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "mellafen-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Application.persistentDataPath);
+            HostScene.Build(editor);
+            HostConsole.RunFrames(Program.BootFrames);
+        }
+
+        public static string Run(params string[] commands)
+        {
+            var output = new StringWriter();
+            foreach (string command in commands)
+            {
+                HostConsole.Execute(command, output);
+            }
+            return output.ToString();
+        }
+
+        public static string Screen() => Run("screen");
+    }
+}
