@@ -140,5 +140,51 @@ namespace MELLAFEN.Tests
             Assert.Contains($"#1 test_mod contentPath {folder}", screen);
             Assert.Contains("Hello from the mod.", screen);
         }
+
+        [Fact]
+        public void AModWhoseDependencyIsMissingIsDroppedWithItsHooksWhileTheOthersLoad()
+        {
+            AddMod("base_mod");
+            AddMod("needs_base", "base_mod");
+            AddMod("needs_missing", "absent_mod");
+
+            Boot();
+            Game.Run("key Space", "frames 2", "click _okButton", "frames 2");
+
+            var names = UI.Resolve<UserMods>().Values.ConvertAll(mod => mod.UniqueModName);
+            names.Sort(StringComparer.Ordinal);
+            Assert.Equal(new List<string> { "base_mod", "needs_base" }, names);
+            Assert.Equal(2, TestMod.Calls.FindAll(call => call == "MainMenuStarted").Count);
+        }
+
+        [Fact]
+        public void TheTemplateTheConsoleWritesLoadsAsAModOnceItNamesTheModsAssembly()
+        {
+            string folder = Path.Combine(_root, "Mods", "from_template");
+            string badFolder = Path.Combine(_root, "bad");
+            Directory.CreateDirectory(folder);
+            Directory.CreateDirectory(badFolder);
+            Boot();
+            Game.Run("key Space", "frames 2", "click _okButton", "frames 130", "key BackQuote", "frames 2",
+                $"type mod_createmanifest from_template {folder}", "key Return", $"type mod_createmanifest bad-name {badFolder}", "key Return");
+            string screen = Game.Screen();
+            Assert.Contains($"Manifest on path {folder} created.", screen);
+            Assert.Contains("invalid uniqueModName", screen);
+            Assert.False(File.Exists(Path.Combine(badFolder, UserMod.MOD_MANIFEST_FILENAME)));
+
+            // As written, the template names a placeholder assembly: the mod fails to load and is skipped.
+            Boot();
+            Assert.Empty(UI.Resolve<UserMods>().Values);
+
+            string assembly = Path.GetFileName(typeof(TestMod).Assembly.Location);
+            File.Copy(typeof(TestMod).Assembly.Location, Path.Combine(folder, assembly));
+            string manifest = Path.Combine(folder, UserMod.MOD_MANIFEST_FILENAME);
+            File.WriteAllText(manifest, File.ReadAllText(manifest).Replace("ModAssemblyFilenameHere", assembly));
+            Boot();
+            UserMod loaded = Assert.Single(UI.Resolve<UserMods>().Values);
+            Assert.Equal("from_template", loaded.UniqueModName);
+            Assert.Equal(folder, loaded.ContentPath);
+            Assert.Contains("AfterBootstrap saves=True", TestMod.Calls);
+        }
     }
 }
