@@ -7,36 +7,15 @@ using Xunit;
 
 namespace MELLAFEN.Tests
 {
-    public class ConsoleTests : IDisposable
+    public class ConsoleTests
     {
-        /// <summary>
-        /// Boots again in this process: the factories of the last boot registered their JSON
-        /// activators in a static table that a new boot fills anew (the lead's Game.Boot does not
-        /// clear it yet).
-        /// </summary>
-        private static void Boot()
-        {
-            ClearActivators();
-            Game.Boot();
-        }
-
-        private static void ClearActivators()
-        {
-            ((IDictionary)typeof(LoadFromJSON).GetField("_customActivators", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-        }
-
-        public void Dispose()
-        {
-            ClearActivators();
-        }
-
         /// <summary>
         /// Boots to the main menu and waits out its two-second fade-in, during which the console
         /// refuses to open.
         /// </summary>
         private static void BootToMainMenu()
         {
-            Boot();
+            Game.Boot();
             Game.Run("key Space", "frames 2", "click _okButton", "frames 130");
         }
 
@@ -75,7 +54,7 @@ namespace MELLAFEN.Tests
         [Fact]
         public void TheConsoleDoesNotOpenWhileTheMainMenuFadesIn()
         {
-            Boot();
+            Game.Boot();
             Game.Run("key Space", "frames 2", "click _okButton", "frames 2", "key BackQuote", "frames 2");
             Assert.DoesNotContain("[DevConsole]", Game.Screen());
         }

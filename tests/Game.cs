@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Reflection;
 using MELLAFEN;
@@ -20,6 +21,8 @@ namespace MELLAFEN.Tests
             EngineLoop.Reset();
             // Bootstrap keeps its state in a static field that outlives one boot.
             typeof(Bootstrap).GetField("_state", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new State());
+            // The factories of the last boot registered their JSON activators in a static table too.
+            ((IDictionary)typeof(LoadFromJSON).GetField("_customActivators", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
             Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "mellafen-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Application.persistentDataPath);
             HostScene.Build(editor);

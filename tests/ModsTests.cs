@@ -80,27 +80,10 @@ namespace MELLAFEN.Tests
             TestMod.Calls.Clear();
         }
 
-        /// <summary>
-        /// Boots again in this process: the factories of the last boot registered their JSON
-        /// activators in a static table that a new boot fills anew (the lead's Game.Boot does not
-        /// clear it yet).
-        /// </summary>
-        private static void Boot()
-        {
-            ClearActivators();
-            Game.Boot();
-        }
-
-        private static void ClearActivators()
-        {
-            ((IDictionary)typeof(LoadFromJSON).GetField("_customActivators", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-        }
-
         public void Dispose()
         {
             Directory.SetCurrentDirectory(_previousDirectory);
             Directory.Delete(_root, true);
-            ClearActivators();
         }
 
         /// <summary>
@@ -125,7 +108,7 @@ namespace MELLAFEN.Tests
             File.WriteAllText(Path.Combine(folder, "config_globals.txt"),
                 File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "config_globals.txt")).Replace("BuildVersion\t0.1.0", "BuildVersion\t0.1.0-mod"));
 
-            Boot();
+            Game.Boot();
             Game.Run("key Space", "frames 2", "click _okButton", "frames 2");
 
             Assert.Equal(new[]
@@ -148,7 +131,7 @@ namespace MELLAFEN.Tests
             AddMod("needs_base", "base_mod");
             AddMod("needs_missing", "absent_mod");
 
-            Boot();
+            Game.Boot();
             Game.Run("key Space", "frames 2", "click _okButton", "frames 2");
 
             var names = UI.Resolve<UserMods>().Values.ConvertAll(mod => mod.UniqueModName);
@@ -164,7 +147,7 @@ namespace MELLAFEN.Tests
             string badFolder = Path.Combine(_root, "bad");
             Directory.CreateDirectory(folder);
             Directory.CreateDirectory(badFolder);
-            Boot();
+            Game.Boot();
             Game.Run("key Space", "frames 2", "click _okButton", "frames 130", "key BackQuote", "frames 2",
                 $"type mod_createmanifest from_template {folder}", "key Return", $"type mod_createmanifest bad-name {badFolder}", "key Return");
             string screen = Game.Screen();
@@ -173,14 +156,14 @@ namespace MELLAFEN.Tests
             Assert.False(File.Exists(Path.Combine(badFolder, UserMod.MOD_MANIFEST_FILENAME)));
 
             // As written, the template names a placeholder assembly: the mod fails to load and is skipped.
-            Boot();
+            Game.Boot();
             Assert.Empty(UI.Resolve<UserMods>().Values);
 
             string assembly = Path.GetFileName(typeof(TestMod).Assembly.Location);
             File.Copy(typeof(TestMod).Assembly.Location, Path.Combine(folder, assembly));
             string manifest = Path.Combine(folder, UserMod.MOD_MANIFEST_FILENAME);
             File.WriteAllText(manifest, File.ReadAllText(manifest).Replace("ModAssemblyFilenameHere", assembly));
-            Boot();
+            Game.Boot();
             UserMod loaded = Assert.Single(UI.Resolve<UserMods>().Values);
             Assert.Equal("from_template", loaded.UniqueModName);
             Assert.Equal(folder, loaded.ContentPath);
