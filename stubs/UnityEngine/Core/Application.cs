@@ -39,6 +39,7 @@ namespace UnityEngine
             {
                 _persistentDataPath = value;
                 PlayerPrefs.Unload();
+                Debug.CloseLog();
             }
         }
 

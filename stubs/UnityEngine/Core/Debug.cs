@@ -1,4 +1,4 @@
-// Stand-in for the engine's Debug and PlayerPrefs: log lines to standard output and error, prefs kept in a file.
+// Stand-in for the engine's Debug and PlayerPrefs: log lines to standard output and error and to Player.log, prefs kept in a file.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -9,16 +9,51 @@ namespace UnityEngine
 {
     public static class Debug
     {
-        public static void Log(object message) => Console.Out.WriteLine(Text(message));
-        public static void LogWarning(object message) => Console.Out.WriteLine("Warning: " + Text(message));
-        public static void LogError(object message) => Console.Error.WriteLine("Error: " + Text(message));
-        public static void LogException(Exception exception) => Console.Error.WriteLine("Exception: " + exception);
+        private static readonly object _logLock = new object();
+        private static StreamWriter _logFile;
+
+        public static void Log(object message) => Write(Console.Out, Text(message));
+        public static void LogWarning(object message) => Write(Console.Out, "Warning: " + Text(message));
+        public static void LogError(object message) => Write(Console.Error, "Error: " + Text(message));
+        public static void LogException(Exception exception) => Write(Console.Error, "Exception: " + exception);
 
         public static void DrawLine(Vector3 start, Vector3 end)
         {
         }
 
         private static string Text(object message) => message?.ToString() ?? "Null";
+
+        /// <summary>
+        /// Each run logs to Player.log in persistentDataPath, opened at its first line; the log of
+        /// the run before is kept as Player-prev.log.
+        /// </summary>
+        private static void Write(TextWriter console, string line)
+        {
+            console.WriteLine(line);
+            lock (_logLock)
+            {
+                if (_logFile == null)
+                {
+                    string path = Path.Combine(Application.persistentDataPath, "Player.log");
+                    if (File.Exists(path))
+                    {
+                        File.Move(path, Path.Combine(Application.persistentDataPath, "Player-prev.log"), true);
+                    }
+                    _logFile = new StreamWriter(new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete)) { AutoFlush = true };
+                }
+                _logFile.WriteLine(line);
+            }
+        }
+
+        /// <summary>Ends this run's log; the next line starts a new run's log (in the folder set then).</summary>
+        internal static void CloseLog()
+        {
+            lock (_logLock)
+            {
+                _logFile?.Dispose();
+                _logFile = null;
+            }
+        }
     }
 
     /// <summary>Kept in memory and written by Save to PlayerPrefs.txt under persistentDataPath, one "type key value" line each.</summary>
