@@ -31,6 +31,7 @@ namespace MELLAFEN.Tests
         {
             WebRequest.DefaultWebProxy = _proxyBefore;
             _server.Stop();
+            ClearStaticTables();
         }
 
         [Fact]
@@ -122,15 +123,22 @@ namespace MELLAFEN.Tests
 
         internal static void BootToMainMenu()
         {
-            // The game fills these static tables once per process; a second boot in the same
-            // process would add its entries again.
+            ClearStaticTables();
+            Game.Boot();
+            Game.Run("key Space", "frames 2", "click _okButton", "frames 2");
+        }
+
+        /// <summary>
+        /// The game fills these static tables once per process, at boot; cleared before and after
+        /// each test, so that every boot in this process (of any test) fills them once.
+        /// </summary>
+        internal static void ClearStaticTables()
+        {
             foreach (string field in new[] { "_customActivators", "_customValidators", "_wrappedTypeResolvers" })
             {
                 object table = typeof(LoadFromJSON).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
                 table.GetType().GetMethod("Clear").Invoke(table, null);
             }
-            Game.Boot();
-            Game.Run("key Space", "frames 2", "click _okButton", "frames 2");
         }
 
         private (string Headers, string Text, ZipArchive Zip) ReadReport(int n)

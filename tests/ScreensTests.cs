@@ -1,0 +1,78 @@
+using System;
+using MELLAFEN;
+using Xunit;
+
+namespace MELLAFEN.Tests
+{
+    public class ScreensTests : IDisposable
+    {
+        public void Dispose() => BugReportTests.ClearStaticTables();
+
+        [Fact]
+        public void CreditsOpenFromSettingsShowTheirTextsAndCloseBackToTheMenu()
+        {
+            BugReportTests.BootToMainMenu();
+            Game.Run("click Settings", "frames 2", "click _creditsButton", "frames 2");
+
+            string screen = Game.Screen();
+            Assert.Contains("[CreditsScreen]", screen);
+            Assert.DoesNotContain("[GameSettingsScreen]", screen);
+            Assert.Contains("Role: DESIGN", screen);
+            Assert.Contains("Link: person01.example", screen);
+            Assert.Contains("OICEECHO", screen);
+
+            Game.Run("click Back", "frames 2");
+            Assert.Contains("[GameSettingsScreen]", Game.Screen());
+            Game.Run("click _backButton", "frames 2");
+            screen = Game.Screen();
+            Assert.Contains("[MainMenuScreen]", screen);
+            Assert.DoesNotContain("[CreditsScreen]", screen);
+        }
+
+        [Fact]
+        public void CreditsReopenedHoldEachPanelOnceAndLinksOnlyWhereThereIsAnAddress()
+        {
+            BugReportTests.BootToMainMenu();
+            Game.Run("click Settings", "frames 2", "click _creditsButton", "frames 2", "click Back", "frames 2", "click _creditsButton", "frames 2");
+
+            string screen = Game.Screen();
+            Assert.Equal(10, Count(screen, "  Role: "));
+            // person06 and person09 have no address: their link buttons are hidden.
+            Assert.Equal(8, Count(screen, "  Link: "));
+            Assert.DoesNotContain("person06.example", screen);
+        }
+
+        [Fact]
+        public void HelpOpensFromTheMenuOnTheGeneralTabSwitchesTabsAndClosesBack()
+        {
+            BugReportTests.BootToMainMenu();
+            Game.Run("click Help", "frames 2");
+            Assert.Contains("Text: Move with the arrow keys.", Game.Screen());
+
+            Game.Run("click Tips");
+            string screen = Game.Screen();
+            // One tip for every tutorial trigger, each looked up by its dialog tag.
+            Assert.Contains("A datadisk holds data you can sell or study.", screen);
+            Assert.Contains("The area is collapsing: head for the exit.", screen);
+            Assert.DoesNotContain("tutorial.", screen);
+
+            Game.Run("click Faq");
+            Assert.Contains("Text: Questions and answers.", Game.Screen());
+
+            Game.Run("click Back", "frames 2");
+            Assert.Contains("[MainMenuScreen]", Game.Screen());
+            Game.Run("click Help", "frames 2");
+            Assert.Contains("Text: Move with the arrow keys.", Game.Screen());
+        }
+
+        private static int Count(string text, string part)
+        {
+            int count = 0;
+            for (int i = text.IndexOf(part); i >= 0; i = text.IndexOf(part, i + part.Length))
+            {
+                count++;
+            }
+            return count;
+        }
+    }
+}
