@@ -39,6 +39,18 @@ namespace MELLAFEN.Host
             Set(modules[Array.IndexOf(Services, typeof(LocalizationFontKeeper))].GetComponent<LocalizationFontKeeper>(), "_fontPresets",
                 new List<FontPreset> { new FontPreset { FontAsset = ScriptableObject.CreateInstance<TMP_FontAsset>(), AvaialableLangs = new List<Localization.Lang>((Localization.Lang[])Enum.GetValues(typeof(Localization.Lang))) } });
 
+            // The intro's voice lines, one a bubble, and the start screen's intro animation.
+            var voiceLines = new AudioClip[7];
+            for (int i = 0; i < voiceLines.Length; i++)
+            {
+                voiceLines[i] = new AudioClip { name = "IntroVoice" + i, length = 1f };
+            }
+            Set(modules[Array.IndexOf(Services, typeof(SoundsStorage))].GetComponent<SoundsStorage>(), "IntroVoiceEn", voiceLines);
+            Set(modules[Array.IndexOf(Services, typeof(SoundsStorage))].GetComponent<SoundsStorage>(), "IntroVoiceRu", voiceLines);
+            Resources.FillPlaceholders(new GameObject("IntroAnimation", typeof(IntroAnimationSingleton)));
+            // The shared pool of key hint icons (the skip-cutscene and key hints take them).
+            Set(modules[Array.IndexOf(Services, typeof(UI))].GetComponent<UI>().GetComponentInChildren<UIPools>().KeyIcons, "_prefab", Resources.Load("UI/Parts/HotkeyIcon"));
+
             var mainMenu = Prefab(typeof(MainMenuGameMode));
             modules.Add(Prefab(typeof(GameModeStateMachine)));
             modules.Add(Prefab(typeof(GameModeFactory), ("_mainMenuPrefab", mainMenu.GetComponent<MainMenuGameMode>())));

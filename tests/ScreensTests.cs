@@ -65,6 +65,24 @@ namespace MELLAFEN.Tests
             Assert.Contains("Text: Move with the arrow keys.", Game.Screen());
         }
 
+        [Fact]
+        public void IntroShowsItsBubblesAndFinishes()
+        {
+            BugReportTests.BootToMainMenu();
+            bool finished = false;
+            // As the main menu shows it once a difficulty is chosen for a new game.
+            UI.Get<IntroScreen>().OnIntroFinished += () => finished = true;
+            UI.Chain<IntroScreen>().HideAll().Show();
+            Game.Run("frames 120");
+            Assert.Contains("[IntroScreen]", Game.Screen());
+            Assert.Contains("Wake up.", Game.Screen());
+
+            Game.Run("frames 1200");
+            Assert.True(finished);
+            // The seventh bubble is the last one shown.
+            Assert.Contains("Good luck, captain.", Game.Screen());
+        }
+
         private static int Count(string text, string part)
         {
             int count = 0;
