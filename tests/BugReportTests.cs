@@ -31,13 +31,12 @@ namespace MELLAFEN.Tests
         {
             WebRequest.DefaultWebProxy = _proxyBefore;
             _server.Stop();
-            ClearStaticTables();
         }
 
         [Fact]
         public void ReportFromTheMainMenuReachesTheReceiverWithTheSavesAndTheLog()
         {
-            BootToMainMenu();
+            Game.BootToMainMenu();
             SingletonMonoBehaviour<FileManager>.Instance.SaveFile("slot_0_session.dat", "session");
             SingletonMonoBehaviour<FileManager>.Instance.SaveFile("settings.dat", "not a save");
 
@@ -64,7 +63,7 @@ namespace MELLAFEN.Tests
         [Fact]
         public void EmptyTextCannotBeSentAndTextWithoutAllowedCharactersSendsThePlaceholder()
         {
-            BootToMainMenu();
+            Game.BootToMainMenu();
             Game.Run("click BugReport", "click Send");
             Assert.DoesNotContain("[ConfirmDialogWindow]", Game.Screen());
 
@@ -76,7 +75,7 @@ namespace MELLAFEN.Tests
         [Fact]
         public void CrashDumpsMarkTheReportAndKeepTheirFolderAndReportSavesAreDeletedAfterSending()
         {
-            BootToMainMenu();
+            Game.BootToMainMenu();
             string crash = Path.Combine(UnityEngine.Windows.CrashReporting.crashReportFolder, "crash_1");
             Directory.CreateDirectory(crash);
             File.WriteAllText(Path.Combine(crash, "error.log"), "dump");
@@ -94,7 +93,7 @@ namespace MELLAFEN.Tests
         [Fact]
         public void PreviousRunsLogIsAttachedToo()
         {
-            BootToMainMenu();
+            Game.BootToMainMenu();
             Debug.Log("line of the first run");
             // A new run in the same folder: the engine keeps the first run's log as Player-prev.log.
             Application.persistentDataPath = Application.persistentDataPath;
@@ -108,7 +107,7 @@ namespace MELLAFEN.Tests
         [Fact]
         public void UnreachableServerShowsTheFailureWithTheLogPath()
         {
-            BootToMainMenu();
+            Game.BootToMainMenu();
             _server.Stop();
 
             Game.Run("click BugReport", "click Description", "type no network", "click Send", "click _yesButton", "frames 2");
@@ -119,26 +118,6 @@ namespace MELLAFEN.Tests
             Assert.False(UI.Get<BugReportScreen>().IsSendingReport);
             // The copy of the log made for the archive is removed on failure too.
             Assert.False(File.Exists("Player.log"));
-        }
-
-        internal static void BootToMainMenu()
-        {
-            ClearStaticTables();
-            Game.Boot();
-            Game.Run("key Space", "frames 2", "click _okButton", "frames 2");
-        }
-
-        /// <summary>
-        /// The game fills these static tables once per process, at boot; cleared before and after
-        /// each test, so that every boot in this process (of any test) fills them once.
-        /// </summary>
-        internal static void ClearStaticTables()
-        {
-            foreach (string field in new[] { "_customActivators", "_customValidators", "_wrappedTypeResolvers" })
-            {
-                object table = typeof(LoadFromJSON).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-                table.GetType().GetMethod("Clear").Invoke(table, null);
-            }
         }
 
         private (string Headers, string Text, ZipArchive Zip) ReadReport(int n)

@@ -15,8 +15,8 @@ namespace MELLAFEN.Tests
         /// </summary>
         private static void BootToMainMenu()
         {
-            Game.Boot();
-            Game.Run("key Space", "frames 2", "click _okButton", "frames 130");
+            Game.BootToMainMenu();
+            Game.Run("frames 128");
         }
 
         private static ConsoleDaemon Daemon => UI.Get<DevConsole>().Daemon;

@@ -4,14 +4,12 @@ using Xunit;
 
 namespace MELLAFEN.Tests
 {
-    public class ScreensTests : IDisposable
+    public class ScreensTests
     {
-        public void Dispose() => BugReportTests.ClearStaticTables();
-
         [Fact]
         public void CreditsOpenFromSettingsShowTheirTextsAndCloseBackToTheMenu()
         {
-            BugReportTests.BootToMainMenu();
+            Game.BootToMainMenu();
             Game.Run("click Settings", "frames 2", "click _creditsButton", "frames 2");
 
             string screen = Game.Screen();
@@ -32,7 +30,7 @@ namespace MELLAFEN.Tests
         [Fact]
         public void CreditsReopenedHoldEachPanelOnceAndLinksOnlyWhereThereIsAnAddress()
         {
-            BugReportTests.BootToMainMenu();
+            Game.BootToMainMenu();
             Game.Run("click Settings", "frames 2", "click _creditsButton", "frames 2", "click Back", "frames 2", "click _creditsButton", "frames 2");
 
             string screen = Game.Screen();
@@ -45,7 +43,7 @@ namespace MELLAFEN.Tests
         [Fact]
         public void HelpOpensFromTheMenuOnTheGeneralTabSwitchesTabsAndClosesBack()
         {
-            BugReportTests.BootToMainMenu();
+            Game.BootToMainMenu();
             Game.Run("click Help", "frames 2");
             Assert.Contains("Text: Move with the arrow keys.", Game.Screen());
 
@@ -68,7 +66,7 @@ namespace MELLAFEN.Tests
         [Fact]
         public void IntroShowsItsBubblesAndFinishes()
         {
-            BugReportTests.BootToMainMenu();
+            Game.BootToMainMenu();
             bool finished = false;
             // As the main menu shows it once a difficulty is chosen for a new game.
             UI.Get<IntroScreen>().OnIntroFinished += () => finished = true;
