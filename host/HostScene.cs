@@ -43,7 +43,17 @@ namespace MELLAFEN.Host
             modules.Add(Prefab(typeof(GameModeStateMachine)));
             modules.Add(Prefab(typeof(GameModeFactory), ("_mainMenuPrefab", mainMenu.GetComponent<MainMenuGameMode>())));
             modules.Add(Prefab(typeof(SpaceBuilder)));
-            modules.Add(Prefab(typeof(DungeonBuilder)));
+            // The raid's mode: its serialized parts (camera, map renderer and its tilemaps, fog,
+            // gibs...) are children of its own, as the game's dungeon prefab holds them.
+            var dungeon = Prefab(typeof(DungeonGameMode));
+            // The map renderer's pools hand out the decoys that stand for obstacles out of sight.
+            var mapRenderer = dungeon.GetComponentInChildren<MapRenderer>(true);
+            Set(mapRenderer.SpriteDecoyPool, "_prefab", Prefab(typeof(SpriteDecoy)));
+            Set(mapRenderer.HorizontalDecoyPool, "_prefab", Prefab(typeof(DoorDecoy)));
+            Set(mapRenderer.VerticalDecoyPool, "_prefab", Prefab(typeof(DoorDecoy)));
+            Set(mapRenderer.CorpseDecoyPool, "_prefab", Prefab(typeof(CorpseDecoy)));
+            Set(modules[Array.IndexOf(Services, typeof(ItemFactory))].GetComponent<ItemFactory>(), "_itemOnFloorPrefab", Prefab(typeof(ItemOnFloor)));
+            modules.Add(Prefab(typeof(DungeonBuilder), ("_dungeonPrefab", dungeon.GetComponent<DungeonGameMode>())));
 
             var bootstrap = new GameObject("Bootstrap");
             bootstrap.SetActive(false);

@@ -346,6 +346,7 @@ namespace MELLAFEN
                 }
                 // Renderers and controllers are initialized only once the final grid is in place,
                 // since they size themselves from it.
+                _state.Get<Visibilities>().Resize(_state.Get<MapGrid>().MaxWidth, _state.Get<MapGrid>().MaxHeight);
                 _state.Get<MapRenderer>().Initialize();
                 _state.Get<GibsController>().Initialize();
                 _state.Get<FogOfWar>().Initialize();
@@ -569,7 +570,8 @@ namespace MELLAFEN
             Mission mission = _state.Get<Missions>().Get(raid);
             Mercenaries mercenaries = _state.Get<Mercenaries>();
             Faction missionFaction = ((mission == null) ? null : _state.Get<Factions>().Get(mission.VictimFactionId, true));
-            Station missionFactionStation = ((mission == null) ? null : _state.Get<Stations>().Get(mission.StationId, logMissing: false));
+            // The raid's station: the mission's one, or the visited one when there is no mission.
+            Station missionFactionStation = _state.Get<Stations>().Get(raid.StationId, logMissing: false);
             switch (raid.RaidType)
             {
             case RaidType.EditorTestGeneration:

@@ -40,7 +40,7 @@ namespace MELLAFEN
                     for (var y = cellPosition.Y + 2; y >= cellPosition.Y - 1; y--)
                     {
                         MapCell neightbourCell = mapGrid.GetCell(x, y);
-                        if (neightbourCell != null && (neightbourCell.Type == MapCellType.Floor || neightbourCell.IsWallSurfaceType) && neightbourCell != cell)
+                        if (neightbourCell != null && neightbourCell.IsWallSurfaceType && neightbourCell != cell)
                             _cornerWallBrush.Draw(mapGrid, new CellPosition(x, y));
                     }
                 }
