@@ -163,7 +163,17 @@ namespace UnityEngine
         {
             foreach (FieldInfo f in CopiedFields(source.GetType()))
             {
-                if (TryCopyValue(f.GetValue(source), map, depth, out object value))
+                object sourceValue = f.GetValue(source);
+                object current = f.GetValue(target);
+                // As the engine does, a serializable class that the constructor already made is filled in
+                // place, so what it does not serialize stays as the constructor built it.
+                if (current != null && sourceValue != null && current.GetType() == sourceValue.GetType() && !(current is Object)
+                    && !(current is IList) && !(current is string) && !current.GetType().IsValueType && depth < MaxDepth)
+                {
+                    CopyFields(sourceValue, current, map, depth + 1);
+                    continue;
+                }
+                if (TryCopyValue(sourceValue, map, depth, out object value))
                 {
                     f.SetValue(target, value);
                 }
