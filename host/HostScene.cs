@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace MELLAFEN.Host
 {
@@ -39,11 +40,28 @@ namespace MELLAFEN.Host
             Set(modules[Array.IndexOf(Services, typeof(LocalizationFontKeeper))].GetComponent<LocalizationFontKeeper>(), "_fontPresets",
                 new List<FontPreset> { new FontPreset { FontAsset = ScriptableObject.CreateInstance<TMP_FontAsset>(), AvaialableLangs = new List<Localization.Lang>((Localization.Lang[])Enum.GetValues(typeof(Localization.Lang))) } });
 
+            // The intro's seven voice lines in each language, as blank clips.
+            var sounds = modules[Array.IndexOf(Services, typeof(SoundsStorage))].GetComponent<SoundsStorage>();
+            sounds.IntroVoiceEn = new AudioClip[7];
+            sounds.IntroVoiceRu = new AudioClip[7];
+            for (int i = 0; i < 7; i++)
+            {
+                sounds.IntroVoiceEn[i] = new AudioClip { name = $"intro_en_{i}" };
+                sounds.IntroVoiceRu[i] = new AudioClip { name = $"intro_ru_{i}" };
+            }
+            // The shared pool of key icons makes hotkey icons.
+            Set(modules[Array.IndexOf(Services, typeof(UI))].GetComponentInChildren<UIPools>(true).KeyIcons, "_prefab", Resources.Load("UI/Parts/HotkeyIcon"));
+
             var mainMenu = Prefab(typeof(MainMenuGameMode));
             modules.Add(Prefab(typeof(GameModeStateMachine)));
             modules.Add(Prefab(typeof(GameModeFactory), ("_mainMenuPrefab", mainMenu.GetComponent<MainMenuGameMode>())));
-            modules.Add(Prefab(typeof(SpaceBuilder)));
+            modules.Add(Prefab(typeof(SpaceBuilder), ("_spacePrefab", Prefab(typeof(SpaceGameMode)).GetComponent<SpaceGameMode>()),
+                ("_spaceshipPrefab", SpaceshipPrefab())));
             modules.Add(Prefab(typeof(DungeonBuilder)));
+
+            // The scenes that the menu and the space mode load additively hold what their prefab files hold.
+            SceneManager.SetContent("startScreen", (GameObject)Resources.Load("Scenes/startScreen"));
+            SceneManager.SetContent("spacemap", (GameObject)Resources.Load("Scenes/spacemap"));
 
             var bootstrap = new GameObject("Bootstrap");
             bootstrap.SetActive(false);
@@ -61,6 +79,20 @@ namespace MELLAFEN.Host
             }
             Resources.FillPlaceholders(go);
             return go;
+        }
+
+        /// <summary>
+        /// The ship with its skin, which follows the ship's orbit progress.
+        /// </summary>
+        private static Spaceship SpaceshipPrefab()
+        {
+            var ship = GameObject.CreatePrefab(nameof(Spaceship));
+            var skin = GameObject.CreatePrefab(nameof(SpaceshipSkin));
+            skin.transform.SetParent(ship.transform, false);
+            Set(ship.AddComponent<Spaceship>(), "_spaceshipSkin", skin.AddComponent<SpaceshipSkin>());
+            Set(skin.GetComponent<SpaceshipSkin>(), "_spaceship", ship.GetComponent<Spaceship>());
+            Resources.FillPlaceholders(ship);
+            return ship.GetComponent<Spaceship>();
         }
 
         private static void Set(object target, string field, object value)

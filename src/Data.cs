@@ -749,6 +749,10 @@ namespace MELLAFEN
 			// Every registered parser callback runs inside this call. All the collections above
 			// must already exist, and none of them holds data until this call returns.
 			configLoader.Load();
+			foreach (KeyValuePair<string, DifficultyPreset> preset in Data.DifficultyPresets)
+			{
+				preset.Value.ContentDescriptor = Data.Descriptors["difficulty_presets"].GetDescriptor(preset.Key);
+			}
 			// This must run after configLoader.Load(). Before that the perk collection is still
 			// empty or only partly filled, so any child links cached earlier would be incomplete.
 			MagnumPerkRecord.CacheChilds(Data.MagnumPerks.Records);

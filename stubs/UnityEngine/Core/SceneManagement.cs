@@ -1,4 +1,4 @@
-// Stand-in for the engine's UnityEngine.SceneManagement: named scenes that hold nothing.
+// Stand-in for the engine's UnityEngine.SceneManagement: named scenes that hold what the host gives them (else nothing).
 using System;
 using System.Collections.Generic;
 
@@ -39,13 +39,14 @@ namespace UnityEngine.SceneManagement
         public override int GetHashCode() => name?.GetHashCode() ?? 0;
     }
 
-    /// <summary>Scenes are names only: loading one adds the name, unloading destroys the objects that belong to it.</summary>
+    /// <summary>Scenes are names: loading one adds the name and makes the objects the host set for it, unloading destroys the objects that belong to it.</summary>
     public static class SceneManager
     {
         private const string MainSceneName = "main";
 
         private static readonly List<string> _loaded = new List<string> { MainSceneName };
         private static Scene _active = new Scene(MainSceneName);
+        private static readonly Dictionary<string, GameObject> _contents = new Dictionary<string, GameObject>();
 
         internal static Scene DontDestroyOnLoadScene => new Scene("DontDestroyOnLoad");
 
@@ -68,7 +69,17 @@ namespace UnityEngine.SceneManagement
             if (!_loaded.Contains(sceneName))
             {
                 _loaded.Add(sceneName);
+                if (_contents.TryGetValue(sceneName, out GameObject content))
+                {
+                    Object.Instantiate(content)._scene = new Scene(sceneName);
+                }
             }
+        }
+
+        // For the host: what a named scene holds, built as a prefab; each load of the scene makes a copy in it.
+        public static void SetContent(string sceneName, GameObject prefab)
+        {
+            _contents[sceneName] = prefab;
         }
 
         public static bool UnloadScene(string sceneName)
@@ -87,6 +98,7 @@ namespace UnityEngine.SceneManagement
 
         internal static void Reset()
         {
+            _contents.Clear();
             _loaded.Clear();
             _loaded.Add(MainSceneName);
             _active = new Scene(MainSceneName);

@@ -1,0 +1,118 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Xunit;
+
+namespace MELLAFEN.Tests
+{
+    public class NewGameTests : IDisposable
+    {
+        public NewGameTests()
+        {
+            ClearSaveLoaderActivators();
+        }
+
+        // The save loader's activators are static: they would outlive this boot into the next one in this process.
+        public void Dispose()
+        {
+            ClearSaveLoaderActivators();
+        }
+
+        [Fact]
+        public void NewGameWithAPresetGoesThroughTheIntroToTheSpaceModeWhereTimePasses()
+        {
+            string errors = StartNewGame();
+            Assert.Contains("[SpaceHudScreen]", Game.Screen());
+            Assert.Equal("Normal", Space.Get<Difficulty>().Preset.Id);
+
+            DateTime before = Space.SpaceTime.Time;
+            errors += CaptureErrors(() => Game.Run("frames 300"));
+            Assert.True(Space.SpaceTime.Time > before);
+            Assert.Contains("[SpaceHudScreen]", Game.Screen());
+            Assert.DoesNotContain("Exception", errors);
+        }
+
+        [Fact]
+        public void ACustomEditGoesToACustomCopyThatTheGameKeepsWhileTheNamedPresetStaysAsItWas()
+        {
+            bool autosave = false;
+            StartNewGame(() =>
+            {
+                Game.Run("click _customizeBtn", "frames 2");
+                autosave = Data.DifficultyPresets["Normal"].Autosave;
+                Game.Run("click _toggle", "frames 2");
+            });
+
+            DifficultyPreset preset = Space.Get<Difficulty>().Preset;
+            Assert.Equal("Custom", preset.Id);
+            Assert.Equal(!autosave, preset.Autosave);
+            Assert.Equal(Data.DifficultyPresets["Normal"].EnemyHealth, preset.EnemyHealth);
+            Assert.Equal(autosave, Data.DifficultyPresets["Normal"].Autosave);
+        }
+
+        [Fact]
+        public void TheNewWorldHoldsEachStationOfTheTableWithItsOwnerOnAnObjectOfTheMapAndTheShipAtTheStart()
+        {
+            StartNewGame();
+
+            Stations stations = Space.Get<Stations>();
+            SpaceObjects spaceObjects = Space.Get<SpaceObjects>();
+            Assert.Equal(Data.Stations.Ids.Count(), stations.Values.Count);
+            foreach (Station station in stations.Values)
+            {
+                Assert.Equal(station.Record.InitialOwnerFactionId, station.OwnerFactionId);
+                Assert.NotNull(Space.Get<Factions>().Get(station.OwnerFactionId));
+                Assert.NotNull(spaceObjects.Get(station.SpaceObjectId));
+            }
+            Assert.Equal(Data.Global.StartSpaceObjectId, Space.TravelMetadata.CurrentSpaceObject);
+            Assert.Same(spaceObjects.Get(Data.Global.StartSpaceObjectId).OrbitRing, Space.Get<Spaceship>().Orbit);
+        }
+
+        private static SpaceGameMode Space => SingletonMonoBehaviour<SpaceGameMode>.Instance;
+
+        /// <summary>
+        /// Boots, takes the first slot for a new game and starts it from the difficulty screen
+        /// (after what chooseDifficulty does there), through the intro to the space mode.
+        /// Returns what the game logged as errors on the way.
+        /// </summary>
+        private static string StartNewGame(Action chooseDifficulty = null)
+        {
+            Game.Boot();
+            return CaptureErrors(() =>
+            {
+                Game.Run("key Space", "frames 2", "click _okButton", "click NewGame", "frames 2", "click _newSlotButton", "frames 2");
+                Assert.Contains("[DifficultyScreen]", Game.Screen());
+                chooseDifficulty?.Invoke();
+                Game.Run("click _startBtn", "frames 2");
+                Assert.Contains("[IntroScreen]", Game.Screen());
+                Game.Run("frames 300");
+            });
+        }
+
+        private static void ClearSaveLoaderActivators()
+        {
+            foreach (string field in new[] { "_customActivators", "_customValidators" })
+            {
+                ((IDictionary)typeof(LoadFromJSON).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+            }
+        }
+
+        private static string CaptureErrors(Action run)
+        {
+            TextWriter error = Console.Error;
+            var captured = new StringWriter();
+            Console.SetError(captured);
+            try
+            {
+                run();
+            }
+            finally
+            {
+                Console.SetError(error);
+            }
+            return captured.ToString();
+        }
+    }
+}
