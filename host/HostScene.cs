@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace MELLAFEN.Host
 {
@@ -39,22 +40,23 @@ namespace MELLAFEN.Host
             Set(modules[Array.IndexOf(Services, typeof(LocalizationFontKeeper))].GetComponent<LocalizationFontKeeper>(), "_fontPresets",
                 new List<FontPreset> { new FontPreset { FontAsset = ScriptableObject.CreateInstance<TMP_FontAsset>(), AvaialableLangs = new List<Localization.Lang>((Localization.Lang[])Enum.GetValues(typeof(Localization.Lang))) } });
 
-            // The intro's voice lines, one a bubble, and the start screen's intro animation.
-            var voiceLines = new AudioClip[7];
-            for (int i = 0; i < voiceLines.Length; i++)
+            // The intro's seven voice lines in each language, as blank clips a second long.
+            var sounds = modules[Array.IndexOf(Services, typeof(SoundsStorage))].GetComponent<SoundsStorage>();
+            sounds.IntroVoiceEn = new AudioClip[7];
+            sounds.IntroVoiceRu = new AudioClip[7];
+            for (int i = 0; i < 7; i++)
             {
-                voiceLines[i] = new AudioClip { name = "IntroVoice" + i, length = 1f };
+                sounds.IntroVoiceEn[i] = new AudioClip { name = $"intro_en_{i}", length = 1f };
+                sounds.IntroVoiceRu[i] = new AudioClip { name = $"intro_ru_{i}", length = 1f };
             }
-            Set(modules[Array.IndexOf(Services, typeof(SoundsStorage))].GetComponent<SoundsStorage>(), "IntroVoiceEn", voiceLines);
-            Set(modules[Array.IndexOf(Services, typeof(SoundsStorage))].GetComponent<SoundsStorage>(), "IntroVoiceRu", voiceLines);
-            Resources.FillPlaceholders(new GameObject("IntroAnimation", typeof(IntroAnimationSingleton)));
-            // The shared pool of key hint icons (the skip-cutscene and key hints take them).
-            Set(modules[Array.IndexOf(Services, typeof(UI))].GetComponent<UI>().GetComponentInChildren<UIPools>().KeyIcons, "_prefab", Resources.Load("UI/Parts/HotkeyIcon"));
+            // The shared pool of key icons makes hotkey icons.
+            Set(modules[Array.IndexOf(Services, typeof(UI))].GetComponentInChildren<UIPools>(true).KeyIcons, "_prefab", Resources.Load("UI/Parts/HotkeyIcon"));
 
             var mainMenu = Prefab(typeof(MainMenuGameMode));
             modules.Add(Prefab(typeof(GameModeStateMachine)));
             modules.Add(Prefab(typeof(GameModeFactory), ("_mainMenuPrefab", mainMenu.GetComponent<MainMenuGameMode>())));
-            modules.Add(Prefab(typeof(SpaceBuilder)));
+            modules.Add(Prefab(typeof(SpaceBuilder), ("_spacePrefab", Prefab(typeof(SpaceGameMode)).GetComponent<SpaceGameMode>()),
+                ("_spaceshipPrefab", SpaceshipPrefab())));
             // The raid's mode: its serialized parts (camera, map renderer and its tilemaps, fog,
             // gibs...) are children of its own, as the game's dungeon prefab holds them.
             var dungeon = Prefab(typeof(DungeonGameMode));
@@ -66,6 +68,10 @@ namespace MELLAFEN.Host
             Set(mapRenderer.CorpseDecoyPool, "_prefab", Prefab(typeof(CorpseDecoy)));
             Set(modules[Array.IndexOf(Services, typeof(ItemFactory))].GetComponent<ItemFactory>(), "_itemOnFloorPrefab", Prefab(typeof(ItemOnFloor)));
             modules.Add(Prefab(typeof(DungeonBuilder), ("_dungeonPrefab", dungeon.GetComponent<DungeonGameMode>())));
+
+            // The scenes that the menu and the space mode load additively hold what their prefab files hold.
+            SceneManager.SetContent("startScreen", (GameObject)Resources.Load("Scenes/startScreen"));
+            SceneManager.SetContent("spacemap", (GameObject)Resources.Load("Scenes/spacemap"));
 
             var bootstrap = new GameObject("Bootstrap");
             bootstrap.SetActive(false);
@@ -83,6 +89,20 @@ namespace MELLAFEN.Host
             }
             Resources.FillPlaceholders(go);
             return go;
+        }
+
+        /// <summary>
+        /// The ship with its skin, which follows the ship's orbit progress.
+        /// </summary>
+        private static Spaceship SpaceshipPrefab()
+        {
+            var ship = GameObject.CreatePrefab(nameof(Spaceship));
+            var skin = GameObject.CreatePrefab(nameof(SpaceshipSkin));
+            skin.transform.SetParent(ship.transform, false);
+            Set(ship.AddComponent<Spaceship>(), "_spaceshipSkin", skin.AddComponent<SpaceshipSkin>());
+            Set(skin.GetComponent<SpaceshipSkin>(), "_spaceship", ship.GetComponent<Spaceship>());
+            Resources.FillPlaceholders(ship);
+            return ship.GetComponent<Spaceship>();
         }
 
         private static void Set(object target, string field, object value)
