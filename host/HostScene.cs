@@ -35,9 +35,15 @@ namespace MELLAFEN.Host
             }
             // The music player plays through an audio source on its own object.
             modules[Array.IndexOf(Services, typeof(MusicPlayer))].AddComponent<AudioSource>();
-            // One blank font covers every language.
-            Set(modules[Array.IndexOf(Services, typeof(LocalizationFontKeeper))].GetComponent<LocalizationFontKeeper>(), "_fontPresets",
-                new List<FontPreset> { new FontPreset { FontAsset = ScriptableObject.CreateInstance<TMP_FontAsset>(), AvaialableLangs = new List<Localization.Lang>((Localization.Lang[])Enum.GetValues(typeof(Localization.Lang))) } });
+            // Two blank fonts: one for the alphabetic languages, one for Korean, Japanese and Chinese.
+            var hieroglyphic = new List<Localization.Lang> { Localization.Lang.Korean, Localization.Lang.Japanese, Localization.Lang.ChineseSimp };
+            var alphabetic = new List<Localization.Lang>((Localization.Lang[])Enum.GetValues(typeof(Localization.Lang)));
+            alphabetic.RemoveAll(hieroglyphic.Contains);
+            Set(modules[Array.IndexOf(Services, typeof(LocalizationFontKeeper))].GetComponent<LocalizationFontKeeper>(), "_fontPresets", new List<FontPreset>
+            {
+                new FontPreset { FontAsset = Font("Alphabetic"), AvaialableLangs = alphabetic },
+                new FontPreset { FontAsset = Font("Hieroglyphic"), AvaialableLangs = hieroglyphic }
+            });
 
             var mainMenu = Prefab(typeof(MainMenuGameMode));
             modules.Add(Prefab(typeof(GameModeStateMachine)));
@@ -61,6 +67,13 @@ namespace MELLAFEN.Host
             }
             Resources.FillPlaceholders(go);
             return go;
+        }
+
+        private static TMP_FontAsset Font(string name)
+        {
+            var font = ScriptableObject.CreateInstance<TMP_FontAsset>();
+            font.name = name;
+            return font;
         }
 
         private static void Set(object target, string field, object value)

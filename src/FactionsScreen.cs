@@ -75,7 +75,7 @@ namespace MELLAFEN
                 }
             }
 
-            if (input.IsKeyDown("Back"))
+            if (input.IsKeyDown("Back", "UI"))
             {
                 TryToHide();
                 interruptProcessing = true;

@@ -716,8 +716,6 @@ namespace MELLAFEN
             }
             set
             {
-                // The key threshold is not read in Awake or written in SaveSettings here, so after
-                // a restart it is back at 0.25 whatever was set.
                 if (Mathf.Abs(_keyThreshold - value) > Mathf.Epsilon)
                 {
                     _keyThreshold = value;
@@ -775,6 +773,7 @@ namespace MELLAFEN
             _mobHudFlyingText = PlayerPrefs.GetInt("SettingsManager.MobHudFlyingText", _mobHudFlyingText ? 1 : 0) > 0;
             _mobHudHealth = (CreatureHealthBarHint.GameSetting)PlayerPrefs.GetInt("SettingsManager.MobHudHealth", (int)_mobHudHealth);
             _showHitChances = PlayerPrefs.GetInt("SettingsManager.ShowHitChances", _showHitChances ? 1 : 0) > 0;
+            _keyThreshold = PlayerPrefs.GetFloat("SettingsManager.KeyThreshold", _keyThreshold);
             if (_resolutionInited)
             {
                 // A saved value only exists once ResolutionInited was stored as 1, so this default
@@ -871,6 +870,7 @@ namespace MELLAFEN
             PlayerPrefs.SetInt("SettingsManager.MobHudFlyingText", _mobHudFlyingText ? 1 : 0);
             PlayerPrefs.SetInt("SettingsManager.MobHudHealth", (int)_mobHudHealth);
             PlayerPrefs.SetInt("SettingsManager.ShowHitChances", _showHitChances ? 1 : 0);
+            PlayerPrefs.SetFloat("SettingsManager.KeyThreshold", _keyThreshold);
             // The resolution is skipped until a resolution has been established, so Awake's
             // default never overwrites a value that was never chosen.
             if (_resolutionInited)

@@ -80,6 +80,12 @@ namespace MELLAFEN
             // Keymaps need the player, so they are built only after every key has been loaded.
             _player = ReInput.players.GetPlayer(0);
 
+            // A controls mode picked on the settings page holds from the start.
+            if (!SingletonMonoBehaviour<GameSettings>.Instance.AutoDetectControlsMode)
+            {
+                Mode = SingletonMonoBehaviour<GameSettings>.Instance.ControlsMode;
+            }
+
             foreach (var layout in layouts)
             {
                 var keymap =  new Keymap(_player, layout, _keys);

@@ -63,7 +63,7 @@ namespace MELLAFEN
             {
                 ProceedTarget(cellUnderCursor);
             }
-            else if (input.IsKeyDown("SecondaryCursorAction") || input.IsKeyDown("Back", "UI") || input.IsKeyDown("Menu"))
+            else if (input.IsKeyDown("SecondaryCursorAction") || input.IsKeyDown("Back", "UI") || input.IsKeyDown("Menu", "UI"))
             {
                 UI.Hide<SelectAbilityTarget>();
             }

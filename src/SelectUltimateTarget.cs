@@ -56,7 +56,7 @@ namespace MELLAFEN
                 ProceedTarget(position);
                 return;
             }
-            if (inputController.IsKeyDown(  "SecondaryCursorAction") || inputController.IsKeyDown("Back", "UI") || inputController.IsKeyDown("Menu"))
+            if (inputController.IsKeyDown(  "SecondaryCursorAction") || inputController.IsKeyDown("Back", "UI") || inputController.IsKeyDown("Menu", "UI"))
             {
                 UI.Hide<SelectUltimateTarget>();
                 return;

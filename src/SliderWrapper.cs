@@ -142,14 +142,14 @@ namespace MELLAFEN
                 return;
             }
 
-            if (inputController.IsKeyDown("Confirm"))
+            if (inputController.IsKeyDown("Confirm", "UI"))
             {
                 IsInputCaptured = false;
                 SingletonMonoBehaviour<SoundController>.Instance.PlayUiSound(SoundsStorage.Instance.ButtonClick);
                 return;
             }
 
-            if (inputController.IsKeyDown("Back"))
+            if (inputController.IsKeyDown("Back", "UI"))
             {
                 _sliderFillBar.color = _barColor;
                 _slider.value = _origValue;

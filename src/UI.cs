@@ -551,20 +551,20 @@ namespace MELLAFEN
 			if (interruptProcessing)
 				return;
 
-			if (inputController.IsKeyDown("Menu"))
+			if (inputController.IsKeyDown("Menu", "UI"))
 			{
 				BackToDefault();
 			}
-			else if (inputController.IsKeyDown("Back"))
+			else if (inputController.IsKeyDown("Back", "UI"))
 			{
 				Back();
 			}
 			else switch (TooltipFactory.Instance.IsTooltipWithAdditHintActive)
 			{
-				case true when inputController.IsKey("UI_TooltipMore"):
+				case true when inputController.IsKey("UI_TooltipMore", "UI"):
 					TooltipFactory.Instance.BuildItemAdditionalTooltip();
 					break;
-				case true when inputController.IsKeyUp("UI_TooltipMore"):
+				case true when inputController.IsKeyUp("UI_TooltipMore", "UI"):
 					TooltipFactory.Instance.RestoreItemTooltip();
 					break;
 			}
