@@ -1,0 +1,182 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using MELLAFEN.Host;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace MELLAFEN.Tests
+{
+    public class SettingsTests : IDisposable
+    {
+        /// <summary>
+        /// Starts the game again on the save folder of the last boot, as a new run of the program.
+        /// </summary>
+        private static void Restart()
+        {
+            string folder = Application.persistentDataPath;
+            EndRun();
+            typeof(Bootstrap).GetField("_state", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new State());
+            Application.persistentDataPath = folder;
+            HostScene.Build(false);
+            HostConsole.RunFrames(Program.BootFrames);
+        }
+
+        /// <summary>
+        /// Ends a run of the program: its scene goes, and so do the language table and the JSON
+        /// loader's registrations, which a new run makes again as it starts. The scene goes first,
+        /// since its labels fetch the language table while they are destroyed.
+        /// </summary>
+        private static void EndRun()
+        {
+            EngineLoop.Reset();
+            typeof(Singleton<Localization>).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            foreach (string field in new[] { "_wrappedTypeResolvers", "_customActivators", "_customValidators" })
+            {
+                object registry = typeof(LoadFromJSON).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                registry.GetType().GetMethod("Clear").Invoke(registry, null);
+            }
+        }
+
+        private static void BootToSettings()
+        {
+            Game.Boot();
+            Game.Run("key Space", "frames 2", "click _okButton", "frames 2", "click Settings", "frames 2");
+        }
+
+        private static GameKeySetupPanel Panel(string keyId)
+        {
+            return UnityEngine.Object.FindObjectsOfType<GameKeySetupPanel>().Single(p => p.GameKey.Record.Id == keyId);
+        }
+
+        private static void Rebind(string keyId, string key)
+        {
+            HostInput.Click(Panel(keyId).Bind1Navigable.gameObject);
+            Game.Run("frames 2", "key " + key, "frames 2");
+        }
+
+        public SettingsTests()
+        {
+            EndRun();
+        }
+
+        public void Dispose()
+        {
+            EndRun();
+        }
+
+        [Fact]
+        public void AVideoSettingChangedOnItsPageIsKeptAndAppliedAtTheNextStart()
+        {
+            BootToSettings();
+            Game.Run("click _graphicsButton", "click _vsyncToggle", "key Escape", "frames 2");
+            Assert.Contains("[MainMenuScreen]", Game.Screen());
+            Assert.True(GameSettings.Instance.Vsync);
+
+            // A new run starts with the engine's own frame settings.
+            QualitySettings.vSyncCount = 0;
+            Application.targetFrameRate = 0;
+            Restart();
+
+            Assert.True(GameSettings.Instance.Vsync);
+            Assert.Equal(1, QualitySettings.vSyncCount);
+            Assert.Equal(-1, Application.targetFrameRate);
+        }
+
+        [Fact]
+        public void ChangingTheLanguageRelocalizesTheMainMenuAndIsKeptForTheNextStart()
+        {
+            BootToSettings();
+            Game.Run("click _langDropdown", "click Item 2: Deutsch", "key Escape", "frames 2");
+            string screen = Game.Screen();
+            Assert.Contains("[MainMenuScreen]", screen);
+            Assert.Contains("NewGame: Neues Spiel", screen);
+
+            Restart();
+            Game.Run("key Space", "frames 2");
+            Assert.Equal(Localization.Lang.German, Localization.Instance.CurrentLang);
+            Assert.Contains("NewGame: Neues Spiel", Game.Screen());
+        }
+
+        [Fact]
+        public void EachLanguageTakesTheFontOfItsPresetOnTheLabels()
+        {
+            Game.Boot();
+            Game.Run("key Space", "frames 2", "click _okButton", "frames 2");
+            TextMeshProUGUI newGame = GameObject.Find("NewGame").GetComponent<TextMeshProUGUI>();
+            Assert.Equal("Alphabetic", newGame.font.name);
+
+            Game.Run("click Settings", "frames 2", "click _langDropdown", "click Item 9: 日本語");
+            Assert.Equal("Hieroglyphic", GameObject.Find("_langDropdown").GetComponent<TMP_Dropdown>().captionText.font.name);
+            Game.Run("key Escape", "frames 2");
+            Assert.Equal("新しいゲーム", newGame.text);
+            Assert.Equal("Hieroglyphic", newGame.font.name);
+        }
+
+        [Fact]
+        public void ARebindTakesTheKeysFromAnotherKeyOfTheSameLayoutAndBothAreKept()
+        {
+            BootToSettings();
+            Game.Run("click _keybindingButton", "frames 1");
+            Rebind("Inventory", "K");
+
+            Assert.Equal(new[] { KeyCode.K }, InputController.Instance.GetKey("Inventory").Bind1);
+            Assert.Equal(new[] { KeyCode.None }, InputController.Instance.GetKey("Mercenary").Bind1);
+
+            Restart();
+            Assert.Equal(new[] { KeyCode.K }, InputController.Instance.GetKey("Inventory").Bind1);
+            Assert.Equal(new[] { KeyCode.None }, InputController.Instance.GetKey("Mercenary").Bind1);
+            Game.Run("key K");
+            Assert.True(InputController.Instance.IsKeyDown("Inventory"));
+            Assert.False(InputController.Instance.IsKeyDown("Mercenary"));
+        }
+
+        [Fact]
+        public void HotkeysMayShareAKey()
+        {
+            BootToSettings();
+            Game.Run("click _keybindingButton", "frames 1");
+            Rebind("Starmap", "F1");
+
+            Assert.Equal(new[] { KeyCode.F1 }, InputController.Instance.GetKey("Starmap").Bind1);
+            Assert.Equal(new[] { KeyCode.F1 }, InputController.Instance.GetKey("Spaceship").Bind1);
+        }
+
+        [Fact]
+        public void TheControlsModeAndKeyThresholdHoldFromTheNextStart()
+        {
+            BootToSettings();
+            Game.Run("click _controlsButton", "click _controlsModeDropdown", "click Item 2: Keyboard only");
+            Assert.Equal(InputController.InputMode.KeyboardOnly, InputController.Instance.Mode);
+            GameSettings.Instance.KeyThreshold = 0.4f;
+
+            Restart();
+            Assert.False(GameSettings.Instance.AutoDetectControlsMode);
+            Assert.Equal(InputController.InputMode.KeyboardOnly, InputController.Instance.Mode);
+            Assert.Equal(0.4f, GameSettings.Instance.KeyThreshold);
+        }
+
+        [Fact]
+        public void AResolutionInTheOlderThreePartLayoutIsAppliedAtStartAndRewrittenInTheFourPartOne()
+        {
+            Game.Boot();
+            File.WriteAllText(Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt"),
+                "int\tSettingsManager.ResolutionInited\t1\nstring\tSettingsManager.Resolution\t1280;720;60\n");
+            Restart();
+            Assert.Equal(1280, Screen.width);
+            Assert.Equal(60, Screen.currentResolution.refreshRate);
+
+            Game.Run("key Space", "frames 2", "click _okButton", "frames 2", "click Settings", "frames 2",
+                "click _graphicsButton", "click _resolutionDropdown", "click Item 1: 1920 x 1080 : 60Hz");
+            Assert.Equal(1920, Screen.width);
+            Assert.Contains("SettingsManager.Resolution\t1920;1080;1;60", File.ReadAllText(Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt")));
+
+            Restart();
+            Assert.Equal(1920, Screen.width);
+            Assert.Equal(new RefreshRate { numerator = 60, denominator = 1 }, Screen.currentResolution.refreshRateRatio);
+        }
+    }
+}
