@@ -36,9 +36,15 @@ namespace MELLAFEN.Host
             }
             // The music player plays through an audio source on its own object.
             modules[Array.IndexOf(Services, typeof(MusicPlayer))].AddComponent<AudioSource>();
-            // One blank font covers every language.
-            Set(modules[Array.IndexOf(Services, typeof(LocalizationFontKeeper))].GetComponent<LocalizationFontKeeper>(), "_fontPresets",
-                new List<FontPreset> { new FontPreset { FontAsset = ScriptableObject.CreateInstance<TMP_FontAsset>(), AvaialableLangs = new List<Localization.Lang>((Localization.Lang[])Enum.GetValues(typeof(Localization.Lang))) } });
+            // Two blank fonts: one for the alphabetic languages, one for Korean, Japanese and Chinese.
+            var hieroglyphic = new List<Localization.Lang> { Localization.Lang.Korean, Localization.Lang.Japanese, Localization.Lang.ChineseSimp };
+            var alphabetic = new List<Localization.Lang>((Localization.Lang[])Enum.GetValues(typeof(Localization.Lang)));
+            alphabetic.RemoveAll(hieroglyphic.Contains);
+            Set(modules[Array.IndexOf(Services, typeof(LocalizationFontKeeper))].GetComponent<LocalizationFontKeeper>(), "_fontPresets", new List<FontPreset>
+            {
+                new FontPreset { FontAsset = Font("Alphabetic"), AvaialableLangs = alphabetic },
+                new FontPreset { FontAsset = Font("Hieroglyphic"), AvaialableLangs = hieroglyphic }
+            });
 
             // The intro's seven voice lines in each language, as blank clips a second long.
             var sounds = modules[Array.IndexOf(Services, typeof(SoundsStorage))].GetComponent<SoundsStorage>();
@@ -103,6 +109,13 @@ namespace MELLAFEN.Host
             Set(skin.GetComponent<SpaceshipSkin>(), "_spaceship", ship.GetComponent<Spaceship>());
             Resources.FillPlaceholders(ship);
             return ship.GetComponent<Spaceship>();
+        }
+
+        private static TMP_FontAsset Font(string name)
+        {
+            var font = ScriptableObject.CreateInstance<TMP_FontAsset>();
+            font.name = name;
+            return font;
         }
 
         private static void Set(object target, string field, object value)

@@ -16,18 +16,24 @@ namespace MELLAFEN.Tests
     /// </summary>
     internal static class Game
     {
-        public static void Boot(bool editor = false)
+        /// <summary>
+        /// Starts the game as a new run of the program: in a new save folder, or in the given one to
+        /// start again on what an earlier run saved.
+        /// </summary>
+        public static void Boot(bool editor = false, string folder = null)
         {
+            // The scene goes first, since its labels fetch the language table while they are destroyed.
             EngineLoop.Reset();
-            // Bootstrap keeps its state in a static field that outlives one boot.
+            // A run keeps its state, its language table and the JSON loader's registrations
+            // (activators, validators, type resolvers) in static fields that outlive one boot.
             typeof(Bootstrap).GetField("_state", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new State());
-            // The last boot also filled the JSON loader's static tables (activators, validators, type resolvers).
+            typeof(Singleton<Localization>).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             foreach (string field in new[] { "_customActivators", "_customValidators", "_wrappedTypeResolvers" })
             {
                 object table = typeof(LoadFromJSON).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
                 if (table is IList list) list.Clear(); else ((IDictionary)table).Clear();
             }
-            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "mellafen-tests", Guid.NewGuid().ToString("N"));
+            Application.persistentDataPath = folder ?? Path.Combine(Path.GetTempPath(), "mellafen-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Application.persistentDataPath);
             HostScene.Build(editor);
             HostConsole.RunFrames(Program.BootFrames);
