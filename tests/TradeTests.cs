@@ -53,6 +53,135 @@ namespace MELLAFEN.Tests
             Assert.True(!errors.Contains("Exception"), errors);
         }
 
+        [Fact]
+        public void TheBuyPriceFallsAndTheSellPriceRisesWithTheOwnersReputation()
+        {
+            StartAtPeacefulStation(out Station station, out Faction owner);
+            MagnumProgression progression = Space.Get<MagnumProgression>();
+            ItemsPrices prices = Space.Get<ItemsPrices>();
+
+            // A board's base price is 15; the charge is (25 - reputation)%, a discount above 25.
+            owner.PlayerReputation = 10;
+            Assert.Equal(17, TradeSystem.GetItemBuyPrice(progression, owner, station, prices, "circuit_board"));
+            owner.PlayerReputation = 75;
+            Assert.Equal(8, TradeSystem.GetItemBuyPrice(progression, owner, station, prices, "circuit_board"));
+
+            // A sale pays 0.5 - 0.7 x (50 - reputation)% of the station's price.
+            station.ConsumableItems["ration_pack"] = 10;
+            owner.PlayerReputation = 10;
+            Assert.Equal(2, TradeSystem.GetItemSellPrice(progression, owner, station, prices, "ration_pack"));
+            owner.PlayerReputation = 50;
+            Assert.Equal(5, TradeSystem.GetItemSellPrice(progression, owner, station, prices, "ration_pack"));
+        }
+
+        [Fact]
+        public void AStationPaysMoreForWhatItLacksThanForWhatItHoardsAgainstItsMonthlyNeed()
+        {
+            StartAtPeacefulStation(out Station station, out Faction owner);
+            ItemsPrices prices = Space.Get<ItemsPrices>();
+            float need = station.ItemConsumeRatePerMonth["scrap_metal"];
+            float basePrice = prices.GetPrice("scrap_metal");
+
+            station.InternalStorage.RemoveSpecificItem("scrap_metal", (short)station.InternalStorage.CountItems("scrap_metal"));
+            StationSystem.RefreshConsumablesPrices(station, prices);
+            Assert.Equal(Mathf.CeilToInt(basePrice * Data.Global.PriceMultipliersNoStock), station.ConsumableItems["scrap_metal"]);
+
+            StationSystem.AddItemToStationStorage(Space.Get<Factions>(), station, "scrap_metal", (short)(6 * need));
+            StationSystem.RefreshConsumablesPrices(station, prices);
+            Assert.Equal(Mathf.CeilToInt(basePrice * Data.Global.PriceMultipliersExcessStock), station.ConsumableItems["scrap_metal"]);
+            Assert.True(Data.Global.PriceMultipliersExcessStock < Data.Global.PriceMultipliersNoStock);
+        }
+
+        [Fact]
+        public void ABarterReceiptTakesItsInputsFromTheStationAndWithoutThemTakesLonger()
+        {
+            StartAtPeacefulStation(out Station station, out Faction owner);
+            BarterReceipt boards = Data.BarterReceipts.GetRecord("barter_boards", true);
+            int needed = (int)boards.InputItems.Single(i => i.ItemId == "scrap_metal").Count;
+            station.CurrentReceipts.Clear();
+            station.CurrentReceipts.Add(boards.Id);
+
+            station.ItemProduceOrders.Clear();
+            station.InternalStorage.RemoveSpecificItem("scrap_metal", (short)station.InternalStorage.CountItems("scrap_metal"));
+            StationSystem.AddItemToStationStorage(Space.Get<Factions>(), station, "scrap_metal", (short)(needed + 1));
+            Produce(station);
+            Assert.Equal(1, station.InternalStorage.CountItems("scrap_metal"));
+            int withInputs = station.ItemProduceOrders.Single(o => o.OrderId == boards.Id).DurationInHours;
+            Assert.Equal(Mathf.RoundToInt(boards.ProduceTimeInHours), withInputs);
+
+            // A second order waits for the first; once it is gone, the next starts with too little scrap.
+            Produce(station);
+            Assert.Single(station.ItemProduceOrders);
+            station.ItemProduceOrders.Clear();
+            Produce(station);
+            int withoutInputs = station.ItemProduceOrders.Single(o => o.OrderId == boards.Id).DurationInHours;
+            Assert.Equal(Mathf.RoundToInt(boards.ProduceTimeInHours * Data.Global.StationProductionTimeRatio), withoutInputs);
+            Assert.True(withoutInputs > withInputs);
+        }
+
+        [Fact]
+        public void APurchaseTheOwnersPointsDoNotCoverIsRefusedWholeOnTheScreenAndInTheRules()
+        {
+            string errors = StartAtPeacefulStation(out Station station, out Faction owner);
+            owner.PlayerTradePoints = 10;
+            errors += CaptureErrors(() =>
+            {
+                Game.Run("click UI(Clone)/_screenRoot/SpaceHudScreen/_spaceStationsWindow/_panelsRoot/SpaceStationPanel(Clone)/_button", "frames 2");
+                ClickTab("_stationTabsView", 2);
+                Game.Run($"click {Screen}/_cargoTradePage/_tradePanelsRoot/StationTradeItemPanel(Clone)/_increaseButton", "frames 2");
+            });
+            Assert.False(GameObject.Find($"{Screen}/_cargoTradePage/_buyButton").GetComponent<CommonButton>().IsInteractable);
+            errors += CaptureErrors(() => Game.Run($"click {Screen}/_cargoTradePage/_buyButton", "frames 2"));
+            Assert.Equal(0, Space.Get<MagnumCargo>().ShipCargo.Sum(s => s.CountItems("circuit_board")));
+
+            var order = new System.Collections.Generic.Dictionary<string, int> { ["circuit_board"] = 1 };
+            var bought = TradeSystem.BuyStationItems(Space.Get<MagnumProgression>(), Space.Get<Factions>(), Space.Get<ItemsPrices>(), Space.Get<Statistics>(), station, order);
+            Assert.Empty(bought);
+            Assert.Equal(10, owner.PlayerTradePoints);
+            Assert.Equal(1, station.InternalStorage.CountItems("circuit_board"));
+            Assert.Equal(0, Space.Get<MagnumCargo>().ShipCargo.Sum(s => s.CountItems("circuit_board")));
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        [Fact]
+        public void EachMonthTheWorldPriceIsTheStationsAverageAndAnOvergrownPriceBringsStock()
+        {
+            StartAtPeacefulStation(out Station station, out Faction owner);
+            Stations stations = Space.Get<Stations>();
+            ItemsPrices prices = Space.Get<ItemsPrices>();
+            SpaceTickTimers timers = Space.Get<SpaceTickTimers>();
+            Station second = stations.Values.First(s => s != station && s.ConsumableItems.ContainsKey("scrap_metal"));
+            foreach (Station other in stations.Values.Where(s => s != station))
+            {
+                other.ConsumableItems.Remove("ration_pack");
+                if (other != second)
+                {
+                    other.ConsumableItems.Remove("scrap_metal");
+                }
+            }
+            // Scrap at 2 and 4 averages to 3, not over 1.5 x 2; rations at 30 are over 1.5 x 10.
+            station.ConsumableItems["scrap_metal"] = 2;
+            second.ConsumableItems["scrap_metal"] = 4;
+            station.ConsumableItems["ration_pack"] = 30;
+            int scrap = station.InternalStorage.CountItems("scrap_metal");
+            int rations = station.InternalStorage.CountItems("ration_pack");
+
+            timers.UpdateWorldPrices = Space.SpaceTime.Time;
+            WorldPricesSystem.Update(stations, Space.Get<Factions>(), prices, Space.SpaceTime, timers);
+
+            Assert.Equal(3f, prices.Prices["scrap_metal"]);
+            Assert.Equal(30f, prices.Prices["ration_pack"]);
+            Assert.Equal(scrap, station.InternalStorage.CountItems("scrap_metal"));
+            Assert.Equal(rations + Data.Global.WorldPriceOvergrowthBonusItems, station.InternalStorage.CountItems("ration_pack"));
+            Assert.True(timers.UpdateWorldPrices > Space.SpaceTime.Time);
+        }
+
+        private static void Produce(Station station)
+        {
+            StationSystem.ProduceItems(Space.Get<PopulationDebugData>(), Space.Get<Factions>(), Space.Get<ItemsPrices>(),
+                Space.Get<MagnumProgression>(), Space.SpaceTime, station, 1f);
+        }
+
         /// <summary>
         /// Clicks the tab of the given number: the tabs share one name, so the host's click by
         /// name reaches only the first.
