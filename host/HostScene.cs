@@ -57,6 +57,8 @@ namespace MELLAFEN.Host
             }
             // The shared pool of key icons makes hotkey icons.
             Set(modules[Array.IndexOf(Services, typeof(UI))].GetComponentInChildren<UIPools>(true).KeyIcons, "_prefab", Resources.Load("UI/Parts/HotkeyIcon"));
+            // The sound controller plays each sound on a pooled sound source.
+            Set(Get(modules[Array.IndexOf(Services, typeof(SoundController))].GetComponent<SoundController>(), "_soundSourcePool"), "_prefab", Prefab(typeof(SoundSource)));
             // The shared pools of item slots fill the item grids, real cells and blank ones.
             Set(modules[Array.IndexOf(Services, typeof(UI))].GetComponentInChildren<UIPools>(true).ItemSlots, "_prefab", Resources.Load("UI/Parts/ItemSlot"));
             Set(modules[Array.IndexOf(Services, typeof(UI))].GetComponentInChildren<UIPools>(true).FakeItemSlots, "_prefab", Resources.Load("UI/Parts/FakeItemSlot"));
@@ -119,6 +121,11 @@ namespace MELLAFEN.Host
             var font = ScriptableObject.CreateInstance<TMP_FontAsset>();
             font.name = name;
             return font;
+        }
+
+        private static object Get(object target, string field)
+        {
+            return target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
         }
 
         private static void Set(object target, string field, object value)
