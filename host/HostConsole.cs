@@ -4,6 +4,7 @@ using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 namespace MELLAFEN.Host
 {
@@ -76,13 +77,37 @@ namespace MELLAFEN.Host
             }
             foreach (MonoBehaviour view in UI.GetActiveViews())
             {
-                output.WriteLine($"[{view.GetType().Name}]");
-                foreach (TMP_Text text in view.GetComponentsInChildren<TMP_Text>())
+                PrintView(view, output);
+            }
+            // The map editor's screens, panels and windows are the editor UI's children.
+            GameEditorUI editorUI = SingletonMonoBehaviour<GameEditorUI>.Instance;
+            if (editorUI != null)
+            {
+                foreach (Transform part in editorUI.transform)
                 {
-                    if (!string.IsNullOrWhiteSpace(text.text))
+                    if (part.gameObject.activeSelf)
                     {
-                        output.WriteLine($"  {text.gameObject.name}: {text.text}");
+                        PrintView(part.GetComponent<MonoBehaviour>(), output);
                     }
+                }
+            }
+        }
+
+        private static void PrintView(MonoBehaviour view, TextWriter output)
+        {
+            output.WriteLine($"[{view.GetType().Name}]");
+            foreach (TMP_Text text in view.GetComponentsInChildren<TMP_Text>())
+            {
+                if (!string.IsNullOrWhiteSpace(text.text))
+                {
+                    output.WriteLine($"  {text.gameObject.name}: {text.text}");
+                }
+            }
+            foreach (Text text in view.GetComponentsInChildren<Text>())
+            {
+                if (!string.IsNullOrWhiteSpace(text.text))
+                {
+                    output.WriteLine($"  {text.gameObject.name}: {text.text}");
                 }
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using TMPro;
 using UnityEngine;
@@ -28,6 +29,10 @@ namespace MELLAFEN.Host
 
         public static void Build(bool editor)
         {
+            if (editor)
+            {
+                OpenEditorProject();
+            }
             var modules = new List<GameObject>();
             foreach (Type type in Services)
             {
@@ -39,16 +44,115 @@ namespace MELLAFEN.Host
             Set(modules[Array.IndexOf(Services, typeof(LocalizationFontKeeper))].GetComponent<LocalizationFontKeeper>(), "_fontPresets",
                 new List<FontPreset> { new FontPreset { FontAsset = ScriptableObject.CreateInstance<TMP_FontAsset>(), AvaialableLangs = new List<Localization.Lang>((Localization.Lang[])Enum.GetValues(typeof(Localization.Lang))) } });
 
-            var mainMenu = Prefab(typeof(MainMenuGameMode));
-            modules.Add(Prefab(typeof(GameModeStateMachine)));
-            modules.Add(Prefab(typeof(GameModeFactory), ("_mainMenuPrefab", mainMenu.GetComponent<MainMenuGameMode>())));
-            modules.Add(Prefab(typeof(SpaceBuilder)));
-            modules.Add(Prefab(typeof(DungeonBuilder)));
+            if (editor)
+            {
+                // The editor scene runs no main menu: the editor module starts once the services are up.
+                modules.Add(Prefab(typeof(GameModeFactory)));
+                modules.Add(Prefab(typeof(DungeonBuilder)));
+                modules.Add(EditorPrefab());
+            }
+            else
+            {
+                var mainMenu = Prefab(typeof(MainMenuGameMode));
+                modules.Add(Prefab(typeof(GameModeStateMachine)));
+                modules.Add(Prefab(typeof(GameModeFactory), ("_mainMenuPrefab", mainMenu.GetComponent<MainMenuGameMode>())));
+                modules.Add(Prefab(typeof(SpaceBuilder)));
+                modules.Add(Prefab(typeof(DungeonBuilder)));
+            }
 
             var bootstrap = new GameObject("Bootstrap");
             bootstrap.SetActive(false);
             Set(bootstrap.AddComponent<Bootstrap>(), "_modulesToInstantiate", modules);
             bootstrap.SetActive(true);
+        }
+
+        /// <summary>
+        /// The map editor works in a project folder, as in the engine's editor: it saves presets and
+        /// plans under Assets/Resources of the working directory and loads them back from there. The
+        /// project starts as a copy of the game's resources, under the data folder.
+        /// </summary>
+        private static void OpenEditorProject()
+        {
+            string project = Path.Combine(Application.persistentDataPath, "EditorProject");
+            string resources = Path.Combine(project, "Assets", "Resources");
+            if (!Directory.Exists(resources))
+            {
+                string built = Path.Combine(AppContext.BaseDirectory, "Resources");
+                foreach (string file in Directory.GetFiles(built, "*", SearchOption.AllDirectories))
+                {
+                    string copy = Path.Combine(resources, Path.GetRelativePath(built, file));
+                    Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                    File.Copy(file, copy);
+                }
+            }
+            Directory.CreateDirectory(Path.Combine(resources, "RoomBinaries"));
+            Directory.SetCurrentDirectory(project);
+            Resources.ProjectFolder = project;
+        }
+
+        /// <summary>
+        /// The editor module: the application with its map parts, and the editor UI whose screens,
+        /// panels and palettes are built a few levels deep, as the editor scene holds them. What the
+        /// editor shows through a Show method starts hidden.
+        /// </summary>
+        private static GameObject EditorPrefab()
+        {
+            var root = Part(typeof(GameEditorApplication), 4);
+            // The map is drawn and painted through the free view camera, with the game's sys tileset.
+            var renderer = root.GetComponentInChildren<GameEditorMapRenderer>(true);
+            Set(renderer, "_camera", root.GetComponentInChildren<FreeViewCameraMover>(true).GetComponent<Camera>());
+            Set(renderer, "_sysTileset", Resources.Load("DescriptorsCollections/tilesets/SysTileset"));
+            foreach (MonoBehaviour part in root.GetComponentsInChildren<MonoBehaviour>(true))
+            {
+                if (part.GetType().Assembly == typeof(GameEditorApplication).Assembly && Array.Exists(part.GetType().GetMethods(), method => method.Name == "Show"))
+                {
+                    part.gameObject.SetActive(false);
+                }
+            }
+            return root;
+        }
+
+        /// <summary>
+        /// A prefab whose fields of the game's own component types get parts of their own (children,
+        /// or separate prefabs for fields named for a prefab), levels deep; the rest get placeholders.
+        /// </summary>
+        private static GameObject Part(Type component, int levels)
+        {
+            var go = GameObject.CreatePrefab(component.Name);
+            var added = go.AddComponent(component);
+            foreach (FieldInfo field in PartFields(component))
+            {
+                if (levels > 0 && PartFields(field.FieldType).Count > 0)
+                {
+                    var part = Part(field.FieldType, levels - 1);
+                    part.name = field.Name;
+                    if (!field.Name.Contains("Prefab", StringComparison.OrdinalIgnoreCase))
+                    {
+                        part.transform.SetParent(go.transform, false);
+                    }
+                    field.SetValue(added, part.GetComponent(field.FieldType));
+                }
+            }
+            Resources.FillPlaceholders(go);
+            return go;
+        }
+
+        /// <summary>The serialized fields of a component that refer to the game's own components.</summary>
+        private static List<FieldInfo> PartFields(Type component)
+        {
+            var fields = new List<FieldInfo>();
+            for (Type type = component; type != null && type.Assembly == typeof(GameEditorApplication).Assembly; type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (field.FieldType.Assembly == type.Assembly && typeof(MonoBehaviour).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract
+                        && (field.IsPublic || field.IsDefined(typeof(SerializeField))))
+                    {
+                        fields.Add(field);
+                    }
+                }
+            }
+            return fields;
         }
 
         private static GameObject Prefab(Type component, params (string field, object value)[] values)

@@ -103,8 +103,9 @@ namespace MELLAFEN
                     _presetManager.CreateCorridor(_folderInputField.text, false, width, height, _fillSpaceToggle.isOn);
                     break;
             }
-            // Closes the window and returns to the preset editor screen after creating.
+            // Closes the window and the presets grid and returns to the preset editor screen after creating.
             gameObject.SetActive(false);
+            SingletonMonoBehaviour<GameEditorUI>.Instance.PresetsGridScreen.Hide();
             SingletonMonoBehaviour<GameEditorUI>.Instance.MapPresetEditorScreen.Show();
         }
 

@@ -41,6 +41,7 @@ namespace MELLAFEN
         {
             _presetManager.DuplicatePreset(_folderInputField.text, _presetHeader);
             gameObject.SetActive(false);
+            SingletonMonoBehaviour<GameEditorUI>.Instance.PresetsGridScreen.Hide();
             SingletonMonoBehaviour<GameEditorUI>.Instance.MapPresetEditorScreen.Show();
         }
 

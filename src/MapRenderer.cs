@@ -156,8 +156,8 @@ namespace MELLAFEN
         /// </summary>
         public void UpdateLiquidRenderInRect(int startX, int startY, int endX, int endY)
         {
-            int sizeX = _visibilities.LiquidInfos.GetLength(0);
-            int sizeY = _visibilities.LiquidInfos.GetLength(1);
+            int sizeX = _useVisibilities ? _visibilities.LiquidInfos.GetLength(0) : _mapGrid.MaxWidth;
+            int sizeY = _useVisibilities ? _visibilities.LiquidInfos.GetLength(1) : _mapGrid.MaxHeight;
             float visibilityTime = Time.time;
             int maxX = Mathf.Min(sizeX, endX);
             int maxY = Mathf.Min(sizeY, endY);

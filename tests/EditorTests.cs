@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+namespace MELLAFEN.Tests
+{
+    /// <summary>
+    /// The map editor as `-- editor` starts it: each test works in a fresh editor project.
+    /// </summary>
+    public class EditorTests : IDisposable
+    {
+        private readonly string _workingDirectory = Directory.GetCurrentDirectory();
+
+        public void Dispose()
+        {
+            // The editor works in its project folder; the tests after these run where they started.
+            Directory.SetCurrentDirectory(_workingDirectory);
+        }
+
+        private static GameEditorApplication Editor => GameEditorApplication.Instance;
+
+        private static void CreateRoom(int width, int height)
+        {
+            Game.Run("click _presetEditorButton", "click _createButton",
+                "click _widthInputField", $"type {width}", "click _heightInputField", $"type {height}",
+                "click _createPresetButton", "frames 2");
+        }
+
+        /// <summary>Holds the left button over the cell for one frame, with the current brush.</summary>
+        private static void Paint(int x, int y)
+        {
+            MapRenderer renderer = Editor.MapRenderer;
+            Input.mousePosition = renderer.WorldToScreenPos(renderer.ConvertPosToWorld(new CellPosition(x, y)));
+            Game.Run("key Mouse0");
+        }
+
+        [Fact]
+        public void CreatedRoomIsPaintedSavedAndLoadedBackWithTheCell()
+        {
+            Game.Boot(true);
+            Assert.Contains("[GameEditorStartScreen]", Game.Screen());
+
+            CreateRoom(8, 6);
+            string screen = Game.Screen();
+            Assert.Contains("[MapPresetEditorScreen]", screen);
+            Assert.DoesNotContain("[PresetsGridScreen]", screen);
+            int id = Editor.CurrentPreset.Preset.binaryId;
+            Assert.Contains($"\\{id} (Room)", screen);
+
+            Paint(2, 3);
+            Assert.Equal(MapCellType.Floor, Editor.MapGrid.GetCell(2, 3).Type);
+            Game.Run("click GameEditorApplication(Clone)/_gameEditorUI/_mapPresetEditorScreen/_saveButton");
+            // Painted after saving: opening the preset again shows the saved map only.
+            Paint(5, 1);
+
+            Game.Run("click _presetsButton");
+            Assert.Contains($"_binaryIdText: {id}", Game.Screen());
+            Game.Run("click _presetIconPrefab(Clone)", "click _presetIconPrefab(Clone)", "frames 2");
+            Assert.Contains("[MapPresetEditorScreen]", Game.Screen());
+            Assert.Equal(MapCellType.Floor, Editor.MapGrid.GetCell(2, 3).Type);
+            Assert.NotEqual(MapCellType.Floor, Editor.MapGrid.GetCell(5, 1).Type);
+        }
+    }
+}
