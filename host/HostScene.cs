@@ -44,12 +44,22 @@ namespace MELLAFEN.Host
             Set(modules[Array.IndexOf(Services, typeof(LocalizationFontKeeper))].GetComponent<LocalizationFontKeeper>(), "_fontPresets",
                 new List<FontPreset> { new FontPreset { FontAsset = ScriptableObject.CreateInstance<TMP_FontAsset>(), AvaialableLangs = new List<Localization.Lang>((Localization.Lang[])Enum.GetValues(typeof(Localization.Lang))) } });
 
+            // The intro's voice lines, one a bubble, and the start screen's intro animation.
+            var voiceLines = new AudioClip[7];
+            for (int i = 0; i < voiceLines.Length; i++)
+            {
+                voiceLines[i] = new AudioClip { name = "IntroVoice" + i, length = 1f };
+            }
+            Set(modules[Array.IndexOf(Services, typeof(SoundsStorage))].GetComponent<SoundsStorage>(), "IntroVoiceEn", voiceLines);
+            Set(modules[Array.IndexOf(Services, typeof(SoundsStorage))].GetComponent<SoundsStorage>(), "IntroVoiceRu", voiceLines);
+            Resources.FillPlaceholders(new GameObject("IntroAnimation", typeof(IntroAnimationSingleton)));
+            // The shared pool of key hint icons (the skip-cutscene and key hints take them).
+            Set(modules[Array.IndexOf(Services, typeof(UI))].GetComponent<UI>().GetComponentInChildren<UIPools>().KeyIcons, "_prefab", Resources.Load("UI/Parts/HotkeyIcon"));
+
             if (editor)
             {
                 // The editor scene runs no main menu: the editor module starts once the services are up.
                 modules.Add(Prefab(typeof(GameModeFactory)));
-                modules.Add(Prefab(typeof(DungeonBuilder)));
-                modules.Add(EditorPrefab());
             }
             else
             {
@@ -57,7 +67,21 @@ namespace MELLAFEN.Host
                 modules.Add(Prefab(typeof(GameModeStateMachine)));
                 modules.Add(Prefab(typeof(GameModeFactory), ("_mainMenuPrefab", mainMenu.GetComponent<MainMenuGameMode>())));
                 modules.Add(Prefab(typeof(SpaceBuilder)));
-                modules.Add(Prefab(typeof(DungeonBuilder)));
+            }
+            // The raid's mode: its serialized parts (camera, map renderer and its tilemaps, fog,
+            // gibs...) are children of its own, as the game's dungeon prefab holds them.
+            var dungeon = Prefab(typeof(DungeonGameMode));
+            // The map renderer's pools hand out the decoys that stand for obstacles out of sight.
+            var mapRenderer = dungeon.GetComponentInChildren<MapRenderer>(true);
+            Set(mapRenderer.SpriteDecoyPool, "_prefab", Prefab(typeof(SpriteDecoy)));
+            Set(mapRenderer.HorizontalDecoyPool, "_prefab", Prefab(typeof(DoorDecoy)));
+            Set(mapRenderer.VerticalDecoyPool, "_prefab", Prefab(typeof(DoorDecoy)));
+            Set(mapRenderer.CorpseDecoyPool, "_prefab", Prefab(typeof(CorpseDecoy)));
+            Set(modules[Array.IndexOf(Services, typeof(ItemFactory))].GetComponent<ItemFactory>(), "_itemOnFloorPrefab", Prefab(typeof(ItemOnFloor)));
+            modules.Add(Prefab(typeof(DungeonBuilder), ("_dungeonPrefab", dungeon.GetComponent<DungeonGameMode>())));
+            if (editor)
+            {
+                modules.Add(EditorPrefab());
             }
 
             var bootstrap = new GameObject("Bootstrap");
