@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using TMPro;
 using UnityEngine;
@@ -122,10 +123,50 @@ namespace MELLAFEN.Host
         private static GameObject EditorPrefab()
         {
             var root = Part(typeof(GameEditorApplication), 4);
-            // The map is drawn and painted through the free view camera, with the game's sys tileset.
-            var renderer = root.GetComponentInChildren<GameEditorMapRenderer>(true);
-            Set(renderer, "_camera", root.GetComponentInChildren<FreeViewCameraMover>(true).GetComponent<Camera>());
+            // The plan screen's rows: six tiles of each kind, four doors each way, parameter fields.
+            var planScreen = root.GetComponentInChildren<MapPlanEditorScreen>(true);
+            Rows(planScreen, "_surfaceIcons", typeof(TilePaletteIcon), 6);
+            Rows(planScreen, "_cornerWallIcons", typeof(TilePaletteIcon), 6);
+            Rows(planScreen, "_facadeWallIcons", typeof(TilePaletteIcon), 6);
+            Rows(planScreen, "_horizontDoorIcons", typeof(ObstaclePaletteIcon), 4);
+            Rows(planScreen, "_verticalDoorIcons", typeof(ObstaclePaletteIcon), 4);
+            Rows(planScreen, "_parameterNameInputFields", typeof(UnityEngine.UI.InputField), 4);
+            Rows(planScreen, "_parameterValueInputFields", typeof(UnityEngine.UI.InputField), 4);
+            // The panels that move the camera or draw the map take the application's own objects.
+            var app = root.GetComponent<GameEditorApplication>();
+            foreach (MonoBehaviour part in root.GetComponentsInChildren<MonoBehaviour>(true))
+            {
+                foreach (FieldInfo field in PartFields(part.GetType()))
+                {
+                    FieldInfo own = typeof(GameEditorApplication).GetField(field.Name, BindingFlags.Instance | BindingFlags.NonPublic);
+                    if (part != app && own != null && own.FieldType == field.FieldType)
+                    {
+                        field.SetValue(part, own.GetValue(app));
+                    }
+                }
+            }
+            // The map is drawn and painted through the free view camera, the scene's main camera, with
+            // the game's sys tileset.
+            Component Own(string field) => (Component)typeof(GameEditorApplication).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(app);
+            var renderer = Own("_mapRenderer");
+            var camera = Own("_freeViewCameraMover").GetComponent<Camera>();
+            camera.tag = "MainCamera";
+            Set(renderer, "_camera", camera);
             Set(renderer, "_sysTileset", Resources.Load("DescriptorsCollections/tilesets/SysTileset"));
+            // The dropdowns' options, in the order of the values that the screens read from them.
+            Options(root.GetComponentInChildren<CreatePresetWindow>(true), "_presetTypeDropdown", "Room", "Location", "VertCorridor", "HorizCorridor");
+            Options(root.GetComponentInChildren<WorldStructureEditorScreen>(true), "_transitionsDropdown", Enum.GetNames(typeof(TransitionType)));
+            ((UnityEngine.UI.Dropdown)typeof(WorldStructureEditorScreen).GetField("_transitionsDropdown", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(root.GetComponentInChildren<WorldStructureEditorScreen>(true))).value = (int)TransitionType.Lifts;
+            // The worlds whose plans the editor lists: the stations and the operations (story missions).
+            var stations = Resources.Load("DescriptorsCollections/stations_descriptors");
+            var operations = Resources.Load("DescriptorsCollections/storymissions_descriptors");
+            Set(app, "_worlds", new[] { (DescriptorsCollection)operations, (DescriptorsCollection)stations });
+            foreach (MonoBehaviour screen in new MonoBehaviour[] { root.GetComponentInChildren<PresetsGridScreen>(true), root.GetComponentInChildren<WorldListScreen>(true) })
+            {
+                Set(screen, "_stations", stations);
+                Set(screen, "_operations", operations);
+            }
             foreach (MonoBehaviour part in root.GetComponentsInChildren<MonoBehaviour>(true))
             {
                 if (part.GetType().Assembly == typeof(GameEditorApplication).Assembly && Array.Exists(part.GetType().GetMethods(), method => method.Name == "Show"))
@@ -159,6 +200,25 @@ namespace MELLAFEN.Host
             }
             Resources.FillPlaceholders(go);
             return go;
+        }
+
+        /// <summary>A list field filled with rows of the component, children of the screen.</summary>
+        private static void Rows(MonoBehaviour screen, string field, Type component, int count)
+        {
+            var rows = (System.Collections.IList)screen.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(screen);
+            for (int i = 0; i < count; i++)
+            {
+                var row = Part(component, 0);
+                row.name = field + i;
+                row.transform.SetParent(screen.transform, false);
+                rows.Add(row.GetComponent(component));
+            }
+        }
+
+        private static void Options(MonoBehaviour screen, string field, params string[] options)
+        {
+            var dropdown = (UnityEngine.UI.Dropdown)screen.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(screen);
+            dropdown.AddOptions(Array.ConvertAll(options, option => new UnityEngine.UI.Dropdown.OptionData(option)).ToList());
         }
 
         /// <summary>The serialized fields of a component that refer to the game's own components.</summary>

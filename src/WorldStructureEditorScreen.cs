@@ -38,7 +38,8 @@ public class WorldStructureEditorScreen : MonoBehaviour, IWorldStructureEditor
     {
         _worlds = worlds;
         GameEditorUI.Instance.GameControlPanel.gameObject.SetActive(false);
-        _worlds.TryGetDescriptor(worldId, out _);
+        _worlds.TryGetDescriptor(worldId, out var worldDescriptor);
+        _world = GameWorldStructure.LoadWorldStructure(string.Empty, worldDescriptor as TextAsset);
         _caption.text = worldId;
         // The joint controller gets the current world before the panels are rebuilt, because each
         // new panel is initialised with this controller.

@@ -61,5 +61,56 @@ namespace MELLAFEN.Tests
             Assert.Equal(MapCellType.Floor, Editor.MapGrid.GetCell(2, 3).Type);
             Assert.NotEqual(MapCellType.Floor, Editor.MapGrid.GetCell(5, 1).Type);
         }
+
+        [Fact]
+        public void DuplicateGetsTheNextIdAndTheTypedFolderAndLeavesTheOriginalAsSaved()
+        {
+            Game.Boot(true);
+            CreateRoom(8, 6);
+            int original = Editor.CurrentPreset.Preset.binaryId;
+            Paint(2, 3);
+            Game.Run("click GameEditorApplication(Clone)/_gameEditorUI/_mapPresetEditorScreen/_saveButton", "click _presetsButton");
+
+            GameEditorUI.Instance.PresetsGridScreen.Select(original);
+            Game.Run("frames 1", "click _duplicateButton", "click _folderInputField", "type rooms/small", "click _createPresetButton", "frames 2");
+            PresetHeader duplicate = Editor.CurrentPreset.Preset;
+            Assert.Equal(original + 1, duplicate.binaryId);
+            Assert.Equal("rooms\\small", duplicate.folder);
+            Assert.Equal(PresetType.Room, duplicate.presetType);
+            Paint(4, 4);
+
+            PresetHeader saved = PresetLoader.LoadPreset(duplicate.binaryId);
+            Assert.Equal("rooms\\small", saved.folder);
+            Assert.Equal(MapCellType.Floor, saved.MapGrid.GetCell(2, 3).Type);
+            Assert.NotEqual(MapCellType.Floor, PresetLoader.LoadPreset(original).MapGrid.GetCell(4, 4).Type);
+            // The grid lists the duplicate's folder, not the duplicate itself.
+            Game.Run("click _presetsButton");
+            Assert.Contains("rooms", Game.Screen());
+            Assert.DoesNotContain($"_binaryIdText: {duplicate.binaryId}", Game.Screen());
+        }
+
+        [Fact]
+        public void ShrunkPresetSavedOverItsLongerFileLoadsBackAtTheNewSizeWithCellsShifted()
+        {
+            Game.Boot(true);
+            CreateRoom(8, 6);
+            int id = Editor.CurrentPreset.Preset.binaryId;
+            Paint(2, 3);
+            Paint(7, 5);
+            Game.Run("click GameEditorApplication(Clone)/_gameEditorUI/_mapPresetEditorScreen/_saveButton");
+            long longer = new FileInfo(Path.Combine("Assets", "Resources", "RoomBinaries", $"binary{id}.bytes")).Length;
+
+            // Shrinking towards the lower left moves the kept cells by the size lost.
+            Editor.PresetManager.ResizeCurrentPreset(6, 4, Direction.LeftDown);
+            Game.Run("click GameEditorApplication(Clone)/_gameEditorUI/_mapPresetEditorScreen/_saveButton");
+
+            PresetHeader loaded = PresetLoader.LoadPreset(id);
+            Assert.True(new FileInfo(Path.Combine("Assets", "Resources", "RoomBinaries", $"binary{id}.bytes")).Length <= longer);
+            Assert.Equal(6, loaded.MapGrid.MaxWidth);
+            Assert.Equal(4, loaded.MapGrid.MaxHeight);
+            Assert.Equal(MapCellType.Floor, loaded.MapGrid.GetCell(0, 1).Type);
+            Assert.Equal(MapCellType.Floor, loaded.MapGrid.GetCell(5, 3).Type);
+            Assert.NotEqual(MapCellType.Floor, loaded.MapGrid.GetCell(2, 3).Type);
+        }
     }
 }
