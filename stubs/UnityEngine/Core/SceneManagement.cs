@@ -39,7 +39,7 @@ namespace UnityEngine.SceneManagement
         public override int GetHashCode() => name?.GetHashCode() ?? 0;
     }
 
-    /// <summary>Scenes are names: loading one adds the name and makes the objects the host set for it, unloading destroys the objects that belong to it.</summary>
+    /// <summary>Scenes are names: loading one adds the name and makes the objects the host set for it, unloading destroys the objects that belong to it at the end of the frame, as Destroy does.</summary>
     public static class SceneManager
     {
         private const string MainSceneName = "main";
@@ -91,7 +91,7 @@ namespace UnityEngine.SceneManagement
             Scene scene = new Scene(sceneName);
             foreach (GameObject root in scene.GetRootGameObjects())
             {
-                Object.DestroyImmediate(root);
+                Object.Destroy(root);
             }
             return true;
         }
