@@ -427,8 +427,7 @@ namespace MELLAFEN
                     }
 
                     break;
-                case WinCondition.EscortVIP:
-                case WinCondition.Defense:
+                case WinCondition.DefenseObstacles:
                     {
                         var suplyRoomsCount = mission.WinCondition.WinConditionParameters[1].ParseInt();
                         var suplyRoomsDef = mission.WinCondition.WinConditionParameters[0];
@@ -438,7 +437,7 @@ namespace MELLAFEN
                         suplyRoom.PresetBinaryIds.Add(presets.GetRandomObjectiveBinaryId(suplyRoomsDef));
                         break;
                     }
-                case WinCondition.DefenseObstacles:
+                case WinCondition.KillMonsterGroups:
                     foreach (var stage in locations)
                     {
                         mission.WinCondition.StageCounters.Add(stage.CustomID, -1);
@@ -453,6 +452,7 @@ namespace MELLAFEN
                     ritualRoom.Count = 1;
                     ritualRoom.PresetBinaryIds.Add(presets.GetRandomObjectiveBinaryId("RitualPlace"));
                     break;
+                case WinCondition.EscortVIP:
                 case WinCondition.EscortToBunker:
                     var bunkerRoom = endPlan.AddRule();
                     bunkerRoom.RuleType = PresetRuleType.ObjectiveRooms;
