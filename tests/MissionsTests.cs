@@ -44,6 +44,74 @@ namespace MELLAFEN.Tests
             Assert.True(!errors.Contains("Exception"), errors);
         }
 
+        [Fact]
+        public void EachMissionKindTakesItsObjectiveFromThePairsRowAndADefenseIsOneStaticStageThatHoldsOnlyItsTurns()
+        {
+            StartNewGame();
+            var factory = Space.Get<MissionFactory>();
+            Factions factions = Space.Get<Factions>();
+            Faction corp = factions.Get("corp_helix");
+            Faction pirates = factions.Get("pirates_redtide");
+            Station den = Space.Get<Stations>().Get("station_cinder_den");
+            ProcMissionObjectiveRecord pair = Data.ProcMissionObjectives.Get(corp.FactionType, pirates.FactionType);
+
+            Mission elimination = factory.CreateProceduralMission(ProceduralMissionType.Elimination, den, corp, pirates);
+            Assert.Equal(WinCondition.KillMonster, elimination.WinCondition.WinCondition);
+            Assert.Equal(pair.MonsterVariants[elimination.ProcSubTypeVariant - 1], elimination.WinCondition.WinConditionParameters[0]);
+            int kills = int.Parse(elimination.WinCondition.WinConditionParameters[1]);
+            DungeonGenerationPlan last = elimination.LocationPlans[elimination.WorldStructure.FindLastStage().UniqueInternalID];
+            Assert.Equal(kills, last.AdditionalMonsterIdsDrop.Count(id => id == pair.MonsterVariants[0]));
+
+            Mission sabotage = factory.CreateProceduralMission(ProceduralMissionType.Sabotage, den, corp, pirates);
+            Assert.Equal(pair.ObstacleVariants[sabotage.ProcSubTypeVariant - 1], sabotage.WinCondition.WinConditionParameters[0]);
+            Assert.All(sabotage.WorldStructure.Locations.Where(l => l.CustomID.Contains("stage")),
+                l => Assert.Equal(-1, sabotage.WinCondition.StageCounters[l.CustomID]));
+
+            Mission defense = factory.CreateProceduralMission(ProceduralMissionType.Defense, den, corp, pirates);
+            Assert.Equal(WinCondition.Defense, defense.WinCondition.WinCondition);
+            Assert.Equal(new[] { Data.Global.DefenseMissionDurationTurns.ToString() }, defense.WinCondition.WinConditionParameters);
+            GameLocation stage = Assert.Single(defense.WorldStructure.Locations);
+            DungeonGenerationPlan plan = defense.LocationPlans[stage.UniqueInternalID];
+            BinaryPresetsMap.Presets presets = Data.PresetsMap.GetPresets(Data.ProcMissionTemplates.GetRecord(den.Record.MissionTemplateId).PresetFolders[0]);
+            Assert.Contains(plan.Rules, r => r.RuleType == PresetRuleType.StaticLocation && presets.Defense.Contains(r.PresetBinaryIds.Single()));
+            Assert.DoesNotContain(plan.Rules, r => r.RuleType == PresetRuleType.ObjectiveRooms || r.RuleType == PresetRuleType.RoomsGroup && r.PresetBinaryIds.SequenceEqual(presets.Common));
+        }
+
+        [Fact]
+        public void AWonStrategyMovesTheQuestlineOnAndItsStoryMissionAndSpaceScenarioStartOnce()
+        {
+            string errors = StartNewGame();
+            Faction corp = Space.Get<Factions>().Get("corp_helix");
+            Missions missions = Space.Get<Missions>();
+            errors += CaptureErrors(() => Game.Run("frames 10"));
+            Assert.Equal("qcorp_1", corp.QuestlineId);
+
+            // The strategies are won at 60 reputation.
+            corp.PlayerReputation = 60;
+            errors += CaptureErrors(() => Game.Run("frames 2"));
+            Assert.Equal("qcorp_2", corp.QuestlineId);
+            Assert.Equal("strat_spark", corp.CurrentStrategy);
+            Assert.Contains(Space.Get<News>().Values, n => n.NewsType == NewsType.FactionStatusChange && n.Parameters.Contains("strat_spark"));
+            Mission story = Assert.Single(missions.Values, m => m.StoryId == "FromSparkToFlame");
+            Assert.True(story.IsStoryMission);
+            Assert.Equal("pirates_redtide", Space.Get<Stations>().Get(story.StationId).OwnerFactionId);
+
+            // Its space scenario speaks once the HUD is free and then unblocks the mission.
+            story.IsBlocked = true;
+            errors += CaptureErrors(() => Game.Run("frames 5"));
+            Assert.Contains("sparktoflame_jane_enough_power_msg", Game.Screen());
+            // The first press shows the whole text, the second closes it.
+            errors += CaptureErrors(() => Game.Run("click _okButton", "frames 2", "click _okButton", "frames 5"));
+            Assert.False(story.IsBlocked);
+
+            // The last step stays, though its strategy is won again on every update.
+            errors += CaptureErrors(() => Game.Run("frames 60"));
+            Assert.Equal("qcorp_2", corp.QuestlineId);
+            Assert.Single(missions.Values, m => m.StoryId == "FromSparkToFlame");
+            Assert.DoesNotContain("[NarrativeTextScreen]", Game.Screen());
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
         private static SpaceGameMode Space => SingletonMonoBehaviour<SpaceGameMode>.Instance;
 
         /// <summary>
