@@ -57,6 +57,8 @@ namespace MELLAFEN.Host
             }
             // The shared pool of key icons makes hotkey icons.
             Set(modules[Array.IndexOf(Services, typeof(UI))].GetComponentInChildren<UIPools>(true).KeyIcons, "_prefab", Resources.Load("UI/Parts/HotkeyIcon"));
+            // The shared pool of item slots fills the cargo and inventory grids.
+            Set(modules[Array.IndexOf(Services, typeof(UI))].GetComponentInChildren<UIPools>(true).ItemSlots, "_prefab", Resources.Load("UI/Parts/ItemSlot"));
 
             var mainMenu = Prefab(typeof(MainMenuGameMode));
             modules.Add(Prefab(typeof(GameModeStateMachine)));
@@ -107,6 +109,11 @@ namespace MELLAFEN.Host
             skin.transform.SetParent(ship.transform, false);
             Set(ship.AddComponent<Spaceship>(), "_spaceshipSkin", skin.AddComponent<SpaceshipSkin>());
             Set(skin.GetComponent<SpaceshipSkin>(), "_spaceship", ship.GetComponent<Spaceship>());
+            // The ship screen's module points hang on one anchor per module, named by its id.
+            var anchors = GameObject.CreatePrefab("UiAnchors");
+            anchors.transform.SetParent(ship.transform, false);
+            GameObject.CreatePrefab("module_core").transform.SetParent(anchors.transform, false);
+            Set(ship.GetComponent<Spaceship>(), "_uiAnchorsParent", anchors.transform);
             Resources.FillPlaceholders(ship);
             return ship.GetComponent<Spaceship>();
         }
