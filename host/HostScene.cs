@@ -108,6 +108,8 @@ namespace MELLAFEN.Host
             Set(ship.AddComponent<Spaceship>(), "_spaceshipSkin", skin.AddComponent<SpaceshipSkin>());
             Set(skin.GetComponent<SpaceshipSkin>(), "_spaceship", ship.GetComponent<Spaceship>());
             Resources.FillPlaceholders(ship);
+            // The ship's camera is the scene's main camera, which the star map places its sun by.
+            ship.GetComponent<Spaceship>().Camera.gameObject.tag = "MainCamera";
             return ship.GetComponent<Spaceship>();
         }
 
