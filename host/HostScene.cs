@@ -36,6 +36,10 @@ namespace MELLAFEN.Host
             }
             // The music player plays through an audio source on its own object.
             modules[Array.IndexOf(Services, typeof(MusicPlayer))].AddComponent<AudioSource>();
+            // Sounds play from a pool of sources, each with an audio source of its own.
+            var soundSource = Prefab(typeof(SoundSource));
+            soundSource.AddComponent<AudioSource>();
+            Set(modules[Array.IndexOf(Services, typeof(SoundController))].GetComponentInChildren<Pool>(true), "_prefab", soundSource);
             // Two blank fonts: one for the alphabetic languages, one for Korean, Japanese and Chinese.
             var hieroglyphic = new List<Localization.Lang> { Localization.Lang.Korean, Localization.Lang.Japanese, Localization.Lang.ChineseSimp };
             var alphabetic = new List<Localization.Lang>((Localization.Lang[])Enum.GetValues(typeof(Localization.Lang)));
