@@ -42,6 +42,10 @@ namespace MELLAFEN.Host
             }
             // The music player plays through an audio source on its own object.
             modules[Array.IndexOf(Services, typeof(MusicPlayer))].AddComponent<AudioSource>();
+            // Sounds play from a pool of sources, each with an audio source of its own.
+            var soundSource = Prefab(typeof(SoundSource));
+            soundSource.AddComponent<AudioSource>();
+            Set(modules[Array.IndexOf(Services, typeof(SoundController))].GetComponentInChildren<Pool>(true), "_prefab", soundSource);
             // Two blank fonts: one for the alphabetic languages, one for Korean, Japanese and Chinese.
             var hieroglyphic = new List<Localization.Lang> { Localization.Lang.Korean, Localization.Lang.Japanese, Localization.Lang.ChineseSimp };
             var alphabetic = new List<Localization.Lang>((Localization.Lang[])Enum.GetValues(typeof(Localization.Lang)));
@@ -281,6 +285,8 @@ namespace MELLAFEN.Host
             GameObject.CreatePrefab("module_core").transform.SetParent(anchors.transform, false);
             Set(ship.GetComponent<Spaceship>(), "_uiAnchorsParent", anchors.transform);
             Resources.FillPlaceholders(ship);
+            // The ship's camera is the scene's main camera, which the star map places its sun by.
+            ship.GetComponent<Spaceship>().Camera.gameObject.tag = "MainCamera";
             return ship.GetComponent<Spaceship>();
         }
 
