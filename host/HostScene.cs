@@ -36,6 +36,10 @@ namespace MELLAFEN.Host
             }
             // The music player plays through an audio source on its own object.
             modules[Array.IndexOf(Services, typeof(MusicPlayer))].AddComponent<AudioSource>();
+            // Sounds play from a pool of sources, each with an audio source of its own.
+            var soundSource = Prefab(typeof(SoundSource));
+            soundSource.AddComponent<AudioSource>();
+            Set(modules[Array.IndexOf(Services, typeof(SoundController))].GetComponentInChildren<Pool>(true), "_prefab", soundSource);
             // Two blank fonts: one for the alphabetic languages, one for Korean, Japanese and Chinese.
             var hieroglyphic = new List<Localization.Lang> { Localization.Lang.Korean, Localization.Lang.Japanese, Localization.Lang.ChineseSimp };
             var alphabetic = new List<Localization.Lang>((Localization.Lang[])Enum.GetValues(typeof(Localization.Lang)));
@@ -107,7 +111,13 @@ namespace MELLAFEN.Host
             skin.transform.SetParent(ship.transform, false);
             Set(ship.AddComponent<Spaceship>(), "_spaceshipSkin", skin.AddComponent<SpaceshipSkin>());
             Set(skin.GetComponent<SpaceshipSkin>(), "_spaceship", ship.GetComponent<Spaceship>());
+            // The ship's module: its anchor for the module point and its entry in the camera list.
+            var anchors = GameObject.CreatePrefab("_uiAnchorsParent");
+            anchors.transform.SetParent(ship.transform, false);
+            GameObject.CreatePrefab("module_core").transform.SetParent(anchors.transform, false);
+            Set(ship.GetComponent<Spaceship>(), "_uiAnchorsParent", anchors.transform);
             Resources.FillPlaceholders(ship);
+            Set(ship.GetComponentInChildren<TravelingCameraManager>(true), "_moduleIds", new List<string> { "module_core" });
             return ship.GetComponent<Spaceship>();
         }
 
