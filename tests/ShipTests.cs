@@ -19,17 +19,44 @@ namespace MELLAFEN.Tests
         }
 
         [Fact]
-        public void Explore()
+        public void AQueuedRecipeTakesItsInputsFromTheCargoAndPutsItsOutputThereAfterItsTime()
         {
             StartInShip();
-            _output.WriteLine(Game.Run("click _button", "frames 3", "click _upgradeButton", "frames 3", "screen"));
-            var tree = UI.Get<MagnumModuleTechTreeWindow>();
-            HostInput.Click(tree.transform.Find("_techPanels/0/_button").gameObject);
-            _output.WriteLine(Game.Run("frames 3", "screen", "click _yesButton", "frames 3", "click _closeButton", "frames 2", "screen"));
-            var sb = new StringBuilder();
-            Dump(UI.Get<MagnumModuleTechTreeWindow>().transform, 0, sb);
-            _output.WriteLine(sb.ToString());
+            BuyPerk("prodline_department");
+            Cargo("scrap_metal", 1);
+            MagnumCargo cargo = Space.Get<MagnumCargo>();
+            int bandages = Count(cargo, "bandage");
+
+            // The production department (the module's first), its first empty line, the bandage recipe.
+            Click(UI.Get<SpaceshipScreen>().GetComponentInChildren<MagnumModuleDepartmentPanel>());
+            CloseHints();
+            Click(UI.Get<MagnumProductionWindow>().GetComponentInChildren<ItemProductionPanel>());
+            Click(UI.Get<MagnumSelectItemToProduceWindow>().GetComponentsInChildren<ItemReceiptPanel>().First(p => p.Receipt.OutputItem == "bandage"));
+            Click(UI.Get<CommonContextMenu>().transform.Find("Command1"));
+
+            Assert.Equal(0, Count(cargo, "scrap_metal"));
+            ProduceOrder order = Assert.Single(cargo.ItemProduceOrders[0]);
+            Assert.Equal("bandage", order.OrderId);
+            Assert.Equal(2, order.DurationInHours);
+
+            // Back to the space HUD, where time passes: a minute of game time a frame at x1.
+            Click(UI.Get<SpaceshipScreen>().transform.Find("_backButton"));
+            Click(UI.Get<SpaceshipScreen>().transform.Find("_backButton"));
+            Assert.Contains("[SpaceHudScreen]", Game.Screen());
+            Game.Run("frames 60");
+            Assert.Equal(bandages, Count(cargo, "bandage"));
+            while (Space.SpaceTime.Time < order.FinishTime)
+            {
+                Game.Run("frames 60");
+            }
+            Game.Run("frames 2");
+            Assert.Equal(bandages + 1, Count(cargo, "bandage"));
+            Assert.Empty(cargo.ItemProduceOrders[0]);
         }
+
+        private static int Count(MagnumCargo cargo, string itemId) => cargo.ShipCargo.Sum(s => s.CountItems(itemId));
+
+        private static SpaceGameMode Space => SingletonMonoBehaviour<SpaceGameMode>.Instance;
 
         private static void Dump(Transform t, int depth, StringBuilder sb)
         {
@@ -37,11 +64,57 @@ namespace MELLAFEN.Tests
             for (int i = 0; i < t.childCount; i++) Dump(t.GetChild(i), depth + 1, sb);
         }
 
+        /// <summary>
+        /// A new game, from the space HUD to the ship screen, its hint read.
+        /// </summary>
         private static void StartInShip()
         {
             Game.Boot();
             Game.Run("key Space", "frames 2", "click _okButton", "click NewGame", "frames 2", "click _newSlotButton", "frames 2",
-                "click _startBtn", "frames 900", "click _shipButton", "frames 5", "click _okButton", "click _okButton", "frames 2");
+                "click _startBtn", "frames 900", "click _shipButton", "frames 2");
+            CloseHints();
+        }
+
+        /// <summary>
+        /// Buys a perk of the ship's module through its tech tree and closes the tree, leaving the
+        /// module window open.
+        /// </summary>
+        private static void BuyPerk(string perkId)
+        {
+            if (!UI.Get<SpaceshipScreen>().GetComponentInChildren<MagnumModuleWindow>())
+            {
+                Game.Run("click _button", "frames 2");
+            }
+            Game.Run("click _upgradeButton", "frames 2");
+            Click(UI.Get<MagnumModuleTechTreeWindow>().GetComponentsInChildren<MagnumTechTreePanel>().First(p => p.Record.Id == perkId).transform.Find("_button"));
+            Game.Run("click _yesButton", "frames 2", "click _closeButton", "frames 2");
+        }
+
+        /// <summary>
+        /// Puts count units of an item in the ship's cargo, as a trade or a raid brings them.
+        /// </summary>
+        private static void Cargo(string itemId, int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                BasePickupItem item = ItemFactory.Instance.CreateForInventory(itemId, false);
+                item.StackCount = 1;
+                MagnumCargoSystem.AddCargo(Space.Get<MagnumCargo>(), Space.SpaceTime, item);
+            }
+        }
+
+        private static void CloseHints()
+        {
+            while (UI.IsShowing<NarrativeTextScreen>())
+            {
+                Game.Run("click _okButton", "click _okButton", "frames 2");
+            }
+        }
+
+        private static void Click(Component target)
+        {
+            Assert.True(HostInput.Click(target.gameObject), target.name);
+            Game.Run("frames 2");
         }
     }
 }
