@@ -61,6 +61,9 @@ namespace MELLAFEN.Host
             }
             // The shared pool of key icons makes hotkey icons.
             Set(modules[Array.IndexOf(Services, typeof(UI))].GetComponentInChildren<UIPools>(true).KeyIcons, "_prefab", Resources.Load("UI/Parts/HotkeyIcon"));
+            // The shared pools of item slots fill the item grids, real cells and blank ones.
+            Set(modules[Array.IndexOf(Services, typeof(UI))].GetComponentInChildren<UIPools>(true).ItemSlots, "_prefab", Resources.Load("UI/Parts/ItemSlot"));
+            Set(modules[Array.IndexOf(Services, typeof(UI))].GetComponentInChildren<UIPools>(true).FakeItemSlots, "_prefab", Resources.Load("UI/Parts/FakeItemSlot"));
 
             var mainMenu = Prefab(typeof(MainMenuGameMode));
             modules.Add(Prefab(typeof(GameModeStateMachine)));

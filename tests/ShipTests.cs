@@ -54,6 +54,19 @@ namespace MELLAFEN.Tests
             Assert.Empty(cargo.ItemProduceOrders[0]);
         }
 
+        [Fact]
+        public void Explore()
+        {
+            StartInShip();
+            Cargo("scrap_metal", 2);
+            Game.Run("click _arsenalButton", "frames 3");
+            CloseHints();
+            _output.WriteLine(Game.Screen());
+            var sb = new StringBuilder();
+            Dump(UI.Get<ArsenalScreen>().transform, 0, sb);
+            _output.WriteLine(sb.ToString());
+        }
+
         private static int Count(MagnumCargo cargo, string itemId) => cargo.ShipCargo.Sum(s => s.CountItems(itemId));
 
         private static SpaceGameMode Space => SingletonMonoBehaviour<SpaceGameMode>.Instance;
