@@ -55,16 +55,32 @@ namespace MELLAFEN.Tests
         }
 
         [Fact]
-        public void Explore()
+        public void SortingACargoTabSendsEachItemToTheLastSortedTabWhoseItemClassesTakeIt()
         {
             StartInShip();
             Cargo("scrap_metal", 2);
-            Game.Run("click _arsenalButton", "frames 3");
+            Cargo("ammo_9mm", 5);
+            MagnumCargo cargo = Space.Get<MagnumCargo>();
+            int scrap = Count(cargo, "scrap_metal");
+            int ammo = Count(cargo, "ammo_9mm");
+            Game.Run("click _arsenalButton", "frames 2");
             CloseHints();
-            _output.WriteLine(Game.Screen());
-            var sb = new StringBuilder();
-            Dump(UI.Get<ArsenalScreen>().transform, 0, sb);
-            _output.WriteLine(sb.ToString());
+
+            // The second tab leaves out weapons and ammo; the tabs after it are not sorted into.
+            Game.Run("click _sortArsenalButton", "frames 2");
+            Assert.Equal(scrap, cargo.ShipCargo[1].CountItems("scrap_metal"));
+            Assert.Equal(ammo, cargo.ShipCargo[0].CountItems("ammo_9mm"));
+
+            // Parts left out of the second tab in its settings: sorting it sends them back to the first.
+            ItemTab[] tabs = UI.Get<ArsenalScreen>().GetComponentsInChildren<ItemTab>();
+            Click(tabs[1]);
+            Game.Run("click _manageTabButton", "frames 2");
+            Click(UI.Get<ManageCargoTabScreen>().GetComponentsInChildren<QToggle>().First(t => t.name == nameof(ItemClass.Parts)).transform.Find("_toggle"));
+            Click(UI.Get<ManageCargoTabScreen>().transform.Find("_backButton"));
+            Assert.Contains(ItemClass.Parts, cargo.Tabs[1].ExcludeFilter);
+            Game.Run("click _sortArsenalButton", "frames 2");
+            Assert.Equal(0, cargo.ShipCargo[1].CountItems("scrap_metal"));
+            Assert.Equal(scrap, cargo.ShipCargo[0].CountItems("scrap_metal"));
         }
 
         private static int Count(MagnumCargo cargo, string itemId) => cargo.ShipCargo.Sum(s => s.CountItems(itemId));
