@@ -83,6 +83,23 @@ namespace MELLAFEN.Tests
             Assert.Equal(scrap, cargo.ShipCargo[0].CountItems("scrap_metal"));
         }
 
+        [Fact]
+        public void ARecipeWhoseInputsTheCargoLacksIsNotQueued()
+        {
+            StartInShip();
+            BuyPerk("prodline_department");
+            MagnumCargo cargo = Space.Get<MagnumCargo>();
+            Assert.Equal(0, Count(cargo, "scrap_metal"));
+
+            Click(UI.Get<SpaceshipScreen>().GetComponentInChildren<MagnumModuleDepartmentPanel>());
+            CloseHints();
+            Click(UI.Get<MagnumProductionWindow>().GetComponentInChildren<ItemProductionPanel>());
+            Click(UI.Get<MagnumSelectItemToProduceWindow>().GetComponentsInChildren<ItemReceiptPanel>().First(p => p.Receipt.OutputItem == "bandage"));
+
+            Assert.False(UI.IsShowing<CommonContextMenu>());
+            Assert.Empty(cargo.ItemProduceOrders[0]);
+        }
+
         private static int Count(MagnumCargo cargo, string itemId) => cargo.ShipCargo.Sum(s => s.CountItems(itemId));
 
         private static SpaceGameMode Space => SingletonMonoBehaviour<SpaceGameMode>.Instance;
