@@ -1,23 +1,13 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Text;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace MELLAFEN.Tests
 {
     public class ShipTests
     {
-        private readonly ITestOutputHelper _output;
-
-        public ShipTests(ITestOutputHelper output)
-        {
-            _output = output;
-        }
-
         [Fact]
         public void AQueuedRecipeTakesItsInputsFromTheCargoAndPutsItsOutputThereAfterItsTime()
         {
@@ -103,12 +93,6 @@ namespace MELLAFEN.Tests
         private static int Count(MagnumCargo cargo, string itemId) => cargo.ShipCargo.Sum(s => s.CountItems(itemId));
 
         private static SpaceGameMode Space => SingletonMonoBehaviour<SpaceGameMode>.Instance;
-
-        private static void Dump(Transform t, int depth, StringBuilder sb)
-        {
-            sb.AppendLine(new string(' ', depth * 2) + t.name + (t.gameObject.activeSelf ? "" : " (off)") + " : " + string.Join(",", t.GetComponents<Component>().Select(c => c.GetType().Name)));
-            for (int i = 0; i < t.childCount; i++) Dump(t.GetChild(i), depth + 1, sb);
-        }
 
         /// <summary>
         /// A new game, from the space HUD to the ship screen, its hint read.
