@@ -67,8 +67,9 @@ namespace MELLAFEN.Host
             }
             // The shared pool of key icons makes hotkey icons.
             Set(modules[Array.IndexOf(Services, typeof(UI))].GetComponentInChildren<UIPools>(true).KeyIcons, "_prefab", Resources.Load("UI/Parts/HotkeyIcon"));
-            // The shared pool of item slots fills the cargo and inventory grids.
+            // The shared pools of item slots fill the item grids, real cells and blank ones.
             Set(modules[Array.IndexOf(Services, typeof(UI))].GetComponentInChildren<UIPools>(true).ItemSlots, "_prefab", Resources.Load("UI/Parts/ItemSlot"));
+            Set(modules[Array.IndexOf(Services, typeof(UI))].GetComponentInChildren<UIPools>(true).FakeItemSlots, "_prefab", Resources.Load("UI/Parts/FakeItemSlot"));
 
             if (editor)
             {
@@ -279,14 +280,15 @@ namespace MELLAFEN.Host
             skin.transform.SetParent(ship.transform, false);
             Set(ship.AddComponent<Spaceship>(), "_spaceshipSkin", skin.AddComponent<SpaceshipSkin>());
             Set(skin.GetComponent<SpaceshipSkin>(), "_spaceship", ship.GetComponent<Spaceship>());
-            // The ship screen's module points hang on one anchor per module, named by its id.
-            var anchors = GameObject.CreatePrefab("UiAnchors");
+            // The ship's module: its anchor for the module point and its entry in the camera list.
+            var anchors = GameObject.CreatePrefab("_uiAnchorsParent");
             anchors.transform.SetParent(ship.transform, false);
             GameObject.CreatePrefab("module_core").transform.SetParent(anchors.transform, false);
             Set(ship.GetComponent<Spaceship>(), "_uiAnchorsParent", anchors.transform);
             Resources.FillPlaceholders(ship);
             // The ship's camera is the scene's main camera, which the star map places its sun by.
             ship.GetComponent<Spaceship>().Camera.gameObject.tag = "MainCamera";
+            Set(ship.GetComponentInChildren<TravelingCameraManager>(true), "_moduleIds", new List<string> { "module_core" });
             return ship.GetComponent<Spaceship>();
         }
 
