@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Reflection;
 using TMPro;
 using UnityEngine;
@@ -29,6 +31,10 @@ namespace MELLAFEN.Host
 
         public static void Build(bool editor)
         {
+            if (editor)
+            {
+                OpenEditorProject();
+            }
             var modules = new List<GameObject>();
             foreach (Type type in Services)
             {
@@ -36,6 +42,10 @@ namespace MELLAFEN.Host
             }
             // The music player plays through an audio source on its own object.
             modules[Array.IndexOf(Services, typeof(MusicPlayer))].AddComponent<AudioSource>();
+            // Sounds play from a pool of sources, each with an audio source of its own.
+            var soundSource = Prefab(typeof(SoundSource));
+            soundSource.AddComponent<AudioSource>();
+            Set(modules[Array.IndexOf(Services, typeof(SoundController))].GetComponentInChildren<Pool>(true), "_prefab", soundSource);
             // Two blank fonts: one for the alphabetic languages, one for Korean, Japanese and Chinese.
             var hieroglyphic = new List<Localization.Lang> { Localization.Lang.Korean, Localization.Lang.Japanese, Localization.Lang.ChineseSimp };
             var alphabetic = new List<Localization.Lang>((Localization.Lang[])Enum.GetValues(typeof(Localization.Lang)));
@@ -57,17 +67,23 @@ namespace MELLAFEN.Host
             }
             // The shared pool of key icons makes hotkey icons.
             Set(modules[Array.IndexOf(Services, typeof(UI))].GetComponentInChildren<UIPools>(true).KeyIcons, "_prefab", Resources.Load("UI/Parts/HotkeyIcon"));
-            // The sound controller plays each sound on a pooled sound source.
-            Set(Get(modules[Array.IndexOf(Services, typeof(SoundController))].GetComponent<SoundController>(), "_soundSourcePool"), "_prefab", Prefab(typeof(SoundSource)));
             // The shared pools of item slots fill the item grids, real cells and blank ones.
             Set(modules[Array.IndexOf(Services, typeof(UI))].GetComponentInChildren<UIPools>(true).ItemSlots, "_prefab", Resources.Load("UI/Parts/ItemSlot"));
             Set(modules[Array.IndexOf(Services, typeof(UI))].GetComponentInChildren<UIPools>(true).FakeItemSlots, "_prefab", Resources.Load("UI/Parts/FakeItemSlot"));
 
-            var mainMenu = Prefab(typeof(MainMenuGameMode));
-            modules.Add(Prefab(typeof(GameModeStateMachine)));
-            modules.Add(Prefab(typeof(GameModeFactory), ("_mainMenuPrefab", mainMenu.GetComponent<MainMenuGameMode>())));
-            modules.Add(Prefab(typeof(SpaceBuilder), ("_spacePrefab", Prefab(typeof(SpaceGameMode)).GetComponent<SpaceGameMode>()),
-                ("_spaceshipPrefab", SpaceshipPrefab())));
+            if (editor)
+            {
+                // The editor scene runs no main menu: the editor module starts once the services are up.
+                modules.Add(Prefab(typeof(GameModeFactory)));
+            }
+            else
+            {
+                var mainMenu = Prefab(typeof(MainMenuGameMode));
+                modules.Add(Prefab(typeof(GameModeStateMachine)));
+                modules.Add(Prefab(typeof(GameModeFactory), ("_mainMenuPrefab", mainMenu.GetComponent<MainMenuGameMode>())));
+                modules.Add(Prefab(typeof(SpaceBuilder), ("_spacePrefab", Prefab(typeof(SpaceGameMode)).GetComponent<SpaceGameMode>()),
+                    ("_spaceshipPrefab", SpaceshipPrefab())));
+            }
             // The raid's mode: its serialized parts (camera, map renderer and its tilemaps, fog,
             // gibs...) are children of its own, as the game's dungeon prefab holds them.
             var dungeon = Prefab(typeof(DungeonGameMode));
@@ -79,6 +95,10 @@ namespace MELLAFEN.Host
             Set(mapRenderer.CorpseDecoyPool, "_prefab", Prefab(typeof(CorpseDecoy)));
             Set(modules[Array.IndexOf(Services, typeof(ItemFactory))].GetComponent<ItemFactory>(), "_itemOnFloorPrefab", Prefab(typeof(ItemOnFloor)));
             modules.Add(Prefab(typeof(DungeonBuilder), ("_dungeonPrefab", dungeon.GetComponent<DungeonGameMode>())));
+            if (editor)
+            {
+                modules.Add(EditorPrefab());
+            }
 
             // The scenes that the menu and the space mode load additively hold what their prefab files hold.
             SceneManager.SetContent("startScreen", (GameObject)Resources.Load("Scenes/startScreen"));
@@ -88,6 +108,154 @@ namespace MELLAFEN.Host
             bootstrap.SetActive(false);
             Set(bootstrap.AddComponent<Bootstrap>(), "_modulesToInstantiate", modules);
             bootstrap.SetActive(true);
+        }
+
+        /// <summary>
+        /// The map editor works in a project folder, as in the engine's editor: it saves presets and
+        /// plans under Assets/Resources of the working directory and loads them back from there. The
+        /// project starts as a copy of the game's resources, under the data folder.
+        /// </summary>
+        private static void OpenEditorProject()
+        {
+            string project = Path.Combine(Application.persistentDataPath, "EditorProject");
+            string resources = Path.Combine(project, "Assets", "Resources");
+            if (!Directory.Exists(resources))
+            {
+                string built = Path.Combine(AppContext.BaseDirectory, "Resources");
+                foreach (string file in Directory.GetFiles(built, "*", SearchOption.AllDirectories))
+                {
+                    string copy = Path.Combine(resources, Path.GetRelativePath(built, file));
+                    Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                    File.Copy(file, copy);
+                }
+            }
+            Directory.CreateDirectory(Path.Combine(resources, "RoomBinaries"));
+            Directory.SetCurrentDirectory(project);
+            Resources.ProjectFolder = project;
+        }
+
+        /// <summary>
+        /// The editor module: the application with its map parts, and the editor UI whose screens,
+        /// panels and palettes are built a few levels deep, as the editor scene holds them. What the
+        /// editor shows through a Show method starts hidden.
+        /// </summary>
+        private static GameObject EditorPrefab()
+        {
+            var root = Part(typeof(GameEditorApplication), 4);
+            // The plan screen's rows: six tiles of each kind, four doors each way, parameter fields.
+            var planScreen = root.GetComponentInChildren<MapPlanEditorScreen>(true);
+            Rows(planScreen, "_surfaceIcons", typeof(TilePaletteIcon), 6);
+            Rows(planScreen, "_cornerWallIcons", typeof(TilePaletteIcon), 6);
+            Rows(planScreen, "_facadeWallIcons", typeof(TilePaletteIcon), 6);
+            Rows(planScreen, "_horizontDoorIcons", typeof(ObstaclePaletteIcon), 4);
+            Rows(planScreen, "_verticalDoorIcons", typeof(ObstaclePaletteIcon), 4);
+            Rows(planScreen, "_parameterNameInputFields", typeof(UnityEngine.UI.InputField), 4);
+            Rows(planScreen, "_parameterValueInputFields", typeof(UnityEngine.UI.InputField), 4);
+            // The panels that move the camera or draw the map take the application's own objects.
+            var app = root.GetComponent<GameEditorApplication>();
+            foreach (MonoBehaviour part in root.GetComponentsInChildren<MonoBehaviour>(true))
+            {
+                foreach (FieldInfo field in PartFields(part.GetType()))
+                {
+                    FieldInfo own = typeof(GameEditorApplication).GetField(field.Name, BindingFlags.Instance | BindingFlags.NonPublic);
+                    if (part != app && own != null && own.FieldType == field.FieldType)
+                    {
+                        field.SetValue(part, own.GetValue(app));
+                    }
+                }
+            }
+            // The map is drawn and painted through the free view camera, the scene's main camera, with
+            // the game's sys tileset.
+            Component Own(string field) => (Component)typeof(GameEditorApplication).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(app);
+            var renderer = Own("_mapRenderer");
+            var camera = Own("_freeViewCameraMover").GetComponent<Camera>();
+            camera.tag = "MainCamera";
+            Set(renderer, "_camera", camera);
+            Set(renderer, "_sysTileset", Resources.Load("DescriptorsCollections/tilesets/SysTileset"));
+            // The dropdowns' options, in the order of the values that the screens read from them.
+            Options(root.GetComponentInChildren<CreatePresetWindow>(true), "_presetTypeDropdown", "Room", "Location", "VertCorridor", "HorizCorridor");
+            Options(root.GetComponentInChildren<WorldStructureEditorScreen>(true), "_transitionsDropdown", Enum.GetNames(typeof(TransitionType)));
+            ((UnityEngine.UI.Dropdown)typeof(WorldStructureEditorScreen).GetField("_transitionsDropdown", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(root.GetComponentInChildren<WorldStructureEditorScreen>(true))).value = (int)TransitionType.Lifts;
+            // The worlds whose plans the editor lists: the stations and the operations (story missions).
+            var stations = Resources.Load("DescriptorsCollections/stations_descriptors");
+            var operations = Resources.Load("DescriptorsCollections/storymissions_descriptors");
+            Set(app, "_worlds", new[] { (DescriptorsCollection)operations, (DescriptorsCollection)stations });
+            foreach (MonoBehaviour screen in new MonoBehaviour[] { root.GetComponentInChildren<PresetsGridScreen>(true), root.GetComponentInChildren<WorldListScreen>(true) })
+            {
+                Set(screen, "_stations", stations);
+                Set(screen, "_operations", operations);
+            }
+            foreach (MonoBehaviour part in root.GetComponentsInChildren<MonoBehaviour>(true))
+            {
+                if (part.GetType().Assembly == typeof(GameEditorApplication).Assembly && Array.Exists(part.GetType().GetMethods(), method => method.Name == "Show"))
+                {
+                    part.gameObject.SetActive(false);
+                }
+            }
+            return root;
+        }
+
+        /// <summary>
+        /// A prefab whose fields of the game's own component types get parts of their own (children,
+        /// or separate prefabs for fields named for a prefab), levels deep; the rest get placeholders.
+        /// </summary>
+        private static GameObject Part(Type component, int levels)
+        {
+            var go = GameObject.CreatePrefab(component.Name);
+            var added = go.AddComponent(component);
+            foreach (FieldInfo field in PartFields(component))
+            {
+                if (levels > 0 && PartFields(field.FieldType).Count > 0)
+                {
+                    var part = Part(field.FieldType, levels - 1);
+                    part.name = field.Name;
+                    if (!field.Name.Contains("Prefab", StringComparison.OrdinalIgnoreCase))
+                    {
+                        part.transform.SetParent(go.transform, false);
+                    }
+                    field.SetValue(added, part.GetComponent(field.FieldType));
+                }
+            }
+            Resources.FillPlaceholders(go);
+            return go;
+        }
+
+        /// <summary>A list field filled with rows of the component, children of the screen.</summary>
+        private static void Rows(MonoBehaviour screen, string field, Type component, int count)
+        {
+            var rows = (System.Collections.IList)screen.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(screen);
+            for (int i = 0; i < count; i++)
+            {
+                var row = Part(component, 0);
+                row.name = field + i;
+                row.transform.SetParent(screen.transform, false);
+                rows.Add(row.GetComponent(component));
+            }
+        }
+
+        private static void Options(MonoBehaviour screen, string field, params string[] options)
+        {
+            var dropdown = (UnityEngine.UI.Dropdown)screen.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(screen);
+            dropdown.AddOptions(Array.ConvertAll(options, option => new UnityEngine.UI.Dropdown.OptionData(option)).ToList());
+        }
+
+        /// <summary>The serialized fields of a component that refer to the game's own components.</summary>
+        private static List<FieldInfo> PartFields(Type component)
+        {
+            var fields = new List<FieldInfo>();
+            for (Type type = component; type != null && type.Assembly == typeof(GameEditorApplication).Assembly; type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (field.FieldType.Assembly == type.Assembly && typeof(MonoBehaviour).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract
+                        && (field.IsPublic || field.IsDefined(typeof(SerializeField))))
+                    {
+                        fields.Add(field);
+                    }
+                }
+            }
+            return fields;
         }
 
         private static GameObject Prefab(Type component, params (string field, object value)[] values)
@@ -112,7 +280,15 @@ namespace MELLAFEN.Host
             skin.transform.SetParent(ship.transform, false);
             Set(ship.AddComponent<Spaceship>(), "_spaceshipSkin", skin.AddComponent<SpaceshipSkin>());
             Set(skin.GetComponent<SpaceshipSkin>(), "_spaceship", ship.GetComponent<Spaceship>());
+            // The ship's module: its anchor for the module point and its entry in the camera list.
+            var anchors = GameObject.CreatePrefab("_uiAnchorsParent");
+            anchors.transform.SetParent(ship.transform, false);
+            GameObject.CreatePrefab("module_core").transform.SetParent(anchors.transform, false);
+            Set(ship.GetComponent<Spaceship>(), "_uiAnchorsParent", anchors.transform);
             Resources.FillPlaceholders(ship);
+            // The ship's camera is the scene's main camera, which the star map places its sun by.
+            ship.GetComponent<Spaceship>().Camera.gameObject.tag = "MainCamera";
+            Set(ship.GetComponentInChildren<TravelingCameraManager>(true), "_moduleIds", new List<string> { "module_core" });
             return ship.GetComponent<Spaceship>();
         }
 
@@ -121,11 +297,6 @@ namespace MELLAFEN.Host
             var font = ScriptableObject.CreateInstance<TMP_FontAsset>();
             font.name = name;
             return font;
-        }
-
-        private static object Get(object target, string field)
-        {
-            return target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
         }
 
         private static void Set(object target, string field, object value)
