@@ -16,6 +16,19 @@ namespace MELLAFEN.Tests
         {
             string errors = StartAtPeacefulStation(out Station station, out Faction owner);
             owner.PlayerTradePoints = 20;
+            // The station makes its first board from its scrap within a day or two of fast time.
+            errors += CaptureErrors(() =>
+            {
+                Game.Run("click _timeX100", "frames 2");
+                for (int hour = 0; hour < 72 && station.InternalStorage.CountItems("circuit_board") == 0; hour++)
+                {
+                    Game.Run("frames 36");
+                }
+                Game.Run("click _timeX1", "frames 2");
+            });
+            Assert.Equal(1, station.InternalStorage.CountItems("circuit_board"));
+            // A mission that came to the station meanwhile would send the ship to a raid there.
+            MissionSystem.RemoveMission(Space.Get<Missions>(), station.Id);
             MagnumCargo cargo = Space.Get<MagnumCargo>();
             ItemStorage hold = cargo.ShipCargo.First(s => s.ContainsItem("ration_pack"));
             int holdTab = cargo.ShipCargo.IndexOf(hold) + 1;
@@ -32,7 +45,7 @@ namespace MELLAFEN.Tests
                 Game.Run($"click {Screen}/_exchangePage/_transferToCargoButton", $"click {Screen}/_exchangePage/_sellButton", "frames 2");
             });
             Assert.False(hold.ContainsItem("ration_pack"));
-            Assert.True(hold.ContainsItem("pistol_p9"));
+            Assert.True(hold.ContainsItem("vest_light"));
             Assert.True(station.Stash.Empty);
             Assert.Equal(rations + 1, station.InternalStorage.CountItems("ration_pack"));
             Assert.Equal(20 + Mathf.RoundToInt(sellPrice * Space.Get<Difficulty>().Preset.BarterValue), owner.PlayerTradePoints);
@@ -44,8 +57,8 @@ namespace MELLAFEN.Tests
             {
                 ClickTab("_stationTabsView", 2);
                 Assert.Contains($"_price: {price}", Game.Screen());
-                Game.Run($"click {Screen}/_cargoTradePage/_tradePanelsRoot/StationTradeItemPanel(Clone)/_increaseButton", "frames 2",
-                    $"click {Screen}/_cargoTradePage/_buyButton", "frames 2");
+                ClickIncrease("circuit_board");
+                Game.Run($"click {Screen}/_cargoTradePage/_buyButton", "frames 2");
             });
             Assert.Equal(points - price, owner.PlayerTradePoints);
             Assert.Equal(1, cargo.ShipCargo.Sum(s => s.CountItems("circuit_board")));
@@ -124,11 +137,13 @@ namespace MELLAFEN.Tests
         {
             string errors = StartAtPeacefulStation(out Station station, out Faction owner);
             owner.PlayerTradePoints = 10;
+            StationSystem.AddItemToStationStorage(Space.Get<Factions>(), station, "circuit_board", 1);
+            int boards = station.InternalStorage.CountItems("circuit_board");
             errors += CaptureErrors(() =>
             {
                 Game.Run("click UI(Clone)/_screenRoot/SpaceHudScreen/_spaceStationsWindow/_panelsRoot/SpaceStationPanel(Clone)/_button", "frames 2");
                 ClickTab("_stationTabsView", 2);
-                Game.Run($"click {Screen}/_cargoTradePage/_tradePanelsRoot/StationTradeItemPanel(Clone)/_increaseButton", "frames 2");
+                ClickIncrease("circuit_board");
             });
             Assert.False(GameObject.Find($"{Screen}/_cargoTradePage/_buyButton").GetComponent<CommonButton>().IsInteractable);
             errors += CaptureErrors(() => Game.Run($"click {Screen}/_cargoTradePage/_buyButton", "frames 2"));
@@ -138,7 +153,7 @@ namespace MELLAFEN.Tests
             var bought = TradeSystem.BuyStationItems(Space.Get<MagnumProgression>(), Space.Get<Factions>(), Space.Get<ItemsPrices>(), Space.Get<Statistics>(), station, order);
             Assert.Empty(bought);
             Assert.Equal(10, owner.PlayerTradePoints);
-            Assert.Equal(1, station.InternalStorage.CountItems("circuit_board"));
+            Assert.Equal(boards, station.InternalStorage.CountItems("circuit_board"));
             Assert.Equal(0, Space.Get<MagnumCargo>().ShipCargo.Sum(s => s.CountItems("circuit_board")));
             Assert.True(!errors.Contains("Exception"), errors);
         }
@@ -189,6 +204,14 @@ namespace MELLAFEN.Tests
         private static void ClickTab(string tabsView, int number)
         {
             HostInput.Click(GameObject.Find($"{Screen}/{tabsView}/_tabsRoot").transform.GetChild(number - 1).gameObject);
+            Game.Run("frames 2");
+        }
+
+        private static void ClickIncrease(string itemId)
+        {
+            StationTradeItemPanel panel = GameObject.Find($"{Screen}/_cargoTradePage/_tradePanelsRoot")
+                .GetComponentsInChildren<StationTradeItemPanel>().Single(p => p.ItemId == itemId);
+            HostInput.Click(panel.transform.Find("_increaseButton").gameObject);
             Game.Run("frames 2");
         }
 
