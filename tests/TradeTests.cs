@@ -67,6 +67,53 @@ namespace MELLAFEN.Tests
         }
 
         [Fact]
+        public void TheTradeShuttleTakesCargoByControlClickSellsItAtAnotherOrbitsStationAndBringsBackWhatItGot()
+        {
+            string errors = StartAtPeacefulStation(out Station station, out Faction owner);
+            MagnumProgression progression = Space.Get<MagnumProgression>();
+            progression.AddPerk("tradeshuttle_department");
+            TradeShuttleDepartment shuttle = progression.GetDepartment<TradeShuttleDepartment>();
+            MagnumCargo cargo = Space.Get<MagnumCargo>();
+            ItemStorage hold = cargo.ShipCargo.First(s => s.ContainsItem("ration_pack"));
+            // The shuttle flies to another orbit, whose station takes rations and has a board for sale.
+            Station buyer = Space.Get<Stations>().Values.First(s => s.SpaceObjectId != station.SpaceObjectId && s.ConsumableItems.ContainsKey("ration_pack"));
+            Faction buyerOwner = Space.Get<Factions>().Get(buyer.OwnerFactionId);
+            StationSystem.AddItemToStationStorage(Space.Get<Factions>(), buyer, "circuit_board", 1);
+            int points = buyerOwner.PlayerTradePoints + Mathf.RoundToInt(TradeSystem.GetItemSellPrice(progression, buyerOwner, buyer, Space.Get<ItemsPrices>(), "ration_pack") * Space.Get<Difficulty>().Preset.BarterValue)
+                + progression.TradeShuttleValueOfItems - TradeSystem.GetItemBuyPrice(progression, buyerOwner, buyer, Space.Get<ItemsPrices>(), "circuit_board");
+            int rations = buyer.InternalStorage.CountItems("ration_pack");
+
+            errors += CaptureErrors(() =>
+            {
+                // The star map, past its hint about the shuttle, to the buyer's orbit; the keypad digit picks the hold's tab.
+                Game.Run("click _starmapButton", "frames 2", "click _okButton", "click _okButton", "frames 2");
+                UI.Get<StarmapScreen>().SelectDestination(buyer.SpaceObjectId);
+                Game.Run("frames 2", "click _tradeShuttleButton", "frames 2");
+                Game.Run($"key Keypad{cargo.ShipCargo.IndexOf(hold) + 1}", "frames 2");
+                // Control-click on the rations: the mouse goes down, then comes up with the key held.
+                HostInput.PointerEnter(UI.Get<TradeShuttleScreen>().GetComponentsInChildren<ItemSlot>().First(s => s.Item?.Id == "ration_pack").gameObject);
+                Game.Run("key Mouse0", "key LeftControl", "frames 2");
+            });
+            Assert.False(hold.ContainsItem("ration_pack"));
+            Assert.True(shuttle.TradeShuttleStorage.ContainsItem("ration_pack"));
+
+            errors += CaptureErrors(() => Game.Run("click _sendShuttleButton", "frames 2"));
+            Assert.Contains("[SpaceHudScreen]", Game.Screen());
+            Assert.True(shuttle.ShuttleInMove && shuttle.TradeShuttleStorage.Empty);
+            Assert.Equal(rations + 1, buyer.InternalStorage.CountItems("ration_pack"));
+            Assert.Equal(0, buyer.InternalStorage.CountItems("circuit_board"));
+            Assert.Equal(points, buyerOwner.PlayerTradePoints);
+
+            // An hour later the shuttle is back and unloads the board into the cargo.
+            errors += CaptureErrors(() => Game.Run("click _timeX100", "frames 40"));
+            Assert.False(shuttle.ShuttleInMove);
+            Assert.True(shuttle.ResultStorage.Empty);
+            Assert.Equal(1, cargo.ShipCargo.Sum(s => s.CountItems("circuit_board")));
+            Assert.False(shuttle.CanTrade);
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        [Fact]
         public void TheBuyPriceFallsAndTheSellPriceRisesWithTheOwnersReputation()
         {
             StartAtPeacefulStation(out Station station, out Faction owner);
