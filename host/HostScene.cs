@@ -69,10 +69,24 @@ namespace MELLAFEN.Host
             // The map renderer's pools hand out the decoys that stand for obstacles out of sight.
             var mapRenderer = dungeon.GetComponentInChildren<MapRenderer>(true);
             Set(mapRenderer.SpriteDecoyPool, "_prefab", Prefab(typeof(SpriteDecoy)));
-            Set(mapRenderer.HorizontalDecoyPool, "_prefab", Prefab(typeof(DoorDecoy)));
-            Set(mapRenderer.VerticalDecoyPool, "_prefab", Prefab(typeof(DoorDecoy)));
+            Set(mapRenderer.HorizontalDecoyPool, "_prefab", Prefab(typeof(DoorDecoy), ("_orientation", Door.Orientation.Horizontal)));
+            Set(mapRenderer.VerticalDecoyPool, "_prefab", Prefab(typeof(DoorDecoy), ("_orientation", Door.Orientation.Vertical)));
+            // One environment (post effects and ambient) for the cells' environment index 0.
+            var environment = dungeon.GetComponentInChildren<EnvironmentManager>(true);
+            var environmentPreset = ScriptableObject.CreateInstance<EnvironmentPreset>();
+            environmentPreset.PostFXVolume = ScriptableObject.CreateInstance<UnityEngine.Rendering.VolumeProfile>();
+            Set(environment, "_environmentPresets", new[] { environmentPreset });
+            // The raid's camera keeps its picture in line with the graphics settings.
+            var gameCamera = dungeon.GetComponentInChildren<GameCamera>(true);
+            Set(gameCamera, "_zoomLevels", new[] { 32, 48, 64 });
+            var tracker = gameCamera.gameObject.AddComponent<GraphicChangedTracker>();
+            Set(tracker, "_camera", gameCamera.GetComponent<Camera>());
+            Set(tracker, "_environmentManager", environment);
             Set(mapRenderer.CorpseDecoyPool, "_prefab", Prefab(typeof(CorpseDecoy)));
             Set(modules[Array.IndexOf(Services, typeof(ItemFactory))].GetComponent<ItemFactory>(), "_itemOnFloorPrefab", Prefab(typeof(ItemOnFloor)));
+            Set(modules[Array.IndexOf(Services, typeof(CreatureFactory))].GetComponent<CreatureFactory>(), "_creature3dViewPrefab", ((GameObject)Resources.Load("Creatures/Creature3dView")).GetComponent<Creature3dView>());
+            // The HUD's action point bar takes its segments from the shared pool.
+            Set(modules[Array.IndexOf(Services, typeof(UI))].GetComponentInChildren<UIPools>(true).ApBarSlices, "_prefab", Prefab(typeof(APBarSegment)));
             modules.Add(Prefab(typeof(DungeonBuilder), ("_dungeonPrefab", dungeon.GetComponent<DungeonGameMode>())));
 
             // The scenes that the menu and the space mode load additively hold what their prefab files hold.

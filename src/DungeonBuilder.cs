@@ -569,9 +569,10 @@ namespace MELLAFEN
             Statistics statistics = _state.Get<Statistics>();
             Mission mission = _state.Get<Missions>().Get(raid);
             Mercenaries mercenaries = _state.Get<Mercenaries>();
-            Faction missionFaction = ((mission == null) ? null : _state.Get<Factions>().Get(mission.VictimFactionId, true));
             // The raid's station: the mission's one, or the visited one when there is no mission.
             Station missionFactionStation = _state.Get<Stations>().Get(raid.StationId, logMissing: false);
+            // The raid's faction: the mission's victim, or the visited station's owner.
+            Faction missionFaction = ((mission == null) ? (missionFactionStation == null ? null : _state.Get<Factions>().Get(missionFactionStation.OwnerFactionId)) : _state.Get<Factions>().Get(mission.VictimFactionId, true));
             switch (raid.RaidType)
             {
             case RaidType.EditorTestGeneration:
@@ -801,7 +802,7 @@ namespace MELLAFEN
             PerkFactory perkFactory = _state.Get<PerkFactory>();
             Mission mission = _state.Get<Missions>().Get(raidMetadata);
             ProxyCorpDepartment department = magnumProgression.GetDepartment<ProxyCorpDepartment>();
-            if (raidMetadata.RaidType != RaidType.EditorTestGeneration && mission.BeneficiaryFactionId == department.ProxyFactionId && raidMetadata.RaidType == RaidType.ProcMission && magnumProgression.ProxyCompanyAllySquad)
+            if (raidMetadata.RaidType != RaidType.EditorTestGeneration && raidMetadata.RaidType == RaidType.ProcMission && mission.BeneficiaryFactionId == department.ProxyFactionId && magnumProgression.ProxyCompanyAllySquad)
             {
                 Faction faction = _state.Get<Factions>().Get(mission.BeneficiaryFactionId, true);
                 Unit unit = new Unit

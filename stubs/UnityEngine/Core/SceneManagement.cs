@@ -89,9 +89,10 @@ namespace UnityEngine.SceneManagement
                 return false;
             }
             Scene scene = new Scene(sceneName);
+            // Its objects go at the end of the frame, as destroyed objects do.
             foreach (GameObject root in scene.GetRootGameObjects())
             {
-                Object.DestroyImmediate(root);
+                Object.Destroy(root);
             }
             return true;
         }

@@ -5,6 +5,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
+    [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
         public float scaleFactor { get; set; } = 1f;

@@ -58,6 +58,7 @@ namespace UnityEngine.UI
         }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class LayoutElement : UIBehaviour, IPreferredSize
     {
         [SerializeField] private bool _ignoreLayout;
