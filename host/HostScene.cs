@@ -87,6 +87,9 @@ namespace MELLAFEN.Host
             Set(modules[Array.IndexOf(Services, typeof(CreatureFactory))].GetComponent<CreatureFactory>(), "_creature3dViewPrefab", ((GameObject)Resources.Load("Creatures/Creature3dView")).GetComponent<Creature3dView>());
             // The HUD's action point bar takes its segments from the shared pool.
             Set(modules[Array.IndexOf(Services, typeof(UI))].GetComponentInChildren<UIPools>(true).ApBarSlices, "_prefab", Prefab(typeof(APBarSegment)));
+            // Inventory grids (the arsenal, the raid's inventory) take their cells from the shared pool.
+            Set(modules[Array.IndexOf(Services, typeof(UI))].GetComponentInChildren<UIPools>(true).ItemSlots, "_prefab", Resources.Load("UI/Parts/ItemSlot"));
+            Set(modules[Array.IndexOf(Services, typeof(UI))].GetComponentInChildren<UIPools>(true).FakeItemSlots, "_prefab", Resources.Load("UI/Parts/FakeItemSlot"));
             modules.Add(Prefab(typeof(DungeonBuilder), ("_dungeonPrefab", dungeon.GetComponent<DungeonGameMode>())));
 
             // The scenes that the menu and the space mode load additively hold what their prefab files hold.

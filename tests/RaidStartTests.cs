@@ -115,7 +115,7 @@ namespace MELLAFEN.Tests
         /// <summary>
         /// A new game to the space HUD; then, at the start station (with no mission on it and
         /// fast trade off, so its panel opens the raid preparation), the first mercenary with the
-        /// first class goes on a visit. Returns what the game logged as errors on the way.
+        /// first class, after a look at the arsenal, goes on a visit. Returns what the game logged as errors on the way.
         /// </summary>
         private static string StartStationVisit()
         {
@@ -141,6 +141,10 @@ namespace MELLAFEN.Tests
                 // The first class panel's button, then the class screen's own select button.
                 Game.Run("click _selectClassButton", "frames 2", "click _button", "frames 2", "click _selectClassButton", "frames 2");
                 Assert.Contains("class.class_rifleman.name", Game.Screen());
+                // The gear: the ship's arsenal opens for the mercenary and goes back to the preparation.
+                Game.Run("click _selectEquipmentButton", "frames 2");
+                Assert.Contains("[ArsenalScreen]", Game.Screen());
+                Game.Run("click _backButton", "frames 2");
                 Game.Run("click _startOperationButton", "frames 2");
                 Assert.Contains("[BriefingScreen]", Game.Screen());
                 // The fade to black, the dungeon's generation and its fade in.
