@@ -89,6 +89,7 @@ namespace UnityEngine.SceneManagement
                 return false;
             }
             Scene scene = new Scene(sceneName);
+            // Its objects go at the end of the frame, as destroyed objects do.
             foreach (GameObject root in scene.GetRootGameObjects())
             {
                 Object.Destroy(root);
