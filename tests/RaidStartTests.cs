@@ -117,7 +117,7 @@ namespace MELLAFEN.Tests
         /// fast trade off, so its panel opens the raid preparation), the first mercenary with the
         /// first class, after a look at the arsenal, goes on a visit. Returns what the game logged as errors on the way.
         /// </summary>
-        private static string StartStationVisit()
+        internal static string StartStationVisit()
         {
             Game.Boot();
             return CaptureErrors(() =>
@@ -152,7 +152,7 @@ namespace MELLAFEN.Tests
             });
         }
 
-        private static string CaptureErrors(Action run)
+        internal static string CaptureErrors(Action run)
         {
             TextWriter error = Console.Error;
             var captured = new StringWriter();
