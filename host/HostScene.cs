@@ -70,6 +70,10 @@ namespace MELLAFEN.Host
             // The shared pools of item slots fill the item grids, real cells and blank ones.
             Set(modules[Array.IndexOf(Services, typeof(UI))].GetComponentInChildren<UIPools>(true).ItemSlots, "_prefab", Resources.Load("UI/Parts/ItemSlot"));
             Set(modules[Array.IndexOf(Services, typeof(UI))].GetComponentInChildren<UIPools>(true).FakeItemSlots, "_prefab", Resources.Load("UI/Parts/FakeItemSlot"));
+            // The UI's raycaster sits on its canvas root, above the screens whose slots it finds.
+            Set(modules[Array.IndexOf(Services, typeof(UI))].GetComponent<UI>(), "_raycaster", modules[Array.IndexOf(Services, typeof(UI))].AddComponent<UnityEngine.UI.GraphicRaycaster>());
+            // Item tooltips list their properties in pooled rows.
+            Set(modules[Array.IndexOf(Services, typeof(TooltipFactory))].transform.Find("_itemPropertiesPool").GetComponent<Pool>(), "_prefab", Resources.Load("UI/Parts/TooltipProperty"));
 
             if (editor)
             {
