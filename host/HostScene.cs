@@ -105,6 +105,8 @@ namespace MELLAFEN.Host
             Set(tracker, "_environmentManager", environment);
             Set(mapRenderer.CorpseDecoyPool, "_prefab", Prefab(typeof(CorpseDecoy)));
             Set(modules[Array.IndexOf(Services, typeof(ItemFactory))].GetComponent<ItemFactory>(), "_itemOnFloorPrefab", Prefab(typeof(ItemOnFloor)));
+            // Thrown grenades fly as views from the entity factory's pool.
+            Set(modules[Array.IndexOf(Services, typeof(MapEntityFactory))].GetComponent<MapEntityFactory>().grenadesPool, "_prefab", Prefab(typeof(GrenadeEntityView)));
             Set(modules[Array.IndexOf(Services, typeof(CreatureFactory))].GetComponent<CreatureFactory>(), "_creature3dViewPrefab", ((GameObject)Resources.Load("Creatures/Creature3dView")).GetComponent<Creature3dView>());
             // The HUD's action point bar takes its segments from the shared pool.
             Set(modules[Array.IndexOf(Services, typeof(UI))].GetComponentInChildren<UIPools>(true).ApBarSlices, "_prefab", Prefab(typeof(APBarSegment)));

@@ -1799,14 +1799,15 @@ namespace MELLAFEN
             // The turn is released before waiting on the last-bullet cleanup, so the remaining
             // steps run while play continues.
             IsProcessing = false;
-            // The tail below runs only when this shot emptied an ammo-using weapon.
-            if (weaponComponent.RequireAmmo == false || weaponComponent.CurrentAmmo != 0)
-                yield break;
-            
-            ActivateLastBulletTrigger();
-            while (!instant && Creature3dView.AnimatorController.IsPlaying && Creature3dView.AnimatorController.CurrentAnimationType == AnimationType.Fire)
+            // The last-bullet trigger runs only when this shot emptied an ammo-using weapon; every
+            // shot then waits for its projectiles and ends its range attack animation.
+            if (weaponComponent.RequireAmmo && weaponComponent.CurrentAmmo == 0)
             {
-                yield return new WaitForEndOfFrame();
+                ActivateLastBulletTrigger();
+                while (!instant && Creature3dView.AnimatorController.IsPlaying && Creature3dView.AnimatorController.CurrentAnimationType == AnimationType.Fire)
+                {
+                    yield return new WaitForEndOfFrame();
+                }
             }
 
             var projectilesCount = 0;
