@@ -3,92 +3,181 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace MELLAFEN.Tests
 {
     public class RaidTurnsTests
     {
-        private readonly ITestOutputHelper _out;
-
-        public RaidTurnsTests(ITestOutputHelper output)
+        [Fact]
+        public void ThePlayerWalksByAClickShootsTheGuardAndTheGuardTakesItsTurn()
         {
-            _out = output;
+            string errors = RaidStartTests.StartStationVisit();
+            Creatures creatures = Dungeon.Get<Creatures>();
+            Player player = creatures.Player;
+            Creature guard = creatures.Monsters.First(m => m.CreatureData.MobClassId == "mob_guard");
+            var acted = new List<ITurnable>();
+            Dungeon.Get<TurnController>().OnTurnChanged += acted.Add;
+
+            // A click on a free floor cell next to the player: one step for one action point.
+            CellPosition start = player.CreatureData.Position;
+            CellPosition step = Neighbours(start).First(p => IsFreeFloor(p));
+            errors += RaidStartTests.CaptureErrors(() => { ClickCell(step); Game.Run("frames 30"); });
+            Assert.Equal(step, player.CreatureData.Position);
+            Assert.Equal(1, player.ActionPointsProcessed);
+
+            // A visit is peaceful: a click on the guard with a pistol in hand fires nothing.
+            Assert.True(player.CreatureData.Inventory.TakeOrEquip(SingletonMonoBehaviour<ItemFactory>.Instance.CreateForInventory("pistol_p9")));
+            int ammo = player.CreatureData.Inventory.CurrentWeapon.Comp<WeaponComponent>().CurrentAmmo;
+            errors += RaidStartTests.CaptureErrors(() => { ClickCell(guard.CreatureData.Position); Game.Run("frames 30"); });
+            Assert.Equal(ammo, player.CreatureData.Inventory.CurrentWeapon.Comp<WeaponComponent>().CurrentAmmo);
+
+            // On a raid the same click shoots; the guard, wounded, answers in its own turn.
+            Dungeon.Get<RaidMetadata>().RaidType = RaidType.ProcMission;
+            int health = guard.CreatureData.Health.Value;
+            for (int shot = 0; shot < 5 && guard.CreatureData.Health.Value == health; shot++)
+            {
+                // A secondary click turns the player to face the guard.
+                ClickCell(guard.CreatureData.Position, "Mouse1");
+                errors += RaidStartTests.CaptureErrors(() => { ClickCell(guard.CreatureData.Position); Game.Run("frames 90"); });
+                CloseMessages();
+            }
+            Assert.True(guard.CreatureData.Health.Value < health, "five shots missed");
+            Assert.True(player.CreatureData.Inventory.CurrentWeapon.Comp<WeaponComponent>().CurrentAmmo < ammo);
+            Assert.Contains(guard, acted);
+            Assert.Contains(player, acted);
+            Assert.True(!errors.Contains("Exception"), errors);
         }
 
         [Fact]
-        public void Explore()
+        public void APathBetweenCellsOnTwoSidesOfAWallGoesAroundIt()
         {
-            string errors = RaidStartTests.StartStationVisit();
-            var creatures = Dungeon.Get<Creatures>();
-            var player = creatures.Player;
-            _out.WriteLine($"player {player.CreatureData.Position} ap {player.ActionPointsLeft} processed {player.ActionPointsProcessed} weapon {player.CreatureData.Inventory.CurrentWeapon?.Id}");
-            foreach (var m in creatures.Monsters)
-            {
-                _out.WriteLine($"monster {m.CreatureData.Position} ally {m.IsAlly(player)} hp {m.CreatureData.Health}");
-            }
-            var mr = Dungeon.Get<MapRenderer>();
-            _out.WriteLine($"cam {mr.Camera?.transform.position} ortho {mr.Camera?.orthographic} size {mr.Camera?.orthographicSize} screen {Screen.width}x{Screen.height}");
-            foreach (var h in UnityEngine.Object.FindObjectsOfType<CreatureHealthBarHint>()) _out.WriteLine($"hint {h.name} {((System.Collections.IList)typeof(CreatureHealthBarHint).GetField("_actionPoints", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(h)).Count} {h.Creature?.ActionPointsLeft}");
-            _out.WriteLine($"rot {mr.Camera.transform.rotation.eulerAngles}");
-            _out.WriteLine(Map());
-            _out.WriteLine(errors);
-            errors = RaidStartTests.CaptureErrors(() => { ClickCell(new CellPosition(player.CreatureData.Position.X + 2, player.CreatureData.Position.Y)); Game.Run("frames 30"); });
-            _out.WriteLine($"player {player.CreatureData.Position} ap {player.ActionPointsLeft} processed {player.ActionPointsProcessed}");
-            _out.WriteLine(errors);
-            _out.WriteLine(Map());
-            var pistol = SingletonMonoBehaviour<ItemFactory>.Instance.CreateForInventory("pistol_p9");
-            _out.WriteLine($"equip {player.CreatureData.Inventory.TakeOrEquip(pistol)} weapon {player.CreatureData.Inventory.CurrentWeapon?.Id}");
-            Creature guard = creatures.Monsters.First(m => m.CreatureData.MobClassId == "mob_guard");
-            _out.WriteLine($"guard {guard.CreatureData.Position} hp {guard.CreatureData.Health.Value} ap {guard.ActionPointsLeft}");
-            errors = RaidStartTests.CaptureErrors(() => { ClickCell(guard.CreatureData.Position); Game.Run("frames 60"); });
-            _out.WriteLine($"guard {guard.CreatureData.Position} hp {guard.CreatureData.Health.Value} ap {guard.ActionPointsLeft}");
-            _out.WriteLine($"player {player.CreatureData.Position} ap {player.ActionPointsLeft} processed {player.ActionPointsProcessed} hp {player.CreatureData.Health.Value}");
-            _out.WriteLine(errors);
-            var tc = Dungeon.Get<TurnController>();
-            _out.WriteLine($"current {tc.CurrentProcessable} processing {tc.CurrentProcessable?.IsProcessing} anim {tc.CurrentProcessable?.IsAnimationInProgress} next {tc.NextProcessable} moving {player.Creature3dView.MoveToPosInProgress} queue {Dungeon.Get<PlayerCommandQueue>().Empty} paused {TurnSystem.IsPaused(Dungeon.Get<TurnMetadata>())} anyAction {player.AnyActionProcessedFlag}");
-            _out.WriteLine(Game.Screen());
-            Dungeon.Get<RaidMetadata>().RaidType = RaidType.ProcMission;
-            var log = Dungeon.Get<CombatLog>();
-            errors = RaidStartTests.CaptureErrors(() => { ClickCell(guard.CreatureData.Position); Game.Run("frames 120"); });
-            _out.WriteLine($"guard {guard.CreatureData.Position} hp {guard.CreatureData.Health.Value} ap {guard.ActionPointsLeft}");
-            _out.WriteLine($"player {player.CreatureData.Position} ap {player.ActionPointsLeft} processed {player.ActionPointsProcessed} hp {player.CreatureData.Health.Value} ammo {player.CreatureData.Inventory.CurrentWeapon.Comp<WeaponComponent>().CurrentAmmo}");
-            _out.WriteLine($"current {tc.CurrentProcessable} processing {tc.CurrentProcessable?.IsProcessing} anim {tc.CurrentProcessable?.IsAnimationInProgress} next {tc.NextProcessable} moving {player.Creature3dView.MoveToPosInProgress} queue {Dungeon.Get<PlayerCommandQueue>().Empty} paused {TurnSystem.IsPaused(Dungeon.Get<TurnMetadata>())} anyAction {player.AnyActionProcessedFlag}");
-            _out.WriteLine(errors);
-            _out.WriteLine(typeof(Creature3dView).GetField("_creatureAnimator", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(player.Creature3dView).ToString());
-            _out.WriteLine(Game.Screen());
-        }
+            RaidStartTests.StartStationVisit();
+            MapGrid grid = Dungeon.Get<MapGrid>();
+            Player player = Dungeon.Get<Creatures>().Player;
+            var path = new List<MapCell>();
+            // The player's own mask, through cells not yet explored and past the doors on the way.
+            ObstacleType pass = player.DefaultPassMask | ObstacleType.Unexplored | ObstacleType.Obj;
 
-        private static string Map()
-        {
-            var grid = Dungeon.Get<MapGrid>();
-            var creatures = Dungeon.Get<Creatures>();
-            var text = new System.Text.StringBuilder();
-            for (int y = grid.MaxHeight - 1; y >= 0; y--)
+            // Two floor cells with one wall cell between them, both reachable from the player.
+            CellPosition from = player.CreatureData.Position;
+            CellPosition to = default;
+            bool found = false;
+            for (int x = 1; x < grid.MaxWidth - 2 && !found; x++)
             {
-                var line = new System.Text.StringBuilder();
-                for (int x = 0; x < grid.MaxWidth; x++)
+                for (int y = 1; y < grid.MaxHeight - 1 && !found; y++)
                 {
-                    var cell = grid.GetCell(x, y);
-                    char c = cell.Type == MapCellType.Floor ? (cell.IsObjBlockPass ? 'o' : '.') : cell.Type == MapCellType.ClosedDoor || cell.Type == MapCellType.OpenedDoor ? '+' : cell.Type == MapCellType.Wall || cell.Type == MapCellType.FacadeWall ? '#' : ' ';
-                    if (creatures.Player.CreatureData.Position.X == x && creatures.Player.CreatureData.Position.Y == y) c = '@';
-                    if (creatures.GetMonster(x, y) != null) c = 'M';
-                    line.Append(c);
+                    int end = x + 1;
+                    while (end < grid.MaxWidth - 1 && IsWall(grid.GetCell(end, y)))
+                    {
+                        end++;
+                    }
+                    if (end > x + 1 && grid.GetCell(x, y).Type == MapCellType.Floor && grid.GetCell(end, y).Type == MapCellType.Floor
+                        && Dungeon.Get<Pathfinder>().GetFullPath(grid.GetCell(from), grid.GetCell(x, y), pass, path)
+                        && Dungeon.Get<Pathfinder>().GetFullPath(grid.GetCell(from), grid.GetCell(end, y), pass, path))
+                    {
+                        from = new CellPosition(x, y);
+                        to = new CellPosition(end, y);
+                        found = true;
+                    }
                 }
-                if (line.ToString().Trim().Length > 0) text.AppendLine($"{y,3} {line}");
             }
-            return text.ToString();
+            Assert.True(found, "no wall between two reachable floor cells");
+
+            Assert.True(Dungeon.Get<Pathfinder>().GetFullPath(grid.GetCell(from), grid.GetCell(to), pass, path));
+            Assert.Equal(to, path.Last().Position);
+            Assert.True(path.Count > to.X - from.X + 1, $"{path.Count} cells");
+            Assert.All(path, c => Assert.False(IsWall(c)));
+            // Each step goes to a neighbouring cell.
+            for (int i = 1; i < path.Count; i++)
+            {
+                Assert.True(Math.Abs(path[i].X - path[i - 1].X) <= 1 && Math.Abs(path[i].Y - path[i - 1].Y) <= 1);
+            }
         }
 
-        /// <summary>Puts the mouse over the cell's middle and clicks there.</summary>
-        private static void ClickCell(CellPosition cell)
+        [Fact]
+        public void ArmorTakesAShareOfTheDamageThatGrowsWithTheResistAndPenetrationWinsSomeBack()
         {
-            Camera camera = Dungeon.Get<MapRenderer>().Camera;
-            var world = new Vector3((cell.X + 0.5f) * 0.28f, (cell.Y + 0.5f) * 0.28f, 0f);
-            Input.mousePosition = camera.WorldToScreenPoint(world);
-            Game.Run("key Mouse0");
+            Game.Boot();
+
+            Assert.Equal(20, DamageSystem.CalculateDamage(20, 0));
+            int light = DamageSystem.CalculateDamage(20, 15);
+            int medium = DamageSystem.CalculateDamage(20, 25);
+            Assert.True(light < 20 && medium < light, $"{light} {medium}");
+            Assert.True(DamageSystem.CalculateDamage(20, 25, weaponArmorPen: 0.5f) > medium);
+            // However thick the armor, a hit deals at least one point.
+            Assert.Equal(1, DamageSystem.CalculateDamage(2, 1000));
+
+            // Hit chance is accuracy less dodge within the bounds (5% to 95%); accuracy over the cap turns into crits.
+            var damage = new DmgInfo { critChance = 0.05f };
+            List<DamageHitInfo> dodged = Enumerable.Range(0, 400).Select(_ => DamageSystem.CalculateHitInfo(1, 0.2f, 0.5f, 0f, damage, 1f, 0f)).ToList();
+            List<DamageHitInfo> even = Enumerable.Range(0, 400).Select(_ => DamageSystem.CalculateHitInfo(1, 0.7f, 0.2f, 0f, damage, 1f, 0f)).ToList();
+            List<DamageHitInfo> overcap = Enumerable.Range(0, 400).Select(_ => DamageSystem.CalculateHitInfo(1, 1.5f, 0f, 0f, damage, 1f, 0f)).ToList();
+            Assert.InRange(dodged.Count(h => !h.wasMiss), 1, 40);
+            Assert.InRange(even.Count(h => !h.wasMiss), 140, 260);
+            Assert.InRange(overcap.Count(h => !h.wasMiss), 360, 399);
+            Assert.True(overcap.Count(h => h.wasCrit) > 3 * even.Count(h => h.wasCrit), $"{overcap.Count(h => h.wasCrit)} crits");
+        }
+
+        [Fact]
+        public void ShockLowersTheAccuracyAndWearsOffTurnByTurn()
+        {
+            RaidStartTests.StartStationVisit();
+            Player player = Dungeon.Get<Creatures>().Player;
+            EffectsController effects = player.CreatureData.EffectsController;
+            float accuracy = player.CreatureData.GetRangeAccuracyNorm();
+
+            StatusEffectsSystem.ApplyStatusEffect("shockEffect", effects, 3);
+            Assert.True(StatusEffectsSystem.HasEffectById(effects, "shockEffect"));
+            Assert.True(player.CreatureData.GetRangeAccuracyNorm() < accuracy);
+
+            // Each turn takes a level off; at none left the shock and its accuracy loss are gone.
+            int lastTurn = Dungeon.Get<RaidMetadata>().TurnNumber + 5;
+            for (int i = 0; i < 30 && Dungeon.Get<RaidMetadata>().TurnNumber < lastTurn; i++)
+            {
+                Game.Run("key Space", "frames 20");
+                CloseMessages();
+            }
+            Assert.False(StatusEffectsSystem.HasEffectById(effects, "shockEffect"));
+            Assert.Equal(accuracy, player.CreatureData.GetRangeAccuracyNorm());
         }
 
         private static DungeonGameMode Dungeon => SingletonMonoBehaviour<DungeonGameMode>.Instance;
+
+        private static IEnumerable<CellPosition> Neighbours(CellPosition position)
+        {
+            foreach (Direction direction in new[] { Direction.Left, Direction.Right, Direction.Up, Direction.Down })
+            {
+                yield return position.ChangePositionByDir(direction);
+            }
+        }
+
+        private static bool IsWall(MapCell cell) => cell.Type == MapCellType.Wall || cell.Type == MapCellType.FacadeWall;
+
+        private static bool IsFreeFloor(CellPosition position)
+        {
+            MapCell cell = Dungeon.Get<MapGrid>().GetCell(position);
+            return cell != null && cell.Type == MapCellType.Floor && !cell.IsObjBlockPass
+                && Dungeon.Get<Creatures>().GetMonster(position.X, position.Y) == null && Dungeon.Get<ItemsOnFloor>().IsEmpty(position.X, position.Y);
+        }
+
+        /// <summary>
+        /// The mouse over the cell's middle, as the raid's camera maps screen to world, and a click of the primary button.
+        /// </summary>
+        private static void ClickCell(CellPosition cell, string button = "Mouse0")
+        {
+            Camera camera = Dungeon.Get<MapRenderer>().Camera;
+            float tile = Dungeon.Get<MapRenderer>().WorldTileSize.x;
+            Input.mousePosition = camera.WorldToScreenPoint(new Vector3((cell.X + 0.5f) * tile, (cell.Y + 0.5f) * tile, 0f));
+            Game.Run("key " + button, "frames 2");
+        }
+
+        /// <summary>Messages the raid shows on the way (hints of the first fights) are read and closed.</summary>
+        private static void CloseMessages()
+        {
+            for (int i = 0; i < 3 && Game.Screen().Contains("[NarrativeTextScreen]"); i++)
+            {
+                Game.Run("click _okButton", "frames 2");
+            }
+        }
     }
 }
