@@ -1,0 +1,179 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace MELLAFEN.Tests
+{
+    public class MissionRaidTests
+    {
+        private const string StationId = "station_hearth_outpost";
+
+        [Fact]
+        public void AnEliminationTakenInThePreparationRunsItsStagesAndTheLiftLeadsToTheTargets()
+        {
+            string errors = StartMission(ProceduralMissionType.Elimination);
+            Assert.Contains("[DungeonHudScreen]", Game.Screen());
+            RaidMetadata raid = Dungeon.Get<RaidMetadata>();
+            Assert.Equal(RaidType.ProcMission, raid.RaidType);
+            Assert.Equal("stage1", Dungeon.Get<LocationMetadata>().LocationCustomId);
+            Assert.Single(Dungeon.Get<MapObstacles>().Elevators);
+            Assert.Contains("mission.Corp_Pirates_Elimination1.objective0", Game.Run("click _objectivesButton", "frames 2", "screen"));
+            Game.Run("key Escape", "frames 2");
+
+            errors += TakeTheLiftToTheLastStage();
+            Assert.Contains("[DungeonHudScreen]", Game.Screen());
+            Assert.Equal("stage2", Dungeon.Get<LocationMetadata>().LocationCustomId);
+            int required = int.Parse(raid.WinCondition.WinConditionParameters[1]);
+            Assert.True(Dungeon.Get<Creatures>().Monsters.Count(m => m.CreatureData.MobClassId == raid.WinCondition.WinConditionParameters[0]) >= required);
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        [Fact]
+        public void KillingTheTargetsOnTheLastStagePassesTheElimination()
+        {
+            StartMission(ProceduralMissionType.Elimination);
+            TakeTheLiftToTheLastStage();
+            MissionWinCondition win = Dungeon.Get<RaidMetadata>().WinCondition;
+            Assert.Equal(0, win.Counter);
+            Assert.False(win.WinConditionsPassed);
+
+            string reply = UI.Get<DevConsole>().Daemon.ExecuteCommand("kill_all");
+            Game.Run("frames 10");
+
+            Assert.Equal("done!", reply);
+            Assert.Equal(int.Parse(win.WinConditionParameters[1]), win.Counter);
+            Assert.True(win.WinConditionsPassed);
+        }
+
+        [Fact]
+        public void ASabotageStageHoldsTheGeneratorsAndEachOneDestroyedCounts()
+        {
+            StartMission(ProceduralMissionType.Sabotage);
+            MissionWinCondition win = Dungeon.Get<RaidMetadata>().WinCondition;
+            Assert.Equal("generator", win.WinConditionParameters[0]);
+            Assert.All(win.StageCounters.Values, v => Assert.Equal(-1, v));
+            var generators = Dungeon.Get<MapObstacles>().Obstacles.Where(o => o.ObjectiveObstacle?.ObjectiveId == "generator").ToList();
+            Assert.NotEmpty(generators);
+            Assert.Equal(generators.Count, Dungeon.Get<MapObstacles>().Objectives.Count);
+
+            var hit = new DamageHitInfo { finalDmg = 1000 };
+            generators[0].Injure(hit, out bool removed, CellPosition.Zero);
+            Game.Run("frames 2");
+
+            Assert.True(removed);
+            Assert.Equal(1, win.Counter);
+            Assert.Equal(win.WinConditionParameters[1] == "1", win.WinConditionsPassed);
+        }
+
+        [Fact]
+        public void ADefenseIsTheStationsDefenseMapWhereWavesComeAndItIsWonWhenTheyAreGone()
+        {
+            StartMission(ProceduralMissionType.Defense);
+            Assert.Contains("[DungeonHudScreen]", Game.Screen());
+            Assert.Empty(Dungeon.Get<MapObstacles>().Elevators);
+            MissionDefenseWavesSpawner spawner = Dungeon.Get<MapObstacles>().Get<MissionDefenseWavesSpawner>().GetComponent<MissionDefenseWavesSpawner>();
+            MissionWinCondition win = Dungeon.Get<RaidMetadata>().WinCondition;
+            Creatures creatures = Dungeon.Get<Creatures>();
+            int before = creatures.Monsters.Count;
+
+            // The first wave comes on the fifth round.
+            for (int i = 0; i < 5; i++)
+            {
+                spawner.ProcessTick();
+            }
+            Assert.True(creatures.Monsters.Count > before);
+
+            // After the last round the defence holds only once no attacker is left.
+            while (spawner.TurnsPassed < 80)
+            {
+                spawner.ProcessTick();
+            }
+            Assert.True(spawner.SurvivorsCount > 0);
+            Assert.False(win.WinConditionsPassed);
+            UI.Get<DevConsole>().Daemon.ExecuteCommand("kill_all");
+            Game.Run("frames 10");
+            spawner.ProcessTick();
+            Assert.True(win.WinConditionsPassed);
+        }
+
+        private static DungeonGameMode Dungeon => SingletonMonoBehaviour<DungeonGameMode>.Instance;
+        private static SpaceGameMode Space => SingletonMonoBehaviour<SpaceGameMode>.Instance;
+
+        /// <summary>
+        /// A new game to the space HUD; the corporation then gives a mission of this kind against the
+        /// pirates at the start station, and the first mercenary, with the first class and no gear,
+        /// takes it from the station's raid preparation through the briefing into its first stage.
+        /// Returns what the game logged as errors on the way.
+        /// </summary>
+        private static string StartMission(ProceduralMissionType type)
+        {
+            UnityEngine.Random.InitState(7);
+            Game.Boot();
+            return CaptureErrors(() =>
+            {
+                Game.Run("key Space", "frames 2", "click _okButton", "click NewGame", "frames 2", "click _newSlotButton", "frames 2", "click _startBtn", "frames 900");
+                CloseMessages();
+                Missions missions = Space.Get<Missions>();
+                missions.Values.RemoveAll(m => m.StationId == StationId);
+                missions.Reversed.RemoveAll(m => m.StationId == StationId);
+                Factions factions = Space.Get<Factions>();
+                MissionSystem.CreateMission(Space.Get<MissionFactory>(), missions, Space.Get<News>(), Space.SpaceTime, Space.Get<TravelMetadata>(),
+                    type, Space.Get<Stations>().Get(StationId), factions.Get("corp_helix"), factions.Get("pirates_redtide"));
+
+                Game.Run("click _button", "frames 2");
+                Assert.Contains($"missiontype.{type}.name", Game.Screen());
+                Game.Run("click _selectMercButton", "frames 2", "click MercenaryPanel(Clone)", "frames 2");
+                Game.Run("click _selectClassButton", "frames 2", "click _button", "frames 2", "click _selectClassButton", "frames 2");
+                // No gear: the preparation asks once more.
+                Game.Run("click _startOperationButton", "frames 2", "click _yesButton", "frames 2");
+                // The briefing's message, then the fade, the generation and the raid's own messages.
+                CloseMessages();
+                Game.Run("frames 300");
+                CloseMessages();
+            });
+        }
+
+        /// <summary>
+        /// The player uses the stage's lift and picks the last floor in the lift's window.
+        /// </summary>
+        private static string TakeTheLiftToTheLastStage()
+        {
+            return CaptureErrors(() =>
+            {
+                Dungeon.Get<MapObstacles>().Elevators.Single().DoInteraction();
+                Game.Run("frames 2");
+                ElevatorFloorPanel last = UI.Get<ElevatorWindow>().GetComponentsInChildren<ElevatorFloorPanel>().Last();
+                Assert.True(HostInput.Click(last.transform.Find("_button").gameObject));
+                Game.Run("frames 300");
+                CloseMessages();
+            });
+        }
+
+        private static void CloseMessages()
+        {
+            // The first press shows the whole text, the second closes it.
+            for (int i = 0; i < 6 && Game.Screen().Contains("[NarrativeTextScreen]"); i++)
+            {
+                Game.Run("click _okButton", "frames 2");
+            }
+        }
+
+        private static string CaptureErrors(Action run)
+        {
+            TextWriter error = Console.Error;
+            var captured = new StringWriter();
+            Console.SetError(captured);
+            try
+            {
+                run();
+            }
+            finally
+            {
+                Console.SetError(error);
+            }
+            return captured.ToString();
+        }
+    }
+}
