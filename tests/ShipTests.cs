@@ -90,6 +90,72 @@ namespace MELLAFEN.Tests
             Assert.Empty(cargo.ItemProduceOrders[0]);
         }
 
+        [Fact]
+        public void AWeaponProjectCostsItsPriceAndCompletesOverTimeAfterWhichProductionMakesTheModifiedItem()
+        {
+            StartInShip();
+            BuyPerk("prodline_department");
+            BuyPerk("weaponstation_department");
+            Cargo("scrap_metal", 10);
+            Cargo("circuit_board", 3);
+            MagnumCargo cargo = Space.Get<MagnumCargo>();
+
+            // The pistol that the start unlocks, its damage raised two steps.
+            NewPistolProject(2);
+            Game.Run("click _startDevelopmentButton", "frames 2");
+
+            // Two steps of a start cost of 4: 5 and 6, each paid first in scrap (2 a unit), the rest in boards.
+            Assert.Equal(5, Count(cargo, "scrap_metal"));
+            Assert.Equal(2, Count(cargo, "circuit_board"));
+            MagnumProject project = Assert.Single(Space.Get<MagnumProjects>().Values);
+            Assert.True(project.IsInDevelopment);
+            Assert.Equal(13, (project.FinishTime - project.StartTime).TotalHours);
+            Assert.Contains("[MagnumProjectsWindow]", Game.Screen());
+
+            // At x100 on the space HUD the project finishes within its hours.
+            Click(UI.Get<MagnumProjectsWindow>().transform.Find("_backButton"));
+            Click(UI.Get<SpaceshipScreen>().transform.Find("_backButton"));
+            Click(UI.Get<SpaceshipScreen>().transform.Find("_backButton"));
+            Game.Run("click _timeX100", "frames 2");
+            while (Space.SpaceTime.Time < project.FinishTime)
+            {
+                Game.Run("frames 1");
+            }
+            Game.Run("frames 2");
+            Assert.False(project.IsInDevelopment);
+            Assert.Equal(2, project.ModificationsCount);
+            Assert.Equal(10, Data.Items.GetSimpleRecord<WeaponRecord>("pistol_p9_custom").Damage.minDmg);
+
+            // The pistol's recipe now makes the modified pistol.
+            Game.Run("click _shipButton", "frames 2", "click _button", "frames 2");
+            Click(UI.Get<SpaceshipScreen>().GetComponentInChildren<MagnumModuleDepartmentPanel>());
+            Click(UI.Get<MagnumProductionWindow>().GetComponentInChildren<ItemProductionPanel>());
+            Click(UI.Get<MagnumSelectItemToProduceWindow>().GetComponentsInChildren<ItemReceiptPanel>().First(p => p.Receipt.OutputItem == "pistol_p9"));
+            Click(UI.Get<CommonContextMenu>().transform.Find("Command1"));
+            Assert.Equal("pistol_p9_custom", Assert.Single(cargo.ItemProduceOrders[0]).OrderId);
+        }
+
+        [Fact]
+        public void AProjectWhosePriceTheCargoLacksDoesNotStart()
+        {
+            StartInShip();
+            BuyPerk("weaponstation_department");
+            Cargo("scrap_metal", 4);
+            Cargo("circuit_board", 1);
+            MagnumCargo cargo = Space.Get<MagnumCargo>();
+
+            // One step costs 5 (2 scrap, 1 board); the second 6 more (3 scrap): 5 scrap in all.
+            NewPistolProject(1);
+            Assert.True(UI.Get<MagnumCreateProjectWindow>().transform.Find("_startDevelopmentButton").GetComponent<CommonButton>().IsInteractable);
+            NewPistolProject(1);
+            Assert.False(UI.Get<MagnumCreateProjectWindow>().transform.Find("_startDevelopmentButton").GetComponent<CommonButton>().IsInteractable);
+            Game.Run("click _startDevelopmentButton", "frames 2");
+
+            Assert.Empty(Space.Get<MagnumProjects>().Values);
+            Assert.Equal(4, Count(cargo, "scrap_metal"));
+            Assert.Contains("Not enough resources", Game.Screen());
+        }
+
         private static int Count(MagnumCargo cargo, string itemId) => cargo.ShipCargo.Sum(s => s.CountItems(itemId));
 
         private static SpaceGameMode Space => SingletonMonoBehaviour<SpaceGameMode>.Instance;
@@ -130,6 +196,26 @@ namespace MELLAFEN.Tests
                 BasePickupItem item = ItemFactory.Instance.CreateForInventory(itemId, false);
                 item.StackCount = 1;
                 MagnumCargoSystem.AddCargo(Space.Get<MagnumCargo>(), Space.SpaceTime, item);
+            }
+        }
+
+        /// <summary>
+        /// From the module window through the weapon station to the pistol's new project, its
+        /// damage raised the given steps (a second call raises it further).
+        /// </summary>
+        private static void NewPistolProject(int damageSteps)
+        {
+            if (!UI.IsShowing<MagnumCreateProjectWindow>())
+            {
+                // The weapon station is the module's second department.
+                Click(UI.Get<SpaceshipScreen>().GetComponentsInChildren<MagnumModuleDepartmentPanel>()[1]);
+                CloseHints();
+                Click(UI.Get<MagnumProjectsWindow>().GetComponentInChildren<MagnumEmptyProjectPanel>());
+                Click(Assert.Single(UI.Get<MagnumSelectProjectWindow>().GetComponentsInChildren<MagnumProjectTemplatePanel>()));
+            }
+            for (int i = 0; i < damageSteps; i++)
+            {
+                Click(UI.Get<MagnumCreateProjectWindow>().transform.Find("_rangeWeaponLayout/Damage/_upButton/_button"));
             }
         }
 
