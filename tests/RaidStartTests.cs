@@ -17,7 +17,7 @@ namespace MELLAFEN.Tests
 
             string screen = Game.Screen();
             Assert.Contains("[DungeonHudScreen]", screen);
-            Assert.Contains("spec.merc_ranger.name", screen);
+            Assert.Contains("Ranger", screen);
             Assert.Null(SingletonMonoBehaviour<SpaceGameMode>.Instance);
             Assert.Equal(RaidType.Station, Dungeon.Get<RaidMetadata>().RaidType);
             Assert.Equal(MercenaryState.InRaid, Dungeon.Get<Mercenaries>().Get("merc_ranger").State);
@@ -117,7 +117,7 @@ namespace MELLAFEN.Tests
         /// fast trade off, so its panel opens the raid preparation), the first mercenary with the
         /// first class, after a look at the arsenal, goes on a visit. Returns what the game logged as errors on the way.
         /// </summary>
-        private static string StartStationVisit()
+        internal static string StartStationVisit()
         {
             Game.Boot();
             return CaptureErrors(() =>
@@ -140,7 +140,7 @@ namespace MELLAFEN.Tests
                 Game.Run("click _selectMercButton", "frames 2", "click MercenaryPanel(Clone)", "frames 2");
                 // The first class panel's button, then the class screen's own select button.
                 Game.Run("click _selectClassButton", "frames 2", "click _button", "frames 2", "click _selectClassButton", "frames 2");
-                Assert.Contains("class.class_rifleman.name", Game.Screen());
+                Assert.Contains("Rifleman", Game.Screen());
                 // The gear: the ship's arsenal opens for the mercenary and goes back to the preparation.
                 Game.Run("click _selectEquipmentButton", "frames 2");
                 Assert.Contains("[ArsenalScreen]", Game.Screen());

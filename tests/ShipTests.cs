@@ -156,6 +156,31 @@ namespace MELLAFEN.Tests
             Assert.Contains("Not enough resources", Game.Screen());
         }
 
+        [Fact]
+        public void ARaidsWorkbenchCraftsItsRecipesFromTheMercenarysInventory()
+        {
+            RaidStartTests.StartStationVisit();
+            Creature player = SingletonMonoBehaviour<DungeonGameMode>.Instance.Get<Creatures>().Player;
+            Inventory inventory = player.CreatureData.Inventory;
+            BasePickupItem scrap = ItemFactory.Instance.CreateForInventory("scrap_metal", false);
+            scrap.StackCount = 1;
+            Assert.True(inventory.TakeOrEquip(scrap, true));
+            int bandages = inventory.GetSpecificItemCount("bandage");
+
+            // The spawn room's workbench lists its recipes; the repair kit's inputs are missing.
+            UnityEngine.Object.FindObjectOfType<Workbench>().DoInteraction();
+            Game.Run("frames 2");
+            Assert.Contains("_caption: Workbench", Game.Screen());
+            WorkbenchReceiptPanel[] panels = UI.Get<WorkbenchWindow>().GetComponentsInChildren<WorkbenchReceiptPanel>();
+            Assert.Equal(new[] { "bandage", "repair_kit" }, panels.Select(p => p.Receipt.OutputItem));
+            Assert.False(panels[1].HasCompsToCraft);
+
+            Click(panels[0]);
+            Click(UI.Get<CommonContextMenu>().transform.Find("Command1"));
+            Assert.Equal(bandages + 1, inventory.GetSpecificItemCount("bandage"));
+            Assert.Equal(0, inventory.GetSpecificItemCount("scrap_metal"));
+        }
+
         private static int Count(MagnumCargo cargo, string itemId) => cargo.ShipCargo.Sum(s => s.CountItems(itemId));
 
         private static SpaceGameMode Space => SingletonMonoBehaviour<SpaceGameMode>.Instance;
