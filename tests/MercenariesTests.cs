@@ -9,6 +9,38 @@ namespace MELLAFEN.Tests
     public class MercenariesTests
     {
         [Fact]
+        public void InARaidTheHealthScreenShowsTheMercenarysWoundOnItsSlot()
+        {
+            RaidStartTests.StartStationVisit();
+            Creature player = SingletonMonoBehaviour<DungeonGameMode>.Instance.Get<Creatures>().Player;
+            WoundSystem.AddWound("human_arm_left", "wound_cut", player);
+            Game.Run("frames 2");
+            // A first wound brings its tutorial hint: read and closed.
+            for (int i = 0; i < 3 && UI.IsShowing<NarrativeTextScreen>(); i++)
+            {
+                Game.Run("click _okButton", "frames 2");
+            }
+
+            // The HUD's health key opens the screen over the running raid.
+            Game.Run("key H", "frames 2");
+            Assert.Contains("[HealthScreen]", Game.Screen());
+            Assert.Contains($"/{player.CreatureData.Health.MaxValue} hp", Game.Screen());
+            WoundSlot[] slots = UI.Get<HealthScreen>().GetComponentsInChildren<WoundSlot>();
+            Assert.Equal(new[] { "Head", "Torso", "Arm", "Leg" }, slots.Select(s => s.WoundSlotType));
+            foreach (WoundSlot slot in slots)
+            {
+                bool wounded = slot.WoundSlotType == "Arm";
+                Assert.Equal(wounded, slot.BodyPartWounds.Any());
+                Assert.Equal(wounded, slot.HasWoundsToFixate);
+                Assert.Equal(wounded, slot.transform.Find("_woundedManPart").gameObject.activeSelf || slot.transform.Find("_woundedWomenPart").gameObject.activeSelf);
+            }
+
+            // The same key closes it again.
+            Game.Run("key H", "frames 2");
+            Assert.False(UI.IsShowing<HealthScreen>());
+        }
+
+        [Fact]
         public void FromTheShipACrewMemberTakesAClassAndTheAugmentationScreenShowsItsWoundSlots()
         {
             string errors = StartInSpace();
