@@ -115,9 +115,10 @@ namespace MELLAFEN.Tests
         /// <summary>
         /// A new game to the space HUD; then, at the start station (with no mission on it and
         /// fast trade off, so its panel opens the raid preparation), the first mercenary with the
-        /// first class, after a look at the arsenal, goes on a visit. Returns what the game logged as errors on the way.
+        /// first class, after a look at the arsenal, goes on a visit; the station's tutorial hint read and closed unless
+        /// asked to keep it. Returns what the game logged as errors on the way.
         /// </summary>
-        internal static string StartStationVisit()
+        internal static string StartStationVisit(bool closeHint = true)
         {
             Game.Boot();
             return CaptureErrors(() =>
@@ -149,6 +150,14 @@ namespace MELLAFEN.Tests
                 Assert.Contains("[BriefingScreen]", Game.Screen());
                 // The fade to black, the dungeon's generation and its fade in.
                 Game.Run("frames 300");
+                if (closeHint)
+                {
+                    Assert.Contains("[NarrativeTextScreen]", Game.Screen());
+                    for (int i = 0; i < 3 && UI.IsShowing<NarrativeTextScreen>(); i++)
+                    {
+                        Game.Run("click _okButton", "frames 2");
+                    }
+                }
             });
         }
 

@@ -7,6 +7,45 @@ namespace MELLAFEN.Tests
     public class ScreensTests
     {
         [Fact]
+        public void TutorialHintsShowOnceInTheShipAndAtAStationVisitAndCloseWithTheirButton()
+        {
+            // Space: the ship screen's first visit brings Jane's hint on the ship.
+            Game.Boot();
+            Game.Run("key Space", "frames 2", "click _okButton", "click NewGame", "frames 2", "click _newSlotButton", "frames 2",
+                "click _startBtn", "frames 900");
+            while (UI.IsShowing<NarrativeTextScreen>())
+            {
+                Game.Run("click _okButton", "frames 2");
+            }
+            Game.Run("click _shipButton", "frames 2");
+            string screen = Game.Screen();
+            Assert.Contains("[NarrativeTextScreen]", screen);
+            Assert.Contains("J</COLOR>ANE", screen);
+            Assert.Contains("Your ship grows with new departments.", screen);
+            // The first press finishes the text's reveal, the second closes it.
+            Game.Run("click _okButton");
+            Assert.True(UI.IsShowing<NarrativeTextScreen>());
+            Game.Run("click _okButton", "frames 2");
+            Assert.False(UI.IsShowing<NarrativeTextScreen>());
+            Assert.True(UI.IsShowing<SpaceshipScreen>());
+            // Once passed, it stays away on the next visit.
+            Game.Run("click _backButton", "frames 2", "click _shipButton", "frames 2");
+            Assert.True(UI.IsShowing<SpaceshipScreen>());
+            Assert.False(UI.IsShowing<NarrativeTextScreen>());
+
+            // The raid: a station visit's scenario greets the player with the station's hint.
+            RaidStartTests.StartStationVisit(closeHint: false);
+            Assert.Contains("A peaceful station: trade and rest here.", Game.Screen());
+            for (int i = 0; i < 2 && UI.IsShowing<NarrativeTextScreen>(); i++)
+            {
+                Game.Run("click _okButton", "frames 2");
+            }
+            Assert.False(UI.IsShowing<NarrativeTextScreen>());
+            Assert.Contains("[DungeonHudScreen]", Game.Screen());
+            Assert.True(SingletonMonoBehaviour<DungeonGameMode>.Instance.Get<StoryTriggers>().IsPassed("tutorial.peaceful_station"));
+        }
+
+        [Fact]
         public void CreditsOpenFromSettingsShowTheirTextsAndCloseBackToTheMenu()
         {
             Game.BootToMainMenu();
