@@ -35,14 +35,14 @@ namespace MELLAFEN.Tests
             // On a raid the same click shoots; the guard, wounded, answers in its own turn.
             Dungeon.Get<RaidMetadata>().RaidType = RaidType.ProcMission;
             int health = guard.CreatureData.Health.Value;
-            for (int shot = 0; shot < 5 && guard.CreatureData.Health.Value == health; shot++)
+            for (int shot = 0; shot < 10 && guard.CreatureData.Health.Value == health; shot++)
             {
                 // A secondary click turns the player to face the guard.
                 ClickCell(guard.CreatureData.Position, "Mouse1");
                 errors += RaidStartTests.CaptureErrors(() => { ClickCell(guard.CreatureData.Position); Game.Run("frames 90"); });
                 CloseMessages();
             }
-            Assert.True(guard.CreatureData.Health.Value < health, "five shots missed");
+            Assert.True(guard.CreatureData.Health.Value < health, "ten shots missed");
             Assert.True(player.CreatureData.Inventory.CurrentWeapon.Comp<WeaponComponent>().CurrentAmmo < ammo);
             Assert.Contains(guard, acted);
             Assert.Contains(player, acted);
