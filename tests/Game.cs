@@ -59,5 +59,24 @@ namespace MELLAFEN.Tests
         }
 
         public static string Screen() => Run("screen");
+
+        /// <summary>
+        /// Runs the action and returns what the game logged as errors meanwhile.
+        /// </summary>
+        public static string CaptureErrors(Action run)
+        {
+            TextWriter error = Console.Error;
+            var captured = new StringWriter();
+            Console.SetError(captured);
+            try
+            {
+                run();
+            }
+            finally
+            {
+                Console.SetError(error);
+            }
+            return captured.ToString();
+        }
     }
 }

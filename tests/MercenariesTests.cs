@@ -44,7 +44,7 @@ namespace MELLAFEN.Tests
         public void FromTheShipACrewMemberTakesAClassAndTheAugmentationScreenShowsItsWoundSlots()
         {
             string errors = StartInSpace();
-            errors += CaptureErrors(() =>
+            errors += Game.CaptureErrors(() =>
             {
                 // The ship screen opens under its first-visit tutorial, read and closed.
                 Game.Run("click _shipButton", "frames 3");
@@ -60,17 +60,17 @@ namespace MELLAFEN.Tests
             Assert.Contains("_mercName: Medic", list);
             Assert.Equal(2, Mercenaries.Values.Count(m => string.IsNullOrEmpty(m.MercClassId)));
 
-            errors += CaptureErrors(() => Game.Run("click _classIcon", "frames 2"));
+            errors += Game.CaptureErrors(() => Game.Run("click _classIcon", "frames 2"));
             Assert.Contains("[SelectClassScreen]", Game.Screen());
             Assert.Contains("_mercClassCaption: Rifleman", Game.Screen());
-            errors += CaptureErrors(() => Game.Run("click _button", "frames 2", "click _selectClassButton", "frames 3"));
+            errors += Game.CaptureErrors(() => Game.Run("click _button", "frames 2", "click _selectClassButton", "frames 3"));
 
             // Back in the list, the chosen member shows its class and holds the class perks.
             Assert.Contains("_mercClass: Rifleman", Game.Screen());
             Mercenary rifleman = Mercenaries.Values.Single(m => m.MercClassId == "class_rifleman");
             Assert.Equal(new[] { "talent_marksman", "rank_0", "steady_aim_basic", "quick_reload_basic" }, rifleman.CreatureData.Perks.Select(p => p.PerkId));
 
-            errors += CaptureErrors(() => Game.Run("click _implantsIcon", "frames 3"));
+            errors += Game.CaptureErrors(() => Game.Run("click _implantsIcon", "frames 3"));
             Assert.Contains("[AugmentationScreen]", Game.Screen());
             var screen = UI.Get<AugmentationScreen>();
             Mercenary shown = (Mercenary)typeof(AugmentationScreen).GetField("_merc", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(screen);
@@ -240,7 +240,7 @@ namespace MELLAFEN.Tests
         private static string StartInSpace()
         {
             Game.Boot();
-            return CaptureErrors(() =>
+            return Game.CaptureErrors(() =>
             {
                 Game.Run("key Space", "frames 2", "click _okButton", "click NewGame", "frames 2", "click _newSlotButton", "frames 2",
                     "click _startBtn", "frames 900");
@@ -251,22 +251,6 @@ namespace MELLAFEN.Tests
                 }
                 Assert.Contains("[SpaceHudScreen]", Game.Screen());
             });
-        }
-
-        private static string CaptureErrors(Action run)
-        {
-            TextWriter error = Console.Error;
-            var captured = new StringWriter();
-            Console.SetError(captured);
-            try
-            {
-                run();
-            }
-            finally
-            {
-                Console.SetError(error);
-            }
-            return captured.ToString();
         }
     }
 }

@@ -111,7 +111,7 @@ namespace MELLAFEN.Tests
         {
             UnityEngine.Random.InitState(7);
             Game.Boot();
-            return CaptureErrors(() =>
+            return Game.CaptureErrors(() =>
             {
                 Game.Run("key Space", "frames 2", "click _okButton", "click NewGame", "frames 2", "click _newSlotButton", "frames 2", "click _startBtn", "frames 900");
                 CloseMessages();
@@ -140,7 +140,7 @@ namespace MELLAFEN.Tests
         /// </summary>
         private static string TakeTheLiftToTheLastStage()
         {
-            return CaptureErrors(() =>
+            return Game.CaptureErrors(() =>
             {
                 Dungeon.Get<MapObstacles>().Elevators.Single().DoInteraction();
                 Game.Run("frames 2");
@@ -158,22 +158,6 @@ namespace MELLAFEN.Tests
             {
                 Game.Run("click _okButton", "frames 2");
             }
-        }
-
-        private static string CaptureErrors(Action run)
-        {
-            TextWriter error = Console.Error;
-            var captured = new StringWriter();
-            Console.SetError(captured);
-            try
-            {
-                run();
-            }
-            finally
-            {
-                Console.SetError(error);
-            }
-            return captured.ToString();
         }
     }
 }

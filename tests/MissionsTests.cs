@@ -16,26 +16,26 @@ namespace MELLAFEN.Tests
             string errors = StartNewGame();
             Missions missions = Space.Get<Missions>();
             Mission mission = null;
-            errors += CaptureErrors(() => mission = RunUntil(() => missions.Get(HomeStation, false)));
+            errors += Game.CaptureErrors(() => mission = RunUntil(() => missions.Get(HomeStation, false)));
             Assert.NotNull(mission);
             Assert.Equal(StationStatus.Mission, StationSystem.GetStationStatus(missions, Space.Get<Factions>(), Space.SpaceTime, Space.Get<Stations>().Get(HomeStation)));
 
             // The station's panel opens the raid preparation for the mission, and the reverse
             // mission is the other side of the same fight.
-            errors += CaptureErrors(() => Game.Run("click _button", "frames 2"));
+            errors += Game.CaptureErrors(() => Game.Run("click _button", "frames 2"));
             string screen = Game.Screen();
             Assert.Contains("[PrepareRaidScreen]", screen);
             Assert.Contains($"missiontype.{mission.ProcMissionType}.name", screen);
             Mission reverse = missions.Get(HomeStation, true);
             Assert.Equal(Data.ProcMissions.Get(mission.ProcMissionType).ReverseMissionType, reverse.ProcMissionType);
             Assert.Equal(mission.VictimFactionId, reverse.BeneficiaryFactionId);
-            errors += CaptureErrors(() => Game.Run("click _swapSideToDefenseButton", "frames 2"));
+            errors += Game.CaptureErrors(() => Game.Run("click _swapSideToDefenseButton", "frames 2"));
             Assert.Contains($"missiontype.{reverse.ProcMissionType}.name", Game.Screen());
 
             // Left alone, it expires: the factions settle it and the news tells how.
-            errors += CaptureErrors(() => Game.Run("click _backButton", "frames 2"));
+            errors += Game.CaptureErrors(() => Game.Run("click _backButton", "frames 2"));
             Space.SpaceTime.TimeScale = TimeScale.X100;
-            errors += CaptureErrors(() => RunUntil(() => Space.SpaceTime.Time > mission.ExpireTime ? mission : null));
+            errors += Game.CaptureErrors(() => RunUntil(() => Space.SpaceTime.Time > mission.ExpireTime ? mission : null));
             Assert.DoesNotContain(mission, missions.Values);
             Assert.DoesNotContain(reverse, missions.Reversed);
             ProcMissionRecord record = Data.ProcMissions.Get(mission.ProcMissionType);
@@ -83,12 +83,12 @@ namespace MELLAFEN.Tests
             string errors = StartNewGame();
             Faction corp = Space.Get<Factions>().Get("corp_helix");
             Missions missions = Space.Get<Missions>();
-            errors += CaptureErrors(() => Game.Run("frames 10"));
+            errors += Game.CaptureErrors(() => Game.Run("frames 10"));
             Assert.Equal("qcorp_1", corp.QuestlineId);
 
             // The strategies are won at 60 reputation.
             corp.PlayerReputation = 60;
-            errors += CaptureErrors(() => Game.Run("frames 2"));
+            errors += Game.CaptureErrors(() => Game.Run("frames 2"));
             Assert.Equal("qcorp_2", corp.QuestlineId);
             Assert.Equal("strat_spark", corp.CurrentStrategy);
             Assert.Contains(Space.Get<News>().Values, n => n.NewsType == NewsType.FactionStatusChange && n.Parameters.Contains("strat_spark"));
@@ -98,14 +98,14 @@ namespace MELLAFEN.Tests
 
             // Its space scenario speaks once the HUD is free and then unblocks the mission.
             story.IsBlocked = true;
-            errors += CaptureErrors(() => Game.Run("frames 5"));
+            errors += Game.CaptureErrors(() => Game.Run("frames 5"));
             Assert.Contains("sparktoflame_jane_enough_power_msg", Game.Screen());
             // The first press shows the whole text, the second closes it.
-            errors += CaptureErrors(() => Game.Run("click _okButton", "frames 2", "click _okButton", "frames 5"));
+            errors += Game.CaptureErrors(() => Game.Run("click _okButton", "frames 2", "click _okButton", "frames 5"));
             Assert.False(story.IsBlocked);
 
             // The last step stays, though its strategy is won again on every update.
-            errors += CaptureErrors(() => Game.Run("frames 60"));
+            errors += Game.CaptureErrors(() => Game.Run("frames 60"));
             Assert.Equal("qcorp_2", corp.QuestlineId);
             Assert.Single(missions.Values, m => m.StoryId == "FromSparkToFlame");
             Assert.DoesNotContain("[NarrativeTextScreen]", Game.Screen());
@@ -139,24 +139,8 @@ namespace MELLAFEN.Tests
         {
             UnityEngine.Random.InitState(7);
             Game.Boot();
-            return CaptureErrors(() => Game.Run("key Space", "frames 2", "click _okButton", "click NewGame", "frames 2",
+            return Game.CaptureErrors(() => Game.Run("key Space", "frames 2", "click _okButton", "click NewGame", "frames 2",
                 "click _newSlotButton", "frames 2", "click _startBtn", "frames 900"));
-        }
-
-        private static string CaptureErrors(Action run)
-        {
-            TextWriter error = Console.Error;
-            var captured = new StringWriter();
-            Console.SetError(captured);
-            try
-            {
-                run();
-            }
-            finally
-            {
-                Console.SetError(error);
-            }
-            return captured.ToString();
         }
     }
 }

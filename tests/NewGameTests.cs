@@ -17,7 +17,7 @@ namespace MELLAFEN.Tests
             Assert.Equal("Normal", Space.Get<Difficulty>().Preset.Id);
 
             DateTime before = Space.SpaceTime.Time;
-            errors += CaptureErrors(() => Game.Run("frames 300"));
+            errors += Game.CaptureErrors(() => Game.Run("frames 300"));
             Assert.True(Space.SpaceTime.Time > before);
             Assert.Contains("[SpaceHudScreen]", Game.Screen());
             Assert.True(!errors.Contains("Exception"), errors);
@@ -69,7 +69,7 @@ namespace MELLAFEN.Tests
         private static string StartNewGame(Action chooseDifficulty = null)
         {
             Game.Boot();
-            return CaptureErrors(() =>
+            return Game.CaptureErrors(() =>
             {
                 Game.Run("key Space", "frames 2", "click _okButton", "click NewGame", "frames 2", "click _newSlotButton", "frames 2");
                 Assert.Contains("[DifficultyScreen]", Game.Screen());
@@ -79,22 +79,6 @@ namespace MELLAFEN.Tests
                 // Seven voice lines of a second each.
                 Game.Run("frames 900");
             });
-        }
-
-        private static string CaptureErrors(Action run)
-        {
-            TextWriter error = Console.Error;
-            var captured = new StringWriter();
-            Console.SetError(captured);
-            try
-            {
-                run();
-            }
-            finally
-            {
-                Console.SetError(error);
-            }
-            return captured.ToString();
         }
     }
 }

@@ -23,7 +23,7 @@ namespace MELLAFEN.Tests
             Assert.True(player.CreatureData.Inventory.BackpackStore.TryPutItem(loot));
             MapObstacle shuttle = Dungeon.MapObstacles.Obstacles.Single(o => o.HasComponent<Shuttle>());
 
-            errors += RaidStartTests.CaptureErrors(() =>
+            errors += Game.CaptureErrors(() =>
             {
                 // A click on the shuttle next to the mercenary interacts with it.
                 Dungeon.Get<PlayerCommandQueue>().Add(new InteractObjCommand(shuttle));

@@ -18,7 +18,7 @@ namespace MELLAFEN.Tests
             Game.Run("key BackQuote", "frames 2", "type kill_all", "key Return", "key BackQuote", "frames 60");
             Creatures creatures = Dungeon.Get<Creatures>();
             Inventory inventory = creatures.Player.CreatureData.Inventory;
-            string errors = RaidStartTests.CaptureErrors(() =>
+            string errors = Game.CaptureErrors(() =>
             {
                 Game.Run("key BackQuote", "frames 2", "type food 50", "key Return", "key BackQuote", "frames 2");
                 CellPosition ration = Dungeon.Get<ItemsOnFloor>().Values.First(i => i.Storage.Items.Any(x => x.Id == "ration_pack")).pos;

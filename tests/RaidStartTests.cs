@@ -21,7 +21,7 @@ namespace MELLAFEN.Tests
             Assert.Null(SingletonMonoBehaviour<SpaceGameMode>.Instance);
             Assert.Equal(RaidType.Station, Dungeon.Get<RaidMetadata>().RaidType);
             Assert.Equal(MercenaryState.InRaid, Dungeon.Get<Mercenaries>().Get("merc_ranger").State);
-            errors += CaptureErrors(() => Game.Run("frames 120"));
+            errors += Game.CaptureErrors(() => Game.Run("frames 120"));
             Assert.Contains("[DungeonHudScreen]", Game.Screen());
             Assert.True(!errors.Contains("Exception"), errors);
         }
@@ -121,7 +121,7 @@ namespace MELLAFEN.Tests
         internal static string StartStationVisit(bool closeHint = true)
         {
             Game.Boot();
-            return CaptureErrors(() =>
+            return Game.CaptureErrors(() =>
             {
                 Game.Run("key Space", "frames 2", "click _okButton", "click NewGame", "frames 2", "click _newSlotButton", "frames 2", "click _startBtn", "frames 900");
                 // Events of the first days may greet the player with a message: read and close it.
@@ -159,22 +159,6 @@ namespace MELLAFEN.Tests
                     }
                 }
             });
-        }
-
-        internal static string CaptureErrors(Action run)
-        {
-            TextWriter error = Console.Error;
-            var captured = new StringWriter();
-            Console.SetError(captured);
-            try
-            {
-                run();
-            }
-            finally
-            {
-                Console.SetError(error);
-            }
-            return captured.ToString();
         }
     }
 }

@@ -22,14 +22,14 @@ namespace MELLAFEN.Tests
             // the cells behind it are unexplored): one step for one action point.
             CellPosition start = player.CreatureData.Position;
             CellPosition step = Neighbours(start).Where(p => p.X > start.X).Concat(Neighbours(start)).First(p => IsFreeFloor(p));
-            errors += RaidStartTests.CaptureErrors(() => { ClickCell(step); Game.Run("frames 30"); });
+            errors += Game.CaptureErrors(() => { ClickCell(step); Game.Run("frames 30"); });
             Assert.Equal(step, player.CreatureData.Position);
             Assert.Equal(1, player.ActionPointsProcessed);
 
             // A visit is peaceful: a click on the guard with a pistol in hand fires nothing.
             Assert.True(player.CreatureData.Inventory.TakeOrEquip(SingletonMonoBehaviour<ItemFactory>.Instance.CreateForInventory("pistol_p9")));
             int ammo = player.CreatureData.Inventory.CurrentWeapon.Comp<WeaponComponent>().CurrentAmmo;
-            errors += RaidStartTests.CaptureErrors(() => { ClickCell(guard.CreatureData.Position); Game.Run("frames 30"); });
+            errors += Game.CaptureErrors(() => { ClickCell(guard.CreatureData.Position); Game.Run("frames 30"); });
             Assert.Equal(ammo, player.CreatureData.Inventory.CurrentWeapon.Comp<WeaponComponent>().CurrentAmmo);
 
             // On a raid the same click shoots; the guard, wounded, answers in its own turn.
@@ -39,7 +39,7 @@ namespace MELLAFEN.Tests
             {
                 // A secondary click turns the player to face the guard.
                 ClickCell(guard.CreatureData.Position, "Mouse1");
-                errors += RaidStartTests.CaptureErrors(() => { ClickCell(guard.CreatureData.Position); Game.Run("frames 90"); });
+                errors += Game.CaptureErrors(() => { ClickCell(guard.CreatureData.Position); Game.Run("frames 90"); });
                 CloseMessages();
             }
             Assert.True(guard.CreatureData.Health.Value < health, "ten shots missed");

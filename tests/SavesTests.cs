@@ -35,7 +35,7 @@ namespace MELLAFEN.Tests
             Assert.Equal(mercenaries, Mercenaries(Space.Get<Mercenaries>()));
             Assert.Equal(cargo, CargoItems(Space.Get<MagnumCargo>()));
             Assert.Equal(powers, Space.Get<Factions>().Values.Select(f => f.Power).ToArray());
-            errors += CaptureErrors(() => Game.Run("frames 120"));
+            errors += Game.CaptureErrors(() => Game.Run("frames 120"));
             Assert.Contains("[SpaceHudScreen]", Game.Screen());
             Assert.True(Space.SpaceTime.Time > time);
             Assert.True(!errors.Contains("Exception"), errors);
@@ -107,7 +107,7 @@ namespace MELLAFEN.Tests
             var machine = UnityEngine.Object.FindObjectOfType<GameModeStateMachine>();
             machine.StartCoroutine((IEnumerator)typeof(GameModeStateMachine)
                 .GetMethod("LoadLastSave", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(machine, new object[] { 0 }));
-            string errors = CaptureErrors(WaitForSpace);
+            string errors = Game.CaptureErrors(WaitForSpace);
 
             Assert.Equal(atRaidStart, Space.SpaceTime.Time);
             Assert.Equal(atQuit, SavedTime(File.ReadAllText(Path.Combine(folder, "slot_0_session.dat"))));
@@ -205,7 +205,7 @@ namespace MELLAFEN.Tests
         private static string StartNewGame()
         {
             Game.Boot();
-            return CaptureErrors(() => Game.Run("key Space", "frames 2", "click _okButton", "click NewGame", "frames 2",
+            return Game.CaptureErrors(() => Game.Run("key Space", "frames 2", "click _okButton", "click NewGame", "frames 2",
                 "click _newSlotButton", "frames 2", "click _startBtn", "frames 900"));
         }
 
@@ -236,7 +236,7 @@ namespace MELLAFEN.Tests
         /// </summary>
         private static string QuitToMainMenu()
         {
-            return CaptureErrors(() =>
+            return Game.CaptureErrors(() =>
             {
                 CloseEvents();
                 Game.Run("key Escape", "frames 2", "click _toMainMenuBtn", "frames 120");
@@ -250,27 +250,11 @@ namespace MELLAFEN.Tests
         private static string RestartAndLoad(string folder)
         {
             Game.Boot(folder: folder);
-            return CaptureErrors(() =>
+            return Game.CaptureErrors(() =>
             {
                 Game.Run("key Space", "frames 2", "click NewGame", "frames 2", "click _loadSlotButton");
                 WaitForSpace();
             });
-        }
-
-        private static string CaptureErrors(Action run)
-        {
-            TextWriter error = Console.Error;
-            var captured = new StringWriter();
-            Console.SetError(captured);
-            try
-            {
-                run();
-            }
-            finally
-            {
-                Console.SetError(error);
-            }
-            return captured.ToString();
         }
     }
 }

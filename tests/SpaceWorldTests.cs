@@ -17,11 +17,11 @@ namespace MELLAFEN.Tests
             int[] population = stations.Values.Select(s => s.Population).ToArray();
             DateTime start = Space.SpaceTime.Time;
 
-            errors += CaptureErrors(() => Game.Run("click _timeX100", "frames 2"));
+            errors += Game.CaptureErrors(() => Game.Run("click _timeX100", "frames 2"));
             string screen = Game.Screen();
             Assert.True(screen.Contains("_timeModeLabel: x100"), screen);
             // A hundred game seconds a frame: ten days.
-            errors += CaptureErrors(() => Game.Run("frames 8640"));
+            errors += Game.CaptureErrors(() => Game.Run("frames 8640"));
 
             Assert.True(Space.SpaceTime.Time - start >= TimeSpan.FromDays(10));
             Assert.NotEqual(population, stations.Values.Select(s => s.Population).ToArray());
@@ -168,24 +168,8 @@ namespace MELLAFEN.Tests
         internal static string StartNewGame()
         {
             Game.Boot();
-            return CaptureErrors(() => Game.Run("key Space", "frames 2", "click _okButton", "click NewGame", "frames 2",
+            return Game.CaptureErrors(() => Game.Run("key Space", "frames 2", "click _okButton", "click NewGame", "frames 2",
                 "click _newSlotButton", "frames 2", "click _startBtn", "frames 2", "frames 900"));
-        }
-
-        internal static string CaptureErrors(Action run)
-        {
-            TextWriter error = Console.Error;
-            var captured = new StringWriter();
-            Console.SetError(captured);
-            try
-            {
-                run();
-            }
-            finally
-            {
-                Console.SetError(error);
-            }
-            return captured.ToString();
         }
     }
 }

@@ -17,7 +17,7 @@ namespace MELLAFEN.Tests
             string errors = StartAtPeacefulStation(out Station station, out Faction owner);
             owner.PlayerTradePoints = 20;
             // The station makes its first board from its scrap within a day or two of fast time.
-            errors += CaptureErrors(() =>
+            errors += Game.CaptureErrors(() =>
             {
                 Game.Run("click _timeX100", "frames 2");
                 for (int hour = 0; hour < 72 && station.InternalStorage.CountItems("circuit_board") == 0; hour++)
@@ -33,13 +33,13 @@ namespace MELLAFEN.Tests
             ItemStorage hold = cargo.ShipCargo.First(s => s.ContainsItem("ration_pack"));
             int holdTab = cargo.ShipCargo.IndexOf(hold) + 1;
 
-            errors += CaptureErrors(() => Game.Run("click UI(Clone)/_screenRoot/SpaceHudScreen/_spaceStationsWindow/_panelsRoot/SpaceStationPanel(Clone)/_button", "frames 2"));
+            errors += Game.CaptureErrors(() => Game.Run("click UI(Clone)/_screenRoot/SpaceHudScreen/_spaceStationsWindow/_panelsRoot/SpaceStationPanel(Clone)/_button", "frames 2"));
             Assert.Contains("[FastTradeScreen]", Game.Screen());
 
             // Sell: the hold's goods that the station consumes go to the exchange area and are sold there.
             int sellPrice = TradeSystem.GetItemSellPrice(Space.Get<MagnumProgression>(), owner, station, Space.Get<ItemsPrices>(), "ration_pack");
             int rations = station.InternalStorage.CountItems("ration_pack");
-            errors += CaptureErrors(() =>
+            errors += Game.CaptureErrors(() =>
             {
                 ClickTab("_tabsView", holdTab);
                 Game.Run($"click {Screen}/_exchangePage/_transferToCargoButton", $"click {Screen}/_exchangePage/_sellButton", "frames 2");
@@ -53,7 +53,7 @@ namespace MELLAFEN.Tests
             // Buy: the station's cargo tab lists its goods with their price; one board is bought.
             int points = owner.PlayerTradePoints;
             int price = TradeSystem.GetItemBuyPrice(Space.Get<MagnumProgression>(), owner, station, Space.Get<ItemsPrices>(), "circuit_board");
-            errors += CaptureErrors(() =>
+            errors += Game.CaptureErrors(() =>
             {
                 ClickTab("_stationTabsView", 2);
                 Assert.Contains($"_price: {price}", Game.Screen());
@@ -83,7 +83,7 @@ namespace MELLAFEN.Tests
                 + progression.TradeShuttleValueOfItems - TradeSystem.GetItemBuyPrice(progression, buyerOwner, buyer, Space.Get<ItemsPrices>(), "circuit_board");
             int rations = buyer.InternalStorage.CountItems("ration_pack");
 
-            errors += CaptureErrors(() =>
+            errors += Game.CaptureErrors(() =>
             {
                 // The star map, past its hint about the shuttle, to the buyer's orbit; the keypad digit picks the hold's tab.
                 Game.Run("click _starmapButton", "frames 2", "click _okButton", "click _okButton", "frames 2");
@@ -97,7 +97,7 @@ namespace MELLAFEN.Tests
             Assert.False(hold.ContainsItem("ration_pack"));
             Assert.True(shuttle.TradeShuttleStorage.ContainsItem("ration_pack"));
 
-            errors += CaptureErrors(() => Game.Run("click _sendShuttleButton", "frames 2"));
+            errors += Game.CaptureErrors(() => Game.Run("click _sendShuttleButton", "frames 2"));
             Assert.Contains("[SpaceHudScreen]", Game.Screen());
             Assert.True(shuttle.ShuttleInMove && shuttle.TradeShuttleStorage.Empty);
             Assert.Equal(rations + 1, buyer.InternalStorage.CountItems("ration_pack"));
@@ -105,7 +105,7 @@ namespace MELLAFEN.Tests
             Assert.Equal(points, buyerOwner.PlayerTradePoints);
 
             // An hour later the shuttle is back and unloads the board into the cargo.
-            errors += CaptureErrors(() => Game.Run("click _timeX100", "frames 40"));
+            errors += Game.CaptureErrors(() => Game.Run("click _timeX100", "frames 40"));
             Assert.False(shuttle.ShuttleInMove);
             Assert.True(shuttle.ResultStorage.Empty);
             Assert.Equal(1, cargo.ShipCargo.Sum(s => s.CountItems("circuit_board")));
@@ -186,14 +186,14 @@ namespace MELLAFEN.Tests
             owner.PlayerTradePoints = 10;
             StationSystem.AddItemToStationStorage(Space.Get<Factions>(), station, "circuit_board", 1);
             int boards = station.InternalStorage.CountItems("circuit_board");
-            errors += CaptureErrors(() =>
+            errors += Game.CaptureErrors(() =>
             {
                 Game.Run("click UI(Clone)/_screenRoot/SpaceHudScreen/_spaceStationsWindow/_panelsRoot/SpaceStationPanel(Clone)/_button", "frames 2");
                 ClickTab("_stationTabsView", 2);
                 ClickIncrease("circuit_board");
             });
             Assert.False(GameObject.Find($"{Screen}/_cargoTradePage/_buyButton").GetComponent<CommonButton>().IsInteractable);
-            errors += CaptureErrors(() => Game.Run($"click {Screen}/_cargoTradePage/_buyButton", "frames 2"));
+            errors += Game.CaptureErrors(() => Game.Run($"click {Screen}/_cargoTradePage/_buyButton", "frames 2"));
             Assert.Equal(0, Space.Get<MagnumCargo>().ShipCargo.Sum(s => s.CountItems("circuit_board")));
 
             var order = new System.Collections.Generic.Dictionary<string, int> { ["circuit_board"] = 1 };
@@ -271,28 +271,12 @@ namespace MELLAFEN.Tests
         {
             UnityEngine.Random.InitState(7);
             Game.Boot();
-            string errors = CaptureErrors(() => Game.Run("key Space", "frames 2", "click _okButton", "click NewGame", "frames 2",
+            string errors = Game.CaptureErrors(() => Game.Run("key Space", "frames 2", "click _okButton", "click NewGame", "frames 2",
                 "click _newSlotButton", "frames 2", "click _startBtn", "frames 2", "frames 900"));
             station = Space.Get<Stations>().Values.First(s => s.SpaceObjectId == Data.Global.StartSpaceObjectId);
             MissionSystem.RemoveMission(Space.Get<Missions>(), station.Id);
             owner = Space.Get<Factions>().Get(station.OwnerFactionId);
             return errors;
-        }
-
-        private static string CaptureErrors(Action run)
-        {
-            TextWriter error = Console.Error;
-            var captured = new StringWriter();
-            Console.SetError(captured);
-            try
-            {
-                run();
-            }
-            finally
-            {
-                Console.SetError(error);
-            }
-            return captured.ToString();
         }
     }
 }

@@ -16,17 +16,17 @@ namespace MELLAFEN.Tests
             Spaceship ship = Space.Get<Spaceship>();
             DateTime start = Space.SpaceTime.Time;
 
-            errors += SpaceWorldTests.CaptureErrors(() => Depart("planet_cinder"));
+            errors += Game.CaptureErrors(() => Depart("planet_cinder"));
             Assert.Contains("[SpaceHudScreen]", Game.Screen());
             Assert.True(travel.IsInTravel);
             Assert.Equal(TimeScale.DynamicTravel, Space.SpaceTime.TimeScale);
 
-            errors += SpaceWorldTests.CaptureErrors(() => Game.Run("frames 420"));
+            errors += Game.CaptureErrors(() => Game.Run("frames 420"));
             Assert.Equal(TravelState.Travelling, travel.State);
             Assert.Equal(string.Empty, travel.CurrentSpaceObject);
             Assert.Null(ship.Orbit);
 
-            errors += SpaceWorldTests.CaptureErrors(() => Game.Run("frames 900"));
+            errors += Game.CaptureErrors(() => Game.Run("frames 900"));
             Assert.Equal(TravelState.Idle, travel.State);
             Assert.Equal("planet_cinder", travel.CurrentSpaceObject);
             Assert.Same(Space.Get<SpaceObjects>().Get("planet_cinder").OrbitRing, ship.Orbit);
