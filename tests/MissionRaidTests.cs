@@ -107,7 +107,7 @@ namespace MELLAFEN.Tests
         /// takes it from the station's raid preparation through the briefing into its first stage.
         /// Returns what the game logged as errors on the way.
         /// </summary>
-        private static string StartMission(ProceduralMissionType type)
+        internal static string StartMission(ProceduralMissionType type)
         {
             UnityEngine.Random.InitState(7);
             Game.Boot();
@@ -138,7 +138,7 @@ namespace MELLAFEN.Tests
         /// <summary>
         /// The player uses the stage's lift and picks the last floor in the lift's window.
         /// </summary>
-        private static string TakeTheLiftToTheLastStage()
+        internal static string TakeTheLiftToTheLastStage()
         {
             return CaptureErrors(() =>
             {
@@ -151,7 +151,7 @@ namespace MELLAFEN.Tests
             });
         }
 
-        private static void CloseMessages()
+        internal static void CloseMessages()
         {
             // The first press shows the whole text, the second closes it.
             for (int i = 0; i < 6 && Game.Screen().Contains("[NarrativeTextScreen]"); i++)
