@@ -60,7 +60,7 @@ namespace MELLAFEN.Tests
             Assert.Equal("merc_ranger", player.Mercenary.ProfileId);
             int deaths = Dungeon.Get<Statistics>().GetStatistic(StatisticType.PlayerDeath);
 
-            errors += RaidStartTests.CaptureErrors(() =>
+            errors += Game.CaptureErrors(() =>
             {
                 DamageHitInfo hit = DamageSystem.CalculateHitInfo(1, 1f, 0f, 0f, new DmgInfo { damage = "blunt", minDmg = 500, maxDmg = 500 }, 1f, 0f, autoHit: true, noCrit: true);
                 player.Injure(hit);
@@ -90,7 +90,7 @@ namespace MELLAFEN.Tests
             int points = beneficiary.PlayerTradePoints + mission.RemainsRewardPoints;
             int completed = Dungeon.Get<Statistics>().GetStatistic(StatisticType.TotalMissionsComplete);
 
-            errors += RaidStartTests.CaptureErrors(() =>
+            errors += Game.CaptureErrors(() =>
             {
                 UI.Get<DevConsole>().Daemon.ExecuteCommand("kill_all");
                 // With the targets dead the operation's screen allows the evacuation, and the lift takes the player out.
@@ -123,7 +123,7 @@ namespace MELLAFEN.Tests
         public void TheGameoverCommandEndsTheGameAndItsScreenLeavesToTheMainMenu()
         {
             string errors = MissionRaidTests.StartMission(ProceduralMissionType.Elimination);
-            errors += RaidStartTests.CaptureErrors(() =>
+            errors += Game.CaptureErrors(() =>
             {
                 Game.Run("key BackQuote", "frames 2", "type gameover", "key Return", "frames 200");
                 Assert.Contains("ui.dialog.jane_boss_killed", Game.Screen());
@@ -148,7 +148,7 @@ namespace MELLAFEN.Tests
         {
             UnityEngine.Random.InitState(7);
             Game.Boot();
-            return RaidStartTests.CaptureErrors(() =>
+            return Game.CaptureErrors(() =>
             {
                 Game.Run("key Space", "frames 2", "click _okButton", "click NewGame", "frames 2", "click _newSlotButton", "frames 2");
                 UI.Get<DifficultyScreen>().GetComponentsInChildren<DifficultyPanel>().Single(p => p.PresetId == difficulty).SwitchButtonClicked();
