@@ -112,5 +112,33 @@ namespace MELLAFEN.Tests
             Assert.Equal(MapCellType.Floor, loaded.MapGrid.GetCell(5, 3).Type);
             Assert.NotEqual(MapCellType.Floor, loaded.MapGrid.GetCell(2, 3).Type);
         }
+
+        [Fact]
+        public void TestPlayRunsThePresetWithThePlayerOnItsSpawnAndStopGoesBackToTheEditor()
+        {
+            Game.Boot(true);
+            CreateRoom(8, 6);
+            int id = Editor.CurrentPreset.Preset.binaryId;
+            // Shift fills the room's empty cells with floor; then the spawn brush marks one.
+            Input.PressKey(KeyCode.LeftShift);
+            Paint(1, 1);
+            Game.Run("click _playerSpawnBrushIcon");
+            Paint(3, 2);
+
+            Game.Run("click _startButton", "frames 10");
+            string screen = Game.Screen();
+            Assert.Contains("[DungeonHudScreen]", screen);
+            Assert.DoesNotContain("[MapPresetEditorScreen]", screen);
+            Player player = SingletonMonoBehaviour<DungeonGameMode>.Instance.Get<Creatures>().Player;
+            Assert.Equal(new CellPosition(3, 2), player.CreatureData.Position);
+
+            Game.Run("click _stopButton", "frames 10");
+            screen = Game.Screen();
+            Assert.Contains("[MapPresetEditorScreen]", screen);
+            Assert.DoesNotContain("[DungeonHudScreen]", screen);
+            Assert.Equal(id, Editor.CurrentPreset.Preset.binaryId);
+            Assert.Equal(MapCellType.Floor, Editor.MapGrid.GetCell(3, 2).Type);
+            Assert.Single(Editor.MapMetadata.LevelEntries);
+        }
     }
 }
