@@ -192,9 +192,9 @@ namespace MELLAFEN.Host
             camera.tag = "MainCamera";
             Set(renderer, "_camera", camera);
             Set(renderer, "_sysTileset", Resources.Load("DescriptorsCollections/tilesets/SysTileset"));
-            // A test play hides the preset's editing screen and tools and the editor's own map views.
-            Set(app, "_elemsToHideDuringGame", new List<GameObject> { root.GetComponentInChildren<MapPresetEditorScreen>(true).gameObject,
-                root.GetComponentInChildren<ToolsPanel>(true).gameObject, renderer.gameObject, Own("_brushCursor").gameObject, Own("_emptyTilesGrid").gameObject });
+            // A game run from the editor hides the tools and the editor's own map views.
+            Set(app, "_elemsToHideDuringGame", new List<GameObject> { root.GetComponentInChildren<ToolsPanel>(true).gameObject,
+                renderer.gameObject, Own("_brushCursor").gameObject, Own("_emptyTilesGrid").gameObject });
             // The tools panel's list of its brush icons, whose selected one gives the brush mode.
             var tools = root.GetComponentInChildren<ToolsPanel>(true);
             Set(tools, "_allBrushIcons", tools.GetComponentsInChildren<SelectableBrushIcon>(true).ToList());

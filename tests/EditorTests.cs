@@ -128,17 +128,48 @@ namespace MELLAFEN.Tests
             Game.Run("click _startButton", "frames 10");
             string screen = Game.Screen();
             Assert.Contains("[DungeonHudScreen]", screen);
-            Assert.DoesNotContain("[MapPresetEditorScreen]", screen);
+            Assert.DoesNotContain("[ToolsPanel]", screen);
             Player player = SingletonMonoBehaviour<DungeonGameMode>.Instance.Get<Creatures>().Player;
             Assert.Equal(new CellPosition(3, 2), player.CreatureData.Position);
 
             Game.Run("click _stopButton", "frames 10");
             screen = Game.Screen();
-            Assert.Contains("[MapPresetEditorScreen]", screen);
+            Assert.Contains("[ToolsPanel]", screen);
             Assert.DoesNotContain("[DungeonHudScreen]", screen);
             Assert.Equal(id, Editor.CurrentPreset.Preset.binaryId);
             Assert.Equal(MapCellType.Floor, Editor.MapGrid.GetCell(3, 2).Type);
             Assert.Single(Editor.MapMetadata.LevelEntries);
+        }
+
+        [Fact]
+        public void TestGenerationFromAPlanRunsTheLevelOpenAndStopGoesBackToThePlan()
+        {
+            Game.Boot(true);
+            Game.Run("click _worldStructureEditorButton", "click GameEditorApplication(Clone)/_gameEditorUI/_worldListScreen/_stationsParent/_worldPanelPrefab(Clone)", "click _openButton", "frames 2",
+                "click _editLocationButton", "frames 1");
+            Assert.Contains("[MapPlanEditorScreen]", Game.Screen());
+
+            Game.Run("click _generateButton", "frames 120");
+            Assert.DoesNotContain("[MapPlanEditorScreen]", Game.Screen());
+            // The generated level is shown whole: explored, without fog of war.
+            DungeonGameMode dungeon = SingletonMonoBehaviour<DungeonGameMode>.Instance;
+            Assert.True(dungeon.Initialized);
+            Assert.Equal(RaidType.EditorTestGeneration, dungeon.Get<RaidMetadata>().RaidType);
+            Assert.False(dungeon.Get<FogOfWar>().gameObject.activeSelf);
+            MapGrid grid = dungeon.Get<MapGrid>();
+            for (int x = 0; x < grid.MaxWidth; x++)
+            {
+                for (int y = 0; y < grid.MaxHeight; y++)
+                {
+                    Assert.True(grid.GetCell(x, y).IsExplored);
+                }
+            }
+
+            Game.Run("click _stopButton", "frames 10");
+            string screen = Game.Screen();
+            Assert.Contains("[MapPlanEditorScreen]", screen);
+            Assert.Contains("[WorldStructureEditorScreen]", screen);
+            Assert.Null(SingletonMonoBehaviour<DungeonGameMode>.Instance);
         }
     }
 }
