@@ -39,7 +39,8 @@ public class WorldStructureEditorScreen : MonoBehaviour, IWorldStructureEditor
         _worlds = worlds;
         GameEditorUI.Instance.GameControlPanel.gameObject.SetActive(false);
         _worlds.TryGetDescriptor(worldId, out var worldDescriptor);
-        _world = GameWorldStructure.LoadWorldStructure(string.Empty, worldDescriptor as TextAsset);
+        // The world keeps its asset's path, where each edit below saves it.
+        _world = GameWorldStructure.LoadWorldStructure(UnityEditor.AssetDatabase.GetAssetPath(worldDescriptor), worldDescriptor as TextAsset);
         _caption.text = worldId;
         // The joint controller gets the current world before the panels are rebuilt, because each
         // new panel is initialised with this controller.

@@ -171,5 +171,24 @@ namespace MELLAFEN.Tests
             Assert.Contains("[WorldStructureEditorScreen]", screen);
             Assert.Null(SingletonMonoBehaviour<DungeonGameMode>.Instance);
         }
+
+        [Fact]
+        public void AddingAndRemovingALocationSavesTheWorldToItsFile()
+        {
+            Game.Boot(true);
+            string file = Path.Combine("Assets", "Resources", "Stations", "station_hearth_outpost.json");
+            Game.Run("click _worldStructureEditorButton", "click GameEditorApplication(Clone)/_gameEditorUI/_worldListScreen/_stationsParent/_worldPanelPrefab(Clone)",
+                "click _openButton", "frames 2", "click _addLocationButton", "frames 1");
+            GameWorldStructure saved = GameWorldStructure.LoadWorldStructure(file, new TextAsset(File.ReadAllText(file)));
+            Assert.Equal(2, saved.LocationsCount);
+            Assert.Equal("hearth_outpost_deck", saved.StartLocation.UniqueInternalID);
+
+            // The added location's panel is the second one.
+            Transform panels = GameObject.Find("GameEditorApplication(Clone)/_gameEditorUI/_worldStructureEditorScreen/_panelsRoot").transform;
+            UnityEngine.EventSystems.HostInput.Click(panels.GetChild(1).gameObject);
+            Game.Run("frames 1", "click _removeLocationButton", "frames 1");
+            saved = GameWorldStructure.LoadWorldStructure(file, new TextAsset(File.ReadAllText(file)));
+            Assert.Equal("hearth_outpost_deck", Assert.Single(saved.Locations).UniqueInternalID);
+        }
     }
 }
