@@ -112,5 +112,83 @@ namespace MELLAFEN.Tests
             Assert.Equal(MapCellType.Floor, loaded.MapGrid.GetCell(5, 3).Type);
             Assert.NotEqual(MapCellType.Floor, loaded.MapGrid.GetCell(2, 3).Type);
         }
+
+        [Fact]
+        public void TestPlayRunsThePresetWithThePlayerOnItsSpawnAndStopGoesBackToTheEditor()
+        {
+            Game.Boot(true);
+            CreateRoom(8, 6);
+            int id = Editor.CurrentPreset.Preset.binaryId;
+            // Shift fills the room's empty cells with floor; then the spawn brush marks one.
+            Input.PressKey(KeyCode.LeftShift);
+            Paint(1, 1);
+            Game.Run("click _playerSpawnBrushIcon");
+            Paint(3, 2);
+
+            Game.Run("click _startButton", "frames 10");
+            string screen = Game.Screen();
+            Assert.Contains("[DungeonHudScreen]", screen);
+            Assert.DoesNotContain("[ToolsPanel]", screen);
+            Player player = SingletonMonoBehaviour<DungeonGameMode>.Instance.Get<Creatures>().Player;
+            Assert.Equal(new CellPosition(3, 2), player.CreatureData.Position);
+
+            Game.Run("click _stopButton", "frames 10");
+            screen = Game.Screen();
+            Assert.Contains("[ToolsPanel]", screen);
+            Assert.DoesNotContain("[DungeonHudScreen]", screen);
+            Assert.Equal(id, Editor.CurrentPreset.Preset.binaryId);
+            Assert.Equal(MapCellType.Floor, Editor.MapGrid.GetCell(3, 2).Type);
+            Assert.Single(Editor.MapMetadata.LevelEntries);
+        }
+
+        [Fact]
+        public void TestGenerationFromAPlanRunsTheLevelOpenAndStopGoesBackToThePlan()
+        {
+            Game.Boot(true);
+            Game.Run("click _worldStructureEditorButton", "click GameEditorApplication(Clone)/_gameEditorUI/_worldListScreen/_stationsParent/_worldPanelPrefab(Clone)", "click _openButton", "frames 2",
+                "click _editLocationButton", "frames 1");
+            Assert.Contains("[MapPlanEditorScreen]", Game.Screen());
+
+            Game.Run("click _generateButton", "frames 120");
+            Assert.DoesNotContain("[MapPlanEditorScreen]", Game.Screen());
+            // The generated level is shown whole: explored, without fog of war.
+            DungeonGameMode dungeon = SingletonMonoBehaviour<DungeonGameMode>.Instance;
+            Assert.True(dungeon.Initialized);
+            Assert.Equal(RaidType.EditorTestGeneration, dungeon.Get<RaidMetadata>().RaidType);
+            Assert.False(dungeon.Get<FogOfWar>().gameObject.activeSelf);
+            MapGrid grid = dungeon.Get<MapGrid>();
+            for (int x = 0; x < grid.MaxWidth; x++)
+            {
+                for (int y = 0; y < grid.MaxHeight; y++)
+                {
+                    Assert.True(grid.GetCell(x, y).IsExplored);
+                }
+            }
+
+            Game.Run("click _stopButton", "frames 10");
+            string screen = Game.Screen();
+            Assert.Contains("[MapPlanEditorScreen]", screen);
+            Assert.Contains("[WorldStructureEditorScreen]", screen);
+            Assert.Null(SingletonMonoBehaviour<DungeonGameMode>.Instance);
+        }
+
+        [Fact]
+        public void AddingAndRemovingALocationSavesTheWorldToItsFile()
+        {
+            Game.Boot(true);
+            string file = Path.Combine("Assets", "Resources", "Stations", "station_hearth_outpost.json");
+            Game.Run("click _worldStructureEditorButton", "click GameEditorApplication(Clone)/_gameEditorUI/_worldListScreen/_stationsParent/_worldPanelPrefab(Clone)",
+                "click _openButton", "frames 2", "click _addLocationButton", "frames 1");
+            GameWorldStructure saved = GameWorldStructure.LoadWorldStructure(file, new TextAsset(File.ReadAllText(file)));
+            Assert.Equal(2, saved.LocationsCount);
+            Assert.Equal("hearth_outpost_deck", saved.StartLocation.UniqueInternalID);
+
+            // The added location's panel is the second one.
+            Transform panels = GameObject.Find("GameEditorApplication(Clone)/_gameEditorUI/_worldStructureEditorScreen/_panelsRoot").transform;
+            UnityEngine.EventSystems.HostInput.Click(panels.GetChild(1).gameObject);
+            Game.Run("frames 1", "click _removeLocationButton", "frames 1");
+            saved = GameWorldStructure.LoadWorldStructure(file, new TextAsset(File.ReadAllText(file)));
+            Assert.Equal("hearth_outpost_deck", Assert.Single(saved.Locations).UniqueInternalID);
+        }
     }
 }
