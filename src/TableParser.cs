@@ -10,6 +10,7 @@ namespace MELLAFEN
     //   soldier<tab>Male           one record per line; each cell is parsed by ParseHelper for
     //   medic<tab>Female           its property's type (lists space-separated: "a b c")
     //   #end                       closes the table (any line containing "#end")
+    // A header "Property.Field" fills one field of a struct property (ExplosionRecord.Parameters).
     // Blank lines and lines starting with "//" are skipped. Every cell present is parsed, empty
     // ones too, so columns whose parser needs a value (IntRange "1 3", CellPosition...) must be
     // filled; a missing trailing cell leaves the property unset. Headers naming no property are
@@ -29,6 +30,7 @@ namespace MELLAFEN
         private readonly TableKeyComparisonMode _comparisonMode;
         private readonly Action<T, string, IDescriptorsCollection> _onRecordParsed;
         private PropertyInfo[] _columns = Array.Empty<PropertyInfo>();
+        private FieldInfo[] _fields = Array.Empty<FieldInfo>();
 
         public TableParser(string tableKey, Action<T, string, IDescriptorsCollection> onRecordParsed)
             : this(tableKey, TableKeyComparisonMode.Equals, onRecordParsed)
@@ -52,9 +54,12 @@ namespace MELLAFEN
         public void ParseHeaders(string[] headers)
         {
             _columns = new PropertyInfo[headers.Length];
+            _fields = new FieldInfo[headers.Length];
             for (var i = 0; i < headers.Length; i++)
             {
-                _columns[i] = FindProperty(headers[i]);
+                string[] path = headers[i].Split('.');
+                _columns[i] = FindProperty(path[0]);
+                _fields[i] = path.Length > 1 ? _columns[i]?.PropertyType.GetField(path[1].Trim()) : null;
             }
         }
 
@@ -63,7 +68,13 @@ namespace MELLAFEN
             var record = new T();
             for (var i = 0; i < parsed.Length && i < _columns.Length; i++)
             {
-                if (_columns[i] != null)
+                if (_fields[i] != null)
+                {
+                    object value = _columns[i].GetValue(record);
+                    _fields[i].SetValue(value, ParseHelper.ParseByType(_fields[i].FieldType, parsed[i]));
+                    _columns[i].SetValue(record, value);
+                }
+                else if (_columns[i] != null)
                 {
                     SetValue(record, _columns[i], parsed[i]);
                 }

@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace MELLAFEN.Tests
+{
+    public class CombatTests
+    {
+        [Fact]
+        public void AGrenadeThrownAtTheThrowersFeetHurtsThoseWithinItsRadiusAndNoOneBeyond()
+        {
+            string errors = StartRaid();
+            Player player = Dungeon.Get<Creatures>().Player;
+            CellPosition at = player.CreatureData.Position;
+            int radius = Data.Explosions.GetRecord("explosion_frag").Parameters.Radius;
+            Assert.Equal(2, radius);
+            Monster near = Spawn(FreeFloor(at, 1, 1));
+            Monster far = Spawn(FreeFloor(at, radius + 2, radius + 4));
+            int playerHealth = player.CreatureData.Health.Value;
+            int nearHealth = near.CreatureData.Health.Value;
+            int farHealth = far.CreatureData.Health.Value;
+
+            Assert.True(player.CreatureData.Inventory.TakeOrEquip(SingletonMonoBehaviour<ItemFactory>.Instance.CreateForInventory("frag_grenade")));
+            BasePickupItem grenade = player.CreatureData.Inventory.Storages.SelectMany(s => s.Items).First(i => i.Is<GrenadeRecord>());
+            errors += RaidStartTests.CaptureErrors(() =>
+            {
+                FirearmSystem.ThrowGrenade(Dungeon.Get<MapGrid>(), Dungeon.Get<MapRenderer>(), player, new BallisticPath(), grenade, at);
+                Game.Run("frames 60");
+                // The fuse burns out on the grenade's own turn.
+                Game.Run("key Space", "frames 60");
+            });
+
+            Assert.True(player.CreatureData.Health.Value < playerHealth, "the thrower stood in the blast");
+            Assert.True(near.CreatureData.Health.Value < nearHealth, "the one beside was not hurt");
+            Assert.Equal(farHealth, far.CreatureData.Health.Value);
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        private static DungeonGameMode Dungeon => SingletonMonoBehaviour<DungeonGameMode>.Instance;
+
+        /// <summary>A station visit turned into a raid (a visit is peaceful), with the random rules seeded.</summary>
+        private static string StartRaid()
+        {
+            string errors = RaidStartTests.StartStationVisit();
+            Dungeon.Get<RaidMetadata>().RaidType = RaidType.ProcMission;
+            UnityEngine.Random.InitState(7);
+            return errors;
+        }
+
+        /// <summary>A free floor cell at a distance (in the larger of the two axes) within the bounds.</summary>
+        private static CellPosition FreeFloor(CellPosition from, int min, int max)
+        {
+            MapGrid grid = Dungeon.Get<MapGrid>();
+            for (int d = min; d <= max; d++)
+            {
+                for (int x = from.X - d; x <= from.X + d; x++)
+                {
+                    for (int y = from.Y - d; y <= from.Y + d; y++)
+                    {
+                        MapCell cell = grid.GetCell(x, y);
+                        if (Math.Max(Math.Abs(x - from.X), Math.Abs(y - from.Y)) == d && cell != null && cell.Type == MapCellType.Floor
+                            && !cell.IsObjBlockPass && Dungeon.Get<Creatures>().GetCreature(x, y) == null)
+                        {
+                            return new CellPosition(x, y);
+                        }
+                    }
+                }
+            }
+            throw new InvalidOperationException($"no free floor {min}..{max} cells from {from}");
+        }
+
+        private static Monster Spawn(CellPosition position)
+        {
+            return CreatureSystem.SpawnMonsterFromMobClass(Dungeon.Get<PerkFactory>(), Dungeon.Get<Difficulty>(), Dungeon.Get<Creatures>(),
+                Dungeon.Get<RaidMetadata>(), Dungeon.Get<TurnController>(), "mob_raider", position);
+        }
+    }
+}
