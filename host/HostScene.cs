@@ -108,6 +108,13 @@ namespace MELLAFEN.Host
             Set(tracker, "_camera", gameCamera.GetComponent<Camera>());
             Set(tracker, "_environmentManager", environment);
             Set(mapRenderer.CorpseDecoyPool, "_prefab", Prefab(typeof(CorpseDecoy)));
+            // The fire drawer's tiles: one of each kind, told apart by the tile itself.
+            var fireKeeper = ScriptableObject.CreateInstance<FireKeeper>();
+            foreach (string kind in new[] { "_smallFire", "_largeFire", "_staticSmallFire", "_staticLargeFire" })
+            {
+                Set(fireKeeper, kind, new[] { ScriptableObject.CreateInstance<UnityEngine.Tilemaps.AnimatedTile>() });
+            }
+            Set(dungeon.GetComponent<DungeonGameMode>(), "_fireKeeper", fireKeeper);
             Set(modules[Array.IndexOf(Services, typeof(ItemFactory))].GetComponent<ItemFactory>(), "_itemOnFloorPrefab", Prefab(typeof(ItemOnFloor)));
             // Thrown grenades fly as views from the entity factory's pool.
             Set(modules[Array.IndexOf(Services, typeof(MapEntityFactory))].GetComponent<MapEntityFactory>().grenadesPool, "_prefab", Prefab(typeof(GrenadeEntityView)));

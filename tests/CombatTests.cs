@@ -38,6 +38,82 @@ namespace MELLAFEN.Tests
             Assert.True(!errors.Contains("Exception"), errors);
         }
 
+        [Fact]
+        public void AStrongFireSpreadsToNeighbouringCellsAndSetsTheOneStandingInItBurning()
+        {
+            string errors = StartRaid();
+            Player player = Dungeon.Get<Creatures>().Player;
+            CellPosition at = player.CreatureData.Position;
+            FireController fire = Dungeon.Get<FireController>();
+            int health = player.CreatureData.Health.Value;
+
+            fire.AddFire(at, EFireType.StrongFire, propagate: false);
+            Assert.Single(fire.FireInCells);
+            Assert.True(player.CreatureData.EffectsController.HasAnyEffect<BurningEffect>());
+            errors += RaidStartTests.CaptureErrors(() =>
+            {
+                for (int i = 0; i < 4; i++)
+                {
+                    Game.Run("key Space", "frames 20");
+                }
+            });
+
+            Assert.True(fire.FireInCells.Count > 1, "the fire did not spread");
+            Assert.All(fire.FireInCells, f => Assert.True(Math.Max(Math.Abs(f.pos.X - at.X), Math.Abs(f.pos.Y - at.Y)) <= 4));
+            Assert.All(fire.FireInCells, f => Assert.True(fire.IsValidCellToStartFire(f.pos) || f.type == EFireType.StrongFire));
+            Assert.True(player.CreatureData.Health.Value < health, "the fire did not burn");
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        [Fact]
+        public void AMeleeBlowHurtsTheOneBesideOnARaidAndNotOnAVisit()
+        {
+            string errors = RaidStartTests.StartStationVisit();
+            Player player = Dungeon.Get<Creatures>().Player;
+            Monster raider = Spawn(FreeFloor(player.CreatureData.Position, 1, 1));
+            CellPosition at = raider.CreatureData.Position;
+            int health = raider.CreatureData.Health.Value;
+            Assert.True(player.CreatureData.Inventory.TakeOrEquip(SingletonMonoBehaviour<ItemFactory>.Instance.CreateForInventory("knife_combat")));
+
+            player.MeleeAttack(at.X, at.Y, raider, true);
+            Assert.Equal(health, raider.CreatureData.Health.Value);
+
+            Dungeon.Get<RaidMetadata>().RaidType = RaidType.ProcMission;
+            UnityEngine.Random.InitState(7);
+            errors += RaidStartTests.CaptureErrors(() =>
+            {
+                for (int i = 0; i < 10 && raider.CreatureData.Health.Value == health; i++)
+                {
+                    player.MeleeAttack(at.X, at.Y, raider, true);
+                }
+            });
+            Assert.True(raider.CreatureData.Health.Value < health, "ten blows missed");
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        [Fact]
+        public void AnAmputatedArmDropsItsWeaponAndCannotBeAmputatedTwice()
+        {
+            string errors = StartRaid();
+            Player player = Dungeon.Get<Creatures>().Player;
+            Inventory inventory = player.CreatureData.Inventory;
+            BasePickupItem knife = SingletonMonoBehaviour<ItemFactory>.Instance.CreateForInventory("knife_combat");
+            Assert.True(inventory.TakeOrEquip(knife));
+            Assert.Same(knife, inventory.PrimarySlot.First);
+            var args = (Dungeon.Get<MagnumProgression>(), Dungeon.Get<MapRenderer>(), Dungeon.Get<MapGrid>(), Dungeon.Get<ItemsOnFloor>());
+
+            bool done = false;
+            errors += RaidStartTests.CaptureErrors(() => done = AmputationSystem.Amputate(args.Item1, args.Item2, args.Item3, args.Item4, player, "human_arm_right", "lacer", 0f));
+            Assert.True(done);
+            Assert.Equal(new[] { "human_arm_right" }, AmputationSystem.GetAmputatedSlots(player.CreatureData.EffectsController));
+            Assert.True(player.CreatureData.EffectsController.HasAnyEffect<WoundEffectArmUnavailable>());
+            Assert.True(inventory.PrimarySlot.Empty);
+            Assert.Contains(knife, Dungeon.Get<ItemsOnFloor>().Get(player.CreatureData.Position).Storage.Items);
+
+            Assert.False(AmputationSystem.Amputate(args.Item1, args.Item2, args.Item3, args.Item4, player, "human_arm_right", "lacer", 0f));
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
         private static DungeonGameMode Dungeon => SingletonMonoBehaviour<DungeonGameMode>.Instance;
 
         /// <summary>A station visit turned into a raid (a visit is peaceful), with the random rules seeded.</summary>
