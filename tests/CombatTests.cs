@@ -60,7 +60,7 @@ namespace MELLAFEN.Tests
 
             Assert.True(fire.FireInCells.Count > 1, "the fire did not spread");
             Assert.All(fire.FireInCells, f => Assert.True(Math.Max(Math.Abs(f.pos.X - at.X), Math.Abs(f.pos.Y - at.Y)) <= 4));
-            Assert.All(fire.FireInCells, f => Assert.True(fire.IsValidCellToStartFire(f.pos) || f.type == EFireType.StrongFire));
+            Assert.All(fire.FireInCells, f => Assert.Equal(MapCellType.Floor, Dungeon.Get<MapGrid>().GetCell(f.pos).Type));
             Assert.True(player.CreatureData.Health.Value < health, "the fire did not burn");
             Assert.True(!errors.Contains("Exception"), errors);
         }
@@ -111,6 +111,54 @@ namespace MELLAFEN.Tests
             Assert.Contains(knife, Dungeon.Get<ItemsOnFloor>().Get(player.CreatureData.Position).Storage.Items);
 
             Assert.False(AmputationSystem.Amputate(args.Item1, args.Item2, args.Item3, args.Item4, player, "human_arm_right", "lacer", 0f));
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        [Fact]
+        public void WaterFromABlastWetsTheCellsWithinItsRadiusAndPutsOutTheFireThere()
+        {
+            string errors = StartRaid();
+            CellPosition at = FreeFloor(Dungeon.Get<Creatures>().Player.CreatureData.Position, 2, 3);
+            MapGrid grid = Dungeon.Get<MapGrid>();
+            FireController fire = Dungeon.Get<FireController>();
+            fire.AddFire(at, EFireType.StrongFire, propagate: false);
+
+            errors += RaidStartTests.CaptureErrors(() =>
+            {
+                var water = new ExplosionEntity.ExplosionParameters { Radius = 1, PropagateLiquid = true, LiquidType = LiquidType.Water };
+                Dungeon.Get<TurnController>().InsertNext(SingletonMonoBehaviour<ExplosionFactory>.Instance.CreateExplosion(at, water));
+                Game.Run("frames 30", "key Space", "frames 30");
+            });
+
+            Assert.False(fire.HasFire(at));
+            Assert.Equal(LiquidType.Water, grid.GetCell(at).LiquidType);
+            Assert.True(grid.GetCell(at).LiquidLevel > 0);
+            for (int x = 0; x < grid.MaxWidth; x++)
+            {
+                for (int y = 0; y < grid.MaxHeight; y++)
+                {
+                    MapCell cell = grid.GetCell(x, y);
+                    bool wet = cell.LiquidLevel > 0 && cell.LiquidType == LiquidType.Water;
+                    Assert.True(!wet || Math.Max(Math.Abs(x - at.X), Math.Abs(y - at.Y)) <= 1, $"water at {x};{y}");
+                }
+            }
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        [Fact]
+        public void AnAbilityRaisesItsBarrierAndItsCooldownRefusesASecondUse()
+        {
+            string errors = StartRaid();
+            Player player = Dungeon.Get<Creatures>().Player;
+            Perk perk = Dungeon.Get<PerkFactory>().CreatePerk(Data.Perks.GetRecord("ethereal_barrier"));
+            Func<bool> use = () => ActiveAbilitySystem.ProcessAbility(player, perk, player.CreatureData.Position, Dungeon.Get<MapGrid>(), Dungeon.Get<MapRenderer>(), Dungeon.Get<TurnController>(),
+                Dungeon.Get<MapController>(), Dungeon.Get<MapObstacles>(), Dungeon.Get<MapEntities>(), Dungeon.Get<Creatures>(), Dungeon.Get<ItemsOnFloor>(), Dungeon.Get<FireController>(),
+                Dungeon.Get<Visibilities>(), Dungeon.Get<Entities>(), Dungeon.Get<RaidMetadata>(), Dungeon.Get<MagnumProgression>(), Dungeon.Get<CombatLog>(), Dungeon.Get<Difficulty>(), Dungeon.Get<PerkFactory>());
+            bool first = false, second = true;
+            errors += RaidStartTests.CaptureErrors(() => { first = use(); second = use(); });
+            Assert.True(first, errors);
+            Assert.False(second);
+            Assert.Equal(10, player.CreatureData.EffectsController.First<EtherealBarrierBuff>().Value);
             Assert.True(!errors.Contains("Exception"), errors);
         }
 
