@@ -1,0 +1,204 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace MELLAFEN.Tests
+{
+    public class CombatTests
+    {
+        [Fact]
+        public void AGrenadeThrownAtTheThrowersFeetHurtsThoseWithinItsRadiusAndNoOneBeyond()
+        {
+            string errors = StartRaid();
+            Player player = Dungeon.Get<Creatures>().Player;
+            CellPosition at = player.CreatureData.Position;
+            int radius = Data.Explosions.GetRecord("explosion_frag").Parameters.Radius;
+            Assert.Equal(2, radius);
+            Monster near = Spawn(FreeFloor(at, 1, 1));
+            Monster far = Spawn(FreeFloor(at, radius + 2, radius + 4));
+            int playerHealth = player.CreatureData.Health.Value;
+            int nearHealth = near.CreatureData.Health.Value;
+            int farHealth = far.CreatureData.Health.Value;
+
+            Assert.True(player.CreatureData.Inventory.TakeOrEquip(SingletonMonoBehaviour<ItemFactory>.Instance.CreateForInventory("frag_grenade")));
+            BasePickupItem grenade = player.CreatureData.Inventory.Storages.SelectMany(s => s.Items).First(i => i.Is<GrenadeRecord>());
+            errors += RaidStartTests.CaptureErrors(() =>
+            {
+                FirearmSystem.ThrowGrenade(Dungeon.Get<MapGrid>(), Dungeon.Get<MapRenderer>(), player, new BallisticPath(), grenade, at);
+                Game.Run("frames 60");
+                // The fuse burns out on the grenade's own turn.
+                Game.Run("key Space", "frames 60");
+            });
+
+            Assert.True(player.CreatureData.Health.Value < playerHealth, "the thrower stood in the blast");
+            Assert.True(near.CreatureData.Health.Value < nearHealth, "the one beside was not hurt");
+            Assert.Equal(farHealth, far.CreatureData.Health.Value);
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        [Fact]
+        public void AStrongFireSpreadsToNeighbouringCellsAndSetsTheOneStandingInItBurning()
+        {
+            string errors = StartRaid();
+            Player player = Dungeon.Get<Creatures>().Player;
+            CellPosition at = player.CreatureData.Position;
+            FireController fire = Dungeon.Get<FireController>();
+            int health = player.CreatureData.Health.Value;
+
+            fire.AddFire(at, EFireType.StrongFire, propagate: false);
+            Assert.Single(fire.FireInCells);
+            Assert.True(player.CreatureData.EffectsController.HasAnyEffect<BurningEffect>());
+            errors += RaidStartTests.CaptureErrors(() =>
+            {
+                for (int i = 0; i < 4; i++)
+                {
+                    Game.Run("key Space", "frames 20");
+                }
+            });
+
+            Assert.True(fire.FireInCells.Count > 1, "the fire did not spread");
+            Assert.All(fire.FireInCells, f => Assert.True(Math.Max(Math.Abs(f.pos.X - at.X), Math.Abs(f.pos.Y - at.Y)) <= 4));
+            Assert.All(fire.FireInCells, f => Assert.Equal(MapCellType.Floor, Dungeon.Get<MapGrid>().GetCell(f.pos).Type));
+            Assert.True(player.CreatureData.Health.Value < health, "the fire did not burn");
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        [Fact]
+        public void AMeleeBlowHurtsTheOneBesideOnARaidAndNotOnAVisit()
+        {
+            string errors = RaidStartTests.StartStationVisit();
+            Player player = Dungeon.Get<Creatures>().Player;
+            Monster raider = Spawn(FreeFloor(player.CreatureData.Position, 1, 1));
+            CellPosition at = raider.CreatureData.Position;
+            int health = raider.CreatureData.Health.Value;
+            Assert.True(player.CreatureData.Inventory.TakeOrEquip(SingletonMonoBehaviour<ItemFactory>.Instance.CreateForInventory("knife_combat")));
+
+            player.MeleeAttack(at.X, at.Y, raider, true);
+            Assert.Equal(health, raider.CreatureData.Health.Value);
+
+            Dungeon.Get<RaidMetadata>().RaidType = RaidType.ProcMission;
+            UnityEngine.Random.InitState(7);
+            errors += RaidStartTests.CaptureErrors(() =>
+            {
+                for (int i = 0; i < 10 && raider.CreatureData.Health.Value == health; i++)
+                {
+                    player.MeleeAttack(at.X, at.Y, raider, true);
+                }
+            });
+            Assert.True(raider.CreatureData.Health.Value < health, "ten blows missed");
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        [Fact]
+        public void AnAmputatedArmDropsItsWeaponAndCannotBeAmputatedTwice()
+        {
+            string errors = StartRaid();
+            Player player = Dungeon.Get<Creatures>().Player;
+            Inventory inventory = player.CreatureData.Inventory;
+            BasePickupItem knife = SingletonMonoBehaviour<ItemFactory>.Instance.CreateForInventory("knife_combat");
+            Assert.True(inventory.TakeOrEquip(knife));
+            Assert.Same(knife, inventory.PrimarySlot.First);
+            var args = (Dungeon.Get<MagnumProgression>(), Dungeon.Get<MapRenderer>(), Dungeon.Get<MapGrid>(), Dungeon.Get<ItemsOnFloor>());
+
+            bool done = false;
+            errors += RaidStartTests.CaptureErrors(() => done = AmputationSystem.Amputate(args.Item1, args.Item2, args.Item3, args.Item4, player, "human_arm_right", "lacer", 0f));
+            Assert.True(done);
+            Assert.Equal(new[] { "human_arm_right" }, AmputationSystem.GetAmputatedSlots(player.CreatureData.EffectsController));
+            Assert.True(player.CreatureData.EffectsController.HasAnyEffect<WoundEffectArmUnavailable>());
+            Assert.True(inventory.PrimarySlot.Empty);
+            Assert.Contains(knife, Dungeon.Get<ItemsOnFloor>().Get(player.CreatureData.Position).Storage.Items);
+
+            Assert.False(AmputationSystem.Amputate(args.Item1, args.Item2, args.Item3, args.Item4, player, "human_arm_right", "lacer", 0f));
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        [Fact]
+        public void WaterFromABlastWetsTheCellsWithinItsRadiusAndPutsOutTheFireThere()
+        {
+            string errors = StartRaid();
+            CellPosition at = FreeFloor(Dungeon.Get<Creatures>().Player.CreatureData.Position, 2, 3);
+            MapGrid grid = Dungeon.Get<MapGrid>();
+            FireController fire = Dungeon.Get<FireController>();
+            fire.AddFire(at, EFireType.StrongFire, propagate: false);
+
+            errors += RaidStartTests.CaptureErrors(() =>
+            {
+                var water = new ExplosionEntity.ExplosionParameters { Radius = 1, PropagateLiquid = true, LiquidType = LiquidType.Water };
+                Dungeon.Get<TurnController>().InsertNext(SingletonMonoBehaviour<ExplosionFactory>.Instance.CreateExplosion(at, water));
+                Game.Run("frames 30", "key Space", "frames 30");
+            });
+
+            Assert.False(fire.HasFire(at));
+            Assert.Equal(LiquidType.Water, grid.GetCell(at).LiquidType);
+            Assert.True(grid.GetCell(at).LiquidLevel > 0);
+            for (int x = 0; x < grid.MaxWidth; x++)
+            {
+                for (int y = 0; y < grid.MaxHeight; y++)
+                {
+                    MapCell cell = grid.GetCell(x, y);
+                    bool wet = cell.LiquidLevel > 0 && cell.LiquidType == LiquidType.Water;
+                    Assert.True(!wet || Math.Max(Math.Abs(x - at.X), Math.Abs(y - at.Y)) <= 1, $"water at {x};{y}");
+                }
+            }
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        [Fact]
+        public void AnAbilityRaisesItsBarrierAndItsCooldownRefusesASecondUse()
+        {
+            string errors = StartRaid();
+            Player player = Dungeon.Get<Creatures>().Player;
+            Perk perk = Dungeon.Get<PerkFactory>().CreatePerk(Data.Perks.GetRecord("ethereal_barrier"));
+            Func<bool> use = () => ActiveAbilitySystem.ProcessAbility(player, perk, player.CreatureData.Position, Dungeon.Get<MapGrid>(), Dungeon.Get<MapRenderer>(), Dungeon.Get<TurnController>(),
+                Dungeon.Get<MapController>(), Dungeon.Get<MapObstacles>(), Dungeon.Get<MapEntities>(), Dungeon.Get<Creatures>(), Dungeon.Get<ItemsOnFloor>(), Dungeon.Get<FireController>(),
+                Dungeon.Get<Visibilities>(), Dungeon.Get<Entities>(), Dungeon.Get<RaidMetadata>(), Dungeon.Get<MagnumProgression>(), Dungeon.Get<CombatLog>(), Dungeon.Get<Difficulty>(), Dungeon.Get<PerkFactory>());
+            bool first = false, second = true;
+            errors += RaidStartTests.CaptureErrors(() => { first = use(); second = use(); });
+            Assert.True(first, errors);
+            Assert.False(second);
+            Assert.Equal(10, player.CreatureData.EffectsController.First<EtherealBarrierBuff>().Value);
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        private static DungeonGameMode Dungeon => SingletonMonoBehaviour<DungeonGameMode>.Instance;
+
+        /// <summary>A station visit turned into a raid (a visit is peaceful), with the random rules seeded.</summary>
+        private static string StartRaid()
+        {
+            string errors = RaidStartTests.StartStationVisit();
+            Dungeon.Get<RaidMetadata>().RaidType = RaidType.ProcMission;
+            UnityEngine.Random.InitState(7);
+            return errors;
+        }
+
+        /// <summary>A free floor cell at a distance (in the larger of the two axes) within the bounds.</summary>
+        private static CellPosition FreeFloor(CellPosition from, int min, int max)
+        {
+            MapGrid grid = Dungeon.Get<MapGrid>();
+            for (int d = min; d <= max; d++)
+            {
+                for (int x = from.X - d; x <= from.X + d; x++)
+                {
+                    for (int y = from.Y - d; y <= from.Y + d; y++)
+                    {
+                        MapCell cell = grid.GetCell(x, y);
+                        if (Math.Max(Math.Abs(x - from.X), Math.Abs(y - from.Y)) == d && cell != null && cell.Type == MapCellType.Floor
+                            && !cell.IsObjBlockPass && Dungeon.Get<Creatures>().GetCreature(x, y) == null)
+                        {
+                            return new CellPosition(x, y);
+                        }
+                    }
+                }
+            }
+            throw new InvalidOperationException($"no free floor {min}..{max} cells from {from}");
+        }
+
+        private static Monster Spawn(CellPosition position)
+        {
+            return CreatureSystem.SpawnMonsterFromMobClass(Dungeon.Get<PerkFactory>(), Dungeon.Get<Difficulty>(), Dungeon.Get<Creatures>(),
+                Dungeon.Get<RaidMetadata>(), Dungeon.Get<TurnController>(), "mob_raider", position);
+        }
+    }
+}
