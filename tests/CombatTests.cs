@@ -24,7 +24,7 @@ namespace MELLAFEN.Tests
 
             Assert.True(player.CreatureData.Inventory.TakeOrEquip(SingletonMonoBehaviour<ItemFactory>.Instance.CreateForInventory("frag_grenade")));
             BasePickupItem grenade = player.CreatureData.Inventory.Storages.SelectMany(s => s.Items).First(i => i.Is<GrenadeRecord>());
-            errors += RaidStartTests.CaptureErrors(() =>
+            errors += Game.CaptureErrors(() =>
             {
                 FirearmSystem.ThrowGrenade(Dungeon.Get<MapGrid>(), Dungeon.Get<MapRenderer>(), player, new BallisticPath(), grenade, at);
                 Game.Run("frames 60");
@@ -50,7 +50,7 @@ namespace MELLAFEN.Tests
             fire.AddFire(at, EFireType.StrongFire, propagate: false);
             Assert.Single(fire.FireInCells);
             Assert.True(player.CreatureData.EffectsController.HasAnyEffect<BurningEffect>());
-            errors += RaidStartTests.CaptureErrors(() =>
+            errors += Game.CaptureErrors(() =>
             {
                 for (int i = 0; i < 4; i++)
                 {
@@ -80,7 +80,7 @@ namespace MELLAFEN.Tests
 
             Dungeon.Get<RaidMetadata>().RaidType = RaidType.ProcMission;
             UnityEngine.Random.InitState(7);
-            errors += RaidStartTests.CaptureErrors(() =>
+            errors += Game.CaptureErrors(() =>
             {
                 for (int i = 0; i < 10 && raider.CreatureData.Health.Value == health; i++)
                 {
@@ -103,7 +103,7 @@ namespace MELLAFEN.Tests
             var args = (Dungeon.Get<MagnumProgression>(), Dungeon.Get<MapRenderer>(), Dungeon.Get<MapGrid>(), Dungeon.Get<ItemsOnFloor>());
 
             bool done = false;
-            errors += RaidStartTests.CaptureErrors(() => done = AmputationSystem.Amputate(args.Item1, args.Item2, args.Item3, args.Item4, player, "human_arm_right", "lacer", 0f));
+            errors += Game.CaptureErrors(() => done = AmputationSystem.Amputate(args.Item1, args.Item2, args.Item3, args.Item4, player, "human_arm_right", "lacer", 0f));
             Assert.True(done);
             Assert.Equal(new[] { "human_arm_right" }, AmputationSystem.GetAmputatedSlots(player.CreatureData.EffectsController));
             Assert.True(player.CreatureData.EffectsController.HasAnyEffect<WoundEffectArmUnavailable>());
@@ -123,7 +123,7 @@ namespace MELLAFEN.Tests
             FireController fire = Dungeon.Get<FireController>();
             fire.AddFire(at, EFireType.StrongFire, propagate: false);
 
-            errors += RaidStartTests.CaptureErrors(() =>
+            errors += Game.CaptureErrors(() =>
             {
                 var water = new ExplosionEntity.ExplosionParameters { Radius = 1, PropagateLiquid = true, LiquidType = LiquidType.Water };
                 Dungeon.Get<TurnController>().InsertNext(SingletonMonoBehaviour<ExplosionFactory>.Instance.CreateExplosion(at, water));
@@ -155,7 +155,7 @@ namespace MELLAFEN.Tests
                 Dungeon.Get<MapController>(), Dungeon.Get<MapObstacles>(), Dungeon.Get<MapEntities>(), Dungeon.Get<Creatures>(), Dungeon.Get<ItemsOnFloor>(), Dungeon.Get<FireController>(),
                 Dungeon.Get<Visibilities>(), Dungeon.Get<Entities>(), Dungeon.Get<RaidMetadata>(), Dungeon.Get<MagnumProgression>(), Dungeon.Get<CombatLog>(), Dungeon.Get<Difficulty>(), Dungeon.Get<PerkFactory>());
             bool first = false, second = true;
-            errors += RaidStartTests.CaptureErrors(() => { first = use(); second = use(); });
+            errors += Game.CaptureErrors(() => { first = use(); second = use(); });
             Assert.True(first, errors);
             Assert.False(second);
             Assert.Equal(10, player.CreatureData.EffectsController.First<EtherealBarrierBuff>().Value);
