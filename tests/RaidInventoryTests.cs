@@ -41,6 +41,53 @@ namespace MELLAFEN.Tests
             Assert.True(!errors.Contains("Exception"), errors);
         }
 
+        [Fact]
+        public void ThePistolFittedAtTheArsenalIsUnequippedEquippedUnloadedAndReloadedInTheRaid()
+        {
+            string errors = RaidStartTests.StartStationVisit(atArsenal: () => FitFromCargo("pistol_p9", "ammo_9mm"));
+            Inventory inventory = Dungeon.Get<Creatures>().Player.CreatureData.Inventory;
+            BasePickupItem pistol = inventory.CurrentWeapon;
+            WeaponComponent weapon = pistol.Comp<WeaponComponent>();
+            int ammo = Ammo(inventory) + weapon.CurrentAmmo;
+            errors += Game.CaptureErrors(() =>
+            {
+                Game.Run("key I", "frames 3");
+                RightClick(Slot("pistol_p9"));
+                ClickCommand("ui.context.Unequip");
+                Assert.Contains(pistol, inventory.BackpackStore.Items);
+                Assert.Equal("fist_human", inventory.CurrentWeapon.Id);
+                RightClick(Slot("pistol_p9"));
+                ClickCommand("ui.context.Equip");
+                Assert.Same(pistol, inventory.CurrentWeapon);
+
+                RightClick(Slot("pistol_p9"));
+                ClickCommand("ui.context.UnloadAmmo");
+                Game.Run("frames 30");
+                Assert.Equal(0, weapon.CurrentAmmo);
+                Assert.Equal(ammo, Ammo(inventory));
+                // The reload takes the rounds from the backpack at once; they are in the magazine
+                // when the reload's turn is over.
+                RightClick(Slot("pistol_p9"));
+                ClickCommand("ui.context.Reload");
+                Assert.Equal(ammo - weapon.MaxAmmo, Ammo(inventory));
+                Assert.True(pistol.Locked);
+                Assert.Equal(0, weapon.CurrentAmmo);
+                // The empty weapon brought up its hint meanwhile.
+                for (int i = 0; i < 3 && UI.IsShowing<NarrativeTextScreen>(); i++)
+                {
+                    Game.Run("click _okButton", "frames 2");
+                }
+                // The inventory closed, a skipped turn ends the reload.
+                Game.Run("key I", "frames 3", "key Space", "frames 60");
+            });
+
+            Assert.Equal(weapon.MaxAmmo, weapon.CurrentAmmo);
+            Assert.Equal(ammo - weapon.MaxAmmo, Ammo(inventory));
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        private static int Ammo(Inventory inventory) => inventory.BackpackStore.Items.Where(i => i.Id == "ammo_9mm").Sum(i => i.StackCount);
+
         private static DungeonGameMode Dungeon => SingletonMonoBehaviour<DungeonGameMode>.Instance;
 
         /// <summary>Clicks the map at the cell, a turn's walk at a time, until the player stands there.</summary>
@@ -56,6 +103,16 @@ namespace MELLAFEN.Tests
                 Game.Run("key Mouse0", "frames 120");
             }
             Assert.Equal(cell, creatures.Player.CreatureData.Position);
+        }
+
+        /// <summary>In the open arsenal: the console's items into the ship cargo, then each item of the ids ctrl-clicked onto the mercenary.</summary>
+        private static void FitFromCargo(params string[] itemIds)
+        {
+            Game.Run("key BackQuote", "frames 2", "type allitems", "key Return", "key BackQuote", "frames 2");
+            foreach (string id in itemIds)
+            {
+                CtrlClick(Slot(id));
+            }
         }
 
         /// <summary>The showing item slot that holds an item of the id.</summary>
@@ -83,7 +140,8 @@ namespace MELLAFEN.Tests
             CommonButton button = UI.Get<CommonContextMenu>().commandButtons.First(b => b.gameObject.activeSelf && b.captionText.text.Contains(caption, StringComparison.OrdinalIgnoreCase));
             HostInput.PointerExit(button.gameObject);
             HostInput.Click(button.gameObject);
-            Game.Run("frames 2");
+            // The inventory pauses its pointer for a tenth of a second after a command.
+            Game.Run("frames 10");
         }
     }
 }

@@ -118,7 +118,7 @@ namespace MELLAFEN.Tests
         /// first class, after a look at the arsenal, goes on a visit; the station's tutorial hint read and closed unless
         /// asked to keep it. Returns what the game logged as errors on the way.
         /// </summary>
-        internal static string StartStationVisit(bool closeHint = true)
+        internal static string StartStationVisit(bool closeHint = true, Action atArsenal = null)
         {
             Game.Boot();
             return Game.CaptureErrors(() =>
@@ -145,6 +145,7 @@ namespace MELLAFEN.Tests
                 // The gear: the ship's arsenal opens for the mercenary and goes back to the preparation.
                 Game.Run("click _selectEquipmentButton", "frames 2");
                 Assert.Contains("[ArsenalScreen]", Game.Screen());
+                atArsenal?.Invoke();
                 Game.Run("click _backButton", "frames 2");
                 Game.Run("click _startOperationButton", "frames 2");
                 Assert.Contains("[BriefingScreen]", Game.Screen());
