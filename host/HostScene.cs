@@ -74,6 +74,8 @@ namespace MELLAFEN.Host
             Set(modules[Array.IndexOf(Services, typeof(UI))].GetComponent<UI>(), "_raycaster", modules[Array.IndexOf(Services, typeof(UI))].AddComponent<UnityEngine.UI.GraphicRaycaster>());
             // Item tooltips list their properties in pooled rows.
             Set(modules[Array.IndexOf(Services, typeof(TooltipFactory))].transform.Find("_itemPropertiesPool").GetComponent<Pool>(), "_prefab", Resources.Load("UI/Parts/TooltipProperty"));
+            // Their damage types (a dressing's heal chances, an armor's resists) in pooled icons.
+            Set(modules[Array.IndexOf(Services, typeof(TooltipFactory))].transform.Find("_resistIconsPool").GetComponent<Pool>(), "_prefab", Resources.Load("UI/Parts/ResistIconTooltip"));
 
             if (editor)
             {

@@ -73,10 +73,7 @@ namespace MELLAFEN.Tests
                 Assert.True(pistol.Locked);
                 Assert.Equal(0, weapon.CurrentAmmo);
                 // The empty weapon brought up its hint meanwhile.
-                for (int i = 0; i < 3 && UI.IsShowing<NarrativeTextScreen>(); i++)
-                {
-                    Game.Run("click _okButton", "frames 2");
-                }
+                CloseHints();
                 // The inventory closed, a skipped turn ends the reload.
                 Game.Run("key I", "frames 3", "key Space", "frames 60");
             });
@@ -85,6 +82,43 @@ namespace MELLAFEN.Tests
             Assert.Equal(ammo - weapon.MaxAmmo, Ammo(inventory));
             Assert.True(!errors.Contains("Exception"), errors);
         }
+
+        [Fact]
+        public void ACutArmBandagedFromTheBackpackHealsWhenTheDressingsTurnsAreOver()
+        {
+            string errors = RaidStartTests.StartStationVisit(atArsenal: () => FitFromCargo("bandage"));
+            Player player = Dungeon.Get<Creatures>().Player;
+            errors += Game.CaptureErrors(() =>
+            {
+                Game.Run("key BackQuote", "frames 2", "type wound lacer Arm", "key Return", "key BackQuote", "frames 2");
+                BodyPartWound cut = Wounds(player).Single();
+                Assert.Equal("wound_cut", cut.WoundTypeId);
+                CloseHints();
+
+                Game.Run("key I", "frames 3");
+                RightClick(Slot("bandage"));
+                ClickCommand("ui.context.FixWound");
+                // The health monitor opens to pick the wounded part.
+                WoundSlot arm = UI.Get<HealthScreen>().GetComponentsInChildren<WoundSlot>().First(s => s.WoundSlotId == cut.WoundSlotId);
+                HostInput.Click(arm.gameObject);
+                Game.Run("frames 10");
+                Assert.True(cut.IsFixated);
+                Assert.DoesNotContain(player.CreatureData.Inventory.BackpackStore.Items, i => i.Id == "bandage");
+
+                // The dressing's 0.8 for a cut on the wound's own 0.2: the cut heals for sure when
+                // its turns are over.
+                Game.Run("key Escape", "frames 3");
+                for (int i = 0; i < 6; i++)
+                {
+                    Game.Run("key Space", "frames 60");
+                }
+            });
+
+            Assert.Empty(Wounds(player));
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        private static IEnumerable<BodyPartWound> Wounds(Player player) => player.CreatureData.EffectsController.OfType<BodyPartWound>().ToList();
 
         private static int Ammo(Inventory inventory) => inventory.BackpackStore.Items.Where(i => i.Id == "ammo_9mm").Sum(i => i.StackCount);
 
@@ -112,6 +146,15 @@ namespace MELLAFEN.Tests
             foreach (string id in itemIds)
             {
                 CtrlClick(Slot(id));
+            }
+        }
+
+        /// <summary>Reads and closes the tutorial hints showing.</summary>
+        private static void CloseHints()
+        {
+            for (int i = 0; i < 3 && UI.IsShowing<NarrativeTextScreen>(); i++)
+            {
+                Game.Run("click _okButton", "frames 2");
             }
         }
 
