@@ -118,6 +118,24 @@ namespace MELLAFEN.Tests
             Assert.True(!errors.Contains("Exception"), errors);
         }
 
+        [Fact]
+        public void AnItemDroppedFromTheContextMenuLiesOnTheFloorUnderThePlayer()
+        {
+            string errors = RaidStartTests.StartStationVisit(atArsenal: () => FitFromCargo("water_flask"));
+            Player player = Dungeon.Get<Creatures>().Player;
+            BasePickupItem flask = player.CreatureData.Inventory.BackpackStore.Items.Single();
+            errors += Game.CaptureErrors(() =>
+            {
+                Game.Run("key I", "frames 3");
+                RightClick(Slot("water_flask"));
+                ClickCommand("ui.context.Drop");
+            });
+
+            Assert.Empty(player.CreatureData.Inventory.BackpackStore.Items);
+            Assert.Equal(new[] { flask }, Dungeon.Get<ItemsOnFloor>().Get(player.CreatureData.Position).Storage.Items);
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
         private static IEnumerable<BodyPartWound> Wounds(Player player) => player.CreatureData.EffectsController.OfType<BodyPartWound>().ToList();
 
         private static int Ammo(Inventory inventory) => inventory.BackpackStore.Items.Where(i => i.Id == "ammo_9mm").Sum(i => i.StackCount);
