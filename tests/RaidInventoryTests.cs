@@ -41,6 +41,105 @@ namespace MELLAFEN.Tests
             Assert.True(!errors.Contains("Exception"), errors);
         }
 
+        [Fact]
+        public void ThePistolFittedAtTheArsenalIsUnequippedEquippedUnloadedAndReloadedInTheRaid()
+        {
+            string errors = RaidStartTests.StartStationVisit(atArsenal: () => FitFromCargo("pistol_p9", "ammo_9mm"));
+            Inventory inventory = Dungeon.Get<Creatures>().Player.CreatureData.Inventory;
+            BasePickupItem pistol = inventory.CurrentWeapon;
+            WeaponComponent weapon = pistol.Comp<WeaponComponent>();
+            int ammo = Ammo(inventory) + weapon.CurrentAmmo;
+            errors += Game.CaptureErrors(() =>
+            {
+                Game.Run("key I", "frames 3");
+                RightClick(Slot("pistol_p9"));
+                ClickCommand("ui.context.Unequip");
+                Assert.Contains(pistol, inventory.BackpackStore.Items);
+                Assert.Equal("fist_human", inventory.CurrentWeapon.Id);
+                RightClick(Slot("pistol_p9"));
+                ClickCommand("ui.context.Equip");
+                Assert.Same(pistol, inventory.CurrentWeapon);
+
+                RightClick(Slot("pistol_p9"));
+                ClickCommand("ui.context.UnloadAmmo");
+                Game.Run("frames 30");
+                Assert.Equal(0, weapon.CurrentAmmo);
+                Assert.Equal(ammo, Ammo(inventory));
+                // The reload takes the rounds from the backpack at once; they are in the magazine
+                // when the reload's turn is over.
+                RightClick(Slot("pistol_p9"));
+                ClickCommand("ui.context.Reload");
+                Assert.Equal(ammo - weapon.MaxAmmo, Ammo(inventory));
+                Assert.True(pistol.Locked);
+                Assert.Equal(0, weapon.CurrentAmmo);
+                // The empty weapon brought up its hint meanwhile.
+                CloseHints();
+                // The inventory closed, a skipped turn ends the reload.
+                Game.Run("key I", "frames 3", "key Space", "frames 60");
+            });
+
+            Assert.Equal(weapon.MaxAmmo, weapon.CurrentAmmo);
+            Assert.Equal(ammo - weapon.MaxAmmo, Ammo(inventory));
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        [Fact]
+        public void ACutArmBandagedFromTheBackpackHealsWhenTheDressingsTurnsAreOver()
+        {
+            string errors = RaidStartTests.StartStationVisit(atArsenal: () => FitFromCargo("bandage"));
+            Player player = Dungeon.Get<Creatures>().Player;
+            errors += Game.CaptureErrors(() =>
+            {
+                Game.Run("key BackQuote", "frames 2", "type wound lacer Arm", "key Return", "key BackQuote", "frames 2");
+                BodyPartWound cut = Wounds(player).Single();
+                Assert.Equal("wound_cut", cut.WoundTypeId);
+                CloseHints();
+
+                Game.Run("key I", "frames 3");
+                RightClick(Slot("bandage"));
+                ClickCommand("ui.context.FixWound");
+                // The health monitor opens to pick the wounded part.
+                WoundSlot arm = UI.Get<HealthScreen>().GetComponentsInChildren<WoundSlot>().First(s => s.WoundSlotId == cut.WoundSlotId);
+                HostInput.Click(arm.gameObject);
+                Game.Run("frames 10");
+                Assert.True(cut.IsFixated);
+                Assert.DoesNotContain(player.CreatureData.Inventory.BackpackStore.Items, i => i.Id == "bandage");
+
+                // The dressing's 0.8 for a cut on the wound's own 0.2: the cut heals for sure when
+                // its turns are over.
+                Game.Run("key Escape", "frames 3");
+                for (int i = 0; i < 6; i++)
+                {
+                    Game.Run("key Space", "frames 60");
+                }
+            });
+
+            Assert.Empty(Wounds(player));
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        [Fact]
+        public void AnItemDroppedFromTheContextMenuLiesOnTheFloorUnderThePlayer()
+        {
+            string errors = RaidStartTests.StartStationVisit(atArsenal: () => FitFromCargo("water_flask"));
+            Player player = Dungeon.Get<Creatures>().Player;
+            BasePickupItem flask = player.CreatureData.Inventory.BackpackStore.Items.Single();
+            errors += Game.CaptureErrors(() =>
+            {
+                Game.Run("key I", "frames 3");
+                RightClick(Slot("water_flask"));
+                ClickCommand("ui.context.Drop");
+            });
+
+            Assert.Empty(player.CreatureData.Inventory.BackpackStore.Items);
+            Assert.Equal(new[] { flask }, Dungeon.Get<ItemsOnFloor>().Get(player.CreatureData.Position).Storage.Items);
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        private static IEnumerable<BodyPartWound> Wounds(Player player) => player.CreatureData.EffectsController.OfType<BodyPartWound>().ToList();
+
+        private static int Ammo(Inventory inventory) => inventory.BackpackStore.Items.Where(i => i.Id == "ammo_9mm").Sum(i => i.StackCount);
+
         private static DungeonGameMode Dungeon => SingletonMonoBehaviour<DungeonGameMode>.Instance;
 
         /// <summary>Clicks the map at the cell, a turn's walk at a time, until the player stands there.</summary>
@@ -56,6 +155,25 @@ namespace MELLAFEN.Tests
                 Game.Run("key Mouse0", "frames 120");
             }
             Assert.Equal(cell, creatures.Player.CreatureData.Position);
+        }
+
+        /// <summary>In the open arsenal: the console's items into the ship cargo, then each item of the ids ctrl-clicked onto the mercenary.</summary>
+        private static void FitFromCargo(params string[] itemIds)
+        {
+            Game.Run("key BackQuote", "frames 2", "type allitems", "key Return", "key BackQuote", "frames 2");
+            foreach (string id in itemIds)
+            {
+                CtrlClick(Slot(id));
+            }
+        }
+
+        /// <summary>Reads and closes the tutorial hints showing.</summary>
+        private static void CloseHints()
+        {
+            for (int i = 0; i < 3 && UI.IsShowing<NarrativeTextScreen>(); i++)
+            {
+                Game.Run("click _okButton", "frames 2");
+            }
         }
 
         /// <summary>The showing item slot that holds an item of the id.</summary>
@@ -83,7 +201,8 @@ namespace MELLAFEN.Tests
             CommonButton button = UI.Get<CommonContextMenu>().commandButtons.First(b => b.gameObject.activeSelf && b.captionText.text.Contains(caption, StringComparison.OrdinalIgnoreCase));
             HostInput.PointerExit(button.gameObject);
             HostInput.Click(button.gameObject);
-            Game.Run("frames 2");
+            // The inventory pauses its pointer for a tenth of a second after a command.
+            Game.Run("frames 10");
         }
     }
 }
