@@ -88,10 +88,11 @@ namespace MELLAFEN.Tests
         {
             string errors = RaidStartTests.StartStationVisit(atArsenal: () => FitFromCargo("bandage"));
             Player player = Dungeon.Get<Creatures>().Player;
+            BodyPartWound cut = null;
             errors += Game.CaptureErrors(() =>
             {
                 Game.Run("key BackQuote", "frames 2", "type wound lacer Arm", "key Return", "key BackQuote", "frames 2");
-                BodyPartWound cut = Wounds(player).Single();
+                cut = Wounds(player).Single();
                 Assert.Equal("wound_cut", cut.WoundTypeId);
                 CloseHints();
 
@@ -114,7 +115,8 @@ namespace MELLAFEN.Tests
                 }
             });
 
-            Assert.Empty(Wounds(player));
+            // The visit's guard may have shot the player meanwhile: only the dressed cut is checked.
+            Assert.DoesNotContain(cut, Wounds(player));
             Assert.True(!errors.Contains("Exception"), errors);
         }
 
@@ -149,8 +151,9 @@ namespace MELLAFEN.Tests
             Creatures creatures = Dungeon.Get<Creatures>();
             for (int i = 0; i < 20 && !creatures.Player.CreatureData.Position.Equals(cell); i++)
             {
-                // Near the cell's far edge from the player, off the player's own figure when the cell is next to it.
-                int y = cell.Y < creatures.Player.CreatureData.Position.Y ? 2 : 26;
+                // The middle of a cell below the player, the top of one beside or above it: off the player's own figure,
+                // which stands up into the cell above; a click that did not take is tried again nearer the cell's bottom.
+                int y = i % 2 == 1 ? 4 : cell.Y < creatures.Player.CreatureData.Position.Y ? 14 : 26;
                 Input.mousePosition = renderer.WorldToScreenPos(renderer.ConvertPosAndOffsetToWorld(cell, new CellPosition(14, y)));
                 Game.Run("key Mouse0", "frames 120");
             }

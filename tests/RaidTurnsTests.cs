@@ -23,6 +23,11 @@ namespace MELLAFEN.Tests
             CellPosition start = player.CreatureData.Position;
             CellPosition step = Neighbours(start).Where(p => p.X > start.X).Concat(Neighbours(start)).First(p => IsFreeFloor(p));
             errors += Game.CaptureErrors(() => { ClickCell(step); Game.Run("frames 30"); });
+            if (!step.Equals(player.CreatureData.Position))
+            {
+                // A click that did not take is tried again nearer the cell's bottom.
+                errors += Game.CaptureErrors(() => { ClickCell(step, y: 4); Game.Run("frames 30"); });
+            }
             Assert.Equal(step, player.CreatureData.Position);
             Assert.Equal(1, player.ActionPointsProcessed);
 
@@ -42,7 +47,7 @@ namespace MELLAFEN.Tests
                 errors += Game.CaptureErrors(() => { ClickCell(guard.CreatureData.Position); Game.Run("frames 90"); });
                 CloseMessages();
             }
-            Assert.True(guard.CreatureData.Health.Value < health, "ten shots missed");
+            Assert.True(guard.CreatureData.Health.Value < health, $"ten shots missed: ammo {player.CreatureData.Inventory.CurrentWeapon.Comp<WeaponComponent>().CurrentAmmo} of {ammo}, from {player.CreatureData.Position} to {guard.CreatureData.Position}");
             Assert.True(player.CreatureData.Inventory.CurrentWeapon.Comp<WeaponComponent>().CurrentAmmo < ammo);
             Assert.Contains(guard, acted);
             Assert.Contains(player, acted);
@@ -168,13 +173,14 @@ namespace MELLAFEN.Tests
 
         /// <summary>
         /// The mouse over the cell, as the raid's camera maps screen to world, and a click of the
-        /// button: near the cell's far edge from the player, off the player's own figure.
+        /// button: the middle of a cell below the player, the top of one beside or above it, off the
+        /// player's own figure.
         /// </summary>
-        private static void ClickCell(CellPosition cell, string button = "Mouse0")
+        private static void ClickCell(CellPosition cell, string button = "Mouse0", int? y = null)
         {
             MapRenderer renderer = Dungeon.Get<MapRenderer>();
-            int y = cell.Y < Dungeon.Get<Creatures>().Player.CreatureData.Position.Y ? 2 : 26;
-            Input.mousePosition = renderer.WorldToScreenPos(renderer.ConvertPosAndOffsetToWorld(cell, new CellPosition(14, y)));
+            y ??= cell.Y < Dungeon.Get<Creatures>().Player.CreatureData.Position.Y ? 14 : 26;
+            Input.mousePosition = renderer.WorldToScreenPos(renderer.ConvertPosAndOffsetToWorld(cell, new CellPosition(14, y.Value)));
             Game.Run("key " + button, "frames 2");
         }
 
