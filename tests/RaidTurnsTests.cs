@@ -18,10 +18,10 @@ namespace MELLAFEN.Tests
             var acted = new List<ITurnable>();
             Dungeon.Get<TurnController>().OnTurnChanged += acted.Add;
 
-            // A click on a free floor cell to the player's right (the spawn room's shuttle lies to its left,
-            // the cells behind it are unexplored): one step for one action point.
+            // A click on a free floor cell beside the player, the right first, then above and below (the spawn
+            // room's shuttle lies to its left): one step for one action point.
             CellPosition start = player.CreatureData.Position;
-            CellPosition step = Neighbours(start).Where(p => p.X > start.X).Concat(Neighbours(start)).First(p => IsFreeFloor(p));
+            CellPosition step = Neighbours(start).OrderBy(p => p.X > start.X ? 0 : p.Y > start.Y ? 1 : p.Y < start.Y ? 2 : 3).First(p => IsFreeFloor(p));
             errors += Game.CaptureErrors(() => { ClickCell(step); Game.Run("frames 30"); });
             if (!step.Equals(player.CreatureData.Position))
             {
