@@ -79,7 +79,6 @@ namespace MELLAFEN.Tests
             Assert.Equal(health, raider.CreatureData.Health.Value);
 
             Dungeon.Get<RaidMetadata>().RaidType = RaidType.ProcMission;
-            UnityEngine.Random.InitState(7);
             errors += Game.CaptureErrors(() =>
             {
                 for (int i = 0; i < 10 && raider.CreatureData.Health.Value == health; i++)
@@ -169,7 +168,6 @@ namespace MELLAFEN.Tests
         {
             string errors = RaidStartTests.StartStationVisit();
             Dungeon.Get<RaidMetadata>().RaidType = RaidType.ProcMission;
-            UnityEngine.Random.InitState(7);
             return errors;
         }
 

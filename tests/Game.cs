@@ -16,6 +16,8 @@ namespace MELLAFEN.Tests
     /// </summary>
     internal static class Game
     {
+        public const int Seed = 1;
+
         /// <summary>
         /// Starts the game as a new run of the program: in a new save folder, or in the given one to
         /// start again on what an earlier run saved.
@@ -35,6 +37,9 @@ namespace MELLAFEN.Tests
             }
             Application.persistentDataPath = folder ?? Path.Combine(Path.GetTempPath(), "mellafen-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Application.persistentDataPath);
+            // The world, the raids' maps and every roll after them come the same in every run.
+            UnityEngine.Random.FixedSeed = Seed;
+            UnityEngine.Random.InitState(Seed);
             HostScene.Build(editor);
             HostConsole.RunFrames(Program.BootFrames);
         }

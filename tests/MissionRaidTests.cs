@@ -109,7 +109,6 @@ namespace MELLAFEN.Tests
         /// </summary>
         internal static string StartMission(ProceduralMissionType type)
         {
-            UnityEngine.Random.InitState(7);
             Game.Boot();
             return Game.CaptureErrors(() =>
             {

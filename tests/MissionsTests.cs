@@ -137,7 +137,6 @@ namespace MELLAFEN.Tests
 
         private static string StartNewGame()
         {
-            UnityEngine.Random.InitState(7);
             Game.Boot();
             return Game.CaptureErrors(() => Game.Run("key Space", "frames 2", "click _okButton", "click NewGame", "frames 2",
                 "click _newSlotButton", "frames 2", "click _startBtn", "frames 900"));

@@ -146,7 +146,6 @@ namespace MELLAFEN.Tests
         /// </summary>
         private static string StartElimination(string difficulty)
         {
-            UnityEngine.Random.InitState(7);
             Game.Boot();
             return Game.CaptureErrors(() =>
             {

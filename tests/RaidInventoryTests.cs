@@ -91,6 +91,8 @@ namespace MELLAFEN.Tests
             BodyPartWound cut = null;
             errors += Game.CaptureErrors(() =>
             {
+                // The visit's guard would fight meanwhile (its AI takes the player for an enemy): it goes first.
+                Game.Run("key BackQuote", "frames 2", "type kill_all", "key Return", "key BackQuote", "frames 60");
                 Game.Run("key BackQuote", "frames 2", "type wound lacer Arm", "key Return", "key BackQuote", "frames 2");
                 cut = Wounds(player).Single();
                 Assert.Equal("wound_cut", cut.WoundTypeId);
@@ -115,8 +117,7 @@ namespace MELLAFEN.Tests
                 }
             });
 
-            // The visit's guard may have shot the player meanwhile: only the dressed cut is checked.
-            Assert.DoesNotContain(cut, Wounds(player));
+            Assert.Empty(Wounds(player));
             Assert.True(!errors.Contains("Exception"), errors);
         }
 

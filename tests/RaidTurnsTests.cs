@@ -107,7 +107,6 @@ namespace MELLAFEN.Tests
         public void ArmorTakesAShareOfTheDamageThatGrowsWithTheResistAndPenetrationWinsSomeBack()
         {
             Game.Boot();
-            UnityEngine.Random.InitState(5);
 
             Assert.Equal(20, DamageSystem.CalculateDamage(20, 0));
             int light = DamageSystem.CalculateDamage(20, 15);

@@ -269,7 +269,6 @@ namespace MELLAFEN.Tests
         /// </summary>
         private static string StartAtPeacefulStation(out Station station, out Faction owner)
         {
-            UnityEngine.Random.InitState(7);
             Game.Boot();
             string errors = Game.CaptureErrors(() => Game.Run("key Space", "frames 2", "click _okButton", "click NewGame", "frames 2",
                 "click _newSlotButton", "frames 2", "click _startBtn", "frames 2", "frames 900"));

@@ -93,6 +93,13 @@ namespace UnityEngine
         private static uint _z;
         private static uint _w;
 
+        /// <summary>
+        /// Not the engine's: a test's fixed seed. While it is set, each InitState takes it, and the next
+        /// call the one after it, in place of the seed it is given (the game seeds its dungeon generation
+        /// from the clock), so a test's run is the same every time.
+        /// </summary>
+        public static int? FixedSeed;
+
         static Random()
         {
             InitState(Environment.TickCount);
@@ -100,6 +107,11 @@ namespace UnityEngine
 
         public static void InitState(int seed)
         {
+            if (FixedSeed.HasValue)
+            {
+                seed = FixedSeed.Value;
+                FixedSeed = seed + 1;
+            }
             // splitmix32 spreads the seed over the four words
             uint s = (uint)seed;
             _x = Mix(ref s);
