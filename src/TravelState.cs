@@ -1,12 +1,12 @@
 namespace MELLAFEN
 {
     /// <summary>
-    /// Stage of the ship's travel between locations; None while not travelling.
+    /// Stage of the ship's travel between locations; None (also named Idle) while not travelling.
     /// </summary>
     public enum TravelState
     {
         None,
-        Idle,
+        Idle = None,
         ExitingOrbit,
         CalculatingPath,
         Travelling

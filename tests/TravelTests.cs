@@ -33,6 +33,14 @@ namespace MELLAFEN.Tests
             Assert.True(Space.SpaceTime.Time >= start.AddHours(travel.TravelHoursDuration));
             Assert.Equal(TimeScale.X1, Space.SpaceTime.TimeScale);
             Assert.Contains("CINDER ORBIT", Game.Screen());
+            Assert.False(travel.IsInTravel);
+
+            // Arrived, the ship sets off again: to the moon.
+            errors += Game.CaptureErrors(() => Depart("moon_pale"));
+            Assert.True(travel.IsInTravel);
+            errors += Game.CaptureErrors(() => Game.Run("frames 1320"));
+            Assert.False(travel.IsInTravel);
+            Assert.Equal("moon_pale", travel.CurrentSpaceObject);
             Assert.True(!errors.Contains("Exception"), errors);
         }
 
