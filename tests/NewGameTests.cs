@@ -42,6 +42,16 @@ namespace MELLAFEN.Tests
         }
 
         [Fact]
+        public void HardPickedByAClickOnItsPanelIsTheNewGamesDifficulty()
+        {
+            StartNewGame(() => Assert.True(UnityEngine.EventSystems.HostInput.Click(
+                UnityEngine.Object.FindObjectsOfType<DifficultyPanel>().Single(p => p.PresetId == "Hard").gameObject)));
+
+            Assert.Contains("[SpaceHudScreen]", Game.Screen());
+            Assert.Equal("Hard", Space.Get<Difficulty>().Preset.Id);
+        }
+
+        [Fact]
         public void TheNewWorldHoldsEachStationOfTheTableWithItsOwnerOnAnObjectOfTheMapAndTheShipAtTheStart()
         {
             StartNewGame();

@@ -1,6 +1,9 @@
-// Stand-in for the engine's UnityEngine.Events: UnityEvent and UnityAction, holding runtime listeners.
+// Stand-in for the engine's UnityEngine.Events: UnityEvent and UnityAction, holding runtime listeners;
+// a UnityEvent also holds the persistent listeners that a view serializes (an object and the name of its
+// public method without arguments), called before the runtime ones.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
@@ -9,10 +12,20 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0>(T0 arg0);
 
     [Serializable]
+    public class PersistentCall
+    {
+        public Object target;
+        public string method;
+    }
+
+    [Serializable]
     public class UnityEvent
     {
         [NonSerialized]
         private List<UnityAction> _listeners = new List<UnityAction>();
+
+        [SerializeField]
+        private List<PersistentCall> _persistentCalls = new List<PersistentCall>();
 
         public void AddListener(UnityAction call) => Listeners().Add(call);
 
@@ -22,6 +35,13 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
+            foreach (PersistentCall persistent in (_persistentCalls ?? new List<PersistentCall>()).ToArray())
+            {
+                if (persistent.target)
+                {
+                    persistent.target.GetType().GetMethod(persistent.method, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null).Invoke(persistent.target, null);
+                }
+            }
             foreach (UnityAction call in Listeners().ToArray())
             {
                 call();
