@@ -71,6 +71,9 @@ namespace MELLAFEN
         public void ConfigureForExistingSave(SavedGameMetadata metadata, ELoadResult slotError)
         {
             _isEmpty = false;
+            _newSlotButton.gameObject.SetActive(false);
+            _deleteButton.gameObject.SetActive(true);
+            _loadSlotButton.gameObject.SetActive(true);
             _date.text = GenerateDateTime(metadata.LastSaved);
             _playedTime.text = GeneratePlayedTime(metadata.Played);
             Localization.ActualizeFontAndSize(_date, TextContext.None);
@@ -127,12 +130,13 @@ namespace MELLAFEN
         }
 
         /// <summary>
-        /// Only toggles buttons; labels and thumbnail from an earlier configuration stay as they
-        /// were.
+        /// Toggles buttons and clears the labels of an earlier configuration; the thumbnail is
+        /// released when the panel goes back to the pool.
         /// </summary>
         public void ConfigureForEmptySlot()
         {
             _isEmpty = true;
+            _slotId.text = _playedTime.text = _date.text = string.Empty;
             _newSlotButton.gameObject.SetActive(true);
             _deleteButton.gameObject.SetActive(false);
             _loadSlotButton.gameObject.SetActive(false);

@@ -87,6 +87,42 @@ namespace MELLAFEN.Tests
         }
 
         [Fact]
+        public void TwoSavedSlotsListedAgainEachLoadTheirOwnGameAndDeletingOneLeavesTheOther()
+        {
+            StartNewGame();
+            Game.Run("frames 300");
+            QuitToMainMenu();
+            DateTime first = State.Get<SpaceTime>().Time;
+            // The saved first slot shows no New button, so the first one listed is the second slot's.
+            string errors = Game.CaptureErrors(() => Game.Run("click NewGame", "frames 2", "click _newSlotButton", "frames 2", "click _startBtn", "frames 900"));
+            errors += QuitToMainMenu();
+            DateTime second = State.Get<SpaceTime>().Time;
+            Assert.NotEqual(first, second);
+
+            foreach ((int slot, DateTime time) in new[] { (1, second), (0, first) })
+            {
+                errors += Game.CaptureErrors(() =>
+                {
+                    Game.Run("click NewGame", "frames 2");
+                    Assert.True(UnityEngine.EventSystems.HostInput.Click(SlotButton(slot, "_loadSlotButton")));
+                    WaitForSpace();
+                });
+                Assert.Equal(time, Space.SpaceTime.Time);
+                Game.Run("frames 300");
+                errors += QuitToMainMenu();
+            }
+            Game.Run("click NewGame", "frames 2");
+            Assert.True(UnityEngine.EventSystems.HostInput.Click(SlotButton(0, "_deleteButton")));
+            Game.Run("frames 2", "click _yesButton", "frames 2");
+
+            Assert.False(SlotButton(0, "_loadSlotButton").activeSelf);
+            Assert.True(SlotButton(1, "_loadSlotButton").activeInHierarchy);
+            Assert.Single(Game.Screen().Split("_slotId:").Skip(1));
+            Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "slot_1_session.dat")));
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        [Fact]
         public void TheAutosaveThatARaidTakesAtItsStartIsWhatLoadingTheLastSaveGoesBackTo()
         {
             StartNewGame();
@@ -171,6 +207,9 @@ namespace MELLAFEN.Tests
             Assert.Contains("SOMETHING WENT WRONG.", Game.Screen());
             Assert.DoesNotContain("\nException:", "\n" + errors);
         }
+
+        private static GameObject SlotButton(int slot, string button) =>
+            UI.Get<ManageSavesScreen>().transform.Find("_savedSlotPanelParent").GetChild(slot).Find(button).gameObject;
 
         private static SpaceGameMode Space => SingletonMonoBehaviour<SpaceGameMode>.Instance;
 
