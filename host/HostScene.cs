@@ -40,6 +40,8 @@ namespace MELLAFEN.Host
             {
                 modules.Add(Prefab(type));
             }
+            // The palette holds its colour values in its prefab.
+            modules[Array.IndexOf(Services, typeof(Colors))] = (GameObject)Resources.Load("Modules/Colors");
             // The music player plays through an audio source on its own object.
             modules[Array.IndexOf(Services, typeof(MusicPlayer))].AddComponent<AudioSource>();
             // Sounds play from a pool of sources, each with an audio source of its own.
