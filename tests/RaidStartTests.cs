@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace MELLAFEN.Tests
@@ -115,10 +116,10 @@ namespace MELLAFEN.Tests
         /// <summary>
         /// A new game to the space HUD; then, at the start station (with no mission on it and
         /// fast trade off, so its panel opens the raid preparation), the first mercenary with the
-        /// first class, after a look at the arsenal, goes on a visit; the station's tutorial hint read and closed unless
-        /// asked to keep it. Returns what the game logged as errors on the way.
+        /// first class, after a look at the arsenal, goes on a visit (or the mercenary at that place in the list); the station's
+        /// tutorial hint read and closed unless asked to keep it. Returns what the game logged as errors on the way.
         /// </summary>
-        internal static string StartStationVisit(bool closeHint = true, Action atArsenal = null)
+        internal static string StartStationVisit(bool closeHint = true, Action atArsenal = null, int mercenary = 0)
         {
             Game.Boot();
             return Game.CaptureErrors(() =>
@@ -138,7 +139,9 @@ namespace MELLAFEN.Tests
                 // The station's panel in the HUD's stations window.
                 Game.Run("click _button", "frames 2");
                 Assert.Contains("ui.raidscreen.peacefulstationvisit", Game.Screen());
-                Game.Run("click _selectMercButton", "frames 2", "click MercenaryPanel(Clone)", "frames 2");
+                Game.Run("click _selectMercButton", "frames 2");
+                HostInput.Click(UI.Get<SelectMercenaryScreen>().GetComponentsInChildren<MercenaryPanel>()[mercenary].gameObject);
+                Game.Run("frames 2");
                 // The first class panel's button, then the class screen's own select button.
                 Game.Run("click _selectClassButton", "frames 2", "click _button", "frames 2", "click _selectClassButton", "frames 2");
                 Assert.Contains("Rifleman", Game.Screen());
