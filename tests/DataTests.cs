@@ -1,0 +1,51 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace MELLAFEN.Tests
+{
+    /// <summary>
+    /// What the data gives the raid: the medic's skin, a corpse on its cell.
+    /// </summary>
+    public class DataTests
+    {
+        [Fact]
+        public void TheMedicChosenForAStationVisitGoesIntoTheRaid()
+        {
+            UnityEngine.Random.InitState(7);
+            string errors = RaidStartTests.StartStationVisit(mercenary: 1);
+            errors += Game.CaptureErrors(() => Game.Run("frames 30"));
+
+            Assert.Contains("[DungeonHudScreen]", Game.Screen());
+            Assert.Equal(MercenaryState.InRaid, Dungeon.Get<Mercenaries>().Get("merc_medic").State);
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        [Fact]
+        public void TheGuardsGrenadeIsTakenFromItsCorpseOnTheInventoryKey()
+        {
+            UnityEngine.Random.InitState(7);
+            RaidStartTests.StartStationVisit();
+            CellPosition guard = Dungeon.Get<Creatures>().Monsters.First(m => m.CreatureData.MobClassId == "mob_guard").CreatureData.Position;
+            Inventory inventory = Dungeon.Get<Creatures>().Player.CreatureData.Inventory;
+            MapRenderer renderer = Dungeon.Get<MapRenderer>();
+            string errors = Game.CaptureErrors(() =>
+            {
+                // The guard dies where it stands; the player is brought onto its corpse's cell and opens the inventory there.
+                Game.Run("key BackQuote", "frames 2", "type kill_all", "key Return", "key BackQuote", "frames 60");
+                Input.mousePosition = renderer.WorldToScreenPos(renderer.ConvertPosAndOffsetToWorld(guard, new CellPosition(14, 14)));
+                Game.Run("key BackQuote", "frames 2", "type tp_cursor", "key Return", "key BackQuote", "frames 2", "key I", "frames 3");
+                Assert.True(UI.IsShowing<CorpseInspectWindow>());
+                ItemSlot grenade = Object.FindObjectsOfType<ItemSlot>().First(s => s.isActiveAndEnabled && s.Item != null && s.Item.Id == "frag_grenade");
+                HostInput.PointerEnter(grenade.gameObject);
+                Game.Run("key Mouse0", "key LeftControl", "frames 3");
+            });
+
+            Assert.Contains(inventory.Storages.SelectMany(s => s.Items), i => i.Id == "frag_grenade");
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        private static DungeonGameMode Dungeon => SingletonMonoBehaviour<DungeonGameMode>.Instance;
+    }
+}
