@@ -14,7 +14,6 @@ namespace MELLAFEN.Tests
         {
             RaidStartTests.StartStationVisit();
             // The guard goes first, so no turn of its own comes between the player's steps.
-            // (Its corpse does not spawn yet: the corpse map object is missing.)
             Game.Run("key BackQuote", "frames 2", "type kill_all", "key Return", "key BackQuote", "frames 60");
             Creatures creatures = Dungeon.Get<Creatures>();
             Inventory inventory = creatures.Player.CreatureData.Inventory;
