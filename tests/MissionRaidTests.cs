@@ -19,7 +19,7 @@ namespace MELLAFEN.Tests
             Assert.Equal(RaidType.ProcMission, raid.RaidType);
             Assert.Equal("stage1", Dungeon.Get<LocationMetadata>().LocationCustomId);
             Assert.Single(Dungeon.Get<MapObstacles>().Elevators);
-            Assert.Contains("mission.Corp_Pirates_Elimination1.objective0", Game.Run("click _objectivesButton", "frames 2", "screen"));
+            Assert.Contains(Localization.Get("mission.Corp_Pirates_Elimination1.objective0"), Game.Run("click _objectivesButton", "frames 2", "screen"));
             Game.Run("key Escape", "frames 2");
 
             errors += TakeTheLiftToTheLastStage();
@@ -123,7 +123,7 @@ namespace MELLAFEN.Tests
                     type, Space.Get<Stations>().Get(StationId), factions.Get("corp_helix"), factions.Get("pirates_redtide"));
 
                 Game.Run("click _button", "frames 2");
-                Assert.Contains($"missiontype.{type}.name", Game.Screen());
+                Assert.Contains(Localization.Get($"missiontype.{type}.name"), Game.Screen(), StringComparison.OrdinalIgnoreCase);
                 Game.Run("click _selectMercButton", "frames 2", "click MercenaryPanel(Clone)", "frames 2");
                 Game.Run("click _selectClassButton", "frames 2", "click _button", "frames 2", "click _selectClassButton", "frames 2");
                 // No gear: the preparation asks once more.

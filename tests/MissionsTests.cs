@@ -25,12 +25,12 @@ namespace MELLAFEN.Tests
             errors += Game.CaptureErrors(() => Game.Run("click _button", "frames 2"));
             string screen = Game.Screen();
             Assert.Contains("[PrepareRaidScreen]", screen);
-            Assert.Contains($"missiontype.{mission.ProcMissionType}.name", screen);
+            Assert.Contains(Localization.Get($"missiontype.{mission.ProcMissionType}.name"), screen, StringComparison.OrdinalIgnoreCase);
             Mission reverse = missions.Get(HomeStation, true);
             Assert.Equal(Data.ProcMissions.Get(mission.ProcMissionType).ReverseMissionType, reverse.ProcMissionType);
             Assert.Equal(mission.VictimFactionId, reverse.BeneficiaryFactionId);
             errors += Game.CaptureErrors(() => Game.Run("click _swapSideToDefenseButton", "frames 2"));
-            Assert.Contains($"missiontype.{reverse.ProcMissionType}.name", Game.Screen());
+            Assert.Contains(Localization.Get($"missiontype.{reverse.ProcMissionType}.name"), Game.Screen(), StringComparison.OrdinalIgnoreCase);
 
             // Left alone, it expires: the factions settle it and the news tells how.
             errors += Game.CaptureErrors(() => Game.Run("click _backButton", "frames 2"));
@@ -99,7 +99,7 @@ namespace MELLAFEN.Tests
             // Its space scenario speaks once the HUD is free and then unblocks the mission.
             story.IsBlocked = true;
             errors += Game.CaptureErrors(() => Game.Run("frames 5"));
-            Assert.Contains("sparktoflame_jane_enough_power_msg", Game.Screen());
+            Assert.Contains(Localization.Get("ui.dialog.sparktoflame_jane_enough_power_msg"), Game.Screen());
             // The first press shows the whole text, the second closes it.
             errors += Game.CaptureErrors(() => Game.Run("click _okButton", "frames 2", "click _okButton", "frames 5"));
             Assert.False(story.IsBlocked);

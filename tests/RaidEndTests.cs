@@ -66,7 +66,7 @@ namespace MELLAFEN.Tests
                 player.Injure(hit);
                 Game.Run("frames 100");
                 Assert.Contains("[DeathInRaidScreen]", Game.Screen());
-                Assert.Contains("ui.gameover.reason.ReceiveDamage", Game.Screen());
+                Assert.Contains(Localization.Get("ui.gameover.reason.ReceiveDamage"), Game.Screen());
                 Game.Run("click _continueButton", "frames 300");
             });
 
@@ -95,7 +95,7 @@ namespace MELLAFEN.Tests
                 UI.Get<DevConsole>().Daemon.ExecuteCommand("kill_all");
                 // With the targets dead the operation's screen allows the evacuation, and the lift takes the player out.
                 Game.Run("frames 10", "click _objectivesButton", "frames 2", "click _evacuationButton", "frames 2");
-                Assert.Contains("mission.evacuation_allowed", Game.Screen());
+                Assert.Contains(Localization.Get("mission.evacuation_allowed"), Game.Screen());
                 Game.Run("key Escape", "frames 2");
                 Dungeon.Get<MapObstacles>().Elevators.First().DoInteraction();
                 Game.Run("frames 2", "click _missionExitButton", "frames 100");
@@ -126,7 +126,7 @@ namespace MELLAFEN.Tests
             errors += Game.CaptureErrors(() =>
             {
                 Game.Run("key BackQuote", "frames 2", "type gameover", "key Return", "frames 200");
-                Assert.Contains("ui.dialog.jane_boss_killed", Game.Screen());
+                Assert.Contains(Localization.Get("ui.dialog.jane_boss_killed"), Game.Screen());
                 Game.Run("click _okButton", "frames 2", "click _okButton", "frames 100");
                 Assert.Contains("[GameOverScreen]", Game.Screen());
                 // The end button fades out over eight seconds.

@@ -201,7 +201,7 @@ namespace MELLAFEN.Tests
 
         private static void ClickCommand(string caption)
         {
-            CommonButton button = UI.Get<CommonContextMenu>().commandButtons.First(b => b.gameObject.activeSelf && b.captionText.text.Contains(caption, StringComparison.OrdinalIgnoreCase));
+            CommonButton button = UI.Get<CommonContextMenu>().commandButtons.First(b => b.gameObject.activeSelf && b.captionText.text.Contains(Localization.Get(caption), StringComparison.OrdinalIgnoreCase));
             HostInput.PointerExit(button.gameObject);
             HostInput.Click(button.gameObject);
             // The inventory pauses its pointer for a tenth of a second after a command.

@@ -137,7 +137,7 @@ namespace MELLAFEN.Tests
 
                 // The station's panel in the HUD's stations window.
                 Game.Run("click _button", "frames 2");
-                Assert.Contains("ui.raidscreen.peacefulstationvisit", Game.Screen());
+                Assert.Contains(Localization.Get("ui.raidscreen.peacefulstationvisit"), Game.Screen(), StringComparison.OrdinalIgnoreCase);
                 Game.Run("click _selectMercButton", "frames 2", "click MercenaryPanel(Clone)", "frames 2");
                 // The first class panel's button, then the class screen's own select button.
                 Game.Run("click _selectClassButton", "frames 2", "click _button", "frames 2", "click _selectClassButton", "frames 2");

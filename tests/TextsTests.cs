@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace MELLAFEN.Tests
+{
+    public class TextsTests
+    {
+        [Fact]
+        public void TheScreensOfANewGameShowTextsAndNoRawKey()
+        {
+            var shown = new List<string>();
+            Game.Boot();
+            Game.Run("key Space", "frames 2");
+            shown.Add(Game.Screen());
+            Assert.Contains("[DisclaimerScreen]", shown[0]);
+            Assert.Contains(Localization.Get("ui.disclaimer.text"), shown[0]);
+
+            // Main menu, save slots, difficulty and its custom page, intro, space HUD.
+            foreach (string step in new[] { "click _okButton", "click NewGame", "click _newSlotButton", "click _customizeBtn", "click _startBtn", "frames 900" })
+            {
+                Game.Run(step, "frames 2");
+                shown.Add(Game.Screen());
+            }
+            CloseMessages(shown);
+
+            // Star map, ship, crew, arsenal.
+            foreach (string step in new[] { "click _starmapButton", "key Escape", "click _shipButton", "click _mercenariesButton", "click _backButton", "click _arsenalButton", "click _backButton", "click _backButton" })
+            {
+                Game.Run(step, "frames 3");
+                shown.Add(Game.Screen());
+                CloseMessages(shown);
+            }
+
+            // The station's raid preparation with a mercenary and a class, then the raid's HUD, inventory and health.
+            SingletonMonoBehaviour<GameSettings>.Instance.FastTrade = false;
+            foreach (string step in new[] { "click _button", "click _selectMercButton", "click MercenaryPanel(Clone)", "click _selectClassButton", "click _button",
+                "click _selectClassButton", "click _startOperationButton", "frames 300", "key I", "key I", "key H", "key H" })
+            {
+                Game.Run(step, "frames 2");
+                shown.Add(Game.Screen());
+                CloseMessages(shown);
+            }
+            Assert.Contains("[DungeonHudScreen]", shown[^1]);
+
+            // A raw key is a dotted name (any case, tags aside), as the language table's keys are.
+            var rawKey = new Regex(@"(?<![\w.])[A-Za-z_]\w*(\.[A-Za-z_]\w*)+(?![\w.])");
+            foreach (string screen in shown)
+            {
+                Assert.False(rawKey.IsMatch(Regex.Replace(screen, "<[^>]*>", "")), screen);
+            }
+        }
+
+        private static void CloseMessages(List<string> shown)
+        {
+            for (int i = 0; i < 10 && UI.IsShowing<NarrativeTextScreen>(); i++)
+            {
+                Game.Run("click _okButton", "frames 2");
+                shown.Add(Game.Screen());
+            }
+        }
+    }
+}
