@@ -11,6 +11,7 @@ namespace MELLAFEN.Tests
         {
             var shown = new List<string>();
             Game.Boot();
+            UnityEngine.Random.InitState(7);
             Game.Run("key Space", "frames 2");
             shown.Add(Game.Screen());
             Assert.Contains("[DisclaimerScreen]", shown[0]);
