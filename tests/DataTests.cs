@@ -13,7 +13,6 @@ namespace MELLAFEN.Tests
         [Fact]
         public void TheMedicChosenForAStationVisitGoesIntoTheRaid()
         {
-            UnityEngine.Random.InitState(7);
             string errors = RaidStartTests.StartStationVisit(mercenary: 1);
             errors += Game.CaptureErrors(() => Game.Run("frames 30"));
 
@@ -25,7 +24,6 @@ namespace MELLAFEN.Tests
         [Fact]
         public void TheGuardsGrenadeIsTakenFromItsCorpseOnTheInventoryKey()
         {
-            UnityEngine.Random.InitState(7);
             RaidStartTests.StartStationVisit();
             CellPosition guard = Dungeon.Get<Creatures>().Monsters.First(m => m.CreatureData.MobClassId == "mob_guard").CreatureData.Position;
             Inventory inventory = Dungeon.Get<Creatures>().Player.CreatureData.Inventory;

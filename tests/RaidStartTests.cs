@@ -138,7 +138,7 @@ namespace MELLAFEN.Tests
 
                 // The station's panel in the HUD's stations window.
                 Game.Run("click _button", "frames 2");
-                Assert.Contains("ui.raidscreen.peacefulstationvisit", Game.Screen());
+                Assert.Contains(Localization.Get("ui.raidscreen.peacefulstationvisit"), Game.Screen(), StringComparison.OrdinalIgnoreCase);
                 Game.Run("click _selectMercButton", "frames 2");
                 HostInput.Click(UI.Get<SelectMercenaryScreen>().GetComponentsInChildren<MercenaryPanel>()[mercenary].gameObject);
                 Game.Run("frames 2");
