@@ -28,12 +28,7 @@ namespace MELLAFEN.Tests
         }
 
         /// <summary>Holds the left button over the cell for one frame, with the current brush.</summary>
-        private static void Paint(int x, int y)
-        {
-            MapRenderer renderer = Editor.MapRenderer;
-            Input.mousePosition = renderer.WorldToScreenPos(renderer.ConvertPosToWorld(new CellPosition(x, y)));
-            Game.Run("key Mouse0");
-        }
+        private static void Paint(int x, int y) => Game.Run($"cell {x} {y}", "key Mouse0");
 
         [Fact]
         public void CreatedRoomIsPaintedSavedAndLoadedBackWithTheCell()
@@ -120,8 +115,9 @@ namespace MELLAFEN.Tests
             CreateRoom(8, 6);
             int id = Editor.CurrentPreset.Preset.binaryId;
             // Shift fills the room's empty cells with floor; then the spawn brush marks one.
-            Input.PressKey(KeyCode.LeftShift);
+            Game.Run("press LeftShift");
             Paint(1, 1);
+            Game.Run("release LeftShift");
             Game.Run("click _playerSpawnBrushIcon");
             Paint(3, 2);
 

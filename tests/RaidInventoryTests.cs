@@ -147,15 +147,10 @@ namespace MELLAFEN.Tests
         /// <summary>Clicks the map at the cell, a turn's walk at a time, until the player stands there.</summary>
         private static void WalkTo(CellPosition cell)
         {
-            MapRenderer renderer = Dungeon.Get<MapRenderer>();
             Creatures creatures = Dungeon.Get<Creatures>();
             for (int i = 0; i < 20 && !creatures.Player.CreatureData.Position.Equals(cell); i++)
             {
-                // The middle of a cell below the player, the top of one beside or above it: off the player's own figure,
-                // which stands up into the cell above; a click that did not take is tried again nearer the cell's bottom.
-                int y = i % 2 == 1 ? 4 : cell.Y < creatures.Player.CreatureData.Position.Y ? 14 : 26;
-                Input.mousePosition = renderer.WorldToScreenPos(renderer.ConvertPosAndOffsetToWorld(cell, new CellPosition(14, y)));
-                Game.Run("key Mouse0", "frames 120");
+                Game.Run($"cell {cell.X} {cell.Y}", "key Mouse0", "frames 120");
             }
             Assert.Equal(cell, creatures.Player.CreatureData.Position);
         }

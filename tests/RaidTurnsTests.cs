@@ -23,11 +23,6 @@ namespace MELLAFEN.Tests
             CellPosition start = player.CreatureData.Position;
             CellPosition step = Neighbours(start).OrderBy(p => p.X > start.X ? 0 : p.Y > start.Y ? 1 : p.Y < start.Y ? 2 : 3).First(p => IsFreeFloor(p));
             errors += Game.CaptureErrors(() => { ClickCell(step); Game.Run("frames 30"); });
-            if (!step.Equals(player.CreatureData.Position))
-            {
-                // A click that did not take is tried again nearer the cell's bottom.
-                errors += Game.CaptureErrors(() => { ClickCell(step, y: 4); Game.Run("frames 30"); });
-            }
             Assert.Equal(step, player.CreatureData.Position);
             Assert.Equal(1, player.ActionPointsProcessed);
 
@@ -170,18 +165,8 @@ namespace MELLAFEN.Tests
                 && Dungeon.Get<Creatures>().GetMonster(position.X, position.Y) == null && Dungeon.Get<ItemsOnFloor>().IsEmpty(position.X, position.Y);
         }
 
-        /// <summary>
-        /// The mouse over the cell, as the raid's camera maps screen to world, and a click of the
-        /// button: the middle of a cell below the player, the top of one beside or above it, off the
-        /// player's own figure.
-        /// </summary>
-        private static void ClickCell(CellPosition cell, string button = "Mouse0", int? y = null)
-        {
-            MapRenderer renderer = Dungeon.Get<MapRenderer>();
-            y ??= cell.Y < Dungeon.Get<Creatures>().Player.CreatureData.Position.Y ? 14 : 26;
-            Input.mousePosition = renderer.WorldToScreenPos(renderer.ConvertPosAndOffsetToWorld(cell, new CellPosition(14, y.Value)));
-            Game.Run("key " + button, "frames 2");
-        }
+        /// <summary>The pointer over the cell and a click of the button.</summary>
+        private static void ClickCell(CellPosition cell, string button = "Mouse0") => Game.Run($"cell {cell.X} {cell.Y}", "key " + button, "frames 2");
 
         /// <summary>Messages the raid shows on the way (hints of the first fights) are read and closed.</summary>
         private static void CloseMessages()

@@ -1,4 +1,4 @@
-// Stands in for TextMesh Pro's TMP_InputField: the shared text entry with a TMP text component, character validation and caret/selection positions.
+// Stands in for TextMesh Pro's TMP_InputField: the shared text entry with a TMP text component, character validation and selection positions (the caret is the shared text entry's).
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -17,8 +17,6 @@ namespace TMPro
             get => _textComponent;
             set => _textComponent = value;
         }
-
-        public int caretPosition { get; set; }
 
         public int selectionAnchorPosition { get; set; }
 

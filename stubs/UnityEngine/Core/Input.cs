@@ -91,10 +91,17 @@ namespace UnityEngine
         Mouse2 = 325
     }
 
-    /// <summary>A key pressed by the host (PressKey) is down during the next Step and up after it.</summary>
+    /// <summary>
+    /// A key pressed by the host (PressKey) is down during the next Step and up after it; a held key
+    /// (HoldKey) stays down across frames until ReleaseKey, and is up in the frame after that.
+    /// </summary>
     public static class Input
     {
         private static readonly HashSet<KeyCode> _queued = new HashSet<KeyCode>();
+        private static readonly HashSet<KeyCode> _queuedHolds = new HashSet<KeyCode>();
+        private static readonly HashSet<KeyCode> _queuedReleases = new HashSet<KeyCode>();
+        private static readonly HashSet<KeyCode> _tapped = new HashSet<KeyCode>();
+        private static readonly HashSet<KeyCode> _held = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> _down = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> _up = new HashSet<KeyCode>();
 
@@ -107,7 +114,19 @@ namespace UnityEngine
             _queued.Add(key);
         }
 
-        public static bool GetKey(KeyCode key) => _down.Contains(key);
+        public static void HoldKey(KeyCode key)
+        {
+            _queuedHolds.Add(key);
+        }
+
+        public static void ReleaseKey(KeyCode key)
+        {
+            _queuedReleases.Add(key);
+        }
+
+        public static bool IsHeld(KeyCode key) => _held.Contains(key) || _queuedHolds.Contains(key);
+
+        public static bool GetKey(KeyCode key) => _held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => _down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => _up.Contains(key);
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
@@ -116,25 +135,43 @@ namespace UnityEngine
 
         public static float GetAxis(string axisName) => 0f;
 
+        // Keys pressed for one frame and those let go come up; new presses and holds go down.
         internal static void BeginFrame()
         {
+            _up.UnionWith(_tapped);
+            _up.UnionWith(_queuedReleases);
+            _up.IntersectWith(_held);
+            _held.ExceptWith(_up);
+            _tapped.Clear();
+            _queuedReleases.Clear();
             _down.UnionWith(_queued);
+            _down.UnionWith(_queuedHolds);
+            _down.ExceptWith(_held);
+            _held.UnionWith(_down);
+            _tapped.UnionWith(_queued);
+            _tapped.IntersectWith(_down);
+            _tapped.ExceptWith(_queuedHolds);
             _queued.Clear();
+            _queuedHolds.Clear();
         }
 
         internal static void EndFrame()
         {
-            _up.Clear();
-            _up.UnionWith(_down);
             _down.Clear();
+            _up.Clear();
         }
 
         internal static void Reset()
         {
             _queued.Clear();
+            _queuedHolds.Clear();
+            _queuedReleases.Clear();
+            _tapped.Clear();
+            _held.Clear();
             _down.Clear();
             _up.Clear();
             mousePosition = Vector3.zero;
+            UnityEngine.EventSystems.HostInput.Reset();
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stands in for the engine's pointer input module: the host's clicks, typing, hovering and drags reach the UI handlers as the engine's event system sends them.
+// Stands in for the engine's pointer input module: the host's clicks, typing, pointer moves, hovering, held buttons and drags reach the UI handlers as the engine's event system sends them; a handler's exception is logged and delivery goes on.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -14,9 +14,167 @@ namespace UnityEngine.EventSystems
         private static GameObject _lastClicked;
         private static float _lastClickTime;
         private static int _clickCount;
+        // The press of a held button: the data, the object that took the press and the drag handler.
+        private static PointerEventData _press;
+        private static GameObject _pressed;
+        private static GameObject _dragged;
+        private static bool _dragging;
 
         // The object under the pointer, as the host last named it.
         internal static GameObject Hovered { get; private set; }
+
+        internal static void Reset()
+        {
+            _entered.Clear();
+            Hovered = null;
+            _lastClicked = null;
+            _clickCount = 0;
+            _press = null;
+            _pressed = _dragged = null;
+            _dragging = false;
+        }
+
+        /// <summary>
+        /// The object's rectangle on the screen: its RectTransform's rect at its world position and
+        /// scale (the overlay canvas counts in pixels). The stand-in lays nothing out, so this is where
+        /// the prefab and the code placed it.
+        /// </summary>
+        public static Rect ScreenRect(GameObject go)
+        {
+            Vector3 p = go.transform.position;
+            if (!(go.transform is RectTransform rt))
+            {
+                return new Rect(p.x, p.y, 0f, 0f);
+            }
+            Rect r = rt.rect;
+            Vector3 s = rt.lossyScale;
+            return new Rect(p.x + r.x * s.x, p.y + r.y * s.y, r.width * s.x, r.height * s.y);
+        }
+
+        /// <summary>The pointer moves to the middle of the object and over it (its pointer-enter runs); a held button drags on.</summary>
+        public static void Hover(GameObject target)
+        {
+            Vector2 centre = ScreenRect(target).center;
+            Input.mousePosition = new Vector3(centre.x, centre.y, 0f);
+            PointerEnter(target);
+            DragPressed();
+        }
+
+        /// <summary>
+        /// The pointer moves to the screen position. No UI is laid out for a hit test, so it stays over
+        /// the UI object it is over while it is inside that object's rectangle, and else leaves it
+        /// (pointer-exit) for what lies beneath (the map or the world). A held button drags what it pressed.
+        /// </summary>
+        public static void Point(Vector2 position)
+        {
+            Input.mousePosition = new Vector3(position.x, position.y, 0f);
+            GameObject over = Hovered;
+            if (over != null && over.activeInHierarchy && ScreenRect(over).Contains(position))
+            {
+                PointerEventData data = NewData(over);
+                data.pointerEnter = over;
+                for (Transform t = over.transform; t != null; t = t.parent)
+                {
+                    SendTo<IPointerMoveHandler>(t.gameObject, h => h.OnPointerMove(data));
+                }
+            }
+            else if (over != null)
+            {
+                PointerExit(over);
+            }
+            DragPressed();
+        }
+
+        /// <summary>
+        /// A mouse button goes down over the hovered UI object: pointer-down to the nearest handler,
+        /// and the nearest drag handler is made ready. Returns false when the pointer is over no UI.
+        /// </summary>
+        public static bool Press(PointerEventData.InputButton button)
+        {
+            Release(button);
+            GameObject over = Hovered;
+            if (!CanReach(over))
+            {
+                return false;
+            }
+            PointerEventData data = NewData(over);
+            data.button = button;
+            data.pointerPressRaycast = data.pointerCurrentRaycast;
+            if (EventSystem.current != null && over.GetComponentInParent<Selectable>() == null)
+            {
+                EventSystem.current.SetSelectedGameObject(null);
+            }
+            _press = data;
+            _pressed = Send<IPointerDownHandler>(over, h => h.OnPointerDown(data)) ?? Nearest<IPointerClickHandler>(over);
+            _dragged = Nearest<IDragHandler>(over);
+            _dragging = false;
+            if (_dragged != null)
+            {
+                SendTo<IInitializePotentialDragHandler>(_dragged, h => h.OnInitializePotentialDrag(data));
+            }
+            return true;
+        }
+
+        /// <summary>The held button comes up: pointer-up, the drag's end, and a click when the pointer is still over what it pressed and nothing was dragged.</summary>
+        public static void Release(PointerEventData.InputButton button)
+        {
+            PointerEventData data = _press;
+            if (data == null || data.button != button)
+            {
+                return;
+            }
+            _press = null;
+            data.position = Input.mousePosition;
+            data.pointerCurrentRaycast = new RaycastResult { gameObject = Hovered, screenPosition = data.position };
+            if (_pressed != null)
+            {
+                SendTo<IPointerUpHandler>(_pressed, h => h.OnPointerUp(data));
+            }
+            if (_dragging && _dragged != null)
+            {
+                SendTo<IEndDragHandler>(_dragged, h => h.OnEndDrag(data));
+            }
+            else if (_pressed != null && Hovered != null && Nearest<IPointerClickHandler>(Hovered) == _pressed)
+            {
+                data.clickCount = 1;
+                SendTo<IPointerClickHandler>(_pressed, h => h.OnPointerClick(data));
+            }
+            _pressed = _dragged = null;
+            _dragging = false;
+        }
+
+        // While a button is held over a drag handler, a pointer move begins the drag and drags on.
+        private static void DragPressed()
+        {
+            PointerEventData data = _press;
+            if (data == null || _dragged == null || !_dragged.activeInHierarchy)
+            {
+                return;
+            }
+            data.position = Input.mousePosition;
+            data.pointerCurrentRaycast = new RaycastResult { gameObject = Hovered, screenPosition = data.position };
+            if (!_dragging)
+            {
+                _dragging = true;
+                SendTo<IBeginDragHandler>(_dragged, h => h.OnBeginDrag(data));
+            }
+            SendTo<IDragHandler>(_dragged, h => h.OnDrag(data));
+        }
+
+        private static GameObject Nearest<T>(GameObject target) where T : class, IEventSystemHandler
+        {
+            for (Transform t = target.transform; t != null; t = t.parent)
+            {
+                foreach (Component component in t.GetComponents<Component>())
+                {
+                    if (component is T && (!(component is Behaviour behaviour) || behaviour.isActiveAndEnabled))
+                    {
+                        return t.gameObject;
+                    }
+                }
+            }
+            return null;
+        }
 
         // Sends pointer-down, up and click to the nearest handlers from the target up; a second click soon after counts as a double click.
         public static bool Click(GameObject target)
@@ -51,7 +209,14 @@ namespace UnityEngine.EventSystems
                 return;
             }
             TextEntryField field = selected.GetComponent<TextEntryField>();
-            field?.Type(text);
+            try
+            {
+                field?.Type(text);
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
         }
 
         // Enters the target and each parent not already entered; leaves those entered before that are not its parents.
@@ -167,6 +332,7 @@ namespace UnityEngine.EventSystems
             return null;
         }
 
+        // A handler that throws is logged, as the engine's event system does, and the others still get the event.
         private static bool SendTo<T>(GameObject go, Action<T> call) where T : class, IEventSystemHandler
         {
             bool found = false;
@@ -175,7 +341,14 @@ namespace UnityEngine.EventSystems
                 if (component is T handler && (!(component is Behaviour behaviour) || behaviour.isActiveAndEnabled))
                 {
                     found = true;
-                    call(handler);
+                    try
+                    {
+                        call(handler);
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogException(e);
+                    }
                 }
             }
             return found;

@@ -1,4 +1,4 @@
-// Stands in for the engine's UnityEngine.UI.InputField (and the text-entry part shared with TMPro.TMP_InputField): text, focus, typing and the edit events.
+// Stands in for the engine's UnityEngine.UI.InputField (and the text-entry part shared with TMPro.TMP_InputField): text, focus, a caret, typing, Backspace/Delete and the edit events.
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -45,6 +45,9 @@ namespace UnityEngine.UI
 
         public bool isFocused => _focused;
 
+        // Where typed text goes in; setting the text puts it at the end.
+        public int caretPosition { get; set; }
+
         public void SetTextWithoutNotify(string input)
         {
             SetText(input, false);
@@ -84,10 +87,12 @@ namespace UnityEngine.UI
             }
             foreach (char c in input)
             {
-                char accepted = Validate(_text, _text.Length, c);
+                int at = Math.Clamp(caretPosition, 0, _text.Length);
+                char accepted = Validate(_text, at, c);
                 if (accepted != '\0')
                 {
-                    SetText(_text + accepted, true);
+                    SetText(_text.Insert(at, accepted.ToString()), true);
+                    caretPosition = at + 1;
                 }
             }
         }
@@ -101,12 +106,29 @@ namespace UnityEngine.UI
         {
         }
 
-        // Return submits and ends the edit; losing the selection ends it too.
+        // Return submits and ends the edit; losing the selection ends it too. Backspace and Delete take
+        // out the character before and after the caret; the arrows, Home and End move the caret.
         protected void Update()
         {
             if (!_focused)
             {
                 return;
+            }
+            int caret = Math.Clamp(caretPosition, 0, _text.Length);
+            if (Input.GetKeyDown(KeyCode.Backspace) && caret > 0)
+            {
+                SetText(_text.Remove(caret - 1, 1), true);
+                caretPosition = caret - 1;
+            }
+            else if (Input.GetKeyDown(KeyCode.Delete) && caret < _text.Length)
+            {
+                SetText(_text.Remove(caret, 1), true);
+                caretPosition = caret;
+            }
+            else if (Input.GetKeyDown(KeyCode.LeftArrow) || Input.GetKeyDown(KeyCode.RightArrow) || Input.GetKeyDown(KeyCode.Home) || Input.GetKeyDown(KeyCode.End))
+            {
+                caretPosition = Input.GetKeyDown(KeyCode.Home) ? 0 : Input.GetKeyDown(KeyCode.End) ? _text.Length
+                    : Math.Clamp(caret + (Input.GetKeyDown(KeyCode.LeftArrow) ? -1 : 1), 0, _text.Length);
             }
             if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter))
             {
@@ -133,6 +155,7 @@ namespace UnityEngine.UI
                 return;
             }
             _text = input;
+            caretPosition = input.Length;
             OnTextSet();
             if (notify)
             {

@@ -119,7 +119,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Slider : Selectable
+    public class Slider : Selectable, IDragHandler
     {
         [Serializable]
         public class SliderEvent : UnityEvent<float>
@@ -177,6 +177,27 @@ namespace UnityEngine.UI
         public void SetValueWithoutNotify(float input)
         {
             Set(input, false);
+        }
+
+        // A press or a drag sets the value from where the pointer lies along the slider's rectangle, left to right.
+        public override void OnPointerDown(PointerEventData eventData)
+        {
+            base.OnPointerDown(eventData);
+            SetFromPointer(eventData.position);
+        }
+
+        public void OnDrag(PointerEventData eventData)
+        {
+            SetFromPointer(eventData.position);
+        }
+
+        private void SetFromPointer(Vector2 position)
+        {
+            Rect rect = HostInput.ScreenRect(gameObject);
+            if (IsInteractable() && rect.width > 0f)
+            {
+                Set(_minValue + (_maxValue - _minValue) * Math.Clamp((position.x - rect.xMin) / rect.width, 0f, 1f), true);
+            }
         }
 
         private void Set(float input, bool notify)
