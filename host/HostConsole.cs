@@ -98,9 +98,6 @@ namespace MELLAFEN.Host
                     HostInput.Type(argument);
                     RunFrames(1);
                     return true;
-                case "dbg":
-                    foreach (GameObject g in Named(argument).Take(5)) output.WriteLine(PathOf(g.transform) + " " + string.Join(",", g.GetComponents<Component>().Select(c => c.GetType().Name)));
-                    return true;
                 case "frames":
                     RunFrames(int.TryParse(argument, out int count) ? count : 1);
                     return true;

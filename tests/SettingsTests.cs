@@ -86,6 +86,17 @@ namespace MELLAFEN.Tests
         }
 
         [Fact]
+        public void TheMusicSliderDraggedToItsRightEndSetsTheFullVolumeKeptAtTheNextStart()
+        {
+            BootToSettings();
+            Game.Run("click _soundButton", "hover _musicVolumeSlider", "press Mouse0", "point 5000 0", "release Mouse0", "key Escape", "frames 2");
+            Assert.Equal(1f, SingletonMonoBehaviour<SoundController>.Instance.MusicVolume);
+
+            Restart();
+            Assert.Equal(1f, SingletonMonoBehaviour<SoundController>.Instance.MusicVolume);
+        }
+
+        [Fact]
         public void ARebindTakesTheKeysFromAnotherKeyOfTheSameLayoutAndBothAreKept()
         {
             BootToSettings();

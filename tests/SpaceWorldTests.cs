@@ -10,6 +10,20 @@ namespace MELLAFEN.Tests
         private static SpaceGameMode Space => SingletonMonoBehaviour<SpaceGameMode>.Instance;
 
         [Fact]
+        public void TheStationPanelsTooltipShowsTheStationsStatusWhileThePointerIsOverIt()
+        {
+            UnityEngine.Random.InitState(3);
+            StartNewGame();
+            Station station = Space.Get<Stations>().Values.First(s => s.SpaceObjectId == Data.Global.StartSpaceObjectId);
+            StationStatus status = StationSystem.GetStationStatus(Space.Get<Missions>(), Space.Get<Factions>(), Space.SpaceTime, station);
+
+            Game.Run("hover SpaceStationPanel(Clone)");
+            Assert.Contains($"Value: {Localization.Get("station.status." + status)}", Game.Screen());
+            Game.Run("point 1900 1000");
+            Assert.DoesNotContain("[PropertiesTooltip]", Game.Screen());
+        }
+
+        [Fact]
         public void AtTheFastestSpeedDaysPassAndTheStationsFactionsAndNewsOfTheWorldMove()
         {
             string errors = StartNewGame();
