@@ -1,4 +1,4 @@
-// Stand-in for the engine's Input and KeyCode: keys and the mouse as the host sets them for one frame.
+// Stand-in for the engine's Input and KeyCode: keys and the mouse as the host sets them, for one frame or held across frames.
 using System.Collections.Generic;
 
 namespace UnityEngine

@@ -1,4 +1,4 @@
-// Stands in for the engine's UnityEngine.UI selectables: Selectable, Button, Toggle, Slider and Scrollbar. They hold their values and raise their events.
+// Stands in for the engine's UnityEngine.UI selectables: Selectable, Button, Toggle, Slider and Scrollbar. They hold their values and raise their events; a slider follows a press and a drag along it.
 using System;
 using UnityEngine;
 using UnityEngine.Events;
