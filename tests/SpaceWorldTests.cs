@@ -12,9 +12,10 @@ namespace MELLAFEN.Tests
         [Fact]
         public void TheStationPanelsTooltipShowsTheStationsStatusWhileThePointerIsOverIt()
         {
-            UnityEngine.Random.InitState(3);
             StartNewGame();
             Station station = Space.Get<Stations>().Values.First(s => s.SpaceObjectId == Data.Global.StartSpaceObjectId);
+            // A station with a mission shows the mission's tooltip instead.
+            Space.Get<Missions>().Values.RemoveAll(m => m.StationId == station.Id);
             StationStatus status = StationSystem.GetStationStatus(Space.Get<Missions>(), Space.Get<Factions>(), Space.SpaceTime, station);
 
             Game.Run("hover SpaceStationPanel(Clone)");
