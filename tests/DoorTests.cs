@@ -70,6 +70,10 @@ namespace MELLAFEN.Tests
             Door loaded = Dungeon.Get<MapObstacles>().Get<Door>(doorCell.X, doorCell.Y).Door;
             Assert.Equal(Door.DoorState.Remains, loaded.State);
             Assert.Equal(MapCellSpecialFlag.DoorRemains, Dungeon.Get<MapGrid>().GetCell(doorCell).specialFlag);
+            // The turns go on in the loaded raid.
+            int turn = Dungeon.Get<RaidMetadata>().TurnNumber;
+            errors += Game.CaptureErrors(() => Game.Run("key Space", "frames 60", "key Space", "frames 60"));
+            Assert.True(Dungeon.Get<RaidMetadata>().TurnNumber > turn);
             Assert.True(!errors.Contains("Exception"), errors);
         }
 
