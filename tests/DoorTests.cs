@@ -10,10 +10,9 @@ namespace MELLAFEN.Tests
         public void ADoorOpensAsThePlayerWalksThroughAndTheRaidOfABrokenDoorIsSavedAndLoaded()
         {
             string errors = RaidStartTests.StartStationVisit();
-            // The raid's chances are fixed from here on. Its layout is the clock's: any closed door the generation placed
+            // Any closed door the generation placed
             // with free floor on both sides will do (left and right of a vertical one, below and above a horizontal one),
             // where the mouse points at nothing else.
-            Random.InitState(7);
             MapGrid grid = Dungeon.Get<MapGrid>();
             Creatures creatures = Dungeon.Get<Creatures>();
             Player player = creatures.Player;
