@@ -12,9 +12,14 @@ namespace MELLAFEN.Tests
         [Fact]
         public void TheStationPanelsTooltipShowsTheStationsStatusWhileThePointerIsOverIt()
         {
-            StartNewGame();
+            string errors = StartNewGame();
             Station station = Space.Get<Stations>().Values.First(s => s.SpaceObjectId == Data.Global.StartSpaceObjectId);
-            // A station with a mission shows the mission's tooltip instead.
+            // The start station has two missions: its tooltip shows theirs, each with its difficulty in skulls.
+            errors += Game.CaptureErrors(() => Game.Run("hover SpaceStationPanel(Clone)", "frames 2"));
+            Assert.Contains($"Name: {Localization.Get("ui.property.MissionDifficulty")}", Game.Screen());
+            Assert.True(!errors.Contains("Exception"), errors);
+            Game.Run("point 1900 1000");
+            // With none, the station's own.
             Space.Get<Missions>().Values.RemoveAll(m => m.StationId == station.Id);
             StationStatus status = StationSystem.GetStationStatus(Space.Get<Missions>(), Space.Get<Factions>(), Space.SpaceTime, station);
 
