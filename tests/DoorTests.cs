@@ -10,42 +10,40 @@ namespace MELLAFEN.Tests
         public void ADoorOpensAsThePlayerWalksThroughAndTheRaidOfABrokenDoorIsSavedAndLoaded()
         {
             string errors = RaidStartTests.StartStationVisit();
-            // Any closed door the generation placed
-            // with free floor on both sides will do (left and right of a vertical one, below and above a horizontal one),
-            // where the mouse points at nothing else.
+            // Any closed door the generation placed with free floor on both sides will do (left and right of a vertical
+            // one, below and above a horizontal one).
             MapGrid grid = Dungeon.Get<MapGrid>();
             Creatures creatures = Dungeon.Get<Creatures>();
             Player player = creatures.Player;
             (Door door, CellPosition from, CellPosition to) = Dungeon.Get<MapObstacles>().Doors
                 .Select(d => (d, Side(d, -1), Side(d, 1)))
-                .First(s => s.Item1.State == Door.DoorState.Closed && IsFreeFloor(s.Item2) && IsFreeFloor(s.Item3)
-                    && PointsAtOnly(s.Item1, s.Item1.MapObstacle.Position) && PointsAtOnly(s.Item1, s.Item3));
+                .First(s => s.Item1.State == Door.DoorState.Closed && IsFreeFloor(s.Item2) && IsFreeFloor(s.Item3));
             CellPosition doorCell = door.MapObstacle.Position;
             // The guards go to the floor farthest from the door, the player to its one side, out of their sight.
             CellPosition far = Enumerable.Range(0, grid.MaxWidth * grid.MaxHeight).Select(i => new CellPosition(i % grid.MaxWidth, i / grid.MaxWidth))
                 .Where(p => IsFreeFloor(p) && creatures.GetCreature(p) == null).OrderByDescending(p => CellPosition.Distance(p, doorCell)).First();
             errors += Game.CaptureErrors(() =>
             {
-                Game.Run("key BackQuote", "frames 2");
-                PointAt(far);
+                Game.Run("key BackQuote", "frames 2", $"cell {far.X} {far.Y}");
                 foreach (Creature guard in creatures.Monsters.ToList())
                 {
                     Game.Run("type tp_cursor " + guard.CreatureData.UniqueId, "key Return");
                 }
-                PointAt(from);
-                Game.Run("type invis", "key Return", "type explore_map", "key Return", "type tp_cursor", "key Return", "key BackQuote", "frames 2");
+                Game.Run($"cell {from.X} {from.Y}", "type invis", "key Return", "type explore_map", "key Return", "type tp_cursor", "key Return", "key BackQuote", "frames 2");
                 Assert.Equal(from, player.CreatureData.Position);
 
                 // A click on the door opens it, a second steps into the doorway, a third out on the other side.
                 foreach (CellPosition cell in new[] { doorCell, doorCell, to })
                 {
-                    PointAt(cell);
-                    Game.Run("key Mouse0", "frames 120");
+                    Game.Run($"cell {cell.X} {cell.Y}", "key Mouse0", "frames 120");
                 }
             });
             Assert.Equal(to, player.CreatureData.Position);
             Assert.Equal(Door.DoorState.Opened, door.State);
             Assert.Equal(MapCellSpecialFlag.OpenedDoor, grid.GetCell(doorCell).specialFlag);
+            // A click on the cell beside the door reads that cell, not the door: the walk back ends there.
+            errors += Game.CaptureErrors(() => Game.Run($"cell {from.X} {from.Y}", "key Mouse0", "frames 120"));
+            Assert.Equal(from, player.CreatureData.Position);
 
             // A blow that breaks the door leaves its remains; the raid, saved on the way to the main menu, loads again.
             var blow = new DamageHitInfo { finalDmg = 1000 };
@@ -89,24 +87,6 @@ namespace MELLAFEN.Tests
             MapCell cell = Dungeon.Get<MapGrid>().GetCell(position);
             return cell != null && cell.Type == MapCellType.Floor && cell.specialFlag == MapCellSpecialFlag.None && !cell.IsObjBlockPass
                 && Dungeon.Get<ItemsOnFloor>().IsEmpty(position.X, position.Y);
-        }
-
-        /// <summary>
-        /// The mouse over the cell, as the raid's camera maps screen to world: the top of the cell, off the figure of a
-        /// player beside or below it.
-        /// </summary>
-        private static void PointAt(CellPosition cell)
-        {
-            MapRenderer renderer = Dungeon.Get<MapRenderer>();
-            Input.mousePosition = renderer.WorldToScreenPos(renderer.ConvertPosAndOffsetToWorld(cell, new CellPosition(14, 26)));
-        }
-
-        /// <summary>Whether the mouse over the cell points at no other map object than the door (a click would go there).</summary>
-        private static bool PointsAtOnly(Door door, CellPosition cell)
-        {
-            PointAt(cell);
-            MapSystem.RaycastUnderCursor(Dungeon.Get<GameCamera>(), Dungeon.Get<Creatures>(), Dungeon.Get<ItemsOnFloor>(), Dungeon.Get<MapObstacles>(), Dungeon.Get<MapEntities>(), out MapObstacle pointed, out _);
-            return pointed == null || pointed == door.MapObstacle;
         }
     }
 }
