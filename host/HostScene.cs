@@ -113,7 +113,8 @@ namespace MELLAFEN.Host
             var tracker = gameCamera.gameObject.AddComponent<GraphicChangedTracker>();
             Set(tracker, "_camera", gameCamera.GetComponent<Camera>());
             Set(tracker, "_environmentManager", environment);
-            Set(mapRenderer.CorpseDecoyPool, "_prefab", Prefab(typeof(CorpseDecoy)));
+            // A corpse out of sight is stood for by a decoy posed on its death frame.
+            Set(mapRenderer.CorpseDecoyPool, "_prefab", Resources.Load("Creatures/CorpseDecoy"));
             // The fire drawer's tiles: one of each kind, told apart by the tile itself.
             var fireKeeper = ScriptableObject.CreateInstance<FireKeeper>();
             foreach (string kind in new[] { "_smallFire", "_largeFire", "_staticSmallFire", "_staticLargeFire" })
