@@ -78,6 +78,8 @@ namespace MELLAFEN.Host
             Set(modules[Array.IndexOf(Services, typeof(TooltipFactory))].transform.Find("_itemPropertiesPool").GetComponent<Pool>(), "_prefab", Resources.Load("UI/Parts/TooltipProperty"));
             // Their damage types (a dressing's heal chances, an armor's resists) in pooled icons.
             Set(modules[Array.IndexOf(Services, typeof(TooltipFactory))].transform.Find("_resistIconsPool").GetComponent<Pool>(), "_prefab", Resources.Load("UI/Parts/ResistIconTooltip"));
+            // Mission tooltips part their sides with pooled break lines.
+            Set(modules[Array.IndexOf(Services, typeof(TooltipFactory))].transform.Find("_breakLinesPool").GetComponent<Pool>(), "_prefab", Resources.Load("UI/Parts/TooltipBreakLine"));
 
             if (editor)
             {
