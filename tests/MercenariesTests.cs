@@ -117,6 +117,40 @@ namespace MELLAFEN.Tests
         }
 
         [Fact]
+        public void TheCargoSlotsContextMenuFitsAnImplantAndUnlocksAMercenaryDatadisk()
+        {
+            string errors = StartInSpace();
+            ItemStorage cargo = Space.Get<MagnumCargo>().ShipCargo[0];
+            ImplantInCargo(cargo);
+            cargo.AddItemAndReshuffleOptional(ItemFactory.Instance.CreateForInventory("datadisk_merc_scout"));
+            Mercenary merc = Mercenaries.Values[0];
+            errors += Game.CaptureErrors(() =>
+            {
+                Game.Run("click _shipButton", "frames 3");
+                for (int i = 0; i < 10 && UI.IsShowing<NarrativeTextScreen>(); i++)
+                {
+                    Game.Run("click _okButton", "frames 2");
+                }
+                Game.Run("click _mercenariesButton", "frames 3", "click _implantsIcon", "frames 3");
+
+                // The implant's cargo slot, hovered, shows its tooltip; the right button opens its menu.
+                Assert.Contains("mplant Reflex", Game.Run("hover " + Slot("implant_reflex"), "screen"));
+                Assert.Contains("captionText: Implant", Game.Run("key Mouse1", "frames 2", "screen"));
+                Game.Run("click Command1", "frames 2");
+                Assert.Equal(new[] { "implant_reflex" }, merc.CreatureData.WoundSlotMap["human_head"].InstalledImplants);
+                Assert.False(cargo.ContainsItem("implant_reflex"));
+
+                // A moment later, the disk's menu: Take, then Unlock datadisk.
+                Assert.Contains("atadisk Merc Scout", Game.Run("frames 30", "hover " + Slot("datadisk_merc_scout"), "screen"));
+                Assert.Contains("captionText: Unlock datadisk", Game.Run("key Mouse1", "frames 2", "screen"));
+                Game.Run("click Command2", "frames 3");
+            });
+            Assert.Equal(MercenaryState.Cloning, Mercenaries.Get("merc_scout").State);
+            Assert.False(cargo.ContainsItem("datadisk_merc_scout"));
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        [Fact]
         public void APerkLevelsUpOnlyOnceItsActionsFillItsExperienceAndARankNeverByActions()
         {
             StartInSpace();
@@ -224,6 +258,18 @@ namespace MELLAFEN.Tests
         {
             ItemInteractionSystem.UnlockDatadisk(Mercenaries, Space.SpaceTime, Space.Get<MagnumProjects>(), Space.Get<Statistics>(),
                 Space.Get<MagnumCargo>(), Space.Get<Difficulty>(), Space.Get<PerkFactory>(), disk);
+        }
+
+        /// <summary>The slot showing the item, by the name the host's commands take.</summary>
+        private static string Slot(string itemId)
+        {
+            for (int n = 1; ; n++)
+            {
+                if (MELLAFEN.Host.HostConsole.Find($"ItemSlot(Clone)#{n}").GetComponent<ItemSlot>().Item?.Id == itemId)
+                {
+                    return $"ItemSlot(Clone)#{n}";
+                }
+            }
         }
 
         private static BasePickupItem ImplantInCargo(ItemStorage cargo)

@@ -44,11 +44,13 @@ namespace MELLAFEN.Tests
         [Fact]
         public void HardPickedByAClickOnItsPanelIsTheNewGamesDifficulty()
         {
-            StartNewGame(() => Assert.True(UnityEngine.EventSystems.HostInput.Click(
-                UnityEngine.Object.FindObjectsOfType<DifficultyPanel>().Single(p => p.PresetId == "Hard").gameObject)));
+            // The third of the difficulty screen's panels.
+            StartNewGame(() => Game.Run("click DifficultyPanel(Clone)#3", "frames 2"));
 
             Assert.Contains("[SpaceHudScreen]", Game.Screen());
             Assert.Equal("Hard", Space.Get<Difficulty>().Preset.Id);
+            // Hard starts with a single mercenary.
+            Assert.Single(Space.Get<Mercenaries>().Values);
         }
 
         [Fact]

@@ -49,6 +49,32 @@ namespace MELLAFEN.Tests
         }
 
         [Fact]
+        public void OnAMissionRaidAStepBringsTheGuardInSightAndAClickOnTheCellTheScreenNamesShootsIt()
+        {
+            string errors = MissionRaidTests.StartMission(ProceduralMissionType.Elimination);
+            Player player = Dungeon.Get<Creatures>().Player;
+            Assert.True(player.CreatureData.Inventory.TakeOrEquip(SingletonMonoBehaviour<ItemFactory>.Instance.CreateForInventory("pistol_p9")));
+            int ammo = player.CreatureData.Inventory.CurrentWeapon.Comp<WeaponComponent>().CurrentAmmo;
+            Assert.DoesNotContain("mob_", Game.Screen());
+
+            // A step into the room, and the screen lists the guard with its cell.
+            errors += Game.CaptureErrors(() => { ClickCell(new CellPosition(player.CreatureData.Position.X + 1, player.CreatureData.Position.Y + 1)); Game.Run("frames 90"); });
+            string[] seen = Game.Screen().Split('\n').Single(l => l.StartsWith("  mob_guard: ")).Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            var cell = new CellPosition(int.Parse(seen[1]), int.Parse(seen[2]));
+            Creature guard = Dungeon.Get<Creatures>().GetMonster(cell.X, cell.Y);
+            int health = guard.CreatureData.Health.Value;
+
+            // Shots until one hits (a shot may miss).
+            for (int shot = 0; shot < 10 && guard.CreatureData.Health.Value == health; shot++)
+            {
+                errors += Game.CaptureErrors(() => { ClickCell(cell); Game.Run("frames 90"); CloseMessages(); });
+            }
+            Assert.True(guard.CreatureData.Health.Value < health);
+            Assert.True(player.CreatureData.Inventory.CurrentWeapon.Comp<WeaponComponent>().CurrentAmmo < ammo);
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        [Fact]
         public void APathBetweenCellsOnTwoSidesOfAWallGoesAroundIt()
         {
             RaidStartTests.StartStationVisit();

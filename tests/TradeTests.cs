@@ -67,6 +67,41 @@ namespace MELLAFEN.Tests
         }
 
         [Fact]
+        public void WhileAMissionStandsTheStationOpensItsRaidAndOnceTheMissionHasExpiredTwoBoardsAreBought()
+        {
+            Game.Boot();
+            string errors = Game.CaptureErrors(() => Game.Run("key Space", "frames 2", "click _okButton", "click NewGame", "frames 2",
+                "click _newSlotButton", "frames 2", "click _startBtn", "frames 900"));
+            Station station = Space.Get<Stations>().Values.First(s => s.SpaceObjectId == Data.Global.StartSpaceObjectId);
+            Faction owner = Space.Get<Factions>().Get(station.OwnerFactionId);
+            Mission mission = Space.Get<Missions>().Get(station.Id);
+            Assert.NotNull(mission);
+            // Hovered, the station shows its mission with the time it has left.
+            errors += Game.CaptureErrors(() => Assert.Contains(FormatHelper.ToLocalizedDaysAndHours(mission.ExpireTime - Space.SpaceTime.Time),
+                Game.Run("hover SpaceStationPanel(Clone)", "frames 2", "screen")));
+            errors += Game.CaptureErrors(() => Game.Run("click SpaceStationPanel(Clone)/_button", "frames 2"));
+            Assert.Contains("[PrepareRaidScreen]", Game.Screen());
+
+            // Back in space the mission runs out; the station has two boards and the owner pays points.
+            errors += Game.CaptureErrors(() => Game.Run("click PrepareRaidScreen/_backButton", "frames 2"));
+            mission.ExpireTime = Space.SpaceTime.Time;
+            StationSystem.AddItemToStationStorage(Space.Get<Factions>(), station, "circuit_board", 2);
+            owner.PlayerTradePoints = 40;
+            int price = TradeSystem.GetItemBuyPrice(Space.Get<MagnumProgression>(), owner, station, Space.Get<ItemsPrices>(), "circuit_board");
+            errors += Game.CaptureErrors(() =>
+            {
+                Game.Run("frames 2", "click SpaceStationPanel(Clone)/_button", "frames 2");
+                Assert.Contains("[FastTradeScreen]", Game.Screen());
+                Game.Run("click _stationTabsView/_tabsRoot/ItemTab(Clone)#2", "frames 2", "click StationTradeItemPanel(Clone)/_increaseButton#1",
+                    "frames 1", "click StationTradeItemPanel(Clone)/_increaseButton#1", "frames 2", "click _cargoTradePage/_buyButton", "frames 2");
+            });
+            Assert.Null(Space.Get<Missions>().Get(station.Id));
+            Assert.Equal(2, Space.Get<MagnumCargo>().ShipCargo.Sum(s => s.CountItems("circuit_board")));
+            Assert.Equal(40 - 2 * price, owner.PlayerTradePoints);
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        [Fact]
         public void TheTradeShuttleTakesCargoByControlClickSellsItAtAnotherOrbitsStationAndBringsBackWhatItGot()
         {
             string errors = StartAtPeacefulStation(out Station station, out Faction owner);
