@@ -27,13 +27,11 @@ namespace MELLAFEN.Tests
             RaidStartTests.StartStationVisit();
             CellPosition guard = Dungeon.Get<Creatures>().Monsters.First(m => m.CreatureData.MobClassId == "mob_guard").CreatureData.Position;
             Inventory inventory = Dungeon.Get<Creatures>().Player.CreatureData.Inventory;
-            MapRenderer renderer = Dungeon.Get<MapRenderer>();
             string errors = Game.CaptureErrors(() =>
             {
                 // The guard dies where it stands; the player is brought onto its corpse's cell and opens the inventory there.
                 Game.Run("key BackQuote", "frames 2", "type kill_all", "key Return", "key BackQuote", "frames 60");
-                Input.mousePosition = renderer.WorldToScreenPos(renderer.ConvertPosAndOffsetToWorld(guard, new CellPosition(14, 14)));
-                Game.Run("key BackQuote", "frames 2", "type tp_cursor", "key Return", "key BackQuote", "frames 2", "key I", "frames 3");
+                Game.Run($"cell {guard.X} {guard.Y}", "key BackQuote", "frames 2", "type tp_cursor", "key Return", "key BackQuote", "frames 2", "key I", "frames 3");
                 Assert.True(UI.IsShowing<CorpseInspectWindow>());
                 ItemSlot grenade = Object.FindObjectsOfType<ItemSlot>().First(s => s.isActiveAndEnabled && s.Item != null && s.Item.Id == "frag_grenade");
                 HostInput.PointerEnter(grenade.gameObject);
