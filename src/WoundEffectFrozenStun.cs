@@ -5,15 +5,18 @@ namespace MELLAFEN
 	/// </summary>
 	public class WoundEffectFrozenStun : WoundEffect, IEffectWithVisualState
 	{
-		[Inject(false)] private readonly RaidMetadata _raidMetadata;
-		[Inject(false)] private readonly CombatLog _combatLog;
+		[Inject(false)] protected readonly RaidMetadata _raidMetadata;
+		[Inject(false)] protected readonly CombatLog _combatLog;
 		
 		[Save]
 		public int DurationValue { get; set; }
 
 		public override string LocalizedDesc => EffectTag;
 
-		public CreatureVisualState CreatureVisualState => CreatureVisualState.Frozen;
+		public virtual CreatureVisualState CreatureVisualState => CreatureVisualState.Frozen;
+
+		/// <summary>The parent wound's progression level when the stun is over.</summary>
+		protected virtual int AfterProgressionLevel => Data.Global.FrozenStunAfterProgressionLevel;
 
 		public override float ViewValue => DurationValue;
 
@@ -48,7 +51,7 @@ namespace MELLAFEN
 				// unchanged.
 				StatusEffectsSystem.ChangeProgressionLevel(
 					ParentWoundId,
-					Data.Global.FrozenStunAfterProgressionLevel,
+					AfterProgressionLevel,
 					_creature.CreatureData.EffectsController,
 					true);
 				
@@ -75,6 +78,11 @@ namespace MELLAFEN
 				ParentWoundId,
 				true);
 			
+			AddLogEntry();
+		}
+
+		protected virtual void AddLogEntry()
+		{
 			CombatLogSystem.AddFrozenStunEntry(_raidMetadata, _combatLog, _creature);
 		}
 		
