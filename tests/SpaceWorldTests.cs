@@ -30,6 +30,20 @@ namespace MELLAFEN.Tests
         }
 
         [Fact]
+        public void TheFactionWindowsDiplomacyPanelOpensTheDiplomacyTooltip()
+        {
+            string errors = StartNewGame();
+            // The HUD's news line opens the factions screen; a faction's panel opens its window.
+            errors += Game.CaptureErrors(() => Game.Run("click _newsLineButton", "frames 2", "click FactionPanel(Clone)/_button", "frames 2",
+                "hover _diplomacyStatPanel", "frames 2"));
+            string screen = Game.Screen();
+            Assert.Contains("[FactionWindow]", screen);
+            Assert.Contains(Localization.Get("ui.label.faction_diplomacy_shortdesc"), screen);
+            Assert.Contains(Localization.Get("ui.label.no_information"), screen);
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        [Fact]
         public void AtTheFastestSpeedDaysPassAndTheStationsFactionsAndNewsOfTheWorldMove()
         {
             string errors = StartNewGame();
