@@ -16,6 +16,7 @@ namespace MELLAFEN
         [SerializeField] private Sprite _independentSprite;
 
         private Faction _faction;
+        private bool _showedTooltip;
 
         public event Action OnClick = () => { };
 
@@ -38,12 +39,25 @@ namespace MELLAFEN
             if (_faction != null)
             {
                 SingletonMonoBehaviour<TooltipFactory>.Instance.BuildFactionTypeTooltip(_faction);
+                _showedTooltip = true;
             }
         }
 
         public void OnPointerExit(PointerEventData eventData)
         {
-            SingletonMonoBehaviour<TooltipFactory>.Instance.HideTooltip();
+            if (_showedTooltip)
+            {
+                SingletonMonoBehaviour<TooltipFactory>.Instance.HideTooltip();
+            }
+            _showedTooltip = false;
+        }
+
+        /// <summary>
+        /// Closing the faction window under the pointer would otherwise leave the tooltip on screen.
+        /// </summary>
+        private void OnDisable()
+        {
+            OnPointerExit(null);
         }
     }
 }
