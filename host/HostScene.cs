@@ -80,6 +80,16 @@ namespace MELLAFEN.Host
             Set(modules[Array.IndexOf(Services, typeof(TooltipFactory))].transform.Find("_resistIconsPool").GetComponent<Pool>(), "_prefab", Resources.Load("UI/Parts/ResistIconTooltip"));
             // A line between two parts of a tooltip (a station's two missions).
             Set(modules[Array.IndexOf(Services, typeof(TooltipFactory))].transform.Find("_breakLinesPool").GetComponent<Pool>(), "_prefab", Resources.Load("UI/Parts/TooltipBreakLine"));
+            // The factory sits on the interface's canvas: the blocks it puts in a tooltip (no data, experience...)
+            // are interface objects, laid out as its rows are.
+            foreach (Transform part in modules[Array.IndexOf(Services, typeof(TooltipFactory))].transform)
+            {
+                part.gameObject.AddComponent<RectTransform>();
+            }
+            // A tooltip's price and count sit in its price block, hidden with it when a tooltip shows no price.
+            Transform tooltip = modules[Array.IndexOf(Services, typeof(TooltipFactory))].transform.Find("_tooltip");
+            tooltip.Find("_price").SetParent(tooltip.Find("_priceBlock"), false);
+            tooltip.Find("_count").SetParent(tooltip.Find("_priceBlock"), false);
 
             if (editor)
             {
