@@ -122,6 +122,15 @@ namespace MELLAFEN.Host
                 Set(fireKeeper, kind, new[] { ScriptableObject.CreateInstance<UnityEngine.Tilemaps.AnimatedTile>() });
             }
             Set(dungeon.GetComponent<DungeonGameMode>(), "_fireKeeper", fireKeeper);
+            // The minimap's tilesets, each of blank tiles for every index of the tile layout (a wall's is the last, 47).
+            var minimapTiles = Enumerable.Repeat<UnityEngine.Tilemaps.TileBase>(ScriptableObject.CreateInstance<UnityEngine.Tilemaps.Tile>(), CornerWallTileset.DefaultFacadeWall + 1).ToArray();
+            foreach ((string field, Type type) in new[] { ("_minimapFloorTileset", typeof(SurfaceTileset)), ("_minimapDeepTileset", typeof(SurfaceTileset)),
+                ("_minimapLowGroundTileset", typeof(SurfaceTileset)), ("_minimapCornerWallTileset", typeof(CornerWallTileset)), ("_minimapFacadeWallTileset", typeof(FacadeWallTileset)) })
+            {
+                var tileset = (BaseTileset)ScriptableObject.CreateInstance(type);
+                tileset.Tiles = minimapTiles;
+                Set(dungeon.GetComponentInChildren<FogOfWar>(true), field, tileset);
+            }
             Set(modules[Array.IndexOf(Services, typeof(ItemFactory))].GetComponent<ItemFactory>(), "_itemOnFloorPrefab", Prefab(typeof(ItemOnFloor)));
             // Thrown grenades fly as views from the entity factory's pool.
             Set(modules[Array.IndexOf(Services, typeof(MapEntityFactory))].GetComponent<MapEntityFactory>().grenadesPool, "_prefab", Prefab(typeof(GrenadeEntityView)));
