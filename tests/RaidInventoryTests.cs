@@ -138,6 +138,27 @@ namespace MELLAFEN.Tests
             Assert.True(!errors.Contains("Exception"), errors);
         }
 
+        [Fact]
+        public void TheHelmetCtrlClickedAtTheArsenalIsWornAndTheContextMenuTakesItOffAndPutsItOn()
+        {
+            string errors = RaidStartTests.StartStationVisit(atArsenal: () => FitFromCargo("helmet_light"));
+            Inventory inventory = Dungeon.Get<Creatures>().Player.CreatureData.Inventory;
+            BasePickupItem helmet = inventory.HelmetSlot.First;
+            Assert.Equal("helmet_light", helmet?.Id);
+            errors += Game.CaptureErrors(() =>
+            {
+                Game.Run("key I", "frames 3");
+                RightClick(Slot("helmet_light"));
+                ClickCommand("ui.context.Unequip");
+                Assert.Contains(helmet, inventory.BackpackStore.Items);
+                RightClick(Slot("helmet_light"));
+                ClickCommand("ui.context.Equip");
+            });
+
+            Assert.Same(helmet, inventory.HelmetSlot.First);
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
         private static IEnumerable<BodyPartWound> Wounds(Player player) => player.CreatureData.EffectsController.OfType<BodyPartWound>().ToList();
 
         private static int Ammo(Inventory inventory) => inventory.BackpackStore.Items.Where(i => i.Id == "ammo_9mm").Sum(i => i.StackCount);

@@ -171,6 +171,16 @@ namespace MELLAFEN.Tests
             Assert.Equal(accuracy, player.CreatureData.GetRangeAccuracyNorm());
         }
 
+        [Fact]
+        public void KeyMOpensTheMinimapOfTheRaid()
+        {
+            string errors = RaidStartTests.StartStationVisit();
+            errors += Game.CaptureErrors(() => Game.Run("key M", "frames 3"));
+
+            Assert.Contains("[MinimapScreen]", Game.Screen());
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
         private static DungeonGameMode Dungeon => SingletonMonoBehaviour<DungeonGameMode>.Instance;
 
         private static IEnumerable<CellPosition> Neighbours(CellPosition position)
