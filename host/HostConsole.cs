@@ -119,9 +119,9 @@ namespace MELLAFEN.Host
         }
 
         /// <summary>
-        /// The object of that name or path; `name#n` is the n-th active object of the name (or ending in
-        /// that path), counted top to bottom through the scene; a name with a `/` that no path matches is
-        /// taken as a name.
+        /// The object of that path, or the first active object of that name counted top to bottom through
+        /// the scene; `name#n` is the n-th (of the name, or ending in that path); a name with a `/` that no
+        /// path matches is taken as a name.
         /// </summary>
         public static GameObject Find(string name)
         {
@@ -130,7 +130,7 @@ namespace MELLAFEN.Host
             {
                 return Named(name.Substring(0, hash)).Skip(n - 1).FirstOrDefault();
             }
-            return GameObject.Find(name) ?? Named(name).FirstOrDefault();
+            return (name.Contains('/') ? GameObject.Find(name) : null) ?? Named(name).FirstOrDefault();
         }
 
         private static IEnumerable<GameObject> Named(string name)

@@ -44,6 +44,8 @@ namespace MELLAFEN.Tests
             screen = Game.Screen();
             Assert.Contains("Command 'money' failed:", screen);
             Assert.Contains("$ cmd_template" + System.Environment.NewLine + "World!", screen);
+            // The field keeps its focus after a command: the line brought back is edited at once.
+            Assert.Contains("_textComponent: cmd_templa" + System.Environment.NewLine, Game.Run("key UpArrow", "key Backspace", "key LeftArrow", "key Delete", "screen"));
 
             Game.Run("key BackQuote", "frames 2");
             screen = Game.Screen();

@@ -119,6 +119,10 @@ namespace MELLAFEN.Tests
             Assert.True(SlotButton(1, "_loadSlotButton").activeInHierarchy);
             Assert.Single(Game.Screen().Split("_slotId:").Skip(1));
             Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "slot_1_session.dat")));
+            // The freed first slot's New button is now the first listed: the next game goes there.
+            errors += Game.CaptureErrors(() => Game.Run("click _newSlotButton", "frames 2", "click _startBtn", "frames 900"));
+            errors += QuitToMainMenu();
+            Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "slot_0_session.dat")));
             Assert.True(!errors.Contains("Exception"), errors);
         }
 

@@ -18,6 +18,7 @@ namespace UnityEngine.UI
         [SerializeField] private TextEvent _onEndEdit = new TextEvent();
         [SerializeField] private TextEvent _onSubmit = new TextEvent();
         private bool _focused;
+        private bool _activate;
 
         public TextEvent onValueChanged
         {
@@ -53,12 +54,19 @@ namespace UnityEngine.UI
             SetText(input, false);
         }
 
+        // As in the engine, the focus comes after the frame's keys (LateUpdate): the Return that led here does not end it.
         public void ActivateInputField()
         {
             if (IsActive() && IsInteractable())
             {
-                _focused = true;
+                _activate = true;
             }
+        }
+
+        protected void LateUpdate()
+        {
+            _focused |= _activate;
+            _activate = false;
         }
 
         public void DeactivateInputField()
@@ -77,10 +85,11 @@ namespace UnityEngine.UI
             ActivateInputField();
         }
 
-        // Typed text from the host: each character passes validation and raises onValueChanged, as keystrokes do.
+        // Typed text from the host, between frames (so a pending activation takes effect): each character passes validation and raises onValueChanged, as keystrokes do.
         internal void Type(string input)
         {
             ActivateInputField();
+            LateUpdate();
             if (!_focused)
             {
                 return;
@@ -143,7 +152,7 @@ namespace UnityEngine.UI
 
         protected override void OnDisable()
         {
-            _focused = false;
+            _focused = _activate = false;
             base.OnDisable();
         }
 
