@@ -102,6 +102,62 @@ namespace MELLAFEN.Tests
         }
 
         [Fact]
+        public void BetweenTheVisitAndSellThresholdsTheOwnersStationBartersTheStashForItsGoods()
+        {
+            // An elimination won against the pirates takes the player's standing with them from -10 to between the thresholds.
+            string errors = MissionRaidTests.StartMission(ProceduralMissionType.Elimination);
+            errors += MissionRaidTests.TakeTheLiftToTheLastStage();
+            errors += Game.CaptureErrors(() =>
+            {
+                Game.Run("key BackQuote", "frames 2", "type kill_all", "key Return", "key BackQuote", "frames 10",
+                    "click _objectivesButton", "frames 2", "click _evacuationButton", "frames 2", "key Escape", "frames 2");
+                SingletonMonoBehaviour<DungeonGameMode>.Instance.Get<MapObstacles>().Elevators.First().DoInteraction();
+                Game.Run("frames 2", "click _missionExitButton", "frames 100", "click _continueButton", "frames 300");
+                MissionRaidTests.CloseMessages();
+                Game.Run("frames 300", "click _proceedButton", "frames 2", "click _finishButton", "frames 2");
+            });
+            Faction pirates = Space.Get<Factions>().Get("pirates_redtide");
+            Assert.InRange(pirates.PlayerReputation, Data.Global.TradeMinReputationToExchange, Data.Global.TradeMinReputationToSell - 1);
+
+            // The ship flies to the pirates' station, with the points a long trade with them would have earned.
+            errors += Game.CaptureErrors(() =>
+            {
+                Game.Run("click _starmapButton", "frames 2");
+                UI.Get<StarmapScreen>().SelectDestination("planet_cinder");
+                Game.Run("frames 2", "click _departureButton", "frames 1320", "key BackQuote", "frames 2", "type money pirates_redtide 40", "key Return", "key BackQuote", "frames 2");
+            });
+            Station station = Space.Get<Stations>().Values.Single(s => s.SpaceObjectId == "planet_cinder");
+            Assert.Equal(pirates.Id, station.OwnerFactionId);
+            Assert.Equal(40, pirates.PlayerTradePoints);
+            // A mission that stands at the station would send the ship to a raid there.
+            MissionSystem.RemoveMission(Space.Get<Missions>(), station.Id);
+            MagnumCargo cargo = Space.Get<MagnumCargo>();
+            ItemStorage hold = cargo.ShipCargo.First(s => s.ContainsItem("ration_pack"));
+            int rations = station.InternalStorage.CountItems("ration_pack") + hold.CountItems("ration_pack");
+            string[] goodsIds = station.InternalStorage.Items.Select(i => i.Id).Where(id => !station.ConsumableItems.ContainsKey(id)).Distinct().ToArray();
+            Func<int> goodsAtStation = () => goodsIds.Sum(station.InternalStorage.CountItems);
+            Func<int> goodsInCargo = () => cargo.ShipCargo.Sum(c => goodsIds.Sum(c.CountItems));
+            int atStation = goodsAtStation(), inCargo = goodsInCargo();
+
+            // Exchange in place of Sell: the stash's rations go to the station, its goods come back for the points and the ship takes them.
+            errors += Game.CaptureErrors(() =>
+            {
+                Game.Run("click SpaceStationPanel(Clone)/_button", "frames 2");
+                ClickTab("_tabsView", cargo.ShipCargo.IndexOf(hold) + 1);
+                Game.Run($"click {Screen}/_exchangePage/_transferToCargoButton", "frames 2");
+                Assert.Null(GameObject.Find($"{Screen}/_exchangePage/_sellButton"));
+                Game.Run($"click {Screen}/_exchangePage/_exchangeButton", "frames 2", $"click {Screen}/_exchangePage/_transferFromCargoButton", "frames 2");
+            });
+            Assert.False(hold.ContainsItem("ration_pack"));
+            Assert.Equal(rations, station.InternalStorage.CountItems("ration_pack"));
+            Assert.True(station.Stash.Empty);
+            Assert.True(goodsAtStation() < atStation);
+            Assert.Equal(atStation - goodsAtStation(), goodsInCargo() - inCargo);
+            Assert.True(pirates.PlayerTradePoints < 40);
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        [Fact]
         public void TheTradeShuttleTakesCargoByControlClickSellsItAtAnotherOrbitsStationAndBringsBackWhatItGot()
         {
             string errors = StartAtPeacefulStation(out Station station, out Faction owner);
