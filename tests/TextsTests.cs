@@ -25,7 +25,7 @@ namespace MELLAFEN.Tests
             CloseMessages(shown);
 
             // The station's tooltip, star map, ship, crew, arsenal and an item's tooltip.
-            foreach (string step in new[] { "hover SpaceStationPanel(Clone)", "click _starmapButton", "key Escape", "click _shipButton", "click _mercenariesButton", "click _backButton", "click _arsenalButton", "hover ItemSlot(Clone)", "click _backButton", "click _backButton" })
+            foreach (string step in new[] { "hover SpaceStationPanel(Clone)", "click _starmapButton", "key Escape", "click _shipButton", "click _mercenariesButton", "click MercenariesScreen/_backButton", "click _arsenalButton", "hover ItemSlot(Clone)", "click ArsenalScreen/_backButton", "click _backButton" })
             {
                 Game.Run(step, "frames 3");
                 shown.Add(Game.Screen());
