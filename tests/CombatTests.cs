@@ -145,19 +145,54 @@ namespace MELLAFEN.Tests
         }
 
         [Fact]
-        public void AnAbilityRaisesItsBarrierAndItsCooldownRefusesASecondUse()
+        public void TheBarrierImplantsAbilityUsedFromItsWindowRaisesTheBarrierAndItsCooldownRefusesASecondUse()
+        {
+            // The implant is fitted on the ship while the mercenary is at the arsenal.
+            string errors = RaidStartTests.StartStationVisit(atArsenal: () =>
+            {
+                var space = SingletonMonoBehaviour<SpaceGameMode>.Instance;
+                ItemStorage cargo = space.Get<MagnumCargo>().ShipCargo[0];
+                BasePickupItem implant = SingletonMonoBehaviour<ItemFactory>.Instance.CreateForInventory("ethereal_barrier");
+                cargo.AddItemAndReshuffleOptional(implant);
+                AugmentationSystem.Implant(space.Get<Mercenaries>().Get("merc_ranger"), implant, cargo, space.Get<PerkFactory>());
+            });
+            Dungeon.Get<RaidMetadata>().RaidType = RaidType.ProcMission;
+            Player player = Dungeon.Get<Creatures>().Player;
+            EffectsController effects = player.CreatureData.EffectsController;
+            Assert.False(effects.HasAnyEffect<EtherealBarrierBuff>());
+
+            errors += Game.CaptureErrors(() => Game.Run("key J", "frames 2", "click ActiveImplantPanel(Clone)", "frames 10"));
+            Assert.Equal(10, effects.First<EtherealBarrierBuff>().Value);
+            Assert.Equal(1, player.ActionPointsProcessed);
+            Assert.False(UI.IsShowing<ActiveImplantsWindow>());
+
+            // Its window shows the cooldown, and a click there uses nothing.
+            errors += Game.CaptureErrors(() => Game.Run("key J", "frames 2"));
+            Assert.Contains(Localization.Get("ui.magnum.tradeshuttle.cooldown").SafeFormat(ActiveAbilitySystem.GetCurrentCooldown(player.CreatureData, "ethereal_barrier")), Game.Screen());
+            errors += Game.CaptureErrors(() => Game.Run("click ActiveImplantPanel(Clone)", "frames 10"));
+            Assert.Equal(1, player.ActionPointsProcessed);
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        [Fact]
+        public void AnIncendiaryGrenadeThrownFromTheVestSetsTheCellsWhereItLandsBurning()
         {
             string errors = StartRaid();
             Player player = Dungeon.Get<Creatures>().Player;
-            Perk perk = Dungeon.Get<PerkFactory>().CreatePerk(Data.Perks.GetRecord("ethereal_barrier"));
-            Func<bool> use = () => ActiveAbilitySystem.ProcessAbility(player, perk, player.CreatureData.Position, Dungeon.Get<MapGrid>(), Dungeon.Get<MapRenderer>(), Dungeon.Get<TurnController>(),
-                Dungeon.Get<MapController>(), Dungeon.Get<MapObstacles>(), Dungeon.Get<MapEntities>(), Dungeon.Get<Creatures>(), Dungeon.Get<ItemsOnFloor>(), Dungeon.Get<FireController>(),
-                Dungeon.Get<Visibilities>(), Dungeon.Get<Entities>(), Dungeon.Get<RaidMetadata>(), Dungeon.Get<MagnumProgression>(), Dungeon.Get<CombatLog>(), Dungeon.Get<Difficulty>(), Dungeon.Get<PerkFactory>());
-            bool first = false, second = true;
-            errors += Game.CaptureErrors(() => { first = use(); second = use(); });
-            Assert.True(first, errors);
-            Assert.False(second);
-            Assert.Equal(10, player.CreatureData.EffectsController.First<EtherealBarrierBuff>().Value);
+            Inventory inventory = player.CreatureData.Inventory;
+            FireController fire = Dungeon.Get<FireController>();
+            CellPosition at = FreeFloor(player.CreatureData.Position, 4, 4);
+            Assert.True(inventory.TakeOrEquip(SingletonMonoBehaviour<ItemFactory>.Instance.CreateForInventory("vest_light")));
+            Assert.True(inventory.TakeOrEquip(SingletonMonoBehaviour<ItemFactory>.Instance.CreateForInventory("incendiary_grenade")));
+            Assert.Equal("incendiary_grenade", inventory.VestStore.GetItemByIndex(0).Id);
+            Assert.Empty(fire.FireInCells);
+
+            errors += Game.CaptureErrors(() => Game.Run("key Alpha1", "frames 2", $"cell {at.X} {at.Y}", "key Mouse0", "frames 60"));
+            Assert.Null(inventory.VestStore.GetItemByIndex(0));
+            Assert.NotEmpty(fire.FireInCells);
+            // Within the blast's radius of where it landed, a throw falling short or long by a cell or two.
+            Assert.All(fire.FireInCells, f => Assert.True(Math.Max(Math.Abs(f.pos.X - at.X), Math.Abs(f.pos.Y - at.Y)) <= 4, $"fire at {f.pos}"));
+            Assert.False(fire.HasFire(player.CreatureData.Position));
             Assert.True(!errors.Contains("Exception"), errors);
         }
 
