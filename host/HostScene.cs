@@ -217,6 +217,20 @@ namespace MELLAFEN.Host
             Options(root.GetComponentInChildren<WorldStructureEditorScreen>(true), "_transitionsDropdown", Enum.GetNames(typeof(TransitionType)));
             ((UnityEngine.UI.Dropdown)typeof(WorldStructureEditorScreen).GetField("_transitionsDropdown", BindingFlags.Instance | BindingFlags.NonPublic)
                 .GetValue(root.GetComponentInChildren<WorldStructureEditorScreen>(true))).value = (int)TransitionType.Lifts;
+            // The location card's joints of each transition kind: entries -4..-1 and exits 1..4, which
+            // a connection's negative and positive gateway indexes name.
+            var worldScreen = root.GetComponentInChildren<WorldStructureEditorScreen>(true);
+            var card = (Component)typeof(WorldStructureEditorScreen).GetField("_locationSlotPanelPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(worldScreen);
+            foreach (LocationJointsGroup group in card.GetComponentsInChildren<LocationJointsGroup>(true))
+            {
+                Rows(group, "_gatewayButtons", typeof(JointConnectorButton), 8);
+                var joints = group.GetComponentsInChildren<JointConnectorButton>(true);
+                for (int i = 0; i < joints.Length; i++)
+                {
+                    Set(joints[i], "_gatewayIndex", i < 4 ? i - 4 : i - 3);
+                    Set(joints[i], "_colors", Enumerable.Repeat(Color.white, 5).ToArray());
+                }
+            }
             // The worlds whose plans the editor lists: the stations and the operations (story missions).
             var stations = Resources.Load("DescriptorsCollections/stations_descriptors");
             var operations = Resources.Load("DescriptorsCollections/storymissions_descriptors");

@@ -169,6 +169,26 @@ namespace MELLAFEN.Tests
         }
 
         [Fact]
+        public void AStoryWorldsLocationGivenARoomHasItsOwnPlanAndTheStationsPlanIsKept()
+        {
+            Game.Boot(true);
+            string folder = Application.persistentDataPath;
+            // The story's first stage, then its folder's third room, the reactor deck.
+            Game.Run("click _worldStructureEditorButton", "click _operationsParent/_worldPanelPrefab(Clone)#2", "click _openButton", "frames 2",
+                "click _editLocationButton", "frames 1", "click _folderIconPrefab(Clone)#2", "click _folderIconPrefab(Clone)#2", "frames 1");
+            // Each room's hint names the one world whose plan uses it.
+            Assert.Contains("_hint: FromSparkToFlame\n  _binaryIdText: 13", Game.Screen().Replace("\r", ""));
+            Game.Run("click _presetIconPrefab(Clone)#3", "click _openButton", "frames 2");
+
+            // After a restart the stage has the room, and the station's deck its groups of rooms.
+            Game.Boot(true, folder);
+            DungeonGenerationPlanLoader.LoadPlan(out DungeonGenerationPlan stage, "spark_stage1", false);
+            Assert.Equal(new[] { 13 }, stage.GetRule(PresetRuleType.StaticLocation).PresetBinaryIds);
+            DungeonGenerationPlanLoader.LoadPlan(out DungeonGenerationPlan deck, "hearth_outpost_deck", false);
+            Assert.Contains(deck.Rules, r => r.RuleType == PresetRuleType.RoomsGroup);
+        }
+
+        [Fact]
         public void AddingAndRemovingALocationSavesTheWorldToItsFile()
         {
             Game.Boot(true);

@@ -98,6 +98,81 @@ namespace MELLAFEN.Tests
             Assert.True(win.WinConditionsPassed);
         }
 
+        [Fact]
+        public void TheSparkStoryRaidGoesFromTheChipTerminalByItsLiftsToTheReactorAndEndsTheStory()
+        {
+            Game.Boot();
+            string errors = Game.CaptureErrors(() =>
+            {
+                Game.Run("key Space", "frames 2", "click _okButton", "click NewGame", "frames 2", "click _newSlotButton", "frames 2", "click _startBtn", "frames 900");
+                CloseMessages();
+                // The reputation that three finished missions give; its strategy brings the story mission.
+                Game.Run("key BackQuote", "frames 2", "type reputation corp_helix 60", "key Return", "key BackQuote", "frames 10");
+                CloseMessages();
+                Game.Run("click _starmapButton", "frames 2", "click StarmapSpaceObjectPanel(Clone)/_button#3", "frames 2", "click _departureButton", "frames 1500");
+                Assert.Contains("Veil station", Game.Run("click SpaceStationPanel(Clone)/_button#2", "frames 2", "screen"));
+                Game.Run("click _selectMercButton", "frames 2", "click MercenaryPanel(Clone)", "frames 2");
+                Game.Run("click _selectClassButton", "frames 2", "click _button", "frames 2", "click _selectClassButton", "frames 2");
+                Game.Run("click _startOperationButton", "frames 2", "click _yesButton", "frames 2");
+                CloseMessages();
+                Game.Run("frames 300");
+                CloseMessages();
+            });
+            RaidMetadata raid = Dungeon.Get<RaidMetadata>();
+            Assert.Equal(RaidType.StoryMission, raid.RaidType);
+            Assert.Equal("HackTerminal", raid.CustomStage);
+
+            // The chip from the floor goes into the terminal; the Commune speaks and the lifts open.
+            errors += Game.CaptureErrors(() =>
+            {
+                Game.Run("cell 4 7", "key Mouse0", "frames 120");
+                CtrlClick("data_chip");
+                Game.Run("key Escape", "frames 2", "cell 8 10", "key Mouse0", "frames 200");
+                CtrlClick("data_chip");
+                Assert.Contains(Localization.Get("faction.AnCom.name").ToUpper().Substring(1), Game.Run("frames 10", "screen"));
+                CloseMessages();
+            });
+            Assert.Equal("FindReactor", raid.CustomStage);
+            foreach (var (x, stage) in new[] { (16, "stage2"), (6, "stage3"), (6, "stage4") })
+            {
+                errors += Game.CaptureErrors(() =>
+                {
+                    Game.Run($"cell {x} 7", "key Mouse0", "frames 400", "click ElevatorFloorPanel(Clone)/_button#2", "frames 300");
+                    CloseMessages();
+                });
+                Assert.Equal(stage, Dungeon.Get<LocationMetadata>().LocationCustomId);
+            }
+
+            // The reactor's terminal starts the defence; once its turns are over the story ends.
+            errors += Game.CaptureErrors(() =>
+            {
+                Game.Run("cell 8 7", "key Mouse0", "frames 300");
+                CloseMessages();
+                Assert.Equal("DefendReactor", raid.CustomStage);
+                for (int i = 0; i < 200 && Dungeon != null; i++)
+                {
+                    Game.Run("key Space", "frames 15");
+                    CloseMessages();
+                }
+            });
+            Assert.Null(Dungeon);
+            Assert.True(Space.Get<StoryTriggers>().IsPassed("fromSparkToFlame_completed"));
+            Assert.Null(Space.Get<Stations>().Get("HISUnveiled", false));
+            Assert.DoesNotContain(Space.Get<Missions>().Values, m => m.StoryId == "FromSparkToFlame");
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        /// <summary>With the left control held, a click on the inventory slot that shows the item moves it to the other side.</summary>
+        private static void CtrlClick(string itemId)
+        {
+            int n = 1;
+            while (MELLAFEN.Host.HostConsole.Find($"ItemSlot(Clone)#{n}").GetComponent<ItemSlot>().Item?.Id != itemId)
+            {
+                n++;
+            }
+            Game.Run($"hover ItemSlot(Clone)#{n}", "press LeftControl", "key Mouse0", "frames 2", "release LeftControl");
+        }
+
         private static DungeonGameMode Dungeon => SingletonMonoBehaviour<DungeonGameMode>.Instance;
         private static SpaceGameMode Space => SingletonMonoBehaviour<SpaceGameMode>.Instance;
 
