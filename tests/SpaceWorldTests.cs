@@ -46,7 +46,9 @@ namespace MELLAFEN.Tests
             Assert.True(Space.SpaceTime.Time - start >= TimeSpan.FromDays(10));
             Assert.NotEqual(population, stations.Values.Select(s => s.Population).ToArray());
             Assert.NotEmpty(Space.Get<Missions>().Values);
-            Assert.All(Space.Get<Factions>().Values, f => Assert.NotEmpty(f.CurrentStrategy));
+            // A locked faction, not yet in the world, takes no strategy.
+            Factions factions = Space.Get<Factions>();
+            Assert.All(factions.Values.Where(factions.IsEnabledFaction), f => Assert.NotEmpty(f.CurrentStrategy));
             // Each news item of the world shows as an icon on the HUD's news line.
             News news = Space.Get<News>();
             Assert.NotEmpty(news.Values);

@@ -92,8 +92,8 @@ namespace MELLAFEN.Tests
             {
                 Game.Run("frames 2", "click SpaceStationPanel(Clone)/_button", "frames 2");
                 Assert.Contains("[FastTradeScreen]", Game.Screen());
-                Game.Run("click _stationTabsView/_tabsRoot/ItemTab(Clone)#2", "frames 2", "click StationTradeItemPanel(Clone)/_increaseButton#1",
-                    "frames 1", "click StationTradeItemPanel(Clone)/_increaseButton#1", "frames 2", "click _cargoTradePage/_buyButton", "frames 2");
+                Game.Run("click _stationTabsView/_tabsRoot/ItemTab(Clone)#2", "frames 2", "click StationTradeItemPanel(Clone)/_increaseButton#2",
+                    "frames 1", "click StationTradeItemPanel(Clone)/_increaseButton#2", "frames 2", "click _cargoTradePage/_buyButton", "frames 2");
             });
             Assert.Null(Space.Get<Missions>().Get(station.Id));
             Assert.Equal(2, Space.Get<MagnumCargo>().ShipCargo.Sum(s => s.CountItems("circuit_board")));
