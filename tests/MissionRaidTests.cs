@@ -129,6 +129,7 @@ namespace MELLAFEN.Tests
                 CtrlClick("data_chip");
                 Game.Run("key Escape", "frames 2", "cell 8 10", "key Mouse0", "frames 200");
                 CtrlClick("data_chip");
+                // The caption sets its first letter apart: the rest of the Commune's name.
                 Assert.Contains(Localization.Get("faction.AnCom.name").ToUpper().Substring(1), Game.Run("frames 10", "screen"));
                 CloseMessages();
             });
