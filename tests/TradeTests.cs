@@ -126,7 +126,7 @@ namespace MELLAFEN.Tests
                 UI.Get<StarmapScreen>().SelectDestination("planet_cinder");
                 Game.Run("frames 2", "click _departureButton", "frames 1320", "key BackQuote", "frames 2", "type money pirates_redtide 40", "key Return", "key BackQuote", "frames 2");
             });
-            Station station = Space.Get<Stations>().Values.Single(s => s.SpaceObjectId == "planet_cinder");
+            Station station = Space.Get<Stations>().Get("station_cinder_den");
             Assert.Equal(pirates.Id, station.OwnerFactionId);
             Assert.Equal(40, pirates.PlayerTradePoints);
             // A mission that stands at the station would send the ship to a raid there.
