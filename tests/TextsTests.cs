@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
+using TMPro;
 using Xunit;
 
 namespace MELLAFEN.Tests
@@ -10,9 +12,17 @@ namespace MELLAFEN.Tests
         public void TheScreensOfANewGameShowTextsAndNoRawKey()
         {
             var shown = new List<string>();
+            // Each button showing has a caption: a text of its own.
+            var blankButtons = new List<string>();
+            void Look()
+            {
+                shown.Add(Game.Screen());
+                blankButtons.AddRange(UnityEngine.Object.FindObjectsOfType<CommonButton>()
+                    .Where(b => b.GetComponentsInChildren<TMP_Text>().All(t => string.IsNullOrWhiteSpace(t.text))).Select(b => b.name));
+            }
             Game.Boot();
             Game.Run("key Space", "frames 2");
-            shown.Add(Game.Screen());
+            Look();
             Assert.Contains("[DisclaimerScreen]", shown[0]);
             Assert.Contains(Localization.Get("ui.disclaimer.text"), shown[0]);
 
@@ -20,15 +30,16 @@ namespace MELLAFEN.Tests
             foreach (string step in new[] { "click _okButton", "click NewGame", "click _newSlotButton", "click _customizeBtn", "click _startBtn", "frames 900" })
             {
                 Game.Run(step, "frames 2");
-                shown.Add(Game.Screen());
+                Look();
             }
             CloseMessages(shown);
 
-            // The station's tooltip, star map, ship, crew, arsenal and an item's tooltip.
-            foreach (string step in new[] { "hover SpaceStationPanel(Clone)", "click _starmapButton", "key Escape", "click _shipButton", "click _mercenariesButton", "click _backButton", "click _arsenalButton", "hover ItemSlot(Clone)", "click _backButton", "click _backButton" })
+            // The station's tooltip, star map, ship, crew, arsenal, an item's tooltip, the Esc menu and the sound settings.
+            foreach (string step in new[] { "hover SpaceStationPanel(Clone)", "click _starmapButton", "key Escape", "click _shipButton", "click _mercenariesButton", "click _backButton", "click _arsenalButton", "hover ItemSlot(Clone)", "click _backButton", "click _backButton",
+                "key Escape", "click _settingsBtn", "click _soundButton", "key Escape" })
             {
                 Game.Run(step, "frames 3");
-                shown.Add(Game.Screen());
+                Look();
                 CloseMessages(shown);
             }
 
@@ -39,10 +50,11 @@ namespace MELLAFEN.Tests
                 "click _selectClassButton", "click _startOperationButton", "click _yesButton", "frames 300", "key I", "key I", "key H", "key H" })
             {
                 Game.Run(step, "frames 2");
-                shown.Add(Game.Screen());
+                Look();
                 CloseMessages(shown);
             }
             Assert.Contains("[DungeonHudScreen]", shown[^1]);
+            Assert.Empty(blankButtons);
 
             // A raw key is a dotted name (any case, tags aside), as the language table's keys are.
             var rawKey = new Regex(@"(?<![\w.])[A-Za-z_]\w*(\.[A-Za-z_]\w*)+(?![\w.])");
