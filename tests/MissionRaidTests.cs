@@ -111,12 +111,7 @@ namespace MELLAFEN.Tests
                 CloseMessages();
                 Game.Run("click _starmapButton", "frames 2", "click StarmapSpaceObjectPanel(Clone)/_button#3", "frames 2", "click _departureButton", "frames 1500");
                 Assert.Contains("Veil station", Game.Run("click SpaceStationPanel(Clone)/_button#2", "frames 2", "screen"));
-                Game.Run("click _selectMercButton", "frames 2", "click MercenaryPanel(Clone)", "frames 2");
-                Game.Run("click _selectClassButton", "frames 2", "click _button", "frames 2", "click _selectClassButton", "frames 2");
-                Game.Run("click _startOperationButton", "frames 2", "click _yesButton", "frames 2");
-                CloseMessages();
-                Game.Run("frames 300");
-                CloseMessages();
+                StartTheRaid();
             });
             RaidMetadata raid = Dungeon.Get<RaidMetadata>();
             Assert.Equal(RaidType.StoryMission, raid.RaidType);
@@ -199,15 +194,23 @@ namespace MELLAFEN.Tests
 
                 Game.Run("click _button", "frames 2");
                 Assert.Contains(Localization.Get($"missiontype.{type}.name"), Game.Screen(), StringComparison.OrdinalIgnoreCase);
-                Game.Run("click _selectMercButton", "frames 2", "click MercenaryPanel(Clone)", "frames 2");
-                Game.Run("click _selectClassButton", "frames 2", "click _button", "frames 2", "click _selectClassButton", "frames 2");
-                // No gear: the preparation asks once more.
-                Game.Run("click _startOperationButton", "frames 2", "click _yesButton", "frames 2");
-                // The briefing's message, then the fade, the generation and the raid's own messages.
-                CloseMessages();
-                Game.Run("frames 300");
-                CloseMessages();
+                StartTheRaid();
             });
+        }
+
+        /// <summary>
+        /// In the raid's preparation: a mercenary and a class picked, the raid started with no gear, its messages read.
+        /// </summary>
+        private static void StartTheRaid()
+        {
+            Game.Run("click _selectMercButton", "frames 2", "click MercenaryPanel(Clone)", "frames 2");
+            Game.Run("click _selectClassButton", "frames 2", "click _button", "frames 2", "click _selectClassButton", "frames 2");
+            // No gear: the preparation asks once more.
+            Game.Run("click _startOperationButton", "frames 2", "click _yesButton", "frames 2");
+            // The briefing's message, then the fade, the generation and the raid's own messages.
+            CloseMessages();
+            Game.Run("frames 300");
+            CloseMessages();
         }
 
         /// <summary>
