@@ -16,8 +16,35 @@ namespace MELLAFEN.Tests
             Assert.Contains("[DisclaimerScreen]", shown[0]);
             Assert.Contains(Localization.Get("ui.disclaimer.text"), shown[0]);
 
-            // Main menu, save slots, difficulty and its custom page, intro, space HUD.
-            foreach (string step in new[] { "click _okButton", "click NewGame", "click _newSlotButton", "click _customizeBtn", "click _startBtn", "frames 900" })
+            Game.Run("click _okButton", "frames 2");
+            shown.Add(Game.Screen());
+            WalkANewGame(shown);
+            AssertNoRawKey(shown);
+        }
+
+        [Fact]
+        public void EveryOtherOfferedLanguageShowsTheScreensOfANewGameWithNoRawKey()
+        {
+            for (var lang = Localization.Lang.Russian; lang <= Localization.Lang.ChineseSimp; lang++)
+            {
+                // Picked in the settings as a player picks it.
+                Game.BootToMainMenu();
+                Game.Run("click Settings", "frames 2", "click _langDropdown", "frames 2",
+                    $"click Item {(int)lang}: {Localization.Get("ui.lang", lang)}", "frames 2", "key Escape", "frames 2");
+                Assert.Equal(lang, Localization.Instance.CurrentLang);
+                var shown = new List<string> { Game.Screen() };
+                WalkANewGame(shown);
+                AssertNoRawKey(shown);
+            }
+        }
+
+        /// <summary>
+        /// From the main menu to the new game's space screens, then its station's mission raid.
+        /// </summary>
+        private static void WalkANewGame(List<string> shown)
+        {
+            // Save slots, difficulty and its custom page, intro, space HUD.
+            foreach (string step in new[] { "click NewGame", "click _newSlotButton", "click _customizeBtn", "click _startBtn", "frames 900" })
             {
                 Game.Run(step, "frames 2");
                 shown.Add(Game.Screen());
@@ -43,8 +70,13 @@ namespace MELLAFEN.Tests
                 CloseMessages(shown);
             }
             Assert.Contains("[DungeonHudScreen]", shown[^1]);
+        }
 
-            // A raw key is a dotted name (any case, tags aside), as the language table's keys are.
+        /// <summary>
+        /// A raw key is a dotted name (any case, tags aside), as the language table's keys are.
+        /// </summary>
+        private static void AssertNoRawKey(List<string> shown)
+        {
             var rawKey = new Regex(@"(?<![\w.])[A-Za-z_]\w*(\.[A-Za-z_]\w*)+(?![\w.])");
             foreach (string screen in shown)
             {
