@@ -12,25 +12,45 @@ namespace MELLAFEN.Tests
         public void TheScreensOfANewGameShowTextsAndNoRawKey()
         {
             var shown = new List<string>();
-            // Each button showing has a caption: a text of its own.
-            var blankButtons = new List<string>();
-            void Look()
-            {
-                shown.Add(Game.Screen());
-                blankButtons.AddRange(UnityEngine.Object.FindObjectsOfType<CommonButton>()
-                    .Where(b => b.GetComponentsInChildren<TMP_Text>().All(t => string.IsNullOrWhiteSpace(t.text))).Select(b => b.name));
-            }
             Game.Boot();
             Game.Run("key Space", "frames 2");
-            Look();
+            Look(shown);
             Assert.Contains("[DisclaimerScreen]", shown[0]);
             Assert.Contains(Localization.Get("ui.disclaimer.text"), shown[0]);
 
-            // Main menu, save slots, difficulty and its custom page, intro, space HUD.
-            foreach (string step in new[] { "click _okButton", "click NewGame", "click _newSlotButton", "click _customizeBtn", "click _startBtn", "frames 900" })
+            Game.Run("click _okButton", "frames 2");
+            Look(shown);
+            WalkANewGame(shown);
+            AssertNoRawKey(shown);
+        }
+
+        [Fact]
+        public void EveryOtherOfferedLanguageShowsTheScreensOfANewGameWithNoRawKey()
+        {
+            for (var lang = Localization.Lang.Russian; lang <= Localization.Lang.ChineseSimp; lang++)
+            {
+                // Picked in the settings as a player picks it.
+                Game.BootToMainMenu();
+                Game.Run("click Settings", "frames 2", "click _langDropdown", "frames 2",
+                    $"click Item {(int)lang}: {Localization.Get("ui.lang", lang)}", "frames 2", "key Escape", "frames 2");
+                Assert.Equal(lang, Localization.Instance.CurrentLang);
+                var shown = new List<string>();
+                Look(shown);
+                WalkANewGame(shown);
+                AssertNoRawKey(shown);
+            }
+        }
+
+        /// <summary>
+        /// From the main menu to the new game's space screens, the Esc menu and the sound settings, then its station's mission raid.
+        /// </summary>
+        private static void WalkANewGame(List<string> shown)
+        {
+            // Save slots, difficulty and its custom page, intro, space HUD.
+            foreach (string step in new[] { "click NewGame", "click _newSlotButton", "click _customizeBtn", "click _startBtn", "frames 900" })
             {
                 Game.Run(step, "frames 2");
-                Look();
+                Look(shown);
             }
             CloseMessages(shown);
 
@@ -39,7 +59,7 @@ namespace MELLAFEN.Tests
                 "key Escape", "click _settingsBtn", "click _soundButton", "key Escape" })
             {
                 Game.Run(step, "frames 3");
-                Look();
+                Look(shown);
                 CloseMessages(shown);
             }
 
@@ -50,13 +70,27 @@ namespace MELLAFEN.Tests
                 "click _selectClassButton", "click _startOperationButton", "click _yesButton", "frames 300", "key I", "key I", "key H", "key H" })
             {
                 Game.Run(step, "frames 2");
-                Look();
+                Look(shown);
                 CloseMessages(shown);
             }
             Assert.Contains("[DungeonHudScreen]", shown[^1]);
-            Assert.Empty(blankButtons);
+        }
 
-            // A raw key is a dotted name (any case, tags aside), as the language table's keys are.
+        /// <summary>
+        /// Keeps what the screen shows; each button showing has a caption, a text of its own.
+        /// </summary>
+        private static void Look(List<string> shown)
+        {
+            shown.Add(Game.Screen());
+            Assert.Empty(UnityEngine.Object.FindObjectsOfType<CommonButton>()
+                .Where(b => b.GetComponentsInChildren<TMP_Text>().All(t => string.IsNullOrWhiteSpace(t.text))).Select(b => b.name));
+        }
+
+        /// <summary>
+        /// A raw key is a dotted name (any case, tags aside), as the language table's keys are.
+        /// </summary>
+        private static void AssertNoRawKey(List<string> shown)
+        {
             var rawKey = new Regex(@"(?<![\w.])[A-Za-z_]\w*(\.[A-Za-z_]\w*)+(?![\w.])");
             foreach (string screen in shown)
             {
