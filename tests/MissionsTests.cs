@@ -104,7 +104,7 @@ namespace MELLAFEN.Tests
             errors += Game.CaptureErrors(() => Game.Run("click _okButton", "frames 2", "click _okButton", "frames 5"));
             Assert.False(story.IsBlocked);
 
-            // The last step stays, though its strategy is won again on every update.
+            // The step stays until its story mission is finished.
             errors += Game.CaptureErrors(() => Game.Run("frames 60"));
             Assert.Equal("qcorp_2", corp.QuestlineId);
             Assert.Single(missions.Values, m => m.StoryId == "FromSparkToFlame");
