@@ -160,6 +160,9 @@ namespace MELLAFEN.Tests
             Assert.True(Space.Get<StoryTriggers>().IsPassed("fromSparkToFlame_completed"));
             Assert.Null(Space.Get<Stations>().Get("HISUnveiled", false));
             Assert.DoesNotContain(Space.Get<Missions>().Values, m => m.StoryId == "FromSparkToFlame");
+            // The corporation's next step brings the sinkhole story, to the pirates' den.
+            errors += Game.CaptureErrors(() => Game.Run("frames 10"));
+            Assert.Equal("station_cinder_den", Assert.Single(Space.Get<Missions>().Values, m => m.StoryId == "SinkholePeaceVisit").StationId);
             Assert.True(!errors.Contains("Exception"), errors);
         }
 
