@@ -109,6 +109,8 @@ namespace MELLAFEN.Tests
                 // The reputation that three finished missions give; its strategy brings the story mission.
                 Game.Run("key BackQuote", "frames 2", "type reputation corp_helix 60", "key Return", "key BackQuote", "frames 10");
                 CloseMessages();
+                // Saved and loaded again while the story mission waits at its station.
+                Game.Run("key Escape", "frames 2", "click _toMainMenuBtn", "frames 120", "click NewGame", "frames 2", "click _loadSlotButton", "frames 120");
                 Game.Run("click _starmapButton", "frames 2", "click StarmapSpaceObjectPanel(Clone)/_button#3", "frames 2", "click _departureButton", "frames 1500");
                 Assert.Contains("Veil station", Game.Run("click SpaceStationPanel(Clone)/_button#2", "frames 2", "screen"));
                 StartTheRaid();
