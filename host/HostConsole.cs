@@ -56,6 +56,11 @@ namespace MELLAFEN.Host
                         }
                     }
                     RunFrames(1);
+                    // A key pressed for one frame before came up first; the released key comes up in the next.
+                    if (parts[0] == "release" && Input.IsHeld(key))
+                    {
+                        RunFrames(1);
+                    }
                     return true;
                 case "click":
                     GameObject target = Find(argument);

@@ -201,11 +201,11 @@ namespace MELLAFEN.Tests
             return UnityEngine.Object.FindObjectsOfType<ItemSlot>().First(s => s.isActiveAndEnabled && s.Item != null && s.Item.Id == itemId);
         }
 
-        /// <summary>A click with the left control held as the mouse button comes up, over the slot.</summary>
+        /// <summary>A click over the slot with the left control held.</summary>
         private static void CtrlClick(ItemSlot slot)
         {
             HostInput.PointerEnter(slot.gameObject);
-            Game.Run("key Mouse0", "key LeftControl", "frames 3");
+            Game.Run("press LeftControl", "key Mouse0", "release LeftControl", "frames 3");
             HostInput.PointerExit(slot.gameObject);
         }
 

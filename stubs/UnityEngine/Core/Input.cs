@@ -135,15 +135,19 @@ namespace UnityEngine
 
         public static float GetAxis(string axisName) => 0f;
 
-        // Keys pressed for one frame and those let go come up; new presses and holds go down.
+        // Keys pressed for one frame and those let go come up; new presses and holds go down. A key
+        // pressed for one frame comes up before a held key is let go, as a click ends under a held Ctrl.
         internal static void BeginFrame()
         {
             _up.UnionWith(_tapped);
-            _up.UnionWith(_queuedReleases);
+            if (_tapped.Count == 0)
+            {
+                _up.UnionWith(_queuedReleases);
+                _queuedReleases.Clear();
+            }
             _up.IntersectWith(_held);
             _held.ExceptWith(_up);
             _tapped.Clear();
-            _queuedReleases.Clear();
             _down.UnionWith(_queued);
             _down.UnionWith(_queuedHolds);
             _down.ExceptWith(_held);
