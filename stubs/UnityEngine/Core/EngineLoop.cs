@@ -25,7 +25,7 @@ namespace UnityEngine
 
         internal static bool InEndOfFrame { get; private set; }
 
-        /// <summary>Runs one frame: Start, FixedUpdate, Update, coroutines, LateUpdate, end of frame, Destroy.</summary>
+        /// <summary>Runs one frame: Start, FixedUpdate, Update, coroutines, LateUpdate, layout, end of frame, Destroy.</summary>
         public static void Step()
         {
             FrameCount++;
@@ -48,6 +48,15 @@ namespace UnityEngine
                 CallOnActive("Update");
                 RunCoroutines();
                 CallOnActive("LateUpdate");
+                // The canvases' layout pass: each active layout group places its children.
+                foreach (MonoBehaviour mb in _behaviours.ToArray())
+                {
+                    if (mb is UI.LayoutGroup group && !mb._destroyed && mb.isActiveAndEnabled)
+                    {
+                        group.SetLayoutHorizontal();
+                        group.SetLayoutVertical();
+                    }
+                }
                 InEndOfFrame = true;
                 RunCoroutines();
                 InEndOfFrame = false;

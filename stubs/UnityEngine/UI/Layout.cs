@@ -1,4 +1,4 @@
-// Stands in for the engine's UnityEngine.UI layout: RectOffset, LayoutElement, the layout groups, ContentSizeFitter and LayoutRebuilder. Sizes are summed from the children; nothing is placed on screen.
+// Stands in for the engine's UnityEngine.UI layout: RectOffset, LayoutElement, the layout groups, ContentSizeFitter and LayoutRebuilder. Sizes are summed from the children; horizontal and vertical groups place their children in the frame's layout pass (EngineLoop), at their preferred sizes from the upper left.
 using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -154,6 +154,46 @@ namespace UnityEngine.UI
                 size += _spacing * (count - 1);
             }
             return size + (axis == 0 ? padding.horizontal : padding.vertical);
+        }
+
+        public override void SetLayoutHorizontal()
+        {
+            Place(0);
+        }
+
+        public override void SetLayoutVertical()
+        {
+            Place(1);
+        }
+
+        // On one axis: along the group's own axis the children follow one another from its upper left, inside the padding and with the spacing between them; across it each stands at the padding.
+        private void Place(int axis)
+        {
+            bool along = (axis == 1) == (this is VerticalLayoutGroup);
+            Rect rect = rectTransform.rect;
+            float offset = axis == 0 ? padding.left : padding.top;
+            foreach (Transform child in transform)
+            {
+                if (!LayoutSize.Counts(child) || !(child is RectTransform childRect))
+                {
+                    continue;
+                }
+                float size = LayoutSize.Of(child, axis);
+                Vector3 position = childRect.localPosition;
+                if (axis == 0)
+                {
+                    position.x = rect.xMin + offset + size * childRect.pivot.x;
+                }
+                else
+                {
+                    position.y = rect.yMax - offset - size * (1f - childRect.pivot.y);
+                }
+                childRect.localPosition = position;
+                if (along)
+                {
+                    offset += size + _spacing;
+                }
+            }
         }
     }
 
