@@ -42,6 +42,25 @@ namespace MELLAFEN.Tests
         }
 
         [Fact]
+        public void InKeyboardOnlyModeTheArrowsWalkTheDifficultyPanelsAndStepACustomSlider()
+        {
+            StartNewGame(() =>
+            {
+                // As the controls page's "Keyboard only" sets it; the focus then comes to the first panel.
+                GameSettings.Instance.AutoDetectControlsMode = false;
+                InputController.Instance.ChangeWorkMode(InputController.InputMode.KeyboardOnly);
+                // Right past Normal to Hard; down to the buttons and left to Customize.
+                Game.Run("frames 20", "key RightArrow", "frames 2", "key RightArrow", "frames 2");
+                Assert.Equal("Hard", ((DifficultyPanel)UI.Navigation.Selected).PresetId);
+                Game.Run("key DownArrow", "frames 2", "key LeftArrow", "frames 2", "key Return", "frames 20");
+                // Down from the page buttons to the first slider: Return takes it, an arrow steps it, Return keeps it.
+                Game.Run("key DownArrow", "frames 2", "key Return", "key RightArrow", "key Return", "frames 2");
+            });
+
+            Assert.Equal(Data.DifficultyPresets["Normal"].EnemyHealth + 0.05f, Space.Get<Difficulty>().Preset.EnemyHealth, 3);
+        }
+
+        [Fact]
         public void HardPickedByAClickOnItsPanelIsTheNewGamesDifficulty()
         {
             // The third of the difficulty screen's panels.

@@ -97,6 +97,16 @@ namespace MELLAFEN.Tests
         }
 
         [Fact]
+        public void InKeyboardOnlyModeTheArrowsReachTheSoundPagesSliderAndStepIt()
+        {
+            BootToSettings();
+            Game.Run("click _controlsButton", "click _controlsModeDropdown", "click Item 2: Keyboard only", "click _soundButton", "frames 20");
+            // Right from the page buttons to the first slider: Return takes it, an arrow steps it, Return keeps it.
+            Game.Run("key RightArrow", "frames 2", "key Return", "key RightArrow", "key Return", "frames 2");
+            Assert.Equal(0.55f, SingletonMonoBehaviour<SoundController>.Instance.MasterVolume, 3);
+        }
+
+        [Fact]
         public void ARebindTakesTheKeysFromAnotherKeyOfTheSameLayoutAndBothAreKept()
         {
             BootToSettings();
