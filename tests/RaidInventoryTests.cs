@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -21,10 +22,14 @@ namespace MELLAFEN.Tests
             {
                 Game.Run("key BackQuote", "frames 2", "type food 50", "key Return", "key BackQuote", "frames 2");
                 CellPosition ration = Dungeon.Get<ItemsOnFloor>().Values.First(i => i.Storage.Items.Any(x => x.Id == "ration_pack")).pos;
+                // Away from it, the inventory shows no storage view.
+                Game.Run("key I", "frames 3");
+                Assert.DoesNotContain(Localization.Get("ui.inventory.takeall"), Game.Screen());
+                Game.Run("key I", "frames 3");
                 WalkTo(ration);
-                // The floor's own key opens the inventory on the floor tab.
+                // The floor's own key opens the inventory on the floor tab, the floor's view alone.
                 Game.Run("key G", "frames 3");
-                Assert.Contains("[InventoryScreen]", Game.Screen());
+                Assert.Single(Regex.Matches(Game.Screen(), Regex.Escape(Localization.Get("ui.inventory.takeall"))));
                 CtrlClick(Slot("ration_pack"));
                 Assert.Equal(new[] { "ration_pack" }, inventory.BackpackStore.Items.Select(i => i.Id));
                 Assert.True(Dungeon.Get<ItemsOnFloor>().Get(ration).Storage.Empty);
