@@ -97,13 +97,19 @@ namespace MELLAFEN.Tests
         }
 
         [Fact]
-        public void InKeyboardOnlyModeTheArrowsReachTheSoundPagesSliderAndStepIt()
+        public void InKeyboardOnlyModeTheArrowsReachTheSoundPagesSliderAndTheLanguageDropdownAndChangeThem()
         {
             BootToSettings();
             Game.Run("click _controlsButton", "click _controlsModeDropdown", "click Item 2: Keyboard only", "click _soundButton", "frames 20");
             // Right from the page buttons to the first slider: Return takes it, an arrow steps it, Return keeps it.
             Game.Run("key RightArrow", "frames 2", "key Return", "key RightArrow", "key Return", "frames 2");
             Assert.Equal(0.55f, SingletonMonoBehaviour<SoundController>.Instance.MasterVolume, 3);
+
+            // Opened again, the screen shows the General page: Return opens its language list, an arrow moves down it, Return picks.
+            string errors = Game.CaptureErrors(() => Game.Run("key Escape", "frames 2", "click Settings", "frames 20",
+                "key RightArrow", "frames 2", "key Return", "key DownArrow", "frames 2", "key Return", "frames 2"));
+            Assert.Equal(Localization.Lang.Russian, Localization.Instance.CurrentLang);
+            Assert.Empty(errors);
         }
 
         [Fact]
