@@ -141,7 +141,8 @@ namespace MELLAFEN.Tests
                 Assert.Equal(stage, Dungeon.Get<LocationMetadata>().LocationCustomId);
             }
 
-            // The reactor's terminal starts the defence; once its turns are over the story ends.
+            // The reactor's terminal starts the defence: three waves come, each killed from the console, and after the last the story ends.
+            int waves = 0;
             errors += Game.CaptureErrors(() =>
             {
                 Game.Run("cell 8 7", "key Mouse0", "frames 300");
@@ -151,8 +152,14 @@ namespace MELLAFEN.Tests
                 {
                     Game.Run("key Space", "frames 15");
                     CloseMessages();
+                    if (Dungeon != null && Dungeon.Get<Creatures>().Monsters.Count > 0)
+                    {
+                        waves++;
+                        Game.Run("key BackQuote", "frames 2", "type kill_all", "key Return", "key BackQuote", "frames 10");
+                    }
                 }
             });
+            Assert.Equal(3, waves);
             Assert.Null(Dungeon);
             Assert.True(Space.Get<StoryTriggers>().IsPassed("fromSparkToFlame_completed"));
             Assert.Null(Space.Get<Stations>().Get("HISUnveiled", false));
