@@ -164,6 +164,42 @@ namespace MELLAFEN.Tests
             Assert.True(!errors.Contains("Exception"), errors);
         }
 
+        [Fact]
+        public void TheSpawnRoomsStationStashSellsTheBackpacksRationAndItsCargoTabBuysTheStationsGoods()
+        {
+            string errors = RaidStartTests.StartStationVisit(atArsenal: () => FitFromCargo("ration_pack"));
+            Game.Run("key BackQuote", "frames 2", "type kill_all", "key Return", "key BackQuote", "frames 60");
+            Inventory inventory = Dungeon.Get<Creatures>().Player.CreatureData.Inventory;
+            Station station = Dungeon.Get<Stations>().Get(Dungeon.Get<RaidMetadata>().StationId);
+            Faction owner = Dungeon.Get<Factions>().Get(station.OwnerFactionId);
+            owner.PlayerTradePoints = 20;
+            int rations = station.InternalStorage.CountItems("ration_pack");
+            int sold = Mathf.RoundToInt(TradeSystem.GetItemSellPrice(Dungeon.Get<MagnumProgression>(), owner, station, Dungeon.Get<ItemsPrices>(), "ration_pack") * Dungeon.Get<Difficulty>().Preset.BarterValue);
+            CellPosition stash = Dungeon.Get<MapObstacles>().Obstacles.Single(o => o.HasComponent<StationStash>()).pos;
+            StationTradeItemPanel goods = null;
+            errors += Game.CaptureErrors(() =>
+            {
+                // Beside the stash a click on it opens the inventory on the station's exchange page.
+                WalkTo(new CellPosition(stash.X, stash.Y - 2));
+                WalkTo(new CellPosition(stash.X, stash.Y - 1));
+                Game.Run($"cell {stash.X} {stash.Y}", "key Mouse0", "frames 3");
+                Assert.Contains("_caption: Exchange", Game.Screen());
+                Game.Run("click _transferToCargoButton", "frames 2", "click _sellButton", "frames 2");
+                Assert.Empty(inventory.BackpackStore.Items);
+                Assert.True(station.Stash.Empty);
+                // The stash's second tab lists the station's goods; one is bought for the owner's points.
+                Game.Run("click _tabsRoot/ItemTab(Clone)#2", "frames 2");
+                Assert.Contains("_caption: Station cargo", Game.Screen());
+                goods = UnityEngine.Object.FindObjectOfType<StationTradeItemPanel>();
+                Game.Run("click StationTradeItemPanel(Clone)/_increaseButton", "frames 2", "click _buyButton", "frames 2");
+            });
+
+            Assert.Equal(rations + 1, station.InternalStorage.CountItems("ration_pack"));
+            Assert.Equal(20 + sold - TradeSystem.GetItemBuyPrice(Dungeon.Get<MagnumProgression>(), owner, station, Dungeon.Get<ItemsPrices>(), goods.ItemId), owner.PlayerTradePoints);
+            Assert.Equal(new[] { goods.ItemId }, inventory.BackpackStore.Items.Select(i => i.Id));
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
         private static IEnumerable<BodyPartWound> Wounds(Player player) => player.CreatureData.EffectsController.OfType<BodyPartWound>().ToList();
 
         private static int Ammo(Inventory inventory) => inventory.BackpackStore.Items.Where(i => i.Id == "ammo_9mm").Sum(i => i.StackCount);
