@@ -75,19 +75,20 @@ namespace MELLAFEN.Host
             // The UI's raycaster sits on its canvas root, above the screens whose slots it finds.
             Set(modules[Array.IndexOf(Services, typeof(UI))].GetComponent<UI>(), "_raycaster", modules[Array.IndexOf(Services, typeof(UI))].AddComponent<UnityEngine.UI.GraphicRaycaster>());
             // Item tooltips list their properties in pooled rows.
-            Set(modules[Array.IndexOf(Services, typeof(TooltipFactory))].transform.Find("_itemPropertiesPool").GetComponent<Pool>(), "_prefab", Resources.Load("UI/Parts/TooltipProperty"));
+            Transform tooltipFactory = modules[Array.IndexOf(Services, typeof(TooltipFactory))].transform;
+            Set(tooltipFactory.Find("_itemPropertiesPool").GetComponent<Pool>(), "_prefab", Resources.Load("UI/Parts/TooltipProperty"));
             // Their damage types (a dressing's heal chances, an armor's resists) in pooled icons.
-            Set(modules[Array.IndexOf(Services, typeof(TooltipFactory))].transform.Find("_resistIconsPool").GetComponent<Pool>(), "_prefab", Resources.Load("UI/Parts/ResistIconTooltip"));
+            Set(tooltipFactory.Find("_resistIconsPool").GetComponent<Pool>(), "_prefab", Resources.Load("UI/Parts/ResistIconTooltip"));
             // A line between two parts of a tooltip (a station's two missions).
-            Set(modules[Array.IndexOf(Services, typeof(TooltipFactory))].transform.Find("_breakLinesPool").GetComponent<Pool>(), "_prefab", Resources.Load("UI/Parts/TooltipBreakLine"));
+            Set(tooltipFactory.Find("_breakLinesPool").GetComponent<Pool>(), "_prefab", Resources.Load("UI/Parts/TooltipBreakLine"));
             // The factory sits on the interface's canvas: the blocks it puts in a tooltip (no data, experience...)
             // are interface objects, laid out as its rows are.
-            foreach (Transform part in modules[Array.IndexOf(Services, typeof(TooltipFactory))].transform)
+            foreach (Transform part in tooltipFactory)
             {
                 part.gameObject.AddComponent<RectTransform>();
             }
             // A tooltip's price and count sit in its price block, hidden with it when a tooltip shows no price.
-            Transform tooltip = modules[Array.IndexOf(Services, typeof(TooltipFactory))].transform.Find("_tooltip");
+            Transform tooltip = tooltipFactory.Find("_tooltip");
             tooltip.Find("_price").SetParent(tooltip.Find("_priceBlock"), false);
             tooltip.Find("_count").SetParent(tooltip.Find("_priceBlock"), false);
 
