@@ -42,14 +42,19 @@ namespace MELLAFEN.Tests
         }
 
         [Fact]
-        public void InKeyboardOnlyModeTheArrowsWalkTheDifficultyPanelsAndStepACustomSlider()
+        public void InKeyboardOnlyModeTheKeysStartFromTheMainMenuWalkTheDifficultyPanelsAndStepACustomSlider()
         {
-            StartNewGame(() =>
+            StartNewGame(toDifficultyScreen: () =>
             {
-                // As the controls page's "Keyboard only" sets it; the focus then comes to the first panel.
-                GameSettings.Instance.AutoDetectControlsMode = false;
-                InputController.Instance.ChangeWorkMode(InputController.InputMode.KeyboardOnly);
-                // Right past Normal to Hard; down to the buttons and left to Customize.
+                // Settings -> Controls -> Keyboard only, back on the main menu: Down twice to Exit asks to quit, Escape says no;
+                // up twice to New game, Return, and Return takes the first slot.
+                Game.Run("click Settings", "frames 2", "click _controlsButton", "click _controlsModeDropdown", "click Item 2: Keyboard only", "key Escape", "frames 20",
+                    "key DownArrow", "frames 2", "key DownArrow", "frames 2", "key Return", "frames 2");
+                Assert.Contains("[ConfirmDialogWindow]", Game.Screen());
+                Game.Run("key Escape", "frames 2", "key UpArrow", "frames 2", "key UpArrow", "frames 2", "key Return", "frames 2", "key Return", "frames 2");
+            }, chooseDifficulty: () =>
+            {
+                // The focus comes to the first panel: right past Normal to Hard; down to the buttons and left to Customize.
                 Game.Run("frames 20", "key RightArrow", "frames 2", "key RightArrow", "frames 2");
                 Assert.Equal("Hard", ((DifficultyPanel)UI.Navigation.Selected).PresetId);
                 Game.Run("key DownArrow", "frames 2", "key LeftArrow", "frames 2", "key Return", "frames 20");
@@ -93,16 +98,17 @@ namespace MELLAFEN.Tests
         private static SpaceGameMode Space => SingletonMonoBehaviour<SpaceGameMode>.Instance;
 
         /// <summary>
-        /// Boots, takes the first slot for a new game and starts it from the difficulty screen
-        /// (after what chooseDifficulty does there), through the intro to the space mode.
-        /// Returns what the game logged as errors on the way.
+        /// Boots, takes the first slot for a new game (by clicks, or as toDifficultyScreen does from the
+        /// main menu) and starts it from the difficulty screen (after what chooseDifficulty does there),
+        /// through the intro to the space mode. Returns what the game logged as errors on the way.
         /// </summary>
-        private static string StartNewGame(Action chooseDifficulty = null)
+        private static string StartNewGame(Action chooseDifficulty = null, Action toDifficultyScreen = null)
         {
             Game.Boot();
             return Game.CaptureErrors(() =>
             {
-                Game.Run("key Space", "frames 2", "click _okButton", "click NewGame", "frames 2", "click _newSlotButton", "frames 2");
+                Game.Run("key Space", "frames 2", "click _okButton");
+                (toDifficultyScreen ?? (() => Game.Run("click NewGame", "frames 2", "click _newSlotButton", "frames 2")))();
                 Assert.Contains("[DifficultyScreen]", Game.Screen());
                 chooseDifficulty?.Invoke();
                 Game.Run("click _startBtn", "frames 2");

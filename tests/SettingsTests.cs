@@ -97,7 +97,7 @@ namespace MELLAFEN.Tests
         }
 
         [Fact]
-        public void InKeyboardOnlyModeTheArrowsReachTheSoundPagesSliderAndTheLanguageDropdownAndChangeThem()
+        public void InKeyboardOnlyModeTheArrowsReachTheSoundPagesSliderTheLanguageDropdownAndEachVideoRowAndChangeThem()
         {
             BootToSettings();
             Game.Run("click _controlsButton", "click _controlsModeDropdown", "click Item 2: Keyboard only", "click _soundButton", "frames 20");
@@ -110,6 +110,17 @@ namespace MELLAFEN.Tests
                 "key RightArrow", "frames 2", "key Return", "key DownArrow", "frames 2", "key Return", "frames 2"));
             Assert.Equal(Localization.Lang.Russian, Localization.Instance.CurrentLang);
             Assert.Empty(errors);
+
+            // On the Video page Down walks from the first row to the last, Decals, passing none: Return flips each toggle on the way.
+            GameSettings settings = GameSettings.Instance;
+            bool[] Toggles() => new[] { settings.HDR, settings.ChromaticAberration, settings.Vsync, settings.Shadows, settings.ShowDecals };
+            bool[] before = Toggles();
+            Game.Run("click _graphicsButton", "frames 20");
+            for (int row = 1; row <= 7; row++)
+            {
+                Game.Run("key DownArrow", "frames 2", row >= 3 ? "key Return" : "frames 1", "frames 2");
+            }
+            Assert.Equal(before.Select(on => !on), Toggles());
         }
 
         [Fact]
