@@ -13,7 +13,8 @@ namespace MELLAFEN.Host
     /// <summary>
     /// The host's commands: key, press, release, click, hover, point, cell, type, frames, screen and
     /// quit. Each input command runs one frame after it, so the game sees it. An object is named by
-    /// its name or path, or `name#n` for the n-th active one of that name, top to bottom.
+    /// its name or path, or `name#n` for the n-th active one of that name, top to bottom, the top view
+    /// first.
     /// </summary>
     public static class HostConsole
     {
@@ -125,8 +126,8 @@ namespace MELLAFEN.Host
 
         /// <summary>
         /// The object of that path, or the first active object of that name counted top to bottom through
-        /// the scene; `name#n` is the n-th (of the name, or ending in that path); a name with a `/` that no
-        /// path matches is taken as a name.
+        /// the scene, the views top view first; `name#n` is the n-th (of the name, or ending in that path);
+        /// a name with a `/` that no path matches is taken as a name.
         /// </summary>
         public static GameObject Find(string name)
         {
@@ -141,6 +142,7 @@ namespace MELLAFEN.Host
         private static IEnumerable<GameObject> Named(string name)
         {
             var stack = new Stack<Transform>(GameObject.SceneRoots().Select(r => r.transform).Reverse());
+            Transform views = SingletonMonoBehaviour<UI>.Instance != null ? UI.ScreenRoot : null;
             while (stack.Count > 0)
             {
                 Transform t = stack.Pop();
@@ -154,7 +156,8 @@ namespace MELLAFEN.Host
                 }
                 for (int i = t.childCount - 1; i >= 0; i--)
                 {
-                    stack.Push(t.GetChild(i));
+                    // The views count from the last shown, drawn on top, as the screen lists them.
+                    stack.Push(t.GetChild(t == views ? t.childCount - 1 - i : i));
                 }
             }
         }

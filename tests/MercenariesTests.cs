@@ -82,6 +82,9 @@ namespace MELLAFEN.Tests
                 Assert.Equal(slot.WoundSlotType, Data.WoundSlots.GetRecord(slot.WoundSlotId).SlotType);
             }
             Assert.Equal(4, screen.GetComponentsInChildren<WoundSlot>().Length);
+            // Back on the screen on top, over the ship's, goes back to the list.
+            errors += Game.CaptureErrors(() => Game.Run("click _backButton", "frames 2"));
+            Assert.Contains("[MercenariesScreen]", Game.Screen());
             Assert.True(!errors.Contains("Exception"), errors);
         }
 

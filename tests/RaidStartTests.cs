@@ -111,6 +111,20 @@ namespace MELLAFEN.Tests
             Assert.NotEmpty(UnitGenerationSystem.GenerateUnitsByPoints(statistics, difficulty, new List<string> { "guards" }, "corp_helix", 60, 1));
         }
 
+        [Fact]
+        public void ThePreparationsMercenaryCardShowsItsTooltipOnceAMercenaryIsChosen()
+        {
+            string errors = SpaceWorldTests.StartNewGame();
+            SingletonMonoBehaviour<GameSettings>.Instance.FastTrade = false;
+            // Before a mercenary is chosen there is no card to hover.
+            errors += Game.CaptureErrors(() => Game.Run("click _button", "frames 2", "hover _mercenaryTooltipHandler", "frames 2"));
+            Assert.DoesNotContain("[PropertiesTooltip]", Game.Screen());
+            errors += Game.CaptureErrors(() => Game.Run("click _selectMercButton", "frames 2", "click MercenaryPanel(Clone)", "frames 2",
+                "hover _mercenaryTooltipHandler", "frames 2"));
+            Assert.Contains(Localization.Get("ui.label.noclass"), Game.Screen());
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
         private static DungeonGameMode Dungeon => SingletonMonoBehaviour<DungeonGameMode>.Instance;
 
         /// <summary>

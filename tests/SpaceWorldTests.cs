@@ -40,6 +40,10 @@ namespace MELLAFEN.Tests
             Assert.Contains("[FactionWindow]", screen);
             Assert.Contains(Localization.Get("ui.label.faction_diplomacy_shortdesc"), screen);
             Assert.Contains(Localization.Get("ui.label.no_information"), screen);
+            // Closed and opened again, the window's panel opens its tooltip again.
+            errors += Game.CaptureErrors(() => Game.Run("click _closeButton", "frames 2", "click FactionPanel(Clone)/_button", "frames 2",
+                "hover _diplomacyStatPanel", "frames 2"));
+            Assert.Contains(Localization.Get("ui.label.faction_diplomacy_shortdesc"), Game.Screen());
             Assert.True(!errors.Contains("Exception"), errors);
         }
 

@@ -1,4 +1,4 @@
-// Stands in for the engine's UnityEngine.EventSystems.EventSystem: the current selection and whether the pointer is over UI.
+// Stands in for the engine's UnityEngine.EventSystems.EventSystem: the current selection, whether the pointer is over UI, and each frame the input module's pass that lets objects gone inactive leave those the pointer is over.
 using UnityEngine;
 
 namespace UnityEngine.EventSystems
@@ -27,6 +27,12 @@ namespace UnityEngine.EventSystems
                 current = null;
             }
             base.OnDisable();
+        }
+
+        // The input module's pass each frame: objects gone inactive leave those the pointer is over.
+        protected virtual void Update()
+        {
+            HostInput.DropInactive();
         }
 
         public void SetSelectedGameObject(GameObject selected)

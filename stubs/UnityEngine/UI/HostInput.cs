@@ -256,6 +256,12 @@ namespace UnityEngine.EventSystems
             }
         }
 
+        // Objects no longer active are no longer under the pointer: a later hover enters them again.
+        internal static void DropInactive()
+        {
+            _entered.RemoveAll(go => go == null || !go.activeInHierarchy);
+        }
+
         // Leaves the target and every object entered above it; the pointer is then over nothing.
         public static void PointerExit(GameObject target)
         {
