@@ -196,6 +196,29 @@ namespace MELLAFEN.Tests
             Assert.True(!errors.Contains("Exception"), errors);
         }
 
+        [Fact]
+        public void AThirdCorpseOnOneCellMakesAPileAndThePlayerStillMoves()
+        {
+            string errors = StartRaid();
+            Player player = Dungeon.Get<Creatures>().Player;
+            CellPosition at = FreeFloor(player.CreatureData.Position, 2, 2);
+            errors += Game.CaptureErrors(() =>
+            {
+                // Each raider killed from the console on the same cell.
+                for (int i = 0; i < 3; i++)
+                {
+                    Spawn(at);
+                    Game.Run($"cell {at.X} {at.Y}", "key BackQuote", "frames 2", "type kill_cursor", "key Return", "key BackQuote", "frames 60");
+                }
+            });
+
+            MapObstacle pile = Assert.Single(Dungeon.Get<MapObstacles>().Obstacles, o => o.Position.Equals(at));
+            Assert.True(pile.HasComponent<CorpsePile>());
+            errors += Game.CaptureErrors(() => Game.Run($"cell {at.X} {at.Y}", "key Mouse0", "frames 120"));
+            Assert.Equal(at, player.CreatureData.Position);
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
         private static DungeonGameMode Dungeon => SingletonMonoBehaviour<DungeonGameMode>.Instance;
 
         /// <summary>A station visit turned into a raid (a visit is peaceful), with the random rules seeded.</summary>
