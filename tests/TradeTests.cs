@@ -119,16 +119,17 @@ namespace MELLAFEN.Tests
             Faction pirates = Space.Get<Factions>().Get("pirates_redtide");
             Assert.InRange(pirates.PlayerReputation, Data.Global.TradeMinReputationToExchange, Data.Global.TradeMinReputationToSell - 1);
 
-            // The ship flies to the pirates' station, with the points a long trade with them would have earned.
+            // The ship flies to the pirates' station, with points held before that fall short of its cheapest good.
             errors += Game.CaptureErrors(() =>
             {
                 Game.Run("click _starmapButton", "frames 2");
                 UI.Get<StarmapScreen>().SelectDestination("planet_cinder");
-                Game.Run("frames 2", "click _departureButton", "frames 1320", "key BackQuote", "frames 2", "type money pirates_redtide 40", "key Return", "key BackQuote", "frames 2");
+                Game.Run("frames 2", "click _departureButton", "frames 1320", "key BackQuote", "frames 2", "type money pirates_redtide 20", "key Return", "key BackQuote", "frames 2");
             });
             Station station = Space.Get<Stations>().Get("station_cinder_den");
             Assert.Equal(pirates.Id, station.OwnerFactionId);
-            Assert.Equal(40, pirates.PlayerTradePoints);
+            Assert.Equal(20, pirates.PlayerTradePoints);
+            Assert.True(20 < TradeSystem.GetMinItemPriceOnStation(Space.Get<MagnumProgression>(), Space.Get<ItemsPrices>(), pirates, station));
             // A mission that stands at the station would send the ship to a raid there.
             MissionSystem.RemoveMission(Space.Get<Missions>(), station.Id);
             MagnumCargo cargo = Space.Get<MagnumCargo>();
@@ -139,7 +140,7 @@ namespace MELLAFEN.Tests
             Func<int> goodsInCargo = () => cargo.ShipCargo.Sum(c => goodsIds.Sum(c.CountItems));
             int atStation = goodsAtStation(), inCargo = goodsInCargo();
 
-            // Exchange in place of Sell: the stash's rations go to the station, its goods come back for the points and the ship takes them.
+            // Exchange in place of Sell: the stash's rations go to the station, its goods come back for the points the rations bring and the ship takes them.
             errors += Game.CaptureErrors(() =>
             {
                 Game.Run("click SpaceStationPanel(Clone)/_button", "frames 2");
@@ -153,7 +154,7 @@ namespace MELLAFEN.Tests
             Assert.True(station.Stash.Empty);
             Assert.True(goodsAtStation() < atStation);
             Assert.Equal(atStation - goodsAtStation(), goodsInCargo() - inCargo);
-            Assert.True(pirates.PlayerTradePoints < 40);
+            Assert.True(pirates.PlayerTradePoints < 20);
             Assert.True(!errors.Contains("Exception"), errors);
         }
 
@@ -217,12 +218,12 @@ namespace MELLAFEN.Tests
             owner.PlayerReputation = 75;
             Assert.Equal(8, TradeSystem.GetItemBuyPrice(progression, owner, station, prices, "circuit_board"));
 
-            // A sale pays 0.5 - 0.7 x (50 - reputation)% of the station's price.
+            // A sale pays 1 - 0.5 x (50 - reputation)% of the station's price.
             station.ConsumableItems["ration_pack"] = 10;
             owner.PlayerReputation = 10;
-            Assert.Equal(2, TradeSystem.GetItemSellPrice(progression, owner, station, prices, "ration_pack"));
+            Assert.Equal(8, TradeSystem.GetItemSellPrice(progression, owner, station, prices, "ration_pack"));
             owner.PlayerReputation = 50;
-            Assert.Equal(5, TradeSystem.GetItemSellPrice(progression, owner, station, prices, "ration_pack"));
+            Assert.Equal(10, TradeSystem.GetItemSellPrice(progression, owner, station, prices, "ration_pack"));
         }
 
         [Fact]
