@@ -118,6 +118,7 @@ namespace MELLAFEN.Tests
             RaidMetadata raid = Dungeon.Get<RaidMetadata>();
             Assert.Equal(RaidType.StoryMission, raid.RaidType);
             Assert.Equal("HackTerminal", raid.CustomStage);
+            SeeTheSparkObjective(0);
 
             // The chip from the floor goes into the terminal; the Commune speaks and the lifts open.
             errors += Game.CaptureErrors(() =>
@@ -131,6 +132,7 @@ namespace MELLAFEN.Tests
                 CloseMessages();
             });
             Assert.Equal("FindReactor", raid.CustomStage);
+            SeeTheSparkObjective(1);
             foreach (var (x, stage) in new[] { (16, "stage2"), (6, "stage3"), (6, "stage4") })
             {
                 errors += Game.CaptureErrors(() =>
@@ -148,6 +150,7 @@ namespace MELLAFEN.Tests
                 Game.Run("cell 8 7", "key Mouse0", "frames 300");
                 CloseMessages();
                 Assert.Equal("DefendReactor", raid.CustomStage);
+                SeeTheSparkObjective(2);
                 for (int i = 0; i < 200 && Dungeon != null; i++)
                 {
                     Game.Run("key Space", "frames 15");
@@ -168,6 +171,15 @@ namespace MELLAFEN.Tests
             errors += Game.CaptureErrors(() => Game.Run("frames 10"));
             Assert.Equal("station_cinder_den", Assert.Single(Space.Get<Missions>().Values, m => m.StoryId == "SinkholePeaceVisit").StationId);
             Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        /// <summary>The Operation window shows the spark story's objective for its stage in words, not as its key.</summary>
+        private static void SeeTheSparkObjective(int n)
+        {
+            string screen = Game.Run("click _objectivesButton", "screen");
+            Game.Run("key Escape");
+            Assert.DoesNotContain("mission.FromSparkToFlame.objective", screen);
+            Assert.Contains(Localization.Get($"mission.FromSparkToFlame.objective{n}"), screen);
         }
 
         /// <summary>With the left control held, a click on the inventory slot that shows the item moves it to the other side.</summary>
