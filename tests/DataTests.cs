@@ -25,8 +25,11 @@ namespace MELLAFEN.Tests
         public void TheGuardsGrenadeIsTakenFromItsCorpseOnTheInventoryKey()
         {
             RaidStartTests.StartStationVisit();
-            CellPosition guard = Dungeon.Get<Creatures>().Monsters.First(m => m.CreatureData.MobClassId == "mob_guard").CreatureData.Position;
-            Inventory inventory = Dungeon.Get<Creatures>().Player.CreatureData.Inventory;
+            Player player = Dungeon.Get<Creatures>().Player;
+            // The visit places no creature: a guard of the data's class is brought in.
+            CellPosition guard = new CellPosition(player.CreatureData.Position.X + 3, player.CreatureData.Position.Y + 2);
+            CreatureSystem.SpawnMonsterFromMobClass(Dungeon.Get<PerkFactory>(), Dungeon.Get<Difficulty>(), Dungeon.Get<Creatures>(), Dungeon.Get<RaidMetadata>(), Dungeon.Get<TurnController>(), "mob_guard", guard);
+            Inventory inventory = player.CreatureData.Inventory;
             string errors = Game.CaptureErrors(() =>
             {
                 // The guard dies where it stands; the player is brought onto its corpse's cell and opens the inventory there.

@@ -14,8 +14,6 @@ namespace MELLAFEN.Tests
         public void TheRationOnTheFloorIsPickedUpByCtrlClickAndEatenFromTheContextMenu()
         {
             RaidStartTests.StartStationVisit();
-            // The guard goes first, so no turn of its own comes between the player's steps.
-            Game.Run("key BackQuote", "frames 2", "type kill_all", "key Return", "key BackQuote", "frames 60");
             Creatures creatures = Dungeon.Get<Creatures>();
             Inventory inventory = creatures.Player.CreatureData.Inventory;
             string errors = Game.CaptureErrors(() =>
@@ -95,8 +93,6 @@ namespace MELLAFEN.Tests
             BodyPartWound cut = null;
             errors += Game.CaptureErrors(() =>
             {
-                // The visit's guard would fight meanwhile (its AI takes the player for an enemy): it goes first.
-                Game.Run("key BackQuote", "frames 2", "type kill_all", "key Return", "key BackQuote", "frames 60");
                 Game.Run("key BackQuote", "frames 2", "type wound lacer Arm", "key Return", "key BackQuote", "frames 2");
                 cut = Wounds(player).Single();
                 Assert.Equal("wound_cut", cut.WoundTypeId);
@@ -168,8 +164,9 @@ namespace MELLAFEN.Tests
         public void TheSpawnRoomsStationStashSellsTheBackpacksRationAndItsCargoTabBuysTheStationsGoods()
         {
             string errors = RaidStartTests.StartStationVisit(atArsenal: () => FitFromCargo("ration_pack"));
-            Game.Run("key BackQuote", "frames 2", "type kill_all", "key Return", "key BackQuote", "frames 60");
-            Inventory inventory = Dungeon.Get<Creatures>().Player.CreatureData.Inventory;
+            Player player = Dungeon.Get<Creatures>().Player;
+            int health = player.CreatureData.Health.Value;
+            Inventory inventory = player.CreatureData.Inventory;
             Station station = Dungeon.Get<Stations>().Get(Dungeon.Get<RaidMetadata>().StationId);
             Faction owner = Dungeon.Get<Factions>().Get(station.OwnerFactionId);
             owner.PlayerTradePoints = 20;
@@ -197,6 +194,8 @@ namespace MELLAFEN.Tests
             Assert.Equal(rations + 1, station.InternalStorage.CountItems("ration_pack"));
             Assert.Equal(20 + sold - TradeSystem.GetItemBuyPrice(Dungeon.Get<MagnumProgression>(), owner, station, Dungeon.Get<ItemsPrices>(), goods.ItemId), owner.PlayerTradePoints);
             Assert.Equal(new[] { goods.ItemId }, inventory.BackpackStore.Items.Select(i => i.Id));
+            // Nothing on the visit fought the player meanwhile.
+            Assert.Equal(health, player.CreatureData.Health.Value);
             Assert.True(!errors.Contains("Exception"), errors);
         }
 

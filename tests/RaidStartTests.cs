@@ -71,7 +71,8 @@ namespace MELLAFEN.Tests
         [Fact]
         public void ThePlayerUnitsAndItemsStandOnFreeFloorCellsOfTheirOwn()
         {
-            StartStationVisit();
+            // A mission raid: a visit places no units.
+            MissionRaidTests.StartMission(ProceduralMissionType.Elimination);
 
             MapGrid grid = Dungeon.Get<MapGrid>();
             Creatures creatures = Dungeon.Get<Creatures>();

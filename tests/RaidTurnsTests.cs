@@ -14,13 +14,15 @@ namespace MELLAFEN.Tests
             string errors = RaidStartTests.StartStationVisit();
             Creatures creatures = Dungeon.Get<Creatures>();
             Player player = creatures.Player;
-            Creature guard = creatures.Monsters.First(m => m.CreatureData.MobClassId == "mob_guard");
+            CellPosition start = player.CreatureData.Position;
+            // The visit places no creature: a guard is brought in across the room.
+            Creature guard = CreatureSystem.SpawnMonsterFromMobClass(Dungeon.Get<PerkFactory>(), Dungeon.Get<Difficulty>(), creatures, Dungeon.Get<RaidMetadata>(),
+                Dungeon.Get<TurnController>(), "mob_guard", new CellPosition(start.X + 3, start.Y + 2));
             var acted = new List<ITurnable>();
             Dungeon.Get<TurnController>().OnTurnChanged += acted.Add;
 
             // A click on a free floor cell beside the player, the right first, then above and below (the spawn
             // room's shuttle lies to its left): one step for one action point.
-            CellPosition start = player.CreatureData.Position;
             CellPosition step = Neighbours(start).OrderBy(p => p.X > start.X ? 0 : p.Y > start.Y ? 1 : p.Y < start.Y ? 2 : 3).First(p => IsFreeFloor(p));
             errors += Game.CaptureErrors(() => { ClickCell(step); Game.Run("frames 30"); });
             Assert.Equal(step, player.CreatureData.Position);
@@ -42,6 +44,8 @@ namespace MELLAFEN.Tests
                 errors += Game.CaptureErrors(() => { ClickCell(guard.CreatureData.Position); Game.Run("frames 90"); });
                 CloseMessages();
             }
+            // The player's turn passed (a skip per action point), the guard's comes.
+            errors += Game.CaptureErrors(() => Game.Run("key Space", "frames 60", "key Space", "frames 90"));
             Assert.True(player.CreatureData.Inventory.CurrentWeapon.Comp<WeaponComponent>().CurrentAmmo < ammo);
             Assert.Contains(guard, acted);
             Assert.Contains(player, acted);
@@ -49,7 +53,7 @@ namespace MELLAFEN.Tests
         }
 
         [Fact]
-        public void OnAMissionRaidAStepBringsTheGuardInSightAndAClickOnTheCellTheScreenNamesShootsIt()
+        public void OnAMissionRaidStepsBringARaiderInSightAndAClickOnTheCellTheScreenNamesShootsIt()
         {
             string errors = MissionRaidTests.StartMission(ProceduralMissionType.Elimination);
             Player player = Dungeon.Get<Creatures>().Player;
@@ -57,19 +61,24 @@ namespace MELLAFEN.Tests
             int ammo = player.CreatureData.Inventory.CurrentWeapon.Comp<WeaponComponent>().CurrentAmmo;
             Assert.DoesNotContain("mob_", Game.Screen());
 
-            // A step into the room, and the screen lists the guard with its cell.
-            errors += Game.CaptureErrors(() => { ClickCell(new CellPosition(player.CreatureData.Position.X + 1, player.CreatureData.Position.Y + 1)); Game.Run("frames 90"); });
-            string[] seen = Game.Screen().Split('\n').Single(l => l.StartsWith("  mob_guard: ")).Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            // With the map explored, walks toward the nearest raider (in another room) until the screen lists it with its cell.
+            CellPosition target = Dungeon.Get<Creatures>().Monsters.Select(m => m.CreatureData.Position).OrderBy(p => CellPosition.Distance(p, player.CreatureData.Position)).First();
+            Game.Run("key BackQuote", "frames 2", "type explore_map", "key Return", "key BackQuote", "frames 2");
+            for (int i = 0; i < 5 && !Game.Screen().Contains("  mob_raider: "); i++)
+            {
+                errors += Game.CaptureErrors(() => { ClickCell(target); Game.Run("frames 90"); });
+            }
+            string[] seen = Game.Screen().Split('\n').First(l => l.StartsWith("  mob_raider: ")).Split(' ', StringSplitOptions.RemoveEmptyEntries);
             var cell = new CellPosition(int.Parse(seen[1]), int.Parse(seen[2]));
-            Creature guard = Dungeon.Get<Creatures>().GetMonster(cell.X, cell.Y);
-            int health = guard.CreatureData.Health.Value;
+            Creature raider = Dungeon.Get<Creatures>().GetMonster(cell.X, cell.Y);
+            int health = raider.CreatureData.Health.Value;
 
             // Shots until one hits (a shot may miss).
-            for (int shot = 0; shot < 10 && guard.CreatureData.Health.Value == health; shot++)
+            for (int shot = 0; shot < 10 && raider.CreatureData.Health.Value == health; shot++)
             {
                 errors += Game.CaptureErrors(() => { ClickCell(cell); Game.Run("frames 90"); CloseMessages(); });
             }
-            Assert.True(guard.CreatureData.Health.Value < health);
+            Assert.True(raider.CreatureData.Health.Value < health);
             Assert.True(player.CreatureData.Inventory.CurrentWeapon.Comp<WeaponComponent>().CurrentAmmo < ammo);
             Assert.True(!errors.Contains("Exception"), errors);
         }
