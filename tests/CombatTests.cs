@@ -193,6 +193,19 @@ namespace MELLAFEN.Tests
             // Within the blast's radius of where it landed, a throw falling short or long by a cell or two.
             Assert.All(fire.FireInCells, f => Assert.True(Math.Max(Math.Abs(f.pos.X - at.X), Math.Abs(f.pos.Y - at.Y)) <= 4, $"fire at {f.pos}"));
             Assert.False(fire.HasFire(player.CreatureData.Position));
+
+            // Part of its fire burns strong and, over the turns after, spreads past the cells the blast lit.
+            var lit = fire.FireInCells.Select(f => f.pos).ToList();
+            errors += Game.CaptureErrors(() =>
+            {
+                for (int i = 0; i < 12 && fire.FireInCells.All(f => lit.Contains(f.pos)); i++)
+                {
+                    Game.Run("key Space", "frames 20");
+                    // The hint of the first wound, from the guard standing by.
+                    if (UI.IsShowing<NarrativeTextScreen>()) Game.Run("click _okButton", "frames 2");
+                }
+            });
+            Assert.Contains(fire.FireInCells, f => !lit.Contains(f.pos));
             Assert.True(!errors.Contains("Exception"), errors);
         }
 
