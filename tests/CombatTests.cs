@@ -201,8 +201,6 @@ namespace MELLAFEN.Tests
                 for (int i = 0; i < 12 && fire.FireInCells.All(f => lit.Contains(f.pos)); i++)
                 {
                     Game.Run("key Space", "frames 20");
-                    // The hint of the first wound, from the guard standing by.
-                    if (UI.IsShowing<NarrativeTextScreen>()) Game.Run("click _okButton", "frames 2");
                 }
             });
             Assert.Contains(fire.FireInCells, f => !lit.Contains(f.pos));
