@@ -19,17 +19,10 @@ namespace MELLAFEN.Tests
                 .Select(d => (d, Side(d, -1), Side(d, 1)))
                 .First(s => s.Item1.State == Door.DoorState.Closed && IsFreeFloor(s.Item2) && IsFreeFloor(s.Item3));
             CellPosition doorCell = door.MapObstacle.Position;
-            // The guards go to the floor farthest from the door, the player to its one side, out of their sight.
-            CellPosition far = Enumerable.Range(0, grid.MaxWidth * grid.MaxHeight).Select(i => new CellPosition(i % grid.MaxWidth, i / grid.MaxWidth))
-                .Where(p => IsFreeFloor(p) && creatures.GetCreature(p) == null).OrderByDescending(p => CellPosition.Distance(p, doorCell)).First();
+            // The player goes to the door's one side.
             errors += Game.CaptureErrors(() =>
             {
-                Game.Run("key BackQuote", "frames 2", $"cell {far.X} {far.Y}");
-                foreach (Creature guard in creatures.Monsters.ToList())
-                {
-                    Game.Run("type tp_cursor " + guard.CreatureData.UniqueId, "key Return");
-                }
-                Game.Run($"cell {from.X} {from.Y}", "type invis", "key Return", "type explore_map", "key Return", "type tp_cursor", "key Return", "key BackQuote", "frames 2");
+                Game.Run("key BackQuote", "frames 2", $"cell {from.X} {from.Y}", "type explore_map", "key Return", "type tp_cursor", "key Return", "key BackQuote", "frames 2");
                 Assert.Equal(from, player.CreatureData.Position);
 
                 // A click on the door opens it, a second steps into the doorway, a third out on the other side.
