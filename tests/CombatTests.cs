@@ -262,10 +262,11 @@ namespace MELLAFEN.Tests
             throw new InvalidOperationException($"no free floor {min}..{max} cells from {from}");
         }
 
-        private static Monster Spawn(CellPosition position)
+        /// <summary>A creature of the mob class (a raider by default) brought in on the cell.</summary>
+        internal static Monster Spawn(CellPosition position, string mobClass = "mob_raider")
         {
             return CreatureSystem.SpawnMonsterFromMobClass(Dungeon.Get<PerkFactory>(), Dungeon.Get<Difficulty>(), Dungeon.Get<Creatures>(),
-                Dungeon.Get<RaidMetadata>(), Dungeon.Get<TurnController>(), "mob_raider", position);
+                Dungeon.Get<RaidMetadata>(), Dungeon.Get<TurnController>(), mobClass, position);
         }
     }
 }

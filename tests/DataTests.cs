@@ -28,7 +28,7 @@ namespace MELLAFEN.Tests
             Player player = Dungeon.Get<Creatures>().Player;
             // The visit places no creature: a guard of the data's class is brought in.
             CellPosition guard = new CellPosition(player.CreatureData.Position.X + 3, player.CreatureData.Position.Y + 2);
-            CreatureSystem.SpawnMonsterFromMobClass(Dungeon.Get<PerkFactory>(), Dungeon.Get<Difficulty>(), Dungeon.Get<Creatures>(), Dungeon.Get<RaidMetadata>(), Dungeon.Get<TurnController>(), "mob_guard", guard);
+            CombatTests.Spawn(guard, "mob_guard");
             Inventory inventory = player.CreatureData.Inventory;
             string errors = Game.CaptureErrors(() =>
             {

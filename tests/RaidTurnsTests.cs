@@ -16,8 +16,7 @@ namespace MELLAFEN.Tests
             Player player = creatures.Player;
             CellPosition start = player.CreatureData.Position;
             // The visit places no creature: a guard is brought in across the room.
-            Creature guard = CreatureSystem.SpawnMonsterFromMobClass(Dungeon.Get<PerkFactory>(), Dungeon.Get<Difficulty>(), creatures, Dungeon.Get<RaidMetadata>(),
-                Dungeon.Get<TurnController>(), "mob_guard", new CellPosition(start.X + 3, start.Y + 2));
+            Creature guard = CombatTests.Spawn(new CellPosition(start.X + 3, start.Y + 2), "mob_guard");
             var acted = new List<ITurnable>();
             Dungeon.Get<TurnController>().OnTurnChanged += acted.Add;
 
