@@ -141,6 +141,21 @@ namespace MELLAFEN.Tests
         }
 
         [Fact]
+        public void InKeyboardOnlyModeTheKeysReachTheModsPanelWhoseTooltipNamesTheInstalledMods()
+        {
+            AddMod("test_mod");
+            Game.BootToMainMenu();
+            // Settings -> Controls -> Keyboard only, back on the main menu: Down eight times from New game to Mods.
+            Game.Run("click Settings", "frames 2", "click _controlsButton", "click _controlsModeDropdown", "click Item 2: Keyboard only", "key Escape", "frames 20");
+            for (int i = 0; i < 8; i++)
+            {
+                Game.Run("key DownArrow", "frames 2");
+            }
+            // The tooltip names the mod (its first letter raised), as the pointer over the panel shows it.
+            Assert.Contains("[SimpleTextTooltip]\n  description: <color=#33D94C>Test_mod</color>", Game.Screen());
+        }
+
+        [Fact]
         public void TheTemplateTheConsoleWritesLoadsAsAModOnceItNamesTheModsAssembly()
         {
             string folder = Path.Combine(_root, "Mods", "from_template");
