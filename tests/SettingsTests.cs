@@ -142,6 +142,17 @@ namespace MELLAFEN.Tests
         }
 
         [Fact]
+        public void InKeyboardOnlyModeTheArrowsReachARowsFirstKeyWhichReturnRebindsAfterABindWindowIsLeftByEscape()
+        {
+            BootToSettings();
+            Game.Run("click _controlsButton", "click _controlsModeDropdown", "click Item 2: Keyboard only", "click _keybindingButton", "frames 20");
+            // Right reaches Slide left's first key, Right its second, Left the first again; Escape leaves a bind window on it.
+            Game.Run("key RightArrow", "frames 2", "key RightArrow", "frames 2", "key LeftArrow", "frames 2", "key Return", "frames 2", "key Escape", "frames 20",
+                "key Return", "frames 2", "key F9", "frames 20");
+            Assert.Equal(new[] { KeyCode.F9 }, InputController.Instance.GetKey("SlideLeft").Bind1);
+        }
+
+        [Fact]
         public void HotkeysMayShareAKey()
         {
             BootToSettings();
