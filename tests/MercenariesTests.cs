@@ -137,14 +137,14 @@ namespace MELLAFEN.Tests
                 Game.Run("click _mercenariesButton", "frames 3", "click _implantsIcon", "frames 3");
 
                 // The implant's cargo slot, hovered, shows its tooltip; the right button opens its menu.
-                Assert.Contains("mplant Reflex", Game.Run("hover " + Slot("implant_reflex"), "screen"));
+                Assert.Contains("eflex Implant", Game.Run("hover " + Slot("implant_reflex"), "screen"));
                 Assert.Contains("captionText: Implant", Game.Run("key Mouse1", "frames 2", "screen"));
                 Game.Run("click Command1", "frames 2");
                 Assert.Equal(new[] { "implant_reflex" }, merc.CreatureData.WoundSlotMap["human_head"].InstalledImplants);
                 Assert.False(cargo.ContainsItem("implant_reflex"));
 
                 // A moment later, the disk's menu: Take, then Unlock datadisk.
-                Assert.Contains("atadisk Merc Scout", Game.Run("frames 30", "hover " + Slot("datadisk_merc_scout"), "screen"));
+                Assert.Contains("atadisk: Scout", Game.Run("frames 30", "hover " + Slot("datadisk_merc_scout"), "screen"));
                 Assert.Contains("captionText: Unlock datadisk", Game.Run("key Mouse1", "frames 2", "screen"));
                 Game.Run("click Command2", "frames 3");
             });
