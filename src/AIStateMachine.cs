@@ -248,6 +248,11 @@ namespace MELLAFEN
                         return;
                     }
                 }
+                else if (!canBeProcessedProperly)
+                {
+                    Debug.LogError("AI didn't spent AP but can't change state. Last State: " + CurrentState.Name);
+                    return;
+                }
 
                 // A special move that runs spends the action point, and the state does not act.
                 if (_aiManeuverMachine.TryUseManeuver())
