@@ -1206,7 +1206,7 @@ namespace MELLAFEN
                 return true;
             }
 
-            if (creature != null && !creature.IsAlly(Monster))
+            if (creature != null)
             {
                 var isAlly = creature.IsAlly(Monster);
                 if (!isAlly & canAttackEnemies || AiPreset.IgnoreAllies & canAttackAllies)
@@ -1588,6 +1588,20 @@ namespace MELLAFEN
                 var state3 = _aiStates.First(s => s is TState3);
                 var state4 = _aiStates.First(s => s is TState4);
                 AddTimer(timer, state1, state2, state3, state4);
+            }
+        }
+
+        public void TryAddTimer<TTimer, TState1, TState2, TState3, TState4, TState5>(AIFactory aiFactory) where TTimer : AITimer where TState1 : AIState where TState2 : AIState where TState3 : AIState where TState4 : AIState where TState5 : AIState
+        {
+            if(!_timers.Keys.Any(timer => timer is TTimer)) //we dont want it to repeat adding a timer
+            {
+                var timer = aiFactory.CreateAITimer<TTimer>();
+                var state1 = _aiStates.First(s => s is TState1);
+                var state2 = _aiStates.First(s => s is TState2);
+                var state3 = _aiStates.First(s => s is TState3);
+                var state4 = _aiStates.First(s => s is TState4);
+                var state5 = _aiStates.First(s => s is TState5);
+                AddTimer(timer, state1, state2, state3, state4, state5);
             }
         }
 
