@@ -51,9 +51,9 @@ namespace MELLAFEN
             // after time spent in Idle even though IdleFollow also has a Sleep transition.
             aiBehaviour.TryAddTimer<StartSleepAITimer, Idle>(aiFactory);
             aiBehaviour.TryAddTimer<InvestigationAITimer, Investigate>(aiFactory);
-            // Attack, Defense, Panic and Surrender share one hunt timer; the "hunt is over"
+            // Attack, Defense, Panic, Surrender and Rage share one hunt timer; the "hunt is over"
             // transitions out of all of them read this same timer.
-            aiBehaviour.TryAddTimer<HuntAITimer, Attack, Defense, Panic, Surrender>(aiFactory);
+            aiBehaviour.TryAddTimer<HuntAITimer, Attack, Defense, Panic, Surrender, Rage>(aiFactory);
             // Every state with a "Cant Move" transition to Idle is listed here; ToIdle_CantMove
             // returns false for any state that lacks this timer.
             aiBehaviour.TryAddTimer<CantMoveAITimer, PickWeapon, IdleMigrate, SeekGift, HealTeammate>(aiFactory);
@@ -181,8 +181,8 @@ namespace MELLAFEN
                 (fromState, toState, isTransitioning) =>
                     ToOffense_EndlessHunt(toState, creatures, mapObstacles, aiBehaviour, isTransitioning),
                 "Endless hunt");
-            // LostLeader only checks that the group has no leader (-1); it does not check whether
-            // the monster itself is the leader.
+            // LostLeader checks that the group has no leader (-1) or that the monster itself is
+            // the leader.
             aiBehaviour.AddTransition<IdleFollow, Idle>((fromState, toState, isTransitioning) => LostLeader(creatures, aiBehaviour), "Found Leader");
             aiBehaviour.AddEventTransition<IdleFollow, Investigate>(
                 (aiEvent, fromState, toState, isTransitioning) =>
@@ -1331,7 +1331,7 @@ namespace MELLAFEN
         private static bool LostLeader(Creatures creatures, AiBehaviour aiBehaviour)
         {
             var leaderId = creatures.GetLeaderId(aiBehaviour.Monster.GroupIndex);
-            return leaderId == -1;
+            return leaderId == -1 || leaderId == aiBehaviour.Monster.CreatureData.UniqueId;
         }
 
         private static bool FoundGift(MapGrid mapGrid, Creatures creatures, AiBehaviour aiBehaviour, AIState toState,
@@ -1788,20 +1788,19 @@ namespace MELLAFEN
         }
 
         /// <summary>
-        /// Filters on DamageAIEvent even though it is registered for DamageDodge, so it only passes
-        /// if the dodge event is also a DamageAIEvent.
+        /// Filters on DamageDodgeAIEvent and investigates the cell the damage came from.
         /// </summary>
         private static bool ToInvestigate_DamageDodge(AIState toState, IAIEvent aiEvent,
             AiBehaviour aiBehaviour, bool isTransitioning)
         {
-            if (!(aiEvent is DamageAIEvent damageEvent && toState is Investigate investigateState))
+            if (!(aiEvent is DamageDodgeAIEvent damageDodgeEvent && toState is Investigate investigateState))
             {
                 return false;
             }
 
             if (isTransitioning)
             {
-                investigateState.SetInvestigateCell(damageEvent.DamageSource);
+                investigateState.SetInvestigateCell(damageDodgeEvent.DamageSource);
             }
 
             return true;
