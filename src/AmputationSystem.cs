@@ -140,7 +140,10 @@ public static class AmputationSystem
 		foreach (string additionalSlotType in record.AdditionalAmputation)
 		{
 			string woundSlotBySlotType = WoundSystem.GetWoundSlotBySlotType(corpseStorage.CreatureData.WoundSlotMap, additionalSlotType);
-			AmputateCorpse(magnumProgression, mapGrid, itemsOnFloor, corpseStorage, woundSlotBySlotType, inventoryToPutItems, floorPosition, damageType, additionalImplantDropChance);
+			if (!string.IsNullOrEmpty(woundSlotBySlotType))
+			{
+				AmputateCorpse(magnumProgression, mapGrid, itemsOnFloor, corpseStorage, woundSlotBySlotType, inventoryToPutItems, floorPosition, damageType, additionalImplantDropChance);
+			}
 		}
 		return true;
 	}
