@@ -38,7 +38,7 @@ namespace MELLAFEN
       CreatureData creatureData = mercenary.CreatureData;
       string woundSlotBySlotType = WoundSystem.GetWoundSlotBySlotType(creatureData.WoundSlotMap, implantRecord.SlotType);
       ImplantSocketData socketData;
-      if (!creatureData.WoundSlotMap.TryGetValue(woundSlotBySlotType, out socketData))
+      if (string.IsNullOrEmpty(woundSlotBySlotType) || !creatureData.WoundSlotMap.TryGetValue(woundSlotBySlotType, out socketData))
       {
         SingletonMonoBehaviour<SoundController>.Instance.PlayUiSound(SingletonMonoBehaviour<SoundsStorage>.Instance.EmptyAttack);
       }
