@@ -78,10 +78,10 @@ namespace MELLAFEN
         if (magnumProject.IsModificationMismatch())
         {
           int modificationsCount = magnumProject.ModificationsCount;
-          // This is break, not continue, so the first mismatched project with no modifications
-          // stops processing of all later projects.
+          // A mismatched project with no modifications is skipped; later projects are still
+          // processed.
           if (modificationsCount <= 0)
-            break;
+            continue;
           foreach (KeyValuePair<string, int> price in MagnumDevelopmentSystem.GetPrices(progression, magnumProject, 0, modificationsCount))
           {
             string key = price.Key;
