@@ -61,7 +61,10 @@ namespace MELLAFEN
         protected override void Update()
         {
             if (!_entities.TryGet<Ballistic>(_entityId, out var ballistiс))
+            {
                 SingletonMonoBehaviour<BulletFactory>.Instance.KillBullet(this);
+                return;
+            }
 
             if (ballistiс.CurrentRicochets > _lastBallistic.CurrentRicochets)
                 Initialize(_vectorTileSize, _destination, ballistiс.CurrentPosition, _entityId);
