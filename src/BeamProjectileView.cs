@@ -22,9 +22,8 @@ namespace MELLAFEN
             }
 
             CaculateDestination(ballistiс, shooterPos, out var flyDuration, out var destination);
-            // The beam is given a fixed 10 s duration here and no self-destroy; the _duration
-            // field and flyDuration are not used.
-            _beam.Initialize(bulletStartWorldPos, destination, 10f, false);
+            // The beam lasts for the flight time plus the configured _duration, with no self-destroy.
+            _beam.Initialize(bulletStartWorldPos, destination, flyDuration + _duration, false);
         }
 
         protected override void Update()
