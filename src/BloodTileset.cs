@@ -33,7 +33,7 @@ namespace MELLAFEN
         {
             1, 9, // up, down
             4, 6, // left, right
-            0, 2, 8, 9 // left-up, right-up, left-down, right-down
+            0, 2, 8, 10 // left-up, right-up, left-down, right-down
         };
 
         public static readonly Direction[] TrailDirections =
