@@ -153,10 +153,7 @@ namespace MELLAFEN
 
                     using (MemoryStream memoryStream = new MemoryStream())
                     {
-                        // The opening delimiter is written here and AddLog writes another one, so
-                        // the first part is preceded by two boundary lines.
-                        var boundaryBytes = Encoding.ASCII.GetBytes("--" + formDataBoundary + "\r\n");
-                        memoryStream.Write(boundaryBytes, 0, boundaryBytes.Length);
+                        // AddLog writes the opening delimiter, so the text part starts the body.
 
                         AddLog(memoryStream, "logContent", "player_report.txt", "text/plain", logContent, formDataBoundary);
 
@@ -164,9 +161,6 @@ namespace MELLAFEN
                         // before the closing delimiter.
                         if (File.Exists(tempZipFile))
                         {
-                            var newLineBytes = Encoding.ASCII.GetBytes("\r\n--" + formDataBoundary + "\r\n");
-                            memoryStream.Write(newLineBytes, 0, newLineBytes.Length);
-
                             AddZipFile(memoryStream, "content", tempZipFile, "content.zip", formDataBoundary);
                         }
 
@@ -676,8 +670,8 @@ namespace MELLAFEN
             var dataString = "--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + name + "\"; filename=\"" + fileName + "\"\r\n" +
                              "Content-Type: " + contentType + "\r\n\r\n";
 
-            // Because of the BOM conversion, the part headers begin with BOM bytes too.
-            byte[] data = Encoding.UTF8.GetBytes(ConvertStringToUtf8Bom(dataString));
+            // The part headers stay plain; only the content carries the BOM.
+            byte[] data = Encoding.UTF8.GetBytes(dataString);
             stream.Write(data, 0, data.Length);
 
             byte[] logContent = Encoding.UTF8.GetBytes(ConvertStringToUtf8Bom((content)));
@@ -689,7 +683,7 @@ namespace MELLAFEN
         }
 
         /// <summary>
-        /// Headers are plain UTF-8 here with no BOM, unlike the text part.
+        /// Headers are plain UTF-8 here with no BOM, as in the text part.
         /// </summary>
         private static void AddZipFile(MemoryStream stream, string name, string filePath, string fileNameForBackend, string boundary)
         {
