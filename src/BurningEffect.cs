@@ -34,7 +34,7 @@ namespace MELLAFEN
 
         public override void ProcessActionPoint()
         {
-            if (_fireController.HasFire(_creature.CreatureData.Position))
+            if (_fireController != null && _creature != null && _fireController.HasFire(_creature.CreatureData.Position))
             {
                 Duration = OriginalDuration;
             }
@@ -48,7 +48,7 @@ namespace MELLAFEN
             // fewer spreads.
             if (Random.Range(0f, 1f) >= Data.Global.BurningCreatureSpawnFireChance)
             {
-                _fireController.PropagateNeighbourCell(_creature.CreatureData.Position, null);
+                _fireController?.PropagateNeighbourCell(_creature.CreatureData.Position, null);
             }
 
             var minimalResist = DamageSystem.CalculateMinimalResist(_creature, Data.DamageTypes.GetRecord("fire", true));
