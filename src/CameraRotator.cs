@@ -192,7 +192,8 @@ namespace MELLAFEN
             if (Mathf.Abs(_zoomVelocity) > Mathf.Epsilon)
             {
                 _currentDistanceT = Mathf.Clamp01(_currentDistanceT + _zoomVelocity);
-                _framingTransposer.m_CameraDistance = Mathf.Lerp(_minCameraDistance, _maxCameraDistance, _currentDistanceT);
+                if (_framingTransposer != null)
+                    _framingTransposer.m_CameraDistance = Mathf.Lerp(_minCameraDistance, _maxCameraDistance, _currentDistanceT);
 
                 _zoomVelocity *= _zoomInertiaDecayRate;
             }
@@ -213,9 +214,9 @@ namespace MELLAFEN
             _yawRotation = Quaternion.LookRotation(forwardHorizontal, up);
 
             // Compute pitch rotation
-            var right = Vector3.Cross(forwardHorizontal, forward);
+            var right = Vector3.Cross(up, forwardHorizontal);
             var pitchAngle = Vector3.SignedAngle(forwardHorizontal, forward, right);
-            _pitchRotation = Quaternion.AngleAxis(pitchAngle, right.normalized);
+            _pitchRotation = Quaternion.AngleAxis(pitchAngle, Vector3.right);
         }
     }
 }
