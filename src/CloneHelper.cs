@@ -73,14 +73,15 @@ namespace MELLAFEN
                 return clonedDictionary;
             }
 
-            // Concrete set types are never the open interface definition, so this branch only
-            // matches that exact interface shape.
-            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(ISet<>))
+            // Matches any type that implements the generic set interface.
+            var setInterface = Array.Find(type.GetInterfaces(), i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(ISet<>));
+            if (setInterface != null)
             {
-                var clonedHashSet = (ISet<object>)Activator.CreateInstance(obj.GetType());
+                var clonedHashSet = Activator.CreateInstance(obj.GetType());
+                var addMethod = setInterface.GetMethod("Add");
                 foreach (var item in (IEnumerable)obj)
                 {
-                    clonedHashSet.Add(DeepCloneObject(item));
+                    addMethod.Invoke(clonedHashSet, new object[] { DeepCloneObject(item) });
                 }
                 return clonedHashSet;
             }
