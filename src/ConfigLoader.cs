@@ -60,7 +60,7 @@ namespace MELLAFEN
             IConfigParser currentParser = null;
             foreach (var line in lines)
             {
-                if (string.IsNullOrEmpty(line))
+                if (string.IsNullOrEmpty(line.TrimEnd('\r')))
                 {
                     continue;
                 }
