@@ -63,6 +63,8 @@ namespace MELLAFEN
             GameSettings.Instance.AutoDetectControlsMode = true;
             GameSettings.Instance.AutoKeyIconStyleMode = true;
             GameSettings.Instance.KeyIconStyle = InputController.ControllerFamily.Xbox;
+            RaiseSettingsChanged();
+            InputController.Instance.DetectControllerFamily();
 
             InitControlsModeDropdown();
             InitKeyIconStyleDropdown();
