@@ -199,8 +199,8 @@ namespace MELLAFEN
             _bootsSlot.gameObject.SetActive(_inventory.BootsSlot.Width > 0);
 
             // container
-            _backpackSlot.gameObject.SetActive(_inventory.ArmorSlot.Width > 0);
-            _vestSlot.gameObject.SetActive(_inventory.ArmorSlot.Width > 0);
+            _backpackSlot.gameObject.SetActive(_inventory.BackpackSlot.Width > 0);
+            _vestSlot.gameObject.SetActive(_inventory.VestSlot.Width > 0);
 
             // weapons
             _primarySlot.gameObject.SetActive(_inventory.PrimarySlot.Width > 0);
