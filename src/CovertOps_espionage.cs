@@ -79,6 +79,7 @@ namespace MELLAFEN
                             item.Storage.Remove(badResearchItem);
                             item.Storage.TryPutItem(fixedItem, CellPosition.Zero);
                             _raidMetadata.WinCondition.WinConditionParameters[0] = fixedItem.Id;
+                            itemId = fixedItem.Id;
                             break;
                         }
                     }
