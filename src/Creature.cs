@@ -1951,15 +1951,15 @@ namespace MELLAFEN
             // bonusRange 2 allows up to 3 steps.
             int maxRange = 1 + bonusRange;
 
-            // For a push the raw offset is used as the step, so an enemy two cells away is moved
-            // two cells per step, not one.
-            var dx = enemyPos.X - source.X;
-            var dy = enemyPos.Y - source.Y;
+            // For a push the offset is reduced to unit steps, so each step moves the enemy one
+            // cell.
+            var dx = Math.Sign(enemyPos.X - source.X);
+            var dy = Math.Sign(enemyPos.Y - source.Y);
 
             if (isPull)
             {
                 // A pull reverses the push vector and reduces it to unit steps. Example: source
-                // (2,2), enemy (5,2) gives dx=3 for a push but dx=-1 for a pull.
+                // (2,2), enemy (5,2) gives dx=1 for a push but dx=-1 for a pull.
                 dx = -(dx != 0 ? Math.Sign(dx) : 0);
                 dy = -(dy != 0 ? Math.Sign(dy) : 0);
             }
@@ -2039,8 +2039,10 @@ namespace MELLAFEN
             MapEntitiesSystem.TriggerMines(_mapEntities, new CellPosition(x, y));
             if (instant)
             {
-                // In instant mode the position is not updated here, so this checks the cell the
-                // creature already stands on, not the target cell.
+                // In instant mode the creature is moved here first, so this checks the target
+                // cell.
+                CreatureSystem.UpdatePosition(_mapRenderer, this, _animDestPos, true);
+                OnThrowBack();
                 var contComesToDeep = _mapGrid.GetCell(CreatureData.Position).Type == MapCellType.Deep;
                 var cantFly = !CreatureData.CanFly;
                 if (contComesToDeep && cantFly)
@@ -2142,7 +2144,7 @@ namespace MELLAFEN
                 {
                     OnCrit();
                 }
-                PlayInjureSound(wasAliveFefore);
+                PlayInjureSound(CreatureData.Health.Dead);
                 if (CreatureData.Health.Alive)
                 {
                     Creature3dView.PlayAnimation(AnimationType.TakeHit);
