@@ -140,7 +140,7 @@ namespace MELLAFEN
             }
             else
             {
-                for (int i = 0; i < left - _actionPoints.Count; i++)
+                for (int i = 0; i < left - _actionPoints.Count && i < _actionPoints.Count; i++)
                 {
                     _actionPoints[i].sprite = _yellowApSprite;
                 }
