@@ -71,12 +71,12 @@ namespace MELLAFEN
         }
 
         /// <summary>
-        /// The custom copy is cloned only once. Later switches reuse the same object, so earlier
-        /// custom edits are kept.
+        /// The custom copy is cloned from the current preset on each switch, so it starts from the
+        /// values the UI shows.
         /// </summary>
         private void SwitchToCustomPreset()
         {
-            if (_customPreset == null)
+            if (_preset != _customPreset)
             {
                 _customPreset = _preset.DeepClone();
             }
