@@ -95,6 +95,7 @@ namespace MELLAFEN
             this.extraSkipAP = source.extraSkipAP;
             this.silenceDmg = source.silenceDmg;
             this.doAmpOnWound = source.doAmpOnWound;
+            this.allowAmputation = source.allowAmputation;
             this.woundBonus = source.woundBonus;
             this.dangerPosition = source.dangerPosition;
             this.resistModifier = source.resistModifier;
