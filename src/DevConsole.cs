@@ -138,7 +138,7 @@ namespace MELLAFEN
                     ScrollToBottom();
                 }
                 //on up/down move through command history
-                else if (Input.GetKeyDown(KeyCode.UpArrow) || (shouldCycleAutocompleteOptions && Input.GetKeyDown(autocompleteReverseModifier)) || Input.GetKeyDown(KeyCode.DownArrow) || (shouldCycleAutocompleteOptions && !Input.GetKeyDown(autocompleteReverseModifier)))
+                else if (Input.GetKeyDown(KeyCode.UpArrow) || (shouldCycleAutocompleteOptions && Input.GetKey(autocompleteReverseModifier)) || Input.GetKeyDown(KeyCode.DownArrow) || (shouldCycleAutocompleteOptions && !Input.GetKey(autocompleteReverseModifier)))
                 {
                     string historyCommand = "";
                     // With one option or none, arrows fall back to command history.
@@ -146,12 +146,12 @@ namespace MELLAFEN
                     {
                         // Adding Count before the modulo keeps the index non-negative when
                         // stepping back from 0; e.g. index 0 of 3 gives (0 - 1 + 3) % 3 = 2.
-                        _autocompleteIndex = (_autocompleteIndex + (Input.GetKeyDown(KeyCode.UpArrow) || (shouldCycleAutocompleteOptions && Input.GetKeyDown(autocompleteReverseModifier)) ? -1 : 1) + _autocompleteList.Count) % _autocompleteList.Count;
+                        _autocompleteIndex = (_autocompleteIndex + (Input.GetKeyDown(KeyCode.UpArrow) || (shouldCycleAutocompleteOptions && Input.GetKey(autocompleteReverseModifier)) ? -1 : 1) + _autocompleteList.Count) % _autocompleteList.Count;
                         historyCommand = _autocompleteList[_autocompleteIndex] + (addSpaceAtEndOfAutocomplete ? " " : "");
                     }
                     else
                     {
-                        historyCommand = (Input.GetKeyDown(KeyCode.UpArrow) || (shouldCycleAutocompleteOptions && Input.GetKeyDown(autocompleteReverseModifier)))
+                        historyCommand = (Input.GetKeyDown(KeyCode.UpArrow) || (shouldCycleAutocompleteOptions && Input.GetKey(autocompleteReverseModifier)))
                             ? _consoleDaemon.GetHistory_Previous()
                             : _consoleDaemon.GetHistory_Next();
                     }
