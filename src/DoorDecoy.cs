@@ -118,7 +118,9 @@ namespace MELLAFEN
                         objSprite = door.ShatteredSprites[2];
                     break;
                 case Door.DoorState.Opened:
-                    objSprite = door.OpenUndamagedDoorSprites[door.OpenUndamagedDoorSprites.Length - 1];
+                    objSprite = damagedState == Door.DamagedState.Normal
+                        ? door.OpenUndamagedDoorSprites[door.OpenUndamagedDoorSprites.Length - 1]
+                        : door.OpenDamagedDoorSprites[door.OpenDamagedDoorSprites.Length - 1];
                     // The glow is set only when both open glow arrays have frames; otherwise
                     // bloomSprite stays null and the glow sprite is cleared.
                     if (door.OpenDamagedBloomLightSprites.Length > 0
