@@ -642,6 +642,9 @@ namespace MELLAFEN
 					{
 						SingletonMonoBehaviour<SoundController>.Instance.PlayUiSound(SingletonMonoBehaviour<SoundsStorage>.Instance.EmptyAttack, waitPrevious: false, 0f);
 						ReturnToOriginalStorage();
+						_refreshCallback?.Invoke();
+						ResetDragState();
+						return;
 					}
 					else
 					{
