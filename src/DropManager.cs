@@ -202,8 +202,8 @@ namespace MELLAFEN
 
             var tupleItems = new List<Tuple<float, T>>();
 
-            // With countLimit at or below zero and an item costing zero points, the loop never
-            // ends.
+            // With countLimit at or below zero, drawing an item that costs no points ends the
+            // loop.
             do
             {
                 tupleItems.Clear();
@@ -225,6 +225,10 @@ namespace MELLAFEN
                 resultCollection.Add(winnerItem);
                 // The ref parameter returns the leftover budget to the caller.
                 pointsLimit -= winnerItem.Points;
+                if (countLimit <= 0 && winnerItem.Points <= 0)
+                {
+                    break;
+                }
             } while (countLimit <= 0 || resultCollection.Count != countLimit);
 
             return resultCollection;
@@ -258,6 +262,10 @@ namespace MELLAFEN
 
                 result.Add(winnerItem);
                 pointsLimit -= winnerItem.Points;
+                if (countLimit <= 0 && winnerItem.Points <= 0)
+                {
+                    break;
+                }
             } while (countLimit <= 0 || result.Count != countLimit);
 
             return result;
