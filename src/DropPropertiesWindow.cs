@@ -61,11 +61,12 @@ namespace MELLAFEN
             // With no preset rule the plan is assumed set; saving with neither set throws.
             if (_presetRule != null)
             {
-                SetContent(_itemsInputField,_presetRule.ItemsTableIds);
-                SetContent(_monstersInputField,_presetRule.MonstersTableIds);                
                 // Convert.ToInt32 throws on non-numeric text, so the window stays open; an empty
                 // field gives 0.
-                _presetRule.ItemsOnFloorPercent =System.Convert.ToInt32(_dropOnFloorChanceInputField.text);
+                var itemsOnFloorPercent = System.Convert.ToInt32(_dropOnFloorChanceInputField.text);
+                SetContent(_itemsInputField,_presetRule.ItemsTableIds);
+                SetContent(_monstersInputField,_presetRule.MonstersTableIds);                
+                _presetRule.ItemsOnFloorPercent = itemsOnFloorPercent;
             }
             else
             {
