@@ -272,7 +272,7 @@ namespace MELLAFEN
         public IEnumerator<BaseEffect> GetEnumerator()
         {
             var currentIndex = 0;
-            while (Effects.Count > 0 && currentIndex != Effects.Count)
+            while (currentIndex < Effects.Count)
                 yield return Effects[currentIndex++];
         }
 
