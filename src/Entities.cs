@@ -34,6 +34,9 @@ namespace MELLAFEN
         /// </summary>
         public void DestroyNow(int entity)
         {
+            if (_free.Contains(entity))
+                return;
+
             RemoveAll(entity);
             _alive.Remove(entity);
             _free.Enqueue(entity);
