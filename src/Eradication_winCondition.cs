@@ -18,6 +18,7 @@ namespace MELLAFEN
 		private bool _urparpKilled = false;
 		[Save]
 		private bool _tezctlanKilled = false;
+		private bool _finishStarted = false;
 
 		/// <summary>
 		/// The mission ends only when both quest mob classes have died, in either order. Deaths of
@@ -39,8 +40,9 @@ namespace MELLAFEN
 					}
 			}
 
-			if (_urparpKilled && _tezctlanKilled)
+			if (_urparpKilled && _tezctlanKilled && !_finishStarted)
 			{
+				_finishStarted = true;
 				StartCoroutine(FinishMission());
 			}
 		}
