@@ -1310,9 +1310,8 @@ namespace MELLAFEN
             {
                 if (ValidCellForHorizontalPass(y))
                 {
-                    // _doorCandidates has a fixed size of 20. A room whose scanned span holds more
-                    // qualifying cells would overflow the buffer.
-                    _doorCandidates[passLength++] = y;
+                    // _doorCandidates starts with 20 slots and grows when more are needed.
+                    AddDoorCandidate(ref passLength, y);
                 }
                 else if (doorCellValid)
                 {
@@ -1324,7 +1323,7 @@ namespace MELLAFEN
             {
                 if (ValidCellForHorizontalPass(y))
                 {
-                    _doorCandidates[passLength++] = y;
+                    AddDoorCandidate(ref passLength, y);
                 }
                 else if (doorCellValid)
                 {
@@ -1382,6 +1381,16 @@ namespace MELLAFEN
             return true;
         }
 
+        private void AddDoorCandidate(ref int count, int value)
+        {
+            if (count == _doorCandidates.Length)
+            {
+                Array.Resize(ref _doorCandidates, count * 2);
+            }
+
+            _doorCandidates[count++] = value;
+        }
+
         private bool ApplyVerticalWidePass(int contactX, int contactY, ref int doorIndex, ref bool additIsUpper,
             int width, Direction dir, bool apply = true)
         {
@@ -1408,7 +1417,7 @@ namespace MELLAFEN
             {
                 if (ValidCellForVerticalPass(x))
                 {
-                    _doorCandidates[passLength++] = x;
+                    AddDoorCandidate(ref passLength, x);
                 }
                 else if (passLength > 0)
                 {
@@ -1506,7 +1515,7 @@ namespace MELLAFEN
                     ValidCell(contactX + 1, y) && Canvas[contactX + 1, y] == 1 &&
                     NoConnectionCells[contactX - 1, y] == false && NoConnectionCells[contactX + 1, y] == false)
                 {
-                    _doorCandidates[doorLength++] = y;
+                    AddDoorCandidate(ref doorLength, y);
                 }
                 else
                 {
@@ -1521,7 +1530,7 @@ namespace MELLAFEN
                     ValidCell(contactX + 1, y) && Canvas[contactX + 1, y] == 1 &&
                     NoConnectionCells[contactX - 1, y] == false && NoConnectionCells[contactX + 1, y] == false)
                 {
-                    _doorCandidates[doorLength++] = y;
+                    AddDoorCandidate(ref doorLength, y);
                 }
                 else
                 {
@@ -1580,7 +1589,7 @@ namespace MELLAFEN
                     ValidCell(x, contactY - 2) && Canvas[x, contactY - 2] == 1 &&
                     NoConnectionCells[x, contactY - 2] == false && NoConnectionCells[x, contactY + 1] == false)
                 {
-                    _doorCandidates[doorCount++] = x;
+                    AddDoorCandidate(ref doorCount, x);
                 }
                 else if (doorCount > 0)
                 {
@@ -1719,15 +1728,14 @@ namespace MELLAFEN
                 units[i].GroupIndex = i;
             }
 
-            // With a total of 1, corridorWeight comes out as 0 or 1 because of RoundToInt. Either
-            // all units go to corridors or none do, depending on whether the corridor share of
-            // free space reaches 0.5.
-            GetCorridorWeights(1f, out float totalFreeSpace, out float corridorWeight);
+            // The total is the unit count, so corridorWeight is the rounded number of units that
+            // go to corridors, in proportion to the corridor share of free space.
+            GetCorridorWeights(units.Count, out float totalFreeSpace, out float corridorWeight);
 
             var unitLeftPool = new List<Unit>(units);
             // Without preset corridors, every unit is a room unit. The corridor loop then still
             // takes any units left over.
-            var roomUnitsCount = units.Count - Mathf.FloorToInt(units.Count * corridorWeight);
+            var roomUnitsCount = units.Count - Mathf.FloorToInt(corridorWeight);
             if (plan.GetRule(PresetRuleType.PresetCorridors) == null)
             {
                 roomUnitsCount = units.Count;
