@@ -378,20 +378,18 @@ namespace MELLAFEN {
                                 creature.ActivateElementalDmgAbsorbedTrigger();
                             }
                         }
-                        // Multiple shield effects are applied in turn. Each one recomputes the
-                        // damage from the raw damage value, so the last shield in the list
-                        // determines the final value.
+                        // Multiple shield effects are applied in turn. Each one receives the
+                        // damage left by the previous one, starting from the resisted value.
                         var dmgResult = DamageSystem.CalculateDamage(damage, minimalResist, 1f, 1f, 0.0f);
                         if (dmgResult > 0 && !creature.CreatureData.HasDamageTypeImmune(_expParameters.DamageType)) {
                             if (creature.CreatureData.Health.Alive) {
                                 CombatLogSystem.AddExplosionDmgReceivedEntry(_raidMetadata, _combatLog, creature, dmgResult, _expParameters.DamageType);
                             }
-                            // Multiple shield effects are applied in turn. Each one recomputes the
-                            // damage from the raw damage value, so the last shield in the list
-                            // determines the final value.
+                            // Multiple shield effects are applied in turn. Each one receives the
+                            // damage left by the previous one, starting from the resisted value.
                             foreach (BaseEffect effect in creature.CreatureData.EffectsController) {
                                 if (effect is IShieldEffect shieldEffect) {
-                                    dmgResult = shieldEffect.ApplyDamage(damage);
+                                    dmgResult = shieldEffect.ApplyDamage(dmgResult);
                                 }
                             }
                             // The alive state is captured before health is reduced. This lets the
