@@ -213,6 +213,8 @@ namespace MELLAFEN
         /// </summary>
         public void Return()
         {
+            if (!_inUse)
+                return;
             _inUse = false;
             FilterQueryPool.Return(this);
         }
