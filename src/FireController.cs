@@ -249,7 +249,7 @@ namespace MELLAFEN
             if (positions.Count == 0) return;
 
             var index = Random.Range(0, positions.Count);
-            AddFire(positions[index], EFireType.WeakFire, parentFire, parentFire is { isPlayerFire: true });
+            AddFire(positions[index], EFireType.WeakFire, parentFire, isPlayerFire: parentFire is { isPlayerFire: true });
         }
 
         /// <summary>
