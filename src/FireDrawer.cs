@@ -121,8 +121,9 @@ namespace MELLAFEN
                 var obsoleteFire = _fireKeeper.IsFireStatic(t);
                 if (fire.type == EFireType.None)
                 {
-                    // Static tiles vanish at once, while animated tiles fade over 0.45s. The same
-                    // cell may be queued again each frame while its fade is still pending.
+                    // Static tiles vanish at once, while animated tiles fade over 0.45s. A cell
+                    // is queued only once while its fade is still pending.
+                    if (IsQueuedToClear(tilePosition)) continue;
                     var timeToClear = obsoleteFire ? 0 : 0.45f;
                     _cellsToClear.Add(new CellToClear()
                     {
@@ -171,6 +172,19 @@ namespace MELLAFEN
                     _mapRenderer.DrawFire(renderPos.X, renderPos.Y, _fireKeeper.GetRandomStaticSmallFire());
                     break;
             }
+        }
+
+        private bool IsQueuedToClear(CellPosition position)
+        {
+            foreach (var cellToClear in _cellsToClear)
+            {
+                if (cellToClear.position.Equals(position))
+                {
+                    return true;
+                }
+            }
+
+            return false;
         }
 
         private CellFireInfo GetFireInfo(CellPosition cellPosition)
