@@ -150,9 +150,9 @@ namespace MELLAFEN
                     formattedTime = dateTime.ToString("HH:mm");
                     break;
                 case TimeFormatType.Hours12:
-                    // 12:xx counts as AM here because only hours above 12 select the PM tag.
+                    // Hours from 12 onward select the PM tag.
                     timeSuffix = Localization.Get(
-                        dateTime.Hour > 12 ? "ui.label.timeSuffixPM" : "ui.label.timeSuffixAM");
+                        dateTime.Hour >= 12 ? "ui.label.timeSuffixPM" : "ui.label.timeSuffixAM");
                     formattedTime = dateTime.ToString("hh:mm");
                     break;
                 default:
