@@ -160,6 +160,7 @@ namespace MELLAFEN
                         _raidMetadata.WinCondition.EvacuationInProgress = true;
                         yield return new WaitForSeconds(1f);
                         InvokeFinishRaid();
+                        yield break;
                     }
 
                     yield return null;
