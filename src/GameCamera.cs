@@ -264,7 +264,7 @@ namespace MELLAFEN
             {
                 if (CameraMode == CameraMode.BorderMove)
                 {
-                    SetCameraMode(CameraMode.BorderMove);
+                    SetCameraMode(CameraMode.None);
 
                     if (UI.IsShowing<EscScreen>())
                         CenterOnFollowTarget();
