@@ -23,6 +23,10 @@ namespace MELLAFEN
         public override void RefreshMapTilesInRect(int startX, int startY, int endX, int endY)
         {
             base.RefreshMapTilesInRect(startX, startY, endX, endY);
+            if (_mapMetadata == null)
+            {
+                return;
+            }
             // The system layer is cleared and fully redrawn, not limited to the given rect, so
             // markers removed from the metadata disappear.
             _sysLayer.ClearAllTiles();
