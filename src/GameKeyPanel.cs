@@ -22,6 +22,7 @@ namespace MELLAFEN
         private readonly List<HotkeyIcon> _hotkeyIcons = new List<HotkeyIcon>();
         private readonly List<KeyCode> _keyCache = new List<KeyCode>();
         private bool _locked;
+        private InputHelper.ShowBind _showBind = InputHelper.ShowBind.Bind1First;
 
         /// <summary>
         /// Decided by the first icon only. False when no icons exist.
@@ -31,6 +32,7 @@ namespace MELLAFEN
         public void Initialize(string keyId, InputHelper.ShowBind showBind = InputHelper.ShowBind.Bind1First)
         {
             _keyId = keyId;
+            _showBind = showBind;
             InputController instance = SingletonMonoBehaviour<InputController>.Instance;
             GameKey key = instance.GetKey(_keyId);
             // Icons from earlier calls go back to the pool first, so repeated calls never stack
@@ -176,7 +178,7 @@ namespace MELLAFEN
         {
             if (!string.IsNullOrEmpty(_keyId))
             {
-                Initialize(_keyId);
+                Initialize(_keyId, _showBind);
             }
         }
 
@@ -215,7 +217,7 @@ namespace MELLAFEN
         {
             if (!string.IsNullOrEmpty(_keyId))
             {
-                Initialize(_keyId);
+                Initialize(_keyId, _showBind);
             }
         }
 
@@ -223,7 +225,7 @@ namespace MELLAFEN
         {
             if (!string.IsNullOrEmpty(_keyId))
             {
-                Initialize(_keyId);
+                Initialize(_keyId, _showBind);
             }
         }
     }
