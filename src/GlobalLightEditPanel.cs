@@ -41,6 +41,7 @@ namespace MELLAFEN
         private void ColorPickuperOnColorChanged(Color obj)
         {
             GlobalColor = obj;
+            _colorImg.color = GlobalColor;
             OnValueChanged();
         }
 
