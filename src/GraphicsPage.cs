@@ -71,8 +71,8 @@ namespace MELLAFEN
 
         public override void ResetToDefault()
         {
-            // The slider value 0.5 is used directly here, not mapped through the slider range.
-            _brightnessVolumeSlider.value = 0.5f;
+            // The default brightness 0.5 is mapped through the slider range, as in Show.
+            _brightnessVolumeSlider.value = Mathf.Lerp(_brightnessVolumeSlider.minValue, _brightnessVolumeSlider.maxValue, 0.5f);
             _hdrToggle.isOn = true;
             _chromAberToggle.isOn = true;
             _vsyncToggle.isOn = false;
