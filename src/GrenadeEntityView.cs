@@ -93,9 +93,9 @@ namespace MELLAFEN
                 return;
             }
             
-            // The elapsed time is multiplied by the time scale, while the flight duration was
+            // The elapsed time is used as is, since the flight duration was already
             // computed with the time scale multiplier.
-            float duration = _flyTimer.Time * SingletonMonoBehaviour<GameSettings>.Instance.AnimationsGlobalTimeScale();
+            float duration = _flyTimer.Time;
             float progress = duration / _duration;
             if (duration <= _duration)
             {
