@@ -167,7 +167,13 @@ namespace MELLAFEN
             this.MaxValue = Mathf.Max(this.MaxValue + val, 1);
             if (!allowOvermax)
             {
+                float dmgMult = this._dmgMult;
+                bool invulnerability = this._invulnerability;
+                this._dmgMult = 1f;
+                this._invulnerability = false;
                 this.Value = Mathf.Clamp(this.Value, 0, this.MaxValue);
+                this._dmgMult = dmgMult;
+                this._invulnerability = invulnerability;
             }
         }
         /// <summary>
