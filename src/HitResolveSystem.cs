@@ -317,6 +317,7 @@ namespace MELLAFEN
 					Creature creature = HitResolveSystem._cacheCreatures.GetCreature(explosion.OwnerUid);
 					if (creature == null)
 					{
+						HitResolveSystem._cacheEntities.ScheduleDestroy(e);
 						return;
 					}
 					ExplosionEntity.ExplosionParameters parameters = record.Parameters;
