@@ -191,19 +191,19 @@ namespace MELLAFEN
     }
 
     /// <summary>
-    /// Records the leader's position every turn. The newest entry is removed again once
+    /// Records the leader's position every turn. The oldest entry is removed once
     /// FollowLatency is reached, so the list stops growing at that point.
     /// </summary>
     private CellPosition GetFollowPosition(Monster leader)
     {
       _cellQueue.Add(leader.CreatureData.Position);
-      var nextPos = _cellQueue[_cellQueue.Count - 1];
+      var nextPos = _cellQueue[0];
       if (_cellQueue.Count < _aiPreset.FollowLatency)
       {
         return nextPos;
       }
 
-      _cellQueue.RemoveAt(_cellQueue.Count - 1);
+      _cellQueue.RemoveAt(0);
       return nextPos;
     }
 
