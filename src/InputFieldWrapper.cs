@@ -225,8 +225,8 @@ public class InputFieldWrapper : Navigable
 		// text update first.
 		if (_wasSumbit && _convertLines)
 		{
-			// Drops the first line: "a\nb\nc" becomes "b\nc"; a single-line text becomes empty.
-			IEnumerable<string> source = from s in Regex.Split(GetText(), "\r\n|\r|\n").Skip(1)
+			// Normalizes line breaks: every "\r\n", "\r" or "\n" becomes Environment.NewLine.
+			IEnumerable<string> source = from s in Regex.Split(GetText(), "\r\n|\r|\n")
 				select s;
 			SetText(string.Join(Environment.NewLine, source.ToArray()));
 			_wasSumbit = false;
