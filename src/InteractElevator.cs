@@ -456,6 +456,7 @@ namespace MELLAFEN
             {
                 // A portal finishes without waiting for the close animation and calls the exit
                 // handler, not the entry one.
+                liftAnimator.OnAnimationEnded -= ProcessEntryElevatorClosed;
                 ProcessExitElevatorClosed();
             }
         }
