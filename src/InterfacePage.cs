@@ -76,10 +76,10 @@ namespace MELLAFEN
             InitMobHealthDropdown();
 
             // The instant-text toggle reads and writes AnimatedText, and
-            // OnShowTextInstantToggleChanged stores the toggle value as it is.
+            // OnShowTextInstantToggleChanged stores the inverse of the toggle value.
             _largeTextToggle.isOn = SingletonMonoBehaviour<GameSettings>.Instance.LargeText;
             _showHintsOnMapToggle.isOn = SingletonMonoBehaviour<GameSettings>.Instance.ShowHintsOnMap;
-            _showTextInstantToggle.isOn = SingletonMonoBehaviour<GameSettings>.Instance.AnimatedText;
+            _showTextInstantToggle.isOn = !SingletonMonoBehaviour<GameSettings>.Instance.AnimatedText;
             _enchantedTooltipToggle.isOn = SingletonMonoBehaviour<GameSettings>.Instance.EnchantedTooltip;
             _fastTossToggle.isOn = SingletonMonoBehaviour<GameSettings>.Instance.FastToss;
             _mobHudFlyingTextToggle.isOn = SingletonMonoBehaviour<GameSettings>.Instance.MobHudFlyingText;
@@ -96,7 +96,7 @@ namespace MELLAFEN
         {
             _largeTextToggle.isOn = false;
             _showHintsOnMapToggle.isOn = true;
-            _showTextInstantToggle.isOn = true;
+            _showTextInstantToggle.isOn = false;
             _enchantedTooltipToggle.isOn = true;
             _fastTossToggle.isOn = false;
             _mobHudFlyingTextToggle.isOn = true;
@@ -154,7 +154,7 @@ namespace MELLAFEN
         private void OnShowTextInstantToggleChanged(bool arg0)
         {
             RaiseSettingsChanged();
-            SingletonMonoBehaviour<GameSettings>.Instance.AnimatedText = arg0;
+            SingletonMonoBehaviour<GameSettings>.Instance.AnimatedText = !arg0;
         }
 
         private void OnEnchantedTooltipToggleChanged(bool arg0)
