@@ -1086,13 +1086,16 @@ namespace MELLAFEN
 
         /// <summary>
         /// Does the same cleanup as Hide but without UI.Back, so closing the screen by any path
-        /// leaves no windows or tabs behind.
+        /// leaves no windows or tabs behind. The monster inspect window is left showing: its
+        /// backpack tab hides this screen when the player moves to another of its tabs.
         /// </summary>
         private void OnDisable()
         {
             UI.Drag.Disable();
             _itemsOnFloorView.Hide();
             _objectStoreView.Hide();
+            if (UI.IsShowing<CorpseInspectWindow>())
+                UI.Hide<CorpseInspectWindow>();
             _shipCargoView.Hide();
             _shuttleCargoView.Hide();
             _autonomousCapsuleView.Hide();
