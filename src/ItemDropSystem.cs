@@ -137,12 +137,12 @@ namespace MELLAFEN
             do
             {
                 removeList.Clear();
-                // Ids priced above the remaining budget, or priced at 0, are dropped each pass.
-                // Removing zero-priced items stops the loop from ever ending. Removed ids do not
-                // come back, because the budget only shrinks.
+                // Ids priced above the remaining budget, or whose rounded charge is 0, are dropped
+                // each pass. Removing zero-charge items stops the loop from ever ending. Removed ids
+                // do not come back, because the budget only shrinks.
                 foreach (var item in collection)
                 {
-                    if (item.Value > totalItemPoints || item.Value == 0)
+                    if (item.Value > totalItemPoints || Mathf.RoundToInt(item.Value) == 0)
                     {
                         removeList.Add(item.Key);
                     }
