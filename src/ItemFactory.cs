@@ -241,6 +241,11 @@ namespace MELLAFEN
                 var weapon = new WeaponComponent(weaponInitial.WeaponRecord);
                 weapon.CurrentAmmoType = Data.Items.GetSimpleRecord<AmmoRecord>(weaponRecord.DefaultAmmoId);
                 weapon.CurrentFireMode = Data.Firemodes.GetRecord(weaponRecord.Firemodes[0]);
+                foreach (var trait in weaponRecord.Traits)
+                {
+                    var traitItem = ItemTraitSystem.CreateItemTrait(trait);
+                    weapon.Traits.Add(traitItem);
+                }
                 // Weapon components go to the shared cache, not the passed list. This only works
                 // because the caller passes that same cache.
                 _componentsCache.Add(weapon);
