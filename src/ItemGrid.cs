@@ -245,6 +245,8 @@ namespace MELLAFEN {
 
         private void OnDisable() {
             FreeSlots();
+            for(int i = 0; i < _slotsExist.Count; i++)
+                _slotsExist[i] = false;
             FreeFakeSlots();
         }
 
