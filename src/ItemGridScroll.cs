@@ -57,7 +57,7 @@ namespace MELLAFEN {
 
             if(contentOffset < 0)
                 contentOffset = 0;
-            VerticalNormalizedPosition = Mathf.Clamp01(1f - (contentOffset / scrollWindowHeight));
+            VerticalNormalizedPosition = scrollWindowHeight > 0 ? Mathf.Clamp01(1f - (contentOffset / scrollWindowHeight)) : 1f;
         }
 
         public void OnScroll(PointerEventData data) {
