@@ -75,10 +75,12 @@ namespace MELLAFEN
                 }
 
                 // The final partial or exact stack takes the remainder and stops. Usable capacity
-                // is filled only for full stacks in this loop.
+                // is filled for every stack in this loop.
                 if (count <= i.MaxStack)
                 {
                     i.StackCount = (short)count;
+                    if (i.IsUsable)
+                        i.Comp<UsableItemComponent>().FillAllCapacity(i.StackCount);
                     break;
                 }
 
