@@ -519,6 +519,10 @@ namespace MELLAFEN
                         {
                             failedToResize.Add(item);
                         }
+                        else
+                        {
+                            currentXPosition += item.InventoryWidthSize;
+                        }
                     }
                     else
                     {
