@@ -27,9 +27,11 @@ namespace MELLAFEN
             tab.transform.SetParent(_tabsRoot, false);
             tab.transform.SetAsLastSibling();
 
-            // Ids are count + 1, so after a middle tab is removed the next id can match a live key
-            // and Add throws. Example: ids 1,2,3, remove 2, then the new id is 3.
+            // Ids start at count + 1 and move past any live key, so a new id never matches one in use.
+            // Example: ids 1,2,3, remove 2, then the new id is 4.
             int idx = _idsToTabs.Count + 1;
+            while (_idsToTabs.ContainsKey(idx))
+                idx++;
             _idsToTabs.Add(idx, tab);
             _idsToContent.Add(idx, content);
             _idsToWindows.Add(idx, targetWindow);
