@@ -21,6 +21,8 @@ namespace MELLAFEN
             {
                 if (Values[i].Storage.Empty)
                 {
+                    if (_posToItem.TryGetValue(Values[i].pos, out var mapped) && mapped == Values[i])
+                        _posToItem.Remove(Values[i].pos);
                     Values.RemoveAt(i);
                 }
             }
