@@ -144,6 +144,7 @@ namespace MELLAFEN
                 target.Bind2Navigable.ClearCustomTransitions();
                 target.Bind1Navigable.AddCustomTransition(Direction.Right, target.Bind2Navigable);
                 target.Bind1Navigable.AddCustomTransition(Direction.Left, target.Bind1Navigable);
+                target.Bind2Navigable.AddCustomTransition(Direction.Left, target.Bind1Navigable);
 
                 if (i < _gameKeySetupPanels.Count - 1)
                 {
