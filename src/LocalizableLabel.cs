@@ -153,8 +153,14 @@ namespace MELLAFEN
             }
 
             _cachedLang = Singleton<Localization>.Instance.CurrentLang;
-            // Text set through SetRawText without a key is replaced here by the localized _label,
-            // and the raw text is lost.
+            // Text set through SetRawText without a key has nothing to relocalize, so only the
+            // font is refreshed.
+            if (string.IsNullOrEmpty(_label))
+            {
+                Localization.ActualizeFontAndSize(_textMeshPro, _labelContext);
+                return;
+            }
+
             var localizedText = Localization.Get(_label);
 
             if (_firstLetterUpperCase)
