@@ -78,7 +78,7 @@ public class MagnumModuleTechTreeWindow : MonoBehaviour, IProcessable
 		for (int i = 0; i < _techPanels.Count; i++)
 		{
 			_techPanels[i].gameObject.SetActive(value: false);
-			_gridCells[i].localPosition = _techPanels[i].transform.localPosition;
+			_techPanels[i].transform.localPosition = _gridCells[i].localPosition;
 		}
 		FreeArrows();
 		foreach (MagnumPerkRecord record in Data.MagnumPerks.Records)
