@@ -194,6 +194,10 @@ public class MagnumProject : IAfterLoad
         foreach ( var modification in AppliedModifications )
         {
             MagnumProjectParameter parameter = Data.MagnumProjectParameters.GetRecord(modification.Key);
+            if (parameter == null)
+            {
+                continue;
+            }
             ApplyValueToRecord( record, parameter, modification.Value );
         }
     }
