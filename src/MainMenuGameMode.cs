@@ -23,6 +23,9 @@ namespace MELLAFEN
 
         private bool _finished = false;
 
+        private int _introSlot;
+        private DifficultyPreset _introPreset;
+
         public void Run(bool initialLaunch = false)
         {
             if (initialLaunch)
@@ -74,15 +77,19 @@ namespace MELLAFEN
 
         private void DifficultyScreenOnStartGame(int slot, DifficultyPreset preset)
         {
-            // A new handler is added to the intro screen on every difficulty confirmation and is
-            // never removed.
-            UI.Get<IntroScreen>().OnIntroFinished += () =>
-            {
-                _finished = true;
-                GameStarted(true, slot, preset);
-            };
+            // The intro screen holds a single handler, which uses the latest confirmed slot and preset.
+            _introSlot = slot;
+            _introPreset = preset;
+            UI.Get<IntroScreen>().OnIntroFinished -= IntroScreenOnIntroFinished;
+            UI.Get<IntroScreen>().OnIntroFinished += IntroScreenOnIntroFinished;
             
             UI.Chain<IntroScreen>().HideAll().Show();
+        }
+
+        private void IntroScreenOnIntroFinished()
+        {
+            _finished = true;
+            GameStarted(true, _introSlot, _introPreset);
         }
 
         /// <summary>
