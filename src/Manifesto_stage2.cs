@@ -78,13 +78,14 @@ namespace MELLAFEN
             // Rebuilds the squad from saved ids, since creature references are not saved.
             CreatureSystem.FillCreaturesByUniqueIds(_firstSquadIds, _firstSquad, _creatures);
 
+            var firstCheckedKills = _currentProgressKills;
             while (!_firstSquadKilled)
             {
-                // A squad is rechecked only when the total kill count rises; both checkers share
-                // _currentProgressKills.
-                if (_statistics.GetTotalKills() - _initialKillCount > _currentProgressKills)
+                // A squad is rechecked only when the total kill count rises; this checker keeps
+                // its own count so it does not consume kills from the second checker.
+                if (_statistics.GetTotalKills() - _initialKillCount > firstCheckedKills)
                 {
-                    _currentProgressKills = _statistics.GetTotalKills() - _initialKillCount;
+                    firstCheckedKills = _statistics.GetTotalKills() - _initialKillCount;
                     
                     if (CheckSquadForAllDead(_firstSquad))
                     {
