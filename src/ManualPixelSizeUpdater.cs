@@ -32,7 +32,7 @@ namespace MELLAFEN
             }
         }
 
-        private void OnDisable()
+        private void OnDestroy()
         {
             _creature3dView = null;
         }
