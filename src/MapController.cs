@@ -347,7 +347,7 @@ namespace MELLAFEN
                         if(toFloor && !(tilesetToMutate is SurfaceTileset))
                         {
                             //seal may destroy wall as transform to floor, but if tileset left wall - we need continue cell destroy
-                            while(tileInfoAfterMutate != null && !string.IsNullOrEmpty(tileInfoAfterMutate.TilesetToMutateName))
+                            while(!(tilesetToMutate is SurfaceTileset) && tileInfoAfterMutate != null && !string.IsNullOrEmpty(tileInfoAfterMutate.TilesetToMutateName))
                             {
                                 var nextTilesetToMutate = Data.Tilesets.GetByName(tileInfoAfterMutate.TilesetToMutateName);
                                 if(nextTilesetToMutate == null)
