@@ -6,12 +6,12 @@ namespace MELLAFEN
         public string CurrentLocation { get; private set; }
 
         /// <summary>
-        /// The loadIfNotExist flag is not passed on, so a missing plan is always created and saved.
+        /// The loadIfNotExist flag is passed on, so a missing plan is only created and saved when it is true.
         /// </summary>
         public void LoadOrCreate(string locationId, bool loadIfNotExist = true)
         {
             CurrentLocation = locationId;
-            DungeonGenerationPlanLoader.LoadPlan(out var loadedPlan, locationId);
+            DungeonGenerationPlanLoader.LoadPlan(out var loadedPlan, locationId, loadIfNotExist);
             CurrentPlan = loadedPlan;
         }
 
