@@ -91,14 +91,23 @@ namespace MELLAFEN
                 _mercClass.color = Colors.AltGreen;
             }
 
-            _backpackIcon.Initialize(mercenary);
-            _classIcon.Initialize(mercenary);
-            _implantsIcon.Initialize(mercenary);
+            if (mercenary != null)
+            {
+                _backpackIcon.Initialize(mercenary);
+                _classIcon.Initialize(mercenary);
+                _implantsIcon.Initialize(mercenary);
+            }
+            else
+            {
+                _backpackIcon.gameObject.SetActive(false);
+                _classIcon.gameObject.SetActive(false);
+                _implantsIcon.gameObject.SetActive(false);
+            }
 
             // Cloning hides the rank and equipment icons and shows the blocked rank. None, Healing
             // and Training show them. Any other state keeps whatever visibility an earlier
             // Initialize left.
-            switch (mercenary.State)
+            switch (mercenary?.State)
             {
                 case MercenaryState.Cloning:
                     _rankUnblocked.gameObject.SetActive(false);
@@ -120,7 +129,7 @@ namespace MELLAFEN
 
             // The state icon is shown only while the mercenary is busy. Its Initialize works out
             // progress from the state's start and end times.
-            if (mercenary.State != MercenaryState.None)
+            if (mercenary != null && mercenary.State != MercenaryState.None)
             {
                 _mercenaryStateIcon.gameObject.SetActive(true);
                 _mercenaryStateIcon.Initialize(spaceTime, mercenary);
@@ -130,10 +139,13 @@ namespace MELLAFEN
                 _mercenaryStateIcon.gameObject.SetActive(false);
             }
 
-            var rankDescr = (PerkDescriptor) Data.Perks.GetRecord(_mercenary.CreatureData.RankPerk.PerkId)
-                .ContentDescriptor;
-            _rankIcon.sprite = rankDescr.Icon;
-            UIHelper.SetNativeSizeX100(_rankIcon);
+            if (_mercenary != null)
+            {
+                var rankDescr = (PerkDescriptor) Data.Perks.GetRecord(_mercenary.CreatureData.RankPerk.PerkId)
+                    .ContentDescriptor;
+                _rankIcon.sprite = rankDescr.Icon;
+                UIHelper.SetNativeSizeX100(_rankIcon);
+            }
 
             Localization.ActualizeFontAndSize(_mercName, TextContext.None);
             Localization.ActualizeFontAndSize(_mercClass, TextContext.None);
