@@ -554,13 +554,13 @@ namespace MELLAFEN
                     foreach (string item2 in Data.StationTypes
                                  .GetRecord(homeStation.Record.StationType).ItemDropCategories)
                     {
-                        // Dictionary.Add throws on a duplicate key, so a category shared by the
-                        // station type and the victim faction would raise an exception here.
+                        // A category shared by the station type and the victim faction is kept
+                        // once, with the same weight.
                         rewardItemDropCategories.Add(item2, 1f);
                     }
                     foreach (string item3 in victim.Record.ItemDropCategories)
                     {
-                        rewardItemDropCategories.Add(item3, 1f);
+                        rewardItemDropCategories[item3] = 1f;
                     }
 
                     List<string> rewardItemIds = new List<string>();
