@@ -203,6 +203,7 @@ namespace MELLAFEN
                 _currentVolume = _defaultTrackVolume;
                 _stateTime = 0f;
                 _state = State.Playing;
+                UpdateVolume();
             }
             else
             {
@@ -219,6 +220,7 @@ namespace MELLAFEN
                 _currentVolume = _defaultTrackVolume;
                 _stateTime = 0f;
                 _state = State.Playing;
+                UpdateVolume();
             }
             else
             {
