@@ -43,6 +43,7 @@ namespace MELLAFEN
             obstacle.transform.localPosition = Vector3.zero;
             ObjName = mapObstacle.ObjName;
             _mapObstacle = obstacle;
+            _mapObstacle.UniqueId = _uniqueId;
             // Enabled so the placed object can be hit by editor pointer queries.
             _mapObstacle.boxCollider.enabled = true;
             _mapObstacle.InitializeForGameEditor(this.pos, offset);
