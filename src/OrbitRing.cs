@@ -75,14 +75,14 @@ namespace MELLAFEN
         }
 
         /// <summary>
-        /// Writes world position, while ProcessUpdate writes local position, from the same
+        /// Writes local position, as ProcessUpdate does, from the same
         /// evaluated point.
         /// </summary>
         public void ForceUpdate()
         {
             foreach (var user in _orbitalUsers)
             {
-                user.transform.position = _ellipse.Evaluate((float)user.Progress);
+                user.transform.localPosition = _ellipse.Evaluate((float)user.Progress);
             }
         }
     }
