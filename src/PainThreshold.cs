@@ -135,6 +135,11 @@ public class PainThreshold : BaseEffect
             PainReaction();
         }
 
+        if (_creature == null)
+        {
+            return;
+        }
+
         // Drains every action point, not only at turn start; the floor is 0 and there is no upper
         // clamp.
         CurrentLevel -= Delta + EffectsRegenLevel;
