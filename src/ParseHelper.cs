@@ -75,7 +75,7 @@ namespace MELLAFEN
             {typeof(DateTime), s => ((DateTime)s).ToBinary().ToString()},
             {typeof(CellPosition), s => $"{((CellPosition)s).X} {((CellPosition)s).Y}"},
             {typeof(ItemQuantity), s => $"{((ItemQuantity)s).ItemId} {((ItemQuantity)s).Count}"},
-            {typeof(Vector2), s => $"{((Vector2)s).x} {((Vector2)s).y}"},
+            {typeof(Vector2), s => $"{((Vector2)s).x.ToString(CultureInfo.InvariantCulture)} {((Vector2)s).y.ToString(CultureInfo.InvariantCulture)}"},
             {typeof(Color), s => $"#{ColorUtility.ToHtmlStringRGBA((Color)s)}"}
         };
 
