@@ -143,7 +143,7 @@ namespace MELLAFEN
                         if (cell2 != null && cell2.IsPassable(num))
                         {
                             var list2 = CollectionPool<List<MapCell>, MapCell>.Get();
-                            if (RunAStar(hazardController, mapController, pathfinder, mapGrid, creatures, cellPosition, list2, false, isDangerousPassable, false))
+                            if (RunAStar(hazardController, mapController, pathfinder, mapGrid, creatures, new CellPosition(cell2.X, cell2.Y), list2, false, isDangerousPassable, false))
                             {
                                 list.Add(list2);
                             }
