@@ -72,8 +72,8 @@ namespace MELLAFEN
 				dictionary.Add(key, num2);
 			}
 			// Each pass levels up the perks holding exp, then queues any overflow under the next
-			// grade's id, so one large award can climb several grades. The loop ends only when no
-			// queued id matches a current perk.
+			// grade's id, so one large award can climb several grades. The loop ends when no
+			// queued id is left or a pass levels up no perk.
 			while (dictionary.Count > 0)
 			{
 				PerkSystem._perksToLevelUpCache.Clear();
@@ -100,6 +100,10 @@ namespace MELLAFEN
 				// This runs even when nothing levelled up, which means RefreshPerkPassives runs on
 				// every pass.
 				PerkSystem.DoLevelUpPerks(PerkSystem._perksToLevelUpCache, mercenary, perkFactory);
+				if (PerkSystem._perksToLevelUpCache.Count == 0)
+				{
+					break;
+				}
 			}
 			PerkSystem._perksToLevelUpCache.Clear();
 		}
