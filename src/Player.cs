@@ -216,7 +216,7 @@ namespace MELLAFEN
 
             var maxAP = CreatureData.EffectsController.HasAnyEffect<StoneSkin>() ? 1 : (int)MoveSystem.GetMaxActionPoints(MovementState, CreatureData);
             // Every point is already spent, so this extra queue entry is given up without acting.
-            if (_actionPointsProcessed == maxAP)
+            if (_actionPointsProcessed >= maxAP)
             {
                 IsProcessing = false;
                 _actionPointsProcessed = maxAP;
@@ -496,8 +496,8 @@ namespace MELLAFEN
             CreatureData.PainThreshold.OnDamageGained(obj, CreatureData.GetPainMult());
 
             HealthInfo healthInfo = CreatureData.Health;
-            // The handler receives the change with damage negative, so adding it back gives the
-            // previous value. For example, 30 now after -20 means 50 before.
+            // The handler receives the change with damage positive, so adding it back gives the
+            // previous value. For example, 30 now after 20 damage means 50 before.
             int prevValue = healthInfo.Value + obj;
             int maxValue = healthInfo.MaxValue;
             float prevPercent = maxValue > 0 ? (float)prevValue / maxValue : 0f;
