@@ -1542,7 +1542,7 @@ namespace MELLAFEN
                     }
                 }
                 else if ((currentWeapon != null) && (!ItemTraitSystem.TryGetValue<bool>(currentWeapon.Comp<WeaponComponent>().Traits, "BUnthrowable",
-                     out _)) && (!breakable.IsBroken))
+                     out _)) && ((breakable == null) || !breakable.IsBroken))
                 {
                     playerCommandQueue.Add(new ThrowCommand(targetPosition.X, targetPosition.Y)); 
                 }
