@@ -179,9 +179,9 @@ namespace MELLAFEN
             // Cached preset may be the same that removed
             this._presetLoader.UnloadPreset(presetHeader.binaryId); // Do not forget remove preset from cache
 
-            // This checks for the same object, not the same id; a separately loaded header with
-            // the same binaryId leaves the current preset set.
-            if (ReferenceEquals (this._currentPreset.Preset, presetHeader))
+            // This checks for the same id, so a separately loaded header with the same binaryId
+            // also clears the current preset.
+            if (this._currentPreset.Preset != null && this._currentPreset.Preset.binaryId == presetHeader.binaryId)
             {
                 this._currentPreset.Preset = null;
             }
