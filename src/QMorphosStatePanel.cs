@@ -66,7 +66,7 @@ namespace MELLAFEN
 
         public void OnPointerEnter(PointerEventData eventData)
         {
-            if (_safeZone || _state.GlitchedCounter)
+            if (_safeZone || _state == null || _state.GlitchedCounter)
             {
                 return;
             }
