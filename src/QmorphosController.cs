@@ -141,7 +141,7 @@ namespace MELLAFEN
 				// spawn a second baron.
 				_raidMetadata.QMorphosBaronSpawned = true;
 
-				if (MapSystem.FindBaronSpawnPos(_mapGrid, _creatures, _itemsOnFloor, _mapObstacles, out var pos))
+				if (MapSystem.FindBaronSpawnPos(_mapGrid, _creatures, _itemsOnFloor, _mapObstacles, out var pos) && _missions.Get(_raidMetadata) != null)
 				{
 					var mobClassId = phaseNow.BaronCreatureId;
 					var mobAlliance = GetQuasimorphAlliance();
