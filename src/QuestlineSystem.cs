@@ -334,7 +334,8 @@ namespace MELLAFEN
 
 		/// <summary>
 		/// Enters a questline step, chooses a strategy from its drop list, and restarts the step
-		/// timer used by IAwaitingDays. If instant fail conditions already hold, it recurses into
+		/// timer used by IAwaitingDays. If instant fail conditions already hold on a step other than
+		/// the previous one, it recurses into
 		/// the fail branch, so a chain of failing steps advances several times in one call.
 		/// </summary>
 		private static void ApplyQuestlineStep(FactionQuestlineRecord nextRecord, string previousId, SpaceTime spaceTime, Faction faction, StoryTriggers storyTriggers, Factions factions, Stations stations, MagnumProgression magnumProgression, MagnumCargo magnumCargo, Mercenaries mercenaries)
@@ -344,7 +345,7 @@ namespace MELLAFEN
 			FactionStrategyRecord record = Data.FactionStrategies.GetRecord(faction.CurrentStrategy, true);
 			storyTriggers.TimeEventRemove(previousId);
 			storyTriggers.TimeEventAdd(nextRecord.Id, spaceTime.Time);
-			if (record.InstantFailConditions.Count > 0 && QuestlineSystem.IsConditionsPassed(factions, stations, spaceTime, storyTriggers, faction, mercenaries, magnumCargo, magnumProgression, record.InstantFailConditions))
+			if (nextRecord.Id != previousId && record.InstantFailConditions.Count > 0 && QuestlineSystem.IsConditionsPassed(factions, stations, spaceTime, storyTriggers, faction, mercenaries, magnumCargo, magnumProgression, record.InstantFailConditions))
 			{
 				QuestlineSystem.AdvanceQuestline(spaceTime, faction, factions, storyTriggers, stations, magnumProgression, magnumCargo, mercenaries, false);
 				return;
