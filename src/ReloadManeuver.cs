@@ -32,7 +32,7 @@ namespace MELLAFEN
         public override bool AllowUse(out float weight)
         {
             BasePickupItem currentWeapon = _owner.CreatureData.Inventory.CurrentWeapon;
-            WeaponRecord weaponRecord = currentWeapon.Record<WeaponRecord>();
+            WeaponRecord weaponRecord = currentWeapon?.Record<WeaponRecord>();
             WeaponComponent weaponComponent = currentWeapon?.Comp<WeaponComponent>();
             bool hasToReload = HasToReload(currentWeapon);
             if (hasToReload)
@@ -41,7 +41,7 @@ namespace MELLAFEN
                 return true;
             }
 
-            if (weaponRecord.IsMelee || !weaponComponent.CanAttack)
+            if (weaponRecord == null || weaponRecord.IsMelee || !weaponComponent.CanAttack)
             {
                 BasePickupItem otherWeapon = GetOtherWeapon();
                 bool hasToReloadSecondary = HasToReload(otherWeapon);
@@ -87,7 +87,7 @@ namespace MELLAFEN
                 return;
             }
 
-            if (otherWeaponRecord != null && (weaponRecord.IsMelee || !weaponComponent.CanAttack))
+            if (otherWeaponRecord != null && (weaponRecord == null || weaponRecord.IsMelee || !weaponComponent.CanAttack))
             {
                 bool hasToReloadSecondary = HasToReload(otherWeapon);
                 if (hasToReloadSecondary)
