@@ -169,6 +169,7 @@ namespace MELLAFEN
 			List<BasePickupItem> matchingAmmo = new List<BasePickupItem>();
 			List<BasePickupItem> items = ammoSource.Items;
 			bool hasCurrentAmmoType = false;
+			BasePickupItem adoptedAmmo = null;
 			for (int i = 0; i < items.Count; i++)
 			{
 				BasePickupItem basePickupItem = items[i];
@@ -181,14 +182,15 @@ namespace MELLAFEN
 			for (int j = 0; j < items.Count; j++)
 			{
 				BasePickupItem candidate = items[j];
-				// Setting hasCurrentAmmoType after the first match makes later stacks of other
-				// types match only by their id, so an empty weapon adopts a single ammo type.
-				if (candidate.Is<AmmoRecord>() && (candidate.Id.Equals(weaponComponent.CurrentAmmoType.Id) || (weaponComponent.CurrentAmmo <= 0 & !hasCurrentAmmoType)))
+				// Setting hasCurrentAmmoType after the first match makes later stacks match only
+				// by the current or first adopted id, so an empty weapon adopts a single ammo type.
+				if (candidate.Is<AmmoRecord>() && (candidate.Id.Equals(weaponComponent.CurrentAmmoType.Id) || (adoptedAmmo != null && candidate.Id.Equals(adoptedAmmo.Id)) || (weaponComponent.CurrentAmmo <= 0 & !hasCurrentAmmoType)))
 				{
 					AmmoRecord ammoRecord = candidate.Record<AmmoRecord>();
 					if (weaponComponent.RequiredAmmoType.Equals(ammoRecord.AmmoType))
 					{
 						matchingAmmo.Add(candidate);
+						adoptedAmmo = candidate;
 						hasCurrentAmmoType = true;
 					}
 				}
