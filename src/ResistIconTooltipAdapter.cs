@@ -55,6 +55,10 @@ namespace MELLAFEN
                     _value.enabled = true;
                     _value.text = "0";
                 }
+                else
+                {
+                    _value.enabled = false;
+                }
             }
             else
             {
@@ -94,6 +98,10 @@ namespace MELLAFEN
                 _value.color = Colors.LightRed;
                 _value.enabled = true;
                 _value.text = Mathf.RoundToInt(val).ToString();
+            }
+            else
+            {
+                _value.enabled = false;
             }
         }
 
