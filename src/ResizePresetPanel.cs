@@ -81,8 +81,12 @@ namespace MELLAFEN
 
         private void OnResizePresetButtonClick()
         {
-            int width = Convert.ToInt32(this._widthInputField.text);
-            int height = Convert.ToInt32(this._heightInputField.text);
+            int width;
+            int height;
+            if (!int.TryParse(this._widthInputField.text, out width) || !int.TryParse(this._heightInputField.text, out height))
+            {
+                return;
+            }
 
             // In relative mode the fields hold deltas, e.g. 20 wide plus 5 gives 25, and -3
             // shrinks the map.
