@@ -343,14 +343,7 @@ namespace MELLAFEN
 
             JSONNode save = null;
 
-            var isSpaceExistInSlot = IsSpaceExist(slot);
-
-            // Runs before parsing: a slot without a space file is reported as an invalid version,
-            // not a missing file.
-            if (!isSpaceExistInSlot)
-            {
-                return ELoadResult.InvalidVersion;
-            }
+            var isSpaceExistInSlot = SingletonMonoBehaviour<FileManager>.Instance.IsFileExist($"{autoSaveModText}slot_{slot}_space.dat");
 
             try
             {
@@ -367,6 +360,13 @@ namespace MELLAFEN
 
             var saveVersion = save["SaveVersion"].AsInt;
             var isInDungeon = save["IsInDungeon"].AsBool;
+
+            // A slot saved outside a dungeon without a space file is reported as an invalid version,
+            // not a missing file.
+            if (!isSpaceExistInSlot && !isInDungeon)
+            {
+                return ELoadResult.InvalidVersion;
+            }
 
             if (saveVersion != Data.Global.SaveVersion)
             {
