@@ -796,7 +796,7 @@ namespace MELLAFEN
                     }
                     break;
                 case ContextMenuCommand.Take:
-                    if (_merc.CreatureData.Inventory.TakeOrEquip(item))
+                    if (_merc != null && _merc.CreatureData.Inventory.TakeOrEquip(item))
                     {
                         if (item.Is<WeaponRecord>())
                         {
@@ -955,6 +955,7 @@ namespace MELLAFEN
                     RefreshView();
                     break;
                 case ContextMenuCommand.ApplySkull:
+                    Mercenary applySkullMerc = _merc;
                     UI.Chain<ManageSkullWindow>().Invoke(v =>
                     {
                         v.Configure(item, item =>
@@ -971,10 +972,10 @@ namespace MELLAFEN
                             // The skull is tied to the merc's profile before the perk is added,
                             // and then story effects are applied. Refresh runs only if this screen
                             // is still active when the window returns.
-                            mercenaries.MercToUltimateSkulls.Add(_merc.ProfileId, skullRecord.Id);
-                            if (_merc != null)
+                            mercenaries.MercToUltimateSkulls.Add(applySkullMerc.ProfileId, skullRecord.Id);
+                            if (applySkullMerc != null)
                             {
-                                PerkSystem.AddUltimatePerk(skullRecord.PerkId, skullRecord.Id, _merc, _perkFactory);
+                                PerkSystem.AddUltimatePerk(skullRecord.PerkId, skullRecord.Id, applySkullMerc, _perkFactory);
                             }
 
                             StorySystem.ApplySkull(storyTriggers, stations, missions, factions, spaceTime, travelMetadata,
@@ -986,6 +987,7 @@ namespace MELLAFEN
                     break;
                 case ContextMenuCommand.RemoveSkull:
                     BasePickupItem skull = item;
+                    Mercenary removeSkullMerc = _merc;
                     UI.Chain<ConfirmDialogWindow>().Invoke(v =>
                     {
                         v.Configure(
@@ -998,11 +1000,11 @@ namespace MELLAFEN
                                     // slot changes while the dialog is shown.
                                     skull.Storage.Remove(skull);
                                     SingletonMonoBehaviour<SpaceGameMode>.Instance.Get<Mercenaries>().MercToUltimateSkulls
-                                        .Remove(_merc.ProfileId);
-                                    _merc?.CreatureData.RemoveUltimatePerk();
+                                        .Remove(removeSkullMerc.ProfileId);
+                                    removeSkullMerc?.CreatureData.RemoveUltimatePerk();
                                     SingletonMonoBehaviour<SoundController>.Instance.PlayUISound(
                                         SingletonMonoBehaviour<SoundsStorage>.Instance.SkullCancel);
-                                    RefreshView();
+                                    if (gameObject.activeSelf) RefreshView();
                                 }
                             }, "ui.dialog.confirm_" + skull.Record<DeviceRecord>().Id, true, null, "ui.context.RemoveSkull",
                             "ui.tooltip.Cancel");
