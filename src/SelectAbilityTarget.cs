@@ -59,7 +59,8 @@ namespace MELLAFEN
                 _x = cellUnderCursor.X;
                 _y = cellUnderCursor.Y;
             }
-            if (input.IsKeyDown("PrimaryCursorAction"))
+            if (input.IsKeyDown("PrimaryCursorAction")
+                || (input.Mode != InputController.InputMode.KeyboardAndMouse && input.IsKeyDown("UseUltimate")))
             {
                 ProceedTarget(cellUnderCursor);
             }
