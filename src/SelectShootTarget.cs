@@ -75,7 +75,7 @@ namespace MELLAFEN
             if (inputController.IsKeyDown("Inventory", null, false) || inputController.IsKeyDown("SecondaryCursorAction", null, false))
             {
                 Creature targetMonster = _creatures.GetCreature(_x, _y);
-                if (targetMonster != null && targetMonster != _creatures.Player)
+                if (targetMonster != null && targetMonster != _creatures.Player && (targetMonster.IsSeenByPlayer || targetMonster is Monster { IsSensorRevealed: true }))
                 {
                     ShowOptionsMonsterCommand command = new ShowOptionsMonsterCommand(targetMonster, true);
                     _playerCommandQueue.Add(command);
