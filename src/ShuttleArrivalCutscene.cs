@@ -225,6 +225,7 @@ namespace MELLAFEN
             // leaving.
             yield return new WaitForSeconds(1f);
 
+            UI.Get<ShuttleArrivalScreen>().SkipCutsceneButton.OnSkip -= CutsceneSkipperOnOnLongSkip;
             ProcessEnd();
         }
 
