@@ -48,10 +48,9 @@ namespace MELLAFEN
 
         public override void ResetToDefault()
         {
-            // 0.5 is a raw slider value. With maxValue 1 it stores 0.5, with maxValue 10 it stores
-            // 0.05.
-            _masterVolumeSlider.value = 0.5f;
-            _musicVolumeSlider.value = 0.5f;
+            // Half of the slider range. It stores 0.5 whatever the maxValue, when minValue is 0.
+            _masterVolumeSlider.value = Mathf.Lerp(_masterVolumeSlider.minValue, _masterVolumeSlider.maxValue, 0.5f);
+            _musicVolumeSlider.value = Mathf.Lerp(_musicVolumeSlider.minValue, _musicVolumeSlider.maxValue, 0.5f);
             _muteSoundOnFocusLostToggle.isOn = true;
             _magnumTravelDialogsToggle.isOn = true;
         }
