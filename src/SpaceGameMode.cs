@@ -447,6 +447,14 @@ namespace MELLAFEN
             // mission.
             if (mission != null)
             {
+                // A blocked mission starts no raid: space mode goes on, and the briefing is closed
+                // back to the HUD.
+                _finished = !mission.IsBlocked;
+                if (mission.IsBlocked)
+                {
+                    UI.BackToDefault();
+                }
+
                 StartMission(data, mission);
                 return;
             }
@@ -503,10 +511,10 @@ namespace MELLAFEN
         {
             SceneManager.UnloadScene("spacemap");
 
-            // The container instance is read here before the null check that follows.
-            RenderSettings.skybox = SingletonMonoBehaviour<SpacemapContainer>.Instance.NormalSkybox;
+            // The container instance is read only after the null check.
             if (SingletonMonoBehaviour<SpacemapContainer>.Instance != null)
             {
+                RenderSettings.skybox = SingletonMonoBehaviour<SpacemapContainer>.Instance.NormalSkybox;
                 SingletonMonoBehaviour<SpacemapContainer>.Instance.Kill();
             }
 
