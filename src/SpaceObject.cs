@@ -82,9 +82,8 @@ namespace MELLAFEN
             {
                 _bramfaturaView.SetActive(true);
             }
-            // The bramfatura scales are passed Z first, while AsRegularView passes XY first; the
-            // argument order of SetScales is not shown here.
-            _orbit.EllipseGenerator.SetScales(_bramShipOrbitZScale, _bramShipOrbitXYScale);
+            // The bramfatura scales are passed XY first, as in AsRegularView.
+            _orbit.EllipseGenerator.SetScales(_bramShipOrbitXYScale, _bramShipOrbitZScale);
         }
 
         public void AsRegularView()
