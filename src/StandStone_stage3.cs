@@ -26,7 +26,7 @@ namespace MELLAFEN
 
         protected override IEnumerator ProcessScenario()
         {
-            if (!_wasBossKilled)
+            if (!_wasBossKilled || _shouldKillBoss)
             {
                 FindBoss();
             }
