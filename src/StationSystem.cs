@@ -671,12 +671,12 @@ namespace MELLAFEN
                     timeMult /= magnumProgression.ProxyCompanyProduceSpeed;
                 }
 
-                // InputPopulation is added as-is. Its sign in the data decides whether population
-                // grows or shrinks, and the result is clamped in AddPopulation.
+                // InputPopulation is consumed from the station, and the result is clamped in
+                // AddPopulation.
                 if (barterReceipt.InputPopulation != 0)
                 {
                     AddPopulation(populationDebugData, factions, spaceTime, itemsPrices, magnumProgression, 
-                        station, barterReceipt.InputPopulation, 
+                        station, -barterReceipt.InputPopulation, 
                         PopulationChangeReason.BarterReceiptInputPop, 
                         false);
                     refreshPopCons = true;
@@ -810,12 +810,13 @@ namespace MELLAFEN
                         station.ConsumableItems.Add(itemQnt.ItemId, itemsPrices.GetPrice(itemQnt.ItemId));
                     }
 
+                    float itemConsumeRate = consumeRatePerMonth;
                     if (station.ItemConsumeRatePerMonth.TryGetValue(itemQnt.ItemId, out var current)) 
                     {
-                        consumeRatePerMonth += current;
+                        itemConsumeRate += current;
                     }
 
-                    station.ItemConsumeRatePerMonth[itemQnt.ItemId] = consumeRatePerMonth;
+                    station.ItemConsumeRatePerMonth[itemQnt.ItemId] = itemConsumeRate;
                 }
             }
 
