@@ -451,7 +451,7 @@ namespace MELLAFEN
                         // stations were placed at the front, they are the last to be picked. With
                         // 5 stations, captureCount is (int)(5 * 0.8) = 4, so the 4 last entries
                         // are captured and the first one stays with its owner.
-                        for (var i = stationsList.Count - 1; i >= 0; --i)
+                        for (var i = stationsList.Count - 1; i >= 0 && captureCount > 0; --i)
                         {
                             toCapture.Add(stationsList[i]);
                             stationsList.RemoveAt(i);
