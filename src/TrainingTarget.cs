@@ -39,12 +39,12 @@ namespace MELLAFEN
             }
 
             var health = _obstacleHealth.HealthNormalized;
-            // Scans from the highest threshold down and takes the first state whose maxHealth is
-            // not below the current health, or state 0 at the end. With thresholds 0.3, 0.6 and
-            // 1.0 and health 0.5, that is state 0.
-            for (var i = _states.Length - 1; i >= 0; i--)
+            // Scans from the lowest threshold up and takes the first state whose maxHealth is
+            // not below the current health, or the last state at the end. With thresholds 0.3, 0.6 and
+            // 1.0 and health 0.5, that is state 1.
+            for (var i = 0; i < _states.Length; i++)
             {
-                if (!(_states[i].maxHealth < health) || i == 0)
+                if (!(_states[i].maxHealth < health) || i == _states.Length - 1)
                 {
                     SetSprite(_states[i].sprite);
                     break;
