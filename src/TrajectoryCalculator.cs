@@ -325,7 +325,7 @@ namespace MELLAFEN
             }
 
             var ricochetCounter = 0; // счетчик рикошетов
-            var distanceLeft = maxDistance; // количество клеток, которое снаряд еще может пролететь
+            var distanceLeft = maxDistance >= 0 ? maxDistance : int.MaxValue; // количество клеток, которое снаряд еще может пролететь
             var prevCell = source; // начальная клетка текущего отрезка, после рикошета - клетка рикошета
             // The walk steps realRay, a copy of _ray; after a ricochet realRay becomes the
             // reflected ray.
@@ -340,14 +340,18 @@ namespace MELLAFEN
                     VisionRayMath.Step(ref realRay); // шаг луча на следующую ячейку
 
 
-                    // A negative maxDistance makes distanceLeft start below 1, so the loop ends
-                    // after the first segment.
+                    // A negative maxDistance, such as the default -1, means no limit on the distance.
                     distanceLeft -= CellPosition.Distance(prefPos, realRay.CurrentPosition);
                     prefPos = realRay.CurrentPosition;
                     var cell = mapGrid.GetCell(prefPos);
                     // A wall cell is added before the reflection; CutWalls removes it afterwards,
                     // while RicochetIndexes keeps its index.
                     ballisticPath.Path.Add(realRay.CurrentPosition);
+                    if (cell == null)
+                    {
+                        break; // луч вышел за карту
+                    }
+
                     if (distanceLeft <= 0)
                     {
                         break; // дистанция закончилась
