@@ -59,9 +59,9 @@ namespace MELLAFEN
             var target = spaceObjects.Get(travelMetadata.TargetSpaceObject);
 
             var distance = (current.transform.localPosition - target.transform.localPosition).magnitude;
-            // Truncated: a distance of 9 gives 4 points. Under 2 points, BuildLinearPath writes
-            // out of range or divides by zero.
-            _pointsCount = (int)(distance / DISTANCE_BETWEEN_POINTS);
+            // Truncated: a distance of 9 gives 4 points. At least 2 points are kept so the start
+            // and end both exist.
+            _pointsCount = Mathf.Max(2, (int)(distance / DISTANCE_BETWEEN_POINTS));
 
             _startPointId = travelMetadata.CurrentSpaceObject;
             _endPointId = travelMetadata.TargetSpaceObject;
@@ -111,8 +111,8 @@ namespace MELLAFEN
             }
 
             // Reached only when the target distance is not passed, such as normalizedTime 1 or
-            // above; this returns the first point, not the last.
-            return distanceFromStartPoint;
+            // above; this returns the last point.
+            return _obstacleTravelPoints[_obstacleTravelPoints.Length - 1];
         }
 
         private void BuildLinearPath(Vector3 startPosition, Vector3 endPosition, int pointsCount)
