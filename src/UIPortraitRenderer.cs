@@ -110,6 +110,7 @@ namespace MELLAFEN
             RenderTexture.active = rt;
             _tex.ReadPixels(new Rect(0, 0, rt.width, rt.height), 0, 0);
             _tex.Apply();
+            RenderTexture.active = null;
             // Temporary render textures are pooled, so this one must be released on every render.
             RenderTexture.ReleaseTemporary(rt);
         }
