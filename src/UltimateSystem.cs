@@ -171,9 +171,8 @@ namespace MELLAFEN
                         }
                     }
 
-                    // The player is added without a distance check, so a hostile player is hit at
-                    // any range.
-                    if (!creatures.Player.IsAlly(user))
+                    // A hostile player is hit only within the same radius as monsters.
+                    if (!creatures.Player.IsAlly(user) && CellPosition.Distance(user.CreatureData.Position, creatures.Player.CreatureData.Position) <= radiusBlood)
                     {
                         list.Add(creatures.Player);
                     }
@@ -422,8 +421,8 @@ namespace MELLAFEN
 
             if (ultimate.HasParameter("BMakeAlly"))
             {
-                // Looks up the creature by the target's X only.
-                Creature gotCreature = creatures.GetCreature(target.X);
+                // Looks up the creature on the target cell.
+                Creature gotCreature = creatures.GetCreature(target.X, target.Y);
                 if (gotCreature != user)
                 {
                     if (gotCreature != null)
