@@ -130,8 +130,9 @@ namespace MELLAFEN
 		public void RandomizeCapacity(int minCapacity = 1, int maxCapacity = 100)
 		{
 			// The int overload of Random.Range excludes maxCapacity, and CurrentMaxUsageValue is
-			// not updated.
+			// recomputed to match.
 			CurrentUsageValue = UnityEngine.Random.Range(minCapacity, maxCapacity);
+			SetCurrentMax();
 		}
 
 		private int GetUsages(bool maxUsages = false) => CalculateUsages( maxUsages ? CurrentMaxUsageValue : CurrentUsageValue, UsageCost );
