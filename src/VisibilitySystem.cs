@@ -251,7 +251,7 @@ namespace MELLAFEN
                         }
                         obstacle.SetRendering(false);
                     }
-                    else if(!visibilities.AllowNotSeenObstacles)
+                    else
                     {
 
                         if (!obstacle.IsRendering)
