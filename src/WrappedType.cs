@@ -29,7 +29,18 @@ namespace MELLAFEN
         public void OnAfterLoad()
         {
             if (!string.IsNullOrEmpty(_typeName))
-                Type = typeof(ParseHelper).Assembly.GetType(_typeName);
+                Type = typeof(ParseHelper).Assembly.GetType(_typeName) ?? FindType(_typeName);
+        }
+
+        private static Type FindType(string name)
+        {
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                var type = assembly.GetType(name);
+                if (type != null)
+                    return type;
+            }
+            return null;
         }
     }
 } 
