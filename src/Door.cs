@@ -820,9 +820,11 @@ namespace MELLAFEN
 
                     break;
                 case DoorState.Opened:
-                    // The door sprite always comes from the undamaged open set, whatever the
-                    // damage tier.
-                    sprite = OpenUndamagedDoorSprites[OpenUndamagedDoorSprites.Length - 1];
+                    // The door sprite comes from the open set of the damage tier, as the glow
+                    // does.
+                    sprite = _damagedState == DamagedState.Normal ?
+                        OpenUndamagedDoorSprites[OpenUndamagedDoorSprites.Length - 1] :
+                        OpenDamagedDoorSprites[OpenDamagedDoorSprites.Length - 1];
                     if (OpenUndamagedBloomLightSprites.Length != 0 &&
                         OpenDamagedBloomLightSprites.Length != 0)
                     {
