@@ -175,8 +175,8 @@ namespace MELLAFEN
         }
 
         /// <summary>
-        /// Polls each frame for Leah's death and for the win; it never ends on its own and relies
-        /// on InvokeFinishRaid to tear the stage down.
+        /// Polls each frame for Leah's death and for the win; it ends after the win's
+        /// InvokeFinishRaid.
         /// </summary>
         [Checkpoint(1)]
         public IEnumerator CheckLeah()
@@ -217,6 +217,7 @@ namespace MELLAFEN
                         civilUnityContactMessage);
 
                     InvokeFinishRaid();
+                    yield break;
                 }
 
                 yield return new WaitForEndOfFrame();
