@@ -42,6 +42,19 @@ namespace MELLAFEN.Tests
         }
 
         [Fact]
+        public void AnEditAfterAnotherPresetIsPickedMakesTheCustomCopyFromThatPreset()
+        {
+            // An edit under Normal, then Hard picked from the dropdown and its autosave switched back on.
+            StartNewGame(() => Game.Run("click _customizeBtn", "frames 2", "click _toggle", "frames 2",
+                "click _presetDropdown/_dropdown", "click Item 2: Hard", "frames 2", "click _toggle", "frames 2"));
+
+            DifficultyPreset preset = Space.Get<Difficulty>().Preset;
+            Assert.Equal("Custom", preset.Id);
+            Assert.True(preset.Autosave);
+            Assert.Equal(Data.DifficultyPresets["Hard"].EnemyHealth, preset.EnemyHealth);
+        }
+
+        [Fact]
         public void InKeyboardOnlyModeTheKeysStartFromTheMainMenuWalkTheDifficultyPanelsAndStepACustomSlider()
         {
             StartNewGame(toDifficultyScreen: () =>
