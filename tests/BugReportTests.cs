@@ -73,6 +73,17 @@ namespace MELLAFEN.Tests
         }
 
         [Fact]
+        public void TextSubmittedWithReturnIsKeptAndSent()
+        {
+            Game.BootToMainMenu();
+            Game.Run("click BugReport", "click Description", "type Door does not open", "key Return", "frames 2",
+                "click Send", "click _yesButton", "frames 2");
+
+            var (_, text, _) = ReadReport(1);
+            Assert.Contains("<h2>Door does not open</h2>", text);
+        }
+
+        [Fact]
         public void CrashDumpsMarkTheReportAndKeepTheirFolderAndReportSavesAreDeletedAfterSending()
         {
             Game.BootToMainMenu();
