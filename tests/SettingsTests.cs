@@ -97,6 +97,27 @@ namespace MELLAFEN.Tests
         }
 
         [Fact]
+        public void TheInstantTextToggleShowsAndStoresInstantTextKeptAtTheNextStartAndResetTurnsItOff()
+        {
+            bool InstantTextShown() => UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Toggle>().Single(t => t.name == "_showTextInstantToggle").isOn;
+            BootToSettings();
+            Game.Run("click _interfaceButton");
+            // Text is animated by default, so the instant-text toggle starts off.
+            Assert.True(GameSettings.Instance.AnimatedText);
+            Assert.False(InstantTextShown());
+            Game.Run("click _showTextInstantToggle", "key Escape", "frames 2");
+            Assert.False(GameSettings.Instance.AnimatedText);
+
+            Restart();
+            Game.Run("key Space", "frames 2", "click Settings", "frames 2", "click _interfaceButton");
+            Assert.False(GameSettings.Instance.AnimatedText);
+            Assert.True(InstantTextShown());
+            Game.Run("click _resetToDefaultButton", "click _yesButton", "frames 2");
+            Assert.True(GameSettings.Instance.AnimatedText);
+            Assert.False(InstantTextShown());
+        }
+
+        [Fact]
         public void InKeyboardOnlyModeTheArrowsReachTheSoundPagesSliderTheLanguageDropdownAndEachVideoRowAndChangeThem()
         {
             BootToSettings();
