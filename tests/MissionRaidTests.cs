@@ -98,21 +98,33 @@ namespace MELLAFEN.Tests
             Assert.True(win.WinConditionsPassed);
         }
 
+        /// <summary>
+        /// A new game whose helix reputation brings the spark story mission, then the trip to the Veil station, whose
+        /// panel opens; saved and loaded again on the way when asked.
+        /// </summary>
+        private static void ToTheVeilStation(bool saveAndLoad)
+        {
+            Game.Run("key Space", "frames 2", "click _okButton", "click NewGame", "frames 2", "click _newSlotButton", "frames 2", "click _startBtn", "frames 900");
+            CloseMessages();
+            // The reputation that three finished missions give; its strategy brings the story mission.
+            Game.Run("key BackQuote", "frames 2", "type reputation corp_helix 60", "key Return", "key BackQuote", "frames 10");
+            CloseMessages();
+            if (saveAndLoad)
+            {
+                // Saved and loaded again while the story mission waits at its station.
+                Game.Run("key Escape", "frames 2", "click _toMainMenuBtn", "frames 120", "click NewGame", "frames 2", "click _loadSlotButton", "frames 120");
+            }
+            Game.Run("click _starmapButton", "frames 2", "click StarmapSpaceObjectPanel(Clone)/_button#3", "frames 2", "click _departureButton", "frames 1500");
+            Assert.Contains("Veil station", Game.Run("click SpaceStationPanel(Clone)/_button#2", "frames 2", "screen"));
+        }
+
         [Fact]
         public void TheSparkStoryRaidGoesFromTheChipTerminalByItsLiftsToTheReactorAndEndsTheStory()
         {
             Game.Boot();
             string errors = Game.CaptureErrors(() =>
             {
-                Game.Run("key Space", "frames 2", "click _okButton", "click NewGame", "frames 2", "click _newSlotButton", "frames 2", "click _startBtn", "frames 900");
-                CloseMessages();
-                // The reputation that three finished missions give; its strategy brings the story mission.
-                Game.Run("key BackQuote", "frames 2", "type reputation corp_helix 60", "key Return", "key BackQuote", "frames 10");
-                CloseMessages();
-                // Saved and loaded again while the story mission waits at its station.
-                Game.Run("key Escape", "frames 2", "click _toMainMenuBtn", "frames 120", "click NewGame", "frames 2", "click _loadSlotButton", "frames 120");
-                Game.Run("click _starmapButton", "frames 2", "click StarmapSpaceObjectPanel(Clone)/_button#3", "frames 2", "click _departureButton", "frames 1500");
-                Assert.Contains("Veil station", Game.Run("click SpaceStationPanel(Clone)/_button#2", "frames 2", "screen"));
+                ToTheVeilStation(saveAndLoad: true);
                 StartTheRaid();
             });
             RaidMetadata raid = Dungeon.Get<RaidMetadata>();
@@ -170,6 +182,32 @@ namespace MELLAFEN.Tests
             // The corporation's next step brings the sinkhole story, to the pirates' den.
             errors += Game.CaptureErrors(() => Game.Run("frames 10"));
             Assert.Equal("station_cinder_den", Assert.Single(Space.Get<Missions>().Values, m => m.StoryId == "SinkholePeaceVisit").StationId);
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        [Fact]
+        public void TheSparkStoryMissionStartedWhileStillBlockedHasJaneSayWhyAndLeavesThePlayerOnTheSpaceMap()
+        {
+            Game.Boot();
+            string errors = Game.CaptureErrors(() =>
+            {
+                ToTheVeilStation(saveAndLoad: false);
+                // Blocked as its preparation leaves it while the power is not enough.
+                Space.Get<Missions>().Values.Single(m => m.StoryId == "FromSparkToFlame").IsBlocked = true;
+                Game.Run("click _selectMercButton", "frames 2", "click MercenaryPanel(Clone)", "frames 2");
+                Game.Run("click _selectClassButton", "frames 2", "click _button", "frames 2", "click _selectClassButton", "frames 2");
+                Game.Run("click _startOperationButton", "frames 2", "click _yesButton", "frames 2");
+                // The briefing's message (the first press shows the whole text, the second closes it), then Jane's
+                // word that the power is not enough yet.
+                Game.Run("click _okButton", "frames 2", "click _okButton", "frames 2");
+                Assert.Contains(Localization.Get("ui.dialog.sparktoflame_jane_no_power_msg"), Game.Run("frames 10", "screen"));
+                CloseMessages();
+            });
+            string screen = Game.Run("frames 10", "screen");
+            Assert.Contains("[SpaceHudScreen]", screen);
+            Assert.DoesNotContain("[BriefingScreen]", screen);
+            Assert.Contains("[EscScreen]", Game.Run("key Escape", "frames 2", "screen"));
+            Assert.Null(Dungeon);
             Assert.True(!errors.Contains("Exception"), errors);
         }
 
