@@ -10,7 +10,7 @@ namespace MELLAFEN
 
 		public override float ViewValue => Value;
 
-		public override string LocalizedDesc => string.Format(EffectTag);
+		public override string LocalizedDesc => string.Format(EffectTag, Value);
 
 		public WoundEffectFalloff()
 		{
