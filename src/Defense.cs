@@ -274,11 +274,11 @@ namespace MELLAFEN
             }
 
             this._turnLogger.Log(this._owner, "Walking Away");
-            bool atacked;
+            bool wasMove;
 
-            bool flag2;
-            bool flag3 = this._aiBehaviour.TryMoveAway(position2, out atacked, out flag2, false, true, true, true);
-            if (flag3)
+            bool wasAttack;
+            bool movedAway = this._aiBehaviour.TryMoveAway(position2, out wasMove, out wasAttack, false, true, true, true);
+            if (movedAway)
             {
                 this._turnLogger.Log(this._owner, "Moved away from target");
             }
@@ -287,13 +287,13 @@ namespace MELLAFEN
                 this._turnLogger.Log(this._owner, "Cant moved away from target");
             }
 
-            if (flag2)
+            if (wasAttack)
             {
                 this._dealtAttacks++;
                 this._turnLogger.Log(this._owner, "Attacked while tried to walk away");
             }
 
-            return flag3;
+            return movedAway;
         }
 
         private void RefreshTarget()
