@@ -225,12 +225,12 @@ namespace MELLAFEN
                 return false;
             }
 
-            bool flag = true;
+            bool wasAttack = true;
 
-            bool flag2 = true;
+            bool wasMove = true;
 
-            bool flag3 = this._aiBehaviour.MoveToPosition(num, num2, ref flag2, ref flag, false, true, false, true, false);
-            if (flag)
+            bool moved = this._aiBehaviour.MoveToPosition(num, num2, ref wasMove, ref wasAttack, false, true, false, true, false);
+            if (wasAttack)
             {
                 this._dealtAttacks++;
                 this._turnLogger.Log(this._owner, "Attacked while tried to walk to cover");
@@ -238,12 +238,12 @@ namespace MELLAFEN
 
             // A failed move or an attack made along the way gives up the cover. Later turns then
             // walk away instead.
-            bool flag4 = !flag3 || flag;
+            bool flag4 = !moved || wasAttack;
             if (flag4)
             {
                 this._turnLogger.Log(this._owner, "Cant walk to cover, forgetting about cover");
                 this._currentWalkingMode = Defense.WalkingMode.WalkAway;
-                return flag;
+                return wasAttack;
             }
 
             CellPosition position = this._owner.CreatureData.Position;
