@@ -350,9 +350,9 @@ namespace MELLAFEN
                 // moves away from the target.
                 Direction direction = position2.CalcDirection(position);
                 int desiredDistance = this.GetDesiredDistance();
-                for (int i = -3; i <= 3; i++)
+                for (int i = -COVER_SEARCH_RADIUS; i <= COVER_SEARCH_RADIUS; i++)
                 {
-                    for (int j = -3; j <= 3; j++)
+                    for (int j = -COVER_SEARCH_RADIUS; j <= COVER_SEARCH_RADIUS; j++)
                     {
                         CellPosition cellPosition = new CellPosition(position.X + i, position.Y + j);
                         // With a desired distance of 4, cells whose squared distance to the target
