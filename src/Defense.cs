@@ -139,8 +139,7 @@ namespace MELLAFEN
             {
                 // An unseen target is fired at only while the memory of a recent hit lasts. After
                 // that, the creature waits.
-                bool flag = this._lastHitMemory > 0;
-                if (!flag)
+                if (this._lastHitMemory <= 0)
                 {
                     this._turnLogger.Log(this._owner, "Don't see target to attack, waiting");
                     return false;
@@ -154,8 +153,7 @@ namespace MELLAFEN
             bool isMelee = this._owner.CreatureData.Inventory.CurrentWeapon.Record<WeaponRecord>().IsMelee;
             if (isMelee)
             {
-                bool flag3 = position.IsAdjacent(position2);
-                if (!flag3)
+                if (!position.IsAdjacent(position2))
                 {
                     // With a melee weapon out of reach, it swaps weapons for later turns and idles
                     // this turn.
@@ -247,8 +245,7 @@ namespace MELLAFEN
             }
 
             CellPosition position = this._owner.CreatureData.Position;
-            bool flag5 = position.Equals(this._coverPosition);
-            if (flag5)
+            if (position.Equals(this._coverPosition))
             {
                 this._turnLogger.Log(this._owner, "Reached cover");
                 // Once cover is reached, the mode switches to keeping distance.
@@ -265,8 +262,7 @@ namespace MELLAFEN
             int desiredDistance = this.GetDesiredDistance();
             // Squared distances are compared. With a desired distance of 5, walking stops once the
             // squared distance is at least 25.
-            bool flag = CellPosition.DistanceSquared(position2, position) >= desiredDistance * desiredDistance;
-            if (flag)
+            if (CellPosition.DistanceSquared(position2, position) >= desiredDistance * desiredDistance)
             {
                 this._turnLogger.Log(this._owner, "Too far from target already, no need to walk away");
                 this._owner.Creature3dView.PlayAnimation(AnimationType.Idle, false);
@@ -305,8 +301,7 @@ namespace MELLAFEN
                 return;
             }
 
-            bool flag2 = !this.IsCurrentTargetValid();
-            if (flag2)
+            if (!this.IsCurrentTargetValid())
             {
                 this.SelectTarget(new AiTarget
                 {
@@ -390,8 +385,7 @@ namespace MELLAFEN
                                     CollectionPool<List<MapObstacle>, MapObstacle>.Release(list2);
                                 }
 
-                                bool flag5 = flag3;
-                                if (flag5)
+                                if (flag3)
                                 {
                                     list.Add(cellPosition2);
                                 }
@@ -400,8 +394,7 @@ namespace MELLAFEN
                     }
                 }
 
-                bool flag6 = list.Count == 0;
-                if (flag6)
+                if (list.Count == 0)
                 {
                     // On failure CellPosition.Zero is only a placeholder. Callers rely on the bool
                     // result.
@@ -415,8 +408,7 @@ namespace MELLAFEN
                 int num2 = 0;
                 int num3 = 0;
                 bool nextPosToTarget = this._aiBehaviour.GetNextPosToTarget(ref num2, ref num3, randomItem, false, this._owner.DefaultPassMask, default(AiTarget));
-                bool flag7 = !nextPosToTarget;
-                if (flag7)
+                if (!nextPosToTarget)
                 {
                     coverPosition = CellPosition.Zero;
                     return false;
