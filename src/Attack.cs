@@ -140,9 +140,9 @@ namespace MELLAFEN
             }
 
             this._turnLogger.Log(this._owner, "Target out of eff. range. Approaching");
-            bool flag2;
-            this.MoveToTarget(out flag2, true);
-            if (flag2)
+            bool wasAttack;
+            this.MoveToTarget(out wasAttack, true);
+            if (wasAttack)
             {
                 this._turnLogger.Log(this._owner, "Attacked enemy with melee");
                 this._dealtAttacks++;
@@ -158,9 +158,9 @@ namespace MELLAFEN
             if (Random.Range(0f, 1f) <= num)
             {
                 this._turnLogger.Log(this._owner, "Moving to target");
-                bool flag;
-                this.MoveToTarget(out flag, true);
-                if (flag)
+                bool wasAttack;
+                this.MoveToTarget(out wasAttack, true);
+                if (wasAttack)
                 {
                     this._turnLogger.Log(this._owner, "Attacked enemy with melee");
                     this._dealtAttacks++;
@@ -172,9 +172,9 @@ namespace MELLAFEN
             if (weaponRecord.IsMelee)
             {
                 this._turnLogger.Log(this._owner, "Melee weapon, approaching enemy to attack");
-                bool flag2;
-                this.MoveToTarget(out flag2, true);
-                if (flag2)
+                bool wasAttack;
+                this.MoveToTarget(out wasAttack, true);
+                if (wasAttack)
                 {
                     this._turnLogger.Log(this._owner, "Attacked enemy with melee");
                     this._dealtAttacks++;
