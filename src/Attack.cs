@@ -206,8 +206,7 @@ namespace MELLAFEN
                 return;
             }
 
-            bool flag2 = !this.IsCurrentTargetValid();
-            if (!flag2)
+            if (this.IsCurrentTargetValid())
             {
                 this.HasTarget = true;
 
@@ -216,8 +215,7 @@ namespace MELLAFEN
 
             if (this._aiBehaviour.IsEndlessHunt)
             {
-                bool flag3 = !this.TrySelectNewTarget();
-                if (!flag3)
+                if (this.TrySelectNewTarget())
                 {
                     this.HasTarget = true;
 
