@@ -94,7 +94,7 @@ namespace MELLAFEN
             InitializeFightCallTransitions(aiBehaviour, mapGrid, creatures);
             InitializeEccolapseTransitions(aiBehaviour, mapGrid, creatures, mapObstacles);
             InitializeHealTeammateTransitions(aiBehaviour, mapGrid, creatures);
-            InitiailizeObsoleteTransitions(aiBehaviour, mapGrid, creatures);
+            InitializeObsoleteTransitions(aiBehaviour, mapGrid, creatures);
 
             aiBehaviour.Initialize(monster);
         }
@@ -553,7 +553,7 @@ namespace MELLAFEN
         /// Reload, Resolve and QmorphosStageChanged leave to Idle at once, unconditionally,
         /// whenever the behaviour has them, so a monster never stays in one of these states.
         /// </summary>
-        private static void InitiailizeObsoleteTransitions(AiBehaviour aiBehaviour, MapGrid mapGrid, Creatures creatures)
+        private static void InitializeObsoleteTransitions(AiBehaviour aiBehaviour, MapGrid mapGrid, Creatures creatures)
         {
             if (aiBehaviour.HasState<Reload>())
             {
