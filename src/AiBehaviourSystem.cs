@@ -808,8 +808,8 @@ namespace MELLAFEN
             where TFromState : AIState
         {
             return aiBehaviour.AddBranching<TFromState>(condition)
-                .AddTransition<Defense>((from, to, isTranstitioning) => DefenseCheck(aiBehaviour), debugName + " To Defense")
-                .AddTransition<Attack>((from, to, isTranstitioning) => true, debugName + " To Attack");
+                .AddTransition<Defense>((from, to, isTransitioning) => DefenseCheck(aiBehaviour), debugName + " To Defense")
+                .AddTransition<Attack>((from, to, isTransitioning) => true, debugName + " To Attack");
         }
 
         private static AiBehaviour.EventBranchingConfigurator ToAttackEventBranching<TFromState>(AiBehaviour aiBehaviour, AIEventType eventType,
@@ -817,8 +817,8 @@ namespace MELLAFEN
             where TFromState : AIState
         {
             return aiBehaviour.AddEventBranching<TFromState>(eventType, condition)
-                .AddEventTransition<Defense>((aiEvent, from, to, isTranstitioning) => DefenseCheck(aiBehaviour), debugName + " To Defense")
-                .AddEventTransition<Attack>((aiEvent, from, to, isTranstitioning) => true, debugName + " To Attack");
+                .AddEventTransition<Defense>((aiEvent, from, to, isTransitioning) => DefenseCheck(aiBehaviour), debugName + " To Defense")
+                .AddEventTransition<Attack>((aiEvent, from, to, isTransitioning) => true, debugName + " To Attack");
         }
 
         /// <summary>
