@@ -41,7 +41,7 @@ namespace MELLAFEN
         /// Must run before ProcessActionPoint, because that calls into the maneuver machine without
         /// a null check.
         /// </summary>
-        public void Initiailize(AIManeuverMachine aiManeuverMachine)
+        public void Initialize(AIManeuverMachine aiManeuverMachine)
         {
             _aiManeuverMachine = aiManeuverMachine;
         }

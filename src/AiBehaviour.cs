@@ -637,7 +637,7 @@ namespace MELLAFEN
         {
             // This must run after all states, maneuvers and timers are registered. Event handlers
             // are attached here, and adding them twice would repeat state enter and exit handling.
-            _aiStateMachine.Initiailize(_aiManeuverMachine);
+            _aiStateMachine.Initialize(_aiManeuverMachine);
             _aiStateMachine.StateEntered += OnAiStateEntered;
             _aiStateMachine.StateExited += OnAiStateExited;
             foreach (var state in _aiStates)
