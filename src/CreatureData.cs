@@ -926,7 +926,7 @@ namespace MELLAFEN
             return PerkSystem.GetPerkParameterSumInt(this, "IFoodRegen");
         }
 
-        public int GetStunedMonsterCount()
+        public int GetStunnedMonsterCount()
         {
             return PerkSystem.GetPerkParameterSumInt(this, "IEnemyCount");
         }

@@ -1915,7 +1915,7 @@ namespace MELLAFEN
         private void WarCrimeProceed()
         {
             RefreshVisibleMonsters();
-            CreatureSystem.WarCrimeProceed(_visibleCreatures, CreatureData.GetStunedMonsterCount(), CreatureData.GetAppliedStunDuration());
+            CreatureSystem.WarCrimeProceed(_visibleCreatures, CreatureData.GetStunnedMonsterCount(), CreatureData.GetAppliedStunDuration());
         }
 
         private void RechargeOnReloadProceed()
