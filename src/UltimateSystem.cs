@@ -258,11 +258,11 @@ namespace MELLAFEN
 
             if (ultimate.HasParameter("BMutate"))
             {
-                int srental = ultimate.Get("IMutateDuration").IntVal;
-                string srcreature = ultimate.Get("SQuasimorph").StrVal;
+                int duration = ultimate.Get("IMutateDuration").IntVal;
+                string baronId = ultimate.Get("SQuasimorph").StrVal;
 
                 // This always mutates the player, whoever the user is.
-                CreatureSystem.MutateToBaron(perkFactory, difficulty, creatures.Player, srcreature, false, srental, itemsOnFloor);
+                CreatureSystem.MutateToBaron(perkFactory, difficulty, creatures.Player, baronId, false, duration, itemsOnFloor);
             }
 
             if (ultimate.HasParameter("BRessurect"))
