@@ -109,15 +109,15 @@ namespace MELLAFEN
     /// </summary>
     public static bool HasProgressToInstall(MagnumProgression magnumProgression, BasePickupItem item)
     {
-      bool flag1 = false;
+      bool isQuasiAugmentation = false;
       AugmentationRecord augmentationRecord = item.Record<AugmentationRecord>();
       ImplantRecord implantRecord = item.Record<ImplantRecord>();
       if (augmentationRecord != null && Data.Global.QuasiAugmentationClasses.Contains(augmentationRecord.AugmentationClass))
-        flag1 = true;
+        isQuasiAugmentation = true;
       if (implantRecord != null && Data.Global.QuasiAugmentationClasses.Contains(implantRecord.AugmentationClass))
-        flag1 = true;
-      bool flag2 = magnumProgression.AugStationQuasiAugsAllowed;
-      return !flag1 || flag2;
+        isQuasiAugmentation = true;
+      bool quasiAugsAllowed = magnumProgression.AugStationQuasiAugsAllowed;
+      return !isQuasiAugmentation || quasiAugsAllowed;
     }
 
     public static bool HasAnyInstalledImplants(CreatureData creatureData)
@@ -513,7 +513,7 @@ namespace MELLAFEN
     /// </summary>
     public static bool ValidateHealthPenaltyThreshold(CreatureData creatureData)
     {
-      float num1 = 0.0f;
+      float maxHealthModifier = 0.0f;
       foreach (KeyValuePair<string, ImplantSocketData> woundSlot in creatureData.WoundSlotMap)
       {
         string key = woundSlot.Key;
@@ -521,21 +521,21 @@ namespace MELLAFEN
         WoundSlotRecord record = Data.WoundSlots.GetRecord(key);
         if (record != null)
         {
-          num1 += WoundSystem.AccumulateEffectValues(record.ImplicitPenaltyEffects, "max_health");
-          num1 += WoundSystem.AccumulateEffectValues(record.ImplicitBonusEffects, "max_health");
+          maxHealthModifier += WoundSystem.AccumulateEffectValues(record.ImplicitPenaltyEffects, "max_health");
+          maxHealthModifier += WoundSystem.AccumulateEffectValues(record.ImplicitBonusEffects, "max_health");
         }
         foreach (string installedImplant in implantSocketData.InstalledImplants)
         {
           ImplantRecord simpleRecord = Data.Items.GetSimpleRecord<ImplantRecord>(installedImplant);
           if (simpleRecord != null)
           {
-            num1 += WoundSystem.AccumulateEffectValues(simpleRecord.ImplicitPenaltyEffects, "max_health");
-            num1 += WoundSystem.AccumulateEffectValues(simpleRecord.ImplicitBonusEffects, "max_health");
+            maxHealthModifier += WoundSystem.AccumulateEffectValues(simpleRecord.ImplicitPenaltyEffects, "max_health");
+            maxHealthModifier += WoundSystem.AccumulateEffectValues(simpleRecord.ImplicitBonusEffects, "max_health");
           }
         }
       }
-      float num2 = (creatureData.BaseHealth + num1) / creatureData.BaseHealth;
-      return (double) num2 > (double) Data.Global.MobAugSpawnMinHpPercent;
+      float healthFraction = (creatureData.BaseHealth + maxHealthModifier) / creatureData.BaseHealth;
+      return (double) healthFraction > (double) Data.Global.MobAugSpawnMinHpPercent;
     }
 
     /// <summary>
