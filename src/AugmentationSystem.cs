@@ -535,7 +535,7 @@ namespace MELLAFEN
         }
       }
       float healthFraction = (creatureData.BaseHealth + maxHealthModifier) / creatureData.BaseHealth;
-      return (double) healthFraction > (double) Data.Global.MobAugSpawnMinHpPercent;
+      return healthFraction > Data.Global.MobAugSpawnMinHpPercent;
     }
 
     /// <summary>
