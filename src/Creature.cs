@@ -2126,16 +2126,16 @@ namespace MELLAFEN
         #region ### Hit feedback ###
 
         public void ProcessHitFeedback(int damage, bool wasMiss, bool wasCrit, Direction dir, float delay,
-            bool wasAliveFefore)
+            bool wasAliveBefore)
         {
             // Feedback is scheduled only for creatures alive now or alive when the hit began.
-            if (CreatureData.Health.Alive || wasAliveFefore)
+            if (CreatureData.Health.Alive || wasAliveBefore)
             {
-                StartCoroutine(DelayedHitFeedback(damage, wasMiss, wasCrit, wasAliveFefore, dir, delay));
+                StartCoroutine(DelayedHitFeedback(damage, wasMiss, wasCrit, wasAliveBefore, dir, delay));
             }
         }
         
-        IEnumerator DelayedHitFeedback(int damage, bool wasMiss, bool wasCrit, bool wasAliveFefore, Direction dir, float delay)
+        IEnumerator DelayedHitFeedback(int damage, bool wasMiss, bool wasCrit, bool wasAliveBefore, Direction dir, float delay)
         {
             yield return new WaitForSeconds(delay);
             if (wasMiss == false)
