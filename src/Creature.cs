@@ -1237,7 +1237,7 @@ namespace MELLAFEN
             }
 
             // Liquid level 3 or more always plays the liquid step, whatever the surface.
-            if (stepTo.LiquidLevel >= 3)
+            if (stepTo.LiquidLevel >= BloodTileset.LiquidSoundStartLevel)
             {
                 SingletonMonoBehaviour<SoundController>.Instance.PlaySound(GetSoundContext(), _voiceBank.LiquidWalkSoundBank);
                 return;
