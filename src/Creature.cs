@@ -350,8 +350,7 @@ namespace MELLAFEN
         
         public virtual bool HasUltimatePerk()
         {
-            var dest = !CreatureData.EffectsController.HasAnyEffect<UltimateCooldown>() && GetUltimate() != null;
-            return dest;
+            return !CreatureData.EffectsController.HasAnyEffect<UltimateCooldown>() && GetUltimate() != null;
         }
 
         public virtual bool ActivateUltimatePerk(CellPosition target)
@@ -476,8 +475,7 @@ namespace MELLAFEN
 
         public bool IsAlly(Creature other)
         {
-            var dest = other != null && CreatureData.IsAlly(other.CreatureData);
-            return dest;
+            return other != null && CreatureData.IsAlly(other.CreatureData);
         }
 
         public bool CanMove()
