@@ -25,7 +25,7 @@ public static class AmputationSystem
 		float multiplier = (doAmpOnWound ? Data.Global.AmputationWeaponTraitDmgThresholdMult : Data.Global.AmputationDmgThresholdMult);
 		// The threshold is rounded from max health times the multiplier, e.g. 100 max health times
 		// 0.3 gives 30, so 30 damage passes.
-		bool passThreshold = (float)damage >= (float)Mathf.RoundToInt((float)creature.CreatureData.Health.MaxValue * multiplier);
+		bool passThreshold = (float)damage >= (float)Mathf.RoundToInt(creature.CreatureData.Health.MaxValue * multiplier);
 		bool passChance = UnityEngine.Random.Range(0f, 1f) <= creature.CreatureData.ReceiveAmputationChance + ampChanceBonus;
 		// A passed test only skips the random roll for amputate-on-wound weapons, and the damage
 		// threshold still applies.

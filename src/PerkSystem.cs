@@ -215,7 +215,7 @@ namespace MELLAFEN
 				creatureData.Health.IncreaseMaxHealth(num5, false);
 			}
 			float perksMaxPain = creatureData.PerksMaxPain;
-			creatureData.PerksMaxPain = (float)PerkSystem.GetPerkParameterSumInt(creatureData, "IMaxPain", WeaponClass.None, WeaponSubClass.None);
+			creatureData.PerksMaxPain = PerkSystem.GetPerkParameterSumInt(creatureData, "IMaxPain", WeaponClass.None, WeaponSubClass.None);
 			float num6 = creatureData.PerksMaxPain - perksMaxPain;
 			float perksPainMult = creatureData.PerksPainMult;
 			// This sum is used as an added fraction (1 + value), not as a direct multiplier.
