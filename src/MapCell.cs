@@ -369,7 +369,7 @@ namespace MELLAFEN
             return ((int)PassConditionMask & ~(int)passMask) == 0;
         }
 
-        public float Weight => (float)0.0f;
+        public float Weight => 0f;
         int IPathNode.PassConditionMask => (int)PassConditionMask;
 
         /// <summary>
