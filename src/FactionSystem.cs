@@ -474,7 +474,7 @@ namespace MELLAFEN
         {
             var timeDif = spaceTime.Time - spaceTickTimers.LastFactionsTick;
             var accumulated = timeDif.TotalHours;
-            var iterationHours = (float)Data.Global.FactionTickIntervalHours;
+            var iterationHours = Data.Global.FactionTickIntervalHours;
 
             if (accumulated < iterationHours)
             {

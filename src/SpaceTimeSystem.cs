@@ -80,7 +80,7 @@ namespace MELLAFEN {
                     // through a 40-hour trip gives the start time plus 20 hours.
                     float num2 = travelData.TravelTimer.Time / travelData.FlightTime;
                     if (num > 0.0) {
-                        spaceTime.Time = travelData.TravelStartTime.AddHours((double)travelData.TravelHoursDuration * num2);
+                        spaceTime.Time = travelData.TravelStartTime.AddHours(travelData.TravelHoursDuration * num2);
                     }
                 } else {
                     spaceTime.Time = spaceTime.Time.AddSeconds(num);
