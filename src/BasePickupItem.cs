@@ -124,11 +124,11 @@ namespace MELLAFEN
             DateTime time = spaceTime.Time;
             var remaining = component.ExpireDate - time;
             var otherRemaining = otherExpire.ExpireDate - time;
-            double totalHours = remaining.TotalHours * (double)this.StackCount + otherRemaining.TotalHours * (double)otherItem.StackCount;
+            double totalHours = remaining.TotalHours * this.StackCount + otherRemaining.TotalHours * otherItem.StackCount;
             // A floor of 1 avoids division by zero when both counts are 0.
-            int totalCount = Mathf.Max((int)(this.StackCount + otherItem.StackCount), 1);
-            component.ExpireDate = time.AddHours(totalHours / (double)totalCount);
-            otherExpire.ExpireDate = time.AddHours(totalHours / (double)totalCount);
+            int totalCount = Mathf.Max(this.StackCount + otherItem.StackCount, 1);
+            component.ExpireDate = time.AddHours(totalHours / totalCount);
+            otherExpire.ExpireDate = time.AddHours(totalHours / totalCount);
         }
 
         /// <summary>
