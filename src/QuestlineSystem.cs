@@ -87,7 +87,7 @@ namespace MELLAFEN
 				// hence the + 1.
 				if (param.Name == "IStrategyDurationMin" && ItemTraitSystem.TryGetValue<int>(conditions, "IStrategyDurationMax", out maxDuration))
 				{
-					data.StrategyEndTime = spaceTime.Time.AddHours((double)UnityEngine.Random.Range(param.IntVal, maxDuration + 1));
+					data.StrategyEndTime = spaceTime.Time.AddHours(UnityEngine.Random.Range(param.IntVal, maxDuration + 1));
 				}
 			}
 			FactionStrategyRecord record = Data.FactionStrategies.GetRecord(faction.CurrentStrategy, true);
@@ -97,7 +97,7 @@ namespace MELLAFEN
 			data.Reputation = faction.PlayerReputation;
 			// Backdates the last gain by one interval so the first passive power gain is due at
 			// once. With an interval of 12 hours and a time of 100 h, this stores 88 h.
-			data.LastDefenseBonusGainTime = spaceTime.Time.AddHours((double)(-(double)record.PassivePowerGainIntervalHours));
+			data.LastDefenseBonusGainTime = spaceTime.Time.AddHours(-(double)record.PassivePowerGainIntervalHours);
 			using (List<PerkParameter>.Enumerator enumerator = record.WinConditions.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
@@ -141,7 +141,7 @@ namespace MELLAFEN
 							reputationFactionId = factionOverride;
 						}
 						// SFaction in the list redirects the reputation check to another faction.
-						if (factions.Get(reputationFactionId, true).PlayerReputation < (float)condition.IntVal)
+						if (factions.Get(reputationFactionId, true).PlayerReputation < condition.IntVal)
 						{
 							failedCount++;
 						}
