@@ -83,15 +83,15 @@ namespace MELLAFEN
             {
                 var x = 0; 
 				var y = 0;
-				var enemyInSimPath = false;
-				var destReached = false;
+				var wasMove = false;
+				var wasAttack = false;
 				var mask = _behaviour.DefaultPassMask | ObstacleType.Monster;
-				// Counts as stuck when routing or moving fails, when no enemy was in the simulated
-				// path, or when the destination was reached. Each of these sets CantMove.
+				// Counts as stuck when routing or moving fails, when no move was made, or when an
+				// attack was made. Each of these sets CantMove.
 				if (!_behaviour.GetNextPosToTarget(ref x, ref y, _giftPos, default, mask, default) 
-					|| !_behaviour.MoveToPosition(x, y, ref enemyInSimPath, ref destReached,default, default, default, default)
-					|| !enemyInSimPath  
-					|| destReached)
+					|| !_behaviour.MoveToPosition(x, y, ref wasMove, ref wasAttack,default, default, default, default)
+					|| !wasMove  
+					|| wasAttack)
 					
 
 				{
