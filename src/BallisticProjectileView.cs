@@ -29,7 +29,7 @@ namespace MELLAFEN
             _entityId = entityId;
             // When no Ballistic exists for this entity, the bullet is returned to the factory at
             // once.
-            if (!_entities.TryGet<Ballistic>(_entityId, out var ballistiс))
+            if (!_entities.TryGet<Ballistic>(_entityId, out var ballistic))
             {
                 Debug.LogError("No ballistic found!");
                 SingletonMonoBehaviour<BulletFactory>.Instance.KillBullet(this);
@@ -40,10 +40,10 @@ namespace MELLAFEN
 
             _start = bulletStartWorldPos;
             // Computes where the shot lands and how long the flight should take.
-            _cellDestination = CaculateDestination(ballistiс, shooterPos, out var flyDuration, out var destination);
+            _cellDestination = CaculateDestination(ballistic, shooterPos, out var flyDuration, out var destination);
             _flyDuration = flyDuration;
             _destination = destination;
-            _lastBallistic = ballistiс;
+            _lastBallistic = ballistic;
             transform.position = _start;
 
             var visible = IsVisible();
@@ -60,16 +60,16 @@ namespace MELLAFEN
         /// </summary>
         protected override void Update()
         {
-            if (!_entities.TryGet<Ballistic>(_entityId, out var ballistiс))
+            if (!_entities.TryGet<Ballistic>(_entityId, out var ballistic))
             {
                 SingletonMonoBehaviour<BulletFactory>.Instance.KillBullet(this);
                 return;
             }
 
-            if (ballistiс.CurrentRicochets > _lastBallistic.CurrentRicochets)
-                Initialize(_vectorTileSize, _destination, ballistiс.CurrentPosition, _entityId);
+            if (ballistic.CurrentRicochets > _lastBallistic.CurrentRicochets)
+                Initialize(_vectorTileSize, _destination, ballistic.CurrentPosition, _entityId);
 
-            _lastBallistic = ballistiс;
+            _lastBallistic = ballistic;
             // Progress is the fraction of flight time; with a duration of 0.2 s and 60 fps it
             // grows by about 0.083 each frame.
             _currentProgress += Time.deltaTime / _flyDuration;

@@ -15,13 +15,13 @@ namespace MELLAFEN
         public override void Initialize(Vector2 tileSize, Vector3 bulletStartWorldPos, CellPosition shooterPos, int entityId)
         {
             base.Initialize(tileSize, bulletStartWorldPos, shooterPos, entityId);
-            if (!_entities.TryGet<Ballistic>(entityId, out var ballistiс))
+            if (!_entities.TryGet<Ballistic>(entityId, out var ballistic))
             {
                 Debug.LogError("No ballistic found!");
                 return;
             }
 
-            CaculateDestination(ballistiс, shooterPos, out var flyDuration, out var destination);
+            CaculateDestination(ballistic, shooterPos, out var flyDuration, out var destination);
             // The beam lasts for the flight time plus the configured _duration, with no self-destroy.
             _beam.Initialize(bulletStartWorldPos, destination, flyDuration + _duration, false);
         }
