@@ -13,7 +13,7 @@ namespace MELLAFEN
     {
         public event Action<List<KeyCode>> OnKeyBinded = (a) => { };
 
-        public event Action<List<ControllerAction>> OnСontrollerKeyBinded = (a) => { };
+        public event Action<List<ControllerAction>> OnControllerKeyBinded = (a) => { };
 
         [SerializeField]
         private TMPro.TextMeshProUGUI _label;
@@ -99,7 +99,7 @@ namespace MELLAFEN
                 if (_readyToListen && currentFramePressedControllerActionsCount == 0 && _bindControllerActions.Count > 0 && IsValidBind(_bindControllerActions))
                 {
                     SingletonMonoBehaviour<SoundController>.Instance.PlayUiSound(SingletonMonoBehaviour<SoundsStorage>.Instance.ButtonClick);
-                    OnСontrollerKeyBinded(_bindControllerActions);
+                    OnControllerKeyBinded(_bindControllerActions);
                     UI.Hide<BindGameKeyWindow>();
                 }
             }

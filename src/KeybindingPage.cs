@@ -63,7 +63,7 @@ namespace MELLAFEN
         private void Start()
         {
             UI.Get<BindGameKeyWindow>().OnKeyBinded += BindGameKeyWindowOnKeyBinded;
-            UI.Get<BindGameKeyWindow>().OnСontrollerKeyBinded += BindGameKeyWindowOnСontrollerKeyBinded;
+            UI.Get<BindGameKeyWindow>().OnControllerKeyBinded += BindGameKeyWindowOnControllerKeyBinded;
         }
 
         /// <summary>
@@ -243,7 +243,7 @@ namespace MELLAFEN
         /// Works the same way as the keyboard handler but on the controller slots and
         /// ControllerAction.None.
         /// </summary>
-        private void BindGameKeyWindowOnСontrollerKeyBinded(List<ControllerAction> obj)
+        private void BindGameKeyWindowOnControllerKeyBinded(List<ControllerAction> obj)
         {
             if (_bindSlot == 0)
             {
