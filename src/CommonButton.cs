@@ -123,7 +123,7 @@ namespace MELLAFEN
             _currentBg = background.sprite;
         }
 
-        public void RefreshNormalСaptionColor(Color color)
+        public void RefreshNormalCaptionColor(Color color)
         {
             normalCaptionColor = color;
             captionText.color = normalCaptionColor;

@@ -51,7 +51,7 @@ namespace MELLAFEN
 			Color greenHoverCaptionColor = _greenHoverCaptionColor;
 			// The Refresh calls update what is shown now; plain field writes only affect later
 			// state changes.
-			_button.RefreshNormalСaptionColor(subscribed ? Colors.Yellow : greenNormalCaptionColor);
+			_button.RefreshNormalCaptionColor(subscribed ? Colors.Yellow : greenNormalCaptionColor);
 			_button.hoverCaptionColor = greenHoverCaptionColor;
 			// The pressed caption uses the normal colour, not yellow, even when subscribed.
 			_button.pressedCaptionColor = greenNormalCaptionColor;
@@ -66,7 +66,7 @@ namespace MELLAFEN
 		public void MakeLightGreen(bool subscribed)
 		{
 			Color lightGreenNormalCaptionColor = _lightGreenNormalCaptionColor;
-			_button.RefreshNormalСaptionColor(subscribed ? Colors.Yellow : lightGreenNormalCaptionColor);
+			_button.RefreshNormalCaptionColor(subscribed ? Colors.Yellow : lightGreenNormalCaptionColor);
 			_button.hoverCaptionColor = _lightGreenHoverCaptionColor;
 			_button.pressedCaptionColor = lightGreenNormalCaptionColor;
 			_button.normalBgSprite = _lightGreenBg;

@@ -56,7 +56,7 @@ namespace MELLAFEN
             var normalCaptionColor = isSatelite ? _sateliteNormalCaptionColor : _greenNormalCaptionColor;
             var hoverCaptionColor = isSatelite ? _sateliteHoverCaptionColor : _greenHoverCaptionColor;
 
-            _button.RefreshNormalСaptionColor(normalCaptionColor);
+            _button.RefreshNormalCaptionColor(normalCaptionColor);
             _button.hoverCaptionColor = hoverCaptionColor;
             _button.pressedCaptionColor = normalCaptionColor;
 
@@ -73,7 +73,7 @@ namespace MELLAFEN
         /// </summary>
         public void MakeLightGreen(bool hasSubscribed)
         {
-            _button.RefreshNormalСaptionColor(_lightGreenNormalCaptionColor);
+            _button.RefreshNormalCaptionColor(_lightGreenNormalCaptionColor);
             _button.hoverCaptionColor = _lightGreenHoverCaptionColor;
             _button.pressedCaptionColor = _lightGreenNormalCaptionColor;
 
@@ -93,7 +93,7 @@ namespace MELLAFEN
         /// </summary>
         public void MakeRed()
         {
-            _button.RefreshNormalСaptionColor(_redNormalCaptionColor);
+            _button.RefreshNormalCaptionColor(_redNormalCaptionColor);
             _button.hoverCaptionColor = _redHoverCaptionColor;
             _button.pressedCaptionColor = _redNormalCaptionColor;
 

@@ -64,7 +64,7 @@ namespace MELLAFEN
 
         public void MakeGreen()
         {
-            _button.RefreshNormalСaptionColor(_greenNormalCaptionColor);
+            _button.RefreshNormalCaptionColor(_greenNormalCaptionColor);
             _button.hoverCaptionColor = _greenHoverCaptionColor;
             _button.pressedCaptionColor = _greenNormalCaptionColor;
             _button.disabledCaptionColor = _greenNormalCaptionColor;
@@ -77,7 +77,7 @@ namespace MELLAFEN
 
         public void MakeLightGreen()
         {
-            _button.RefreshNormalСaptionColor(_lightGreenNormalCaptionColor);
+            _button.RefreshNormalCaptionColor(_lightGreenNormalCaptionColor);
             _button.hoverCaptionColor = _lightGreenHoverCaptionColor;
             _button.pressedCaptionColor = _lightGreenNormalCaptionColor;
             _button.disabledCaptionColor = _lightGreenNormalCaptionColor;
@@ -101,7 +101,7 @@ namespace MELLAFEN
 
         public void MakeRed()
         {
-            _button.RefreshNormalСaptionColor(_redNormalCaptionColor);
+            _button.RefreshNormalCaptionColor(_redNormalCaptionColor);
             _button.hoverCaptionColor = _redHoverCaptionColor;
             _button.pressedCaptionColor = _redNormalCaptionColor;
             _button.disabledCaptionColor = _redNormalCaptionColor;
@@ -114,7 +114,7 @@ namespace MELLAFEN
 
         public void MakeLightRed()
         {
-            _button.RefreshNormalСaptionColor(_lightRedNormalCaptionColor);
+            _button.RefreshNormalCaptionColor(_lightRedNormalCaptionColor);
             _button.hoverCaptionColor = _lightRedHoverCaptionColor;
             _button.pressedCaptionColor = _lightRedNormalCaptionColor;
             _button.disabledCaptionColor = _lightRedNormalCaptionColor;
