@@ -52,9 +52,7 @@ namespace MELLAFEN
         {
             var record = Data.MagnumPerks.GetRecord(_department.Record.Id, true);
             var descriptor = (MagnumPerkDescriptor)record.ContentDescriptor;
-            // True when the department is not available right now, which picks the locked icon
-            // despite the variable's name.
-            var isActiveDepartment = !_department.IsAvailableAtTheMoment;
+            var isUnavailable = !_department.IsAvailableAtTheMoment;
 
             _magnumPerkTooltipHandler.Initialize(
                 Data.MagnumPerks.GetRecord(record.Id, true),
@@ -62,7 +60,7 @@ namespace MELLAFEN
                 false,
                 false);
 
-            _icon.sprite = isActiveDepartment ? descriptor.FastActionLockedIcon : descriptor.FastActionIcon;
+            _icon.sprite = isUnavailable ? descriptor.FastActionLockedIcon : descriptor.FastActionIcon;
 
             if (_shadow != null)
             {
