@@ -29,11 +29,10 @@ namespace MELLAFEN
         public void Initialize(Mercenary mercenary)
         {
             _mercenary = mercenary;
-            // Despite its name, isEmpty is true when the inventory has items; a null mercenary
-            // counts as having none.
-            var isEmpty = mercenary != null && mercenary.CreatureData.Inventory.Empty == false;
-            _icon.sprite = isEmpty ? _normalSprite : _noItemsSprite;
-            _background.sprite = isEmpty ? _normalBgSprite : _noItemsBgSprite;
+            // A null mercenary counts as having no items.
+            var hasItems = mercenary != null && mercenary.CreatureData.Inventory.Empty == false;
+            _icon.sprite = hasItems ? _normalSprite : _noItemsSprite;
+            _background.sprite = hasItems ? _normalBgSprite : _noItemsBgSprite;
         }
 
         public void SetInteractable(bool interactable)

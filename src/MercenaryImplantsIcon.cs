@@ -33,11 +33,9 @@ namespace MELLAFEN
         public void Initialize(Mercenary mercenary)
         {
             _mercenary = mercenary;
-            // isEmpty actually means something is installed: any augmentation map entry or any
-            // implant.
-            var isEmpty = mercenary.CreatureData.AugmentationMap.Count > 0 || AugmentationSystem.HasAnyInstalledImplants(mercenary.CreatureData);
-            _icon.sprite = isEmpty ? _normalSprite : _noImplantsSprite;
-            _background.sprite = isEmpty ? _normalBgSprite : _noImplantsBgSprite;
+            var hasImplants = mercenary.CreatureData.AugmentationMap.Count > 0 || AugmentationSystem.HasAnyInstalledImplants(mercenary.CreatureData);
+            _icon.sprite = hasImplants ? _normalSprite : _noImplantsSprite;
+            _background.sprite = hasImplants ? _normalBgSprite : _noImplantsBgSprite;
             // The counts are cached here, so the tooltip shows values from the last Initialize.
             _installedImplants = AugmentationSystem.GetInstalledImplantCount(mercenary.CreatureData);
             _installedAugments = AugmentationSystem.GetInstalledAugmentCount(mercenary.CreatureData);
