@@ -69,11 +69,9 @@ namespace MELLAFEN
             _selectionBorder.gameObject.SetActive(true);
             if (_createdTooltip == false)
             {
-                // Same inverted meaning: true means items present, and only then is the weight
-                // read.
-                var isEmpty = _mercenary != null && _mercenary.CreatureData.Inventory.Empty == false;
+                var hasItems = _mercenary != null && _mercenary.CreatureData.Inventory.Empty == false;
                 _createdTooltip = true;
-                if (isEmpty)
+                if (hasItems)
                 {
                     // The localized label is lowercased and then given a capital first letter,
                     // followed by the total item weight.
