@@ -329,23 +329,21 @@ namespace MELLAFEN
 
         private void RefreshCaptureButton()
         {
-            var hasCannotBeCapturedMission = false;
+            var canCaptureFaction = false;
 
             var captureFactionButtonRect = _captureFactionButton.transform as RectTransform;
             var proxyCorp = _magnumProgression.GetDepartment<ProxyCorpDepartment>();
 
-            // Despite its name, this flag means the capture button is shown: the proxy department
-            // exists and this faction can be captured.
             if (_magnumProgression.HasProxyCompanyDepartment && proxyCorp.CanCaptureFaction(_faction))
             {
-                hasCannotBeCapturedMission = true;
+                canCaptureFaction = true;
             }
             
-            _captureFactionButton.gameObject.SetActive(hasCannotBeCapturedMission);
+            _captureFactionButton.gameObject.SetActive(canCaptureFaction);
 
             var missionsPos = _missionsBlock.localPosition;
 
-            if (hasCannotBeCapturedMission)
+            if (canCaptureFaction)
             {
                 // The button's height plus a 3-unit gap is taken off the top of the mission block,
                 // e.g. a 40-high button moves the block up by 43 and makes it 43 shorter.
@@ -363,7 +361,7 @@ namespace MELLAFEN
 
             // When no mission spots are free, the button stays visible but is disabled and shows
             // the unavailable label.
-            var hasNoMissionSpots = hasCannotBeCapturedMission && !proxyCorp.HasSpotsForMission(_faction);
+            var hasNoMissionSpots = canCaptureFaction && !proxyCorp.HasSpotsForMission(_faction);
 
             _captureFactionButton.SetInteractable(!hasNoMissionSpots);
 
