@@ -338,10 +338,8 @@ namespace MELLAFEN
             _spaceship.DisableModuleCameras();
             _spaceship.EnableShipScreenCamera();
 
-            // The name says the opposite of what it holds: true means a window is open, and then
-            // the points are restored.
-            bool needShowMagnumPoints = UI.IsAnyShowing(typeof(SpaceshipScreen)) || _moduleWindow.gameObject.activeSelf;
-            if (needShowMagnumPoints)
+            bool isWindowOpen = UI.IsAnyShowing(typeof(SpaceshipScreen)) || _moduleWindow.gameObject.activeSelf;
+            if (isWindowOpen)
             {
                 // The module id is read before HideAllWindows hides the module window, since
                 // activeSelf is false afterwards.
