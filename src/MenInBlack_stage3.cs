@@ -196,11 +196,10 @@ namespace MELLAFEN
 
         /// <summary>
         /// Evacuation is allowed only while a living VIP is within 4 cells of the lift spawn point.
-        /// The local flag actually means a VIP is near, and the result is stored negated.
         /// </summary>
         private void TrySetWinCondition()
         {
-            bool evacuationBlocked = false;
+            bool vipNearLift = false;
             _raidMetadata.WinCondition.SetWinConditionPassed(_currentVips.Count > 0);
             foreach (var vip in _currentVips)
             {
@@ -216,13 +215,13 @@ namespace MELLAFEN
                     var distance = CellPosition.Distance(elevator.GetSpawnPosition(), vipCreature.CreatureData.Position);
                     if (distance <= escortCellsRadius)
                     {
-                        evacuationBlocked = true;
+                        vipNearLift = true;
                         break;
                     }
                 }
             }
 
-            _raidMetadata.WinCondition.EvacuationBlocked = !evacuationBlocked;
+            _raidMetadata.WinCondition.EvacuationBlocked = !vipNearLift;
         }
 
         private void Subscribe()
