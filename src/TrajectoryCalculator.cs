@@ -451,10 +451,8 @@ namespace MELLAFEN
             var upCell = GetNearCell(mapGrid, cellPosition, 0, 1);
             var downCell = GetNearCell(mapGrid, cellPosition, 0, -1);
 
-            // The names are swapped on purpose: "right is clear" looks at the left neighbour,
-            // because a ray moving right bounces back to the left.
-            var rightIsClear = !IsWall(leftCell);
-            var leftIsClear = !IsWall(rightCell);
+            var leftCellClear = !IsWall(leftCell);
+            var rightCellClear = !IsWall(rightCell);
             var upIsClear = !IsWall(upCell);
             var downIsClear = !IsWall(downCell);
 
@@ -464,7 +462,7 @@ namespace MELLAFEN
             {
                 if (deltaAngle > 5e-3f)
                 {
-                    if (leftIsClear)
+                    if (rightCellClear)
                     {
                         newRay = GetRayWithX(mapGrid, cellPosition, ray, true, false, true);
                         normal = Vector2.right;
@@ -487,7 +485,7 @@ namespace MELLAFEN
                         return true;
                     }
 
-                    if (leftIsClear)
+                    if (rightCellClear)
                     {
                         newRay = GetRayWithX(mapGrid, cellPosition, ray, true, false, true);
                         normal = Vector2.right;
@@ -499,7 +497,7 @@ namespace MELLAFEN
             {
                 if (deltaAngle > 5e-3f)
                 {
-                    if (leftIsClear)
+                    if (rightCellClear)
                     {
                         newRay = GetRayWithX(mapGrid, cellPosition, ray, true, false, true);
                         normal = Vector2.right;
@@ -522,7 +520,7 @@ namespace MELLAFEN
                         return true;
                     }
 
-                    if (leftIsClear)
+                    if (rightCellClear)
                     {
                         newRay = GetRayWithX(mapGrid, cellPosition, ray, true, false, true);
                         normal = Vector2.right;
@@ -534,7 +532,7 @@ namespace MELLAFEN
             {
                 if (deltaAngle > 5e-3f)
                 {
-                    if (rightIsClear)
+                    if (leftCellClear)
                     {
                         newRay = GetRayWithX(mapGrid, cellPosition, ray, false, true);
                         normal = Vector2.left;
@@ -557,7 +555,7 @@ namespace MELLAFEN
                         return true;
                     }
 
-                    if (rightIsClear)
+                    if (leftCellClear)
                     {
                         newRay = GetRayWithX(mapGrid, cellPosition, ray, false, true);
                         normal = Vector2.left;
@@ -569,7 +567,7 @@ namespace MELLAFEN
             {
                 if (deltaAngle > 5e-3f)
                 {
-                    if (rightIsClear)
+                    if (leftCellClear)
                     {
                         newRay = GetRayWithX(mapGrid, cellPosition, ray, false, true);
                         normal = Vector2.left;
@@ -592,7 +590,7 @@ namespace MELLAFEN
                         return true;
                     }
 
-                    if (rightIsClear)
+                    if (leftCellClear)
                     {
                         newRay = GetRayWithX(mapGrid, cellPosition, ray, false, true);
                         normal = Vector2.left;
