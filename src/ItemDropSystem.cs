@@ -262,8 +262,8 @@ namespace MELLAFEN
 
             #region Filter items
 
-            var records = new HashSet<ItemRecord>();
-            var spaceObjectItemsRecords = new HashSet<ItemRecord>();
+            var spaceObjectItemRecords = new HashSet<ItemRecord>();
+            var stationItemRecords = new HashSet<ItemRecord>();
 
             foreach (var r in Data.Items.Records)
             {
@@ -305,7 +305,7 @@ namespace MELLAFEN
                 // the station budget.
                 if (contains)
                 {
-                    spaceObjectItemsRecords.Add(ir);
+                    stationItemRecords.Add(ir);
                 }
 
                 if (containsSpace)
@@ -332,28 +332,26 @@ namespace MELLAFEN
                         }
                     }
 
-                    records.Add(ir);
+                    spaceObjectItemRecords.Add(ir);
                 }
             }
 
-            var itemRecords = records.ToList();
-            var spaceObjectItemsRecordsList = spaceObjectItemsRecords.ToList();
+            var spaceObjectItemRecordsList = spaceObjectItemRecords.ToList();
+            var stationItemRecordsList = stationItemRecords.ToList();
 
             #endregion
 
-            List<ContentDropRecord> dropItemsStation = PrepareItemDropRecords(
-                itemRecords,
+            List<ContentDropRecord> dropItemsSpace = PrepareItemDropRecords(
+                spaceObjectItemRecordsList,
                 itemsPrices
             );
-            List<ContentDropRecord> dropItemsSpace = PrepareItemDropRecords(
-                spaceObjectItemsRecordsList,
+            List<ContentDropRecord> dropItemsStation = PrepareItemDropRecords(
+                stationItemRecordsList,
                 itemsPrices
             );
 
-            // The space-object list (records) is spent from spaceObjectPoints, despite its
-            // variable name. Whatever is left over then rolls into the second pass.
-            var contentItems = DropManager.DropWithLimit(
-                dropItemsStation,
+            var contentItemsSpace = DropManager.DropWithLimit(
+                dropItemsSpace,
                 ref spaceObjectPoints
             );
             // Leftover space-object points carry over into the faction/station pass, so no part of
@@ -361,13 +359,13 @@ namespace MELLAFEN
             stationPoints += spaceObjectPoints;
             spaceObjectPoints = 0;
 
-            var contentItemsSpace = DropManager.DropWithLimit(
-                dropItemsSpace,
+            var contentItems = DropManager.DropWithLimit(
+                dropItemsStation,
                 ref stationPoints
             );
 
             pointsRemains = stationPoints;
-            foreach (var c in contentItems)
+            foreach (var c in contentItemsSpace)
             {
                 res.Add(new GeneratedItemData()
                 {
@@ -376,7 +374,7 @@ namespace MELLAFEN
                 });
             }
             
-            foreach (var c in contentItemsSpace)
+            foreach (var c in contentItems)
             {
                 res.Add(new GeneratedItemData()
                 {
