@@ -34,9 +34,7 @@ namespace MELLAFEN
             var player = creatures.Player;
             var escortMobClassId = escortClassId;
             var mission = missions.Get(raidMetadata);
-            // Despite the name, this is the beneficiary faction. Its tech level and id set up the
-            // escort.
-            var station = factions.Get(mission.BeneficiaryFactionId, true);
+            var beneficiaryFaction = factions.Get(mission.BeneficiaryFactionId, true);
             var position = player.CreatureData.Position;
             var candidates = mapGrid.BreadthFirstSearch(position, cell => cell.IsPassable(passMask), spawnRadius).Where(cell => creatures.GetCreature(cell.X, cell.Y) == null).ToList();
             if (candidates.Count == 0)
@@ -46,7 +44,7 @@ namespace MELLAFEN
             }
 
             var targetCell = candidates.GetRandomItem();
-            var monster = CreatureSystem.SpawnMonsterFromMobClass(perkFactory, difficulty, creatures, raidMetadata, turnController, escortMobClassId, targetCell.Position, -1, spawnEquipment, customActionPoints, false, station.CurrentTechLevel, -1, null, string.Empty, string.Empty, station.Id);
+            var monster = CreatureSystem.SpawnMonsterFromMobClass(perkFactory, difficulty, creatures, raidMetadata, turnController, escortMobClassId, targetCell.Position, -1, spawnEquipment, customActionPoints, false, beneficiaryFaction.CurrentTechLevel, -1, null, string.Empty, string.Empty, beneficiaryFaction.Id);
             // Joining the player's alliance and following the player must happen together.
             // Transferable lets it move between levels.
             monster.CreatureData.CreatureAlliance = player.CreatureData.CreatureAlliance;
