@@ -97,8 +97,8 @@ namespace MELLAFEN
             CellPosition placePosition = GetPlacePosition(position);
             BasePickupItem placableObject = GetPlaceableObject();
             // TryPlaceObject returns false when nothing was placed. The maneuver ends either way.
-            bool alreadyOccupied = !ItemInteractionSystem.TryPlaceObject(_perkFactory, _difficulty, _creatures, _raidMetadata, _turnController, _mapEntities, _owner, placableObject, placePosition);
-            if (!alreadyOccupied)
+            bool placeFailed = !ItemInteractionSystem.TryPlaceObject(_perkFactory, _difficulty, _creatures, _raidMetadata, _turnController, _mapEntities, _owner, placableObject, placePosition);
+            if (!placeFailed)
             {
                 _turnLogger.LogManeuver(_owner, $"Placed object succesfully at {placePosition}");
             }
