@@ -117,14 +117,14 @@ namespace MELLAFEN
                 var fire = GetFireInfo(renderPos);
                 // Unseen cells must show a static tile. A mismatch between the static state and
                 // the seen state forces a redraw.
-                var isSmothered = !_mapGrid.GetCell(fire.pos).isSeen;
-                var obsoleteFire = _fireKeeper.IsFireStatic(t);
+                var shouldBeStatic = !_mapGrid.GetCell(fire.pos).isSeen;
+                var isDrawnStatic = _fireKeeper.IsFireStatic(t);
                 if (fire.type == EFireType.None)
                 {
                     // Static tiles vanish at once, while animated tiles fade over 0.45s. A cell
                     // is queued only once while its fade is still pending.
                     if (IsQueuedToClear(tilePosition)) continue;
-                    var timeToClear = obsoleteFire ? 0 : 0.45f;
+                    var timeToClear = isDrawnStatic ? 0 : 0.45f;
                     _cellsToClear.Add(new CellToClear()
                     {
                         timeToClear = timeToClear,
@@ -134,7 +134,7 @@ namespace MELLAFEN
                     continue;
                 }
                 //restore fire needed            
-                if (fire.type != eType || obsoleteFire != isSmothered)
+                if (fire.type != eType || isDrawnStatic != shouldBeStatic)
                 {
                     SetNewFire(fire.pos, fire.type);
                     continue;
