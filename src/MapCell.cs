@@ -494,30 +494,29 @@ namespace MELLAFEN
         }
 
         /// <summary>
-        /// Despite the name, this copies from target into this cell. Links, hazards and isSeen are
-        /// not copied.
+        /// Copies from source into this cell. Links, hazards and isSeen are not copied.
         /// </summary>
-        public void Clone(MapCell target)
+        public void Clone(MapCell source)
         {
-            X = target.X;
-            Y = target.Y;
+            X = source.X;
+            Y = source.Y;
             // Type is assigned before specialFlag. Each setter recomputes the Wall and Deep bits
             // from the fields already copied.
-            Type = target.Type;
-            environmentIndex = target.environmentIndex;
-            health = target.health;
-            LiquidDecalsTileId = target.LiquidDecalsTileId;
-            LiquidType = target.LiquidType;
-            LiquidLevel = target.LiquidLevel;
-            IsObjBlockPass = target.IsObjBlockPass;
-            isObjBlockSight = target.isObjBlockSight;
-            IsExplored = target.IsExplored;
-            specialFlag = target.specialFlag;
+            Type = source.Type;
+            environmentIndex = source.environmentIndex;
+            health = source.health;
+            LiquidDecalsTileId = source.LiquidDecalsTileId;
+            LiquidType = source.LiquidType;
+            LiquidLevel = source.LiquidLevel;
+            IsObjBlockPass = source.IsObjBlockPass;
+            isObjBlockSight = source.isObjBlockSight;
+            IsExplored = source.IsExplored;
+            specialFlag = source.specialFlag;
 
-            _tile1TilesetIndex = target._tile1TilesetIndex;
-            _tile1TileIndex = target._tile1TileIndex;
-            _tile2TilesetIndex = target._tile2TilesetIndex;
-            _tile2TileIndex = target._tile2TileIndex;
+            _tile1TilesetIndex = source._tile1TilesetIndex;
+            _tile1TileIndex = source._tile1TileIndex;
+            _tile2TilesetIndex = source._tile2TilesetIndex;
+            _tile2TileIndex = source._tile2TileIndex;
         }
 
         public void AddHazard(HazardType hazard)

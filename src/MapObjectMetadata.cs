@@ -37,15 +37,14 @@ namespace MELLAFEN
         }
 
         /// <summary>
-        /// Copies every field from the argument into this instance. It does not copy the other way,
-        /// despite the parameter name.
+        /// Copies every field from the argument into this instance.
         /// </summary>
-        public void Clone(MapObjectMetadata target)
+        public void Clone(MapObjectMetadata source)
         {
-            UniqueId = target.UniqueId;
-            ObstacleName = target.ObstacleName;
-            Pos = target.Pos;
-            Offset = target.Offset;
+            UniqueId = source.UniqueId;
+            ObstacleName = source.ObstacleName;
+            Pos = source.Pos;
+            Offset = source.Offset;
         }
     }
 }
