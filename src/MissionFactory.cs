@@ -851,7 +851,7 @@ namespace MELLAFEN
         private void InitReputation(Mission mission, Faction victim)
         {
             float reputationModifier = _state.Get<Difficulty>().Preset.FactionReputation;
-            float random_rer = _state.Get<MagnumProgression>().NewsAnalyticsDepartmentReputationBonus;
+            float reputationBonus = _state.Get<MagnumProgression>().NewsAnalyticsDepartmentReputationBonus;
 
             // Reputation is complicated function. At high rep, you need more of it
             // to handle even one mission, low reputation can be quickly increased.
@@ -859,7 +859,7 @@ namespace MELLAFEN
             var repLimit = Data.Global.ReputationRewardLimit;
             // For example, power 10 with a multiplier of 2 plus a bonus of 5 gives 25. A cap of 20
             // limits it to 20, and a modifier of 1.5 gives +30 and -30.
-            var repGain = Mathf.Min(victim.Power * Data.Global.PowerToRepMult + random_rer, repLimit);
+            var repGain = Mathf.Min(victim.Power * Data.Global.PowerToRepMult + reputationBonus, repLimit);
             
             mission.BeneficiaryReputationDelta = repGain * reputationModifier;
             mission.VictimReputationDelta = -repGain * reputationModifier;
