@@ -125,9 +125,9 @@ namespace MELLAFEN
 
 			// Sets the cooldown of Fokerma's warp_accelerator to 1, so it can use that ability far
 			// more often.
-			if (fokerma.CreatureData.ImplantActivesMap.TryGetValue("warp_accelerator", out var magicMedicas))
+			if (fokerma.CreatureData.ImplantActivesMap.TryGetValue("warp_accelerator", out var warpAccelerator))
 			{
-				foreach (var parameter in magicMedicas.Parameters)
+				foreach (var parameter in warpAccelerator.Parameters)
 				{
 					if (parameter.Name == "ICooldown")
 					{
