@@ -686,11 +686,11 @@ namespace MELLAFEN
                 5, LiquidType.Water);
 
             // The garbage item goes to the inventory, or to the floor when the inventory is full.
-            var wine = item.Record<ConsumableRecord>();
-            if (!string.IsNullOrEmpty(wine.GarbageItemId))
+            var consumableRecord = item.Record<ConsumableRecord>();
+            if (!string.IsNullOrEmpty(consumableRecord.GarbageItemId))
             {
                 var garbageItem =
-                    SingletonMonoBehaviour<ItemFactory>.Instance.CreateForInventory(wine.GarbageItemId);
+                    SingletonMonoBehaviour<ItemFactory>.Instance.CreateForInventory(consumableRecord.GarbageItemId);
                 if (!_inventory.TakeOrEquip(garbageItem))
                 {
                     ItemOnFloor floor = _itemsOnFloor.GetOrCreate(_creatures.Player.CreatureData.Position);
