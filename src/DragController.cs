@@ -353,7 +353,7 @@ namespace MELLAFEN
 				}
 				// Holding the left button for 0.12 seconds or more starts a drag from the slot
 				// under the cursor at press time.
-				if (Input.GetMouseButton(0) && !IsDragging && _clickTimer.Started && _clickTimer.Time >= 0.12f)
+				if (Input.GetMouseButton(0) && !IsDragging && _clickTimer.Started && _clickTimer.Time >= DOUBLECLICK_MAX_DURATION)
 				{
 					BeginDrag(_slotUnderCursorWhenMouseDown);
 				}
@@ -363,7 +363,7 @@ namespace MELLAFEN
 					{
 						EndDrag();
 					}
-					else if (_clickTimer.Started && _clickTimer.Time <= 0.12f)
+					else if (_clickTimer.Started && _clickTimer.Time <= DOUBLECLICK_MAX_DURATION)
 					{
 						if (!SingletonMonoBehaviour<GameSettings>.Instance.FastToss && InputHelper.GetKey(KeyCode.LeftControl))
 						{
@@ -422,7 +422,7 @@ namespace MELLAFEN
 			}
 			// Starts a drag once the click timer passes 0.12 seconds even if Update did not; the
 			// timer is paused on release, so this only fires while the press is still running.
-			if (!IsDragging && _clickTimer.Started && _clickTimer.Time > 0.12f)
+			if (!IsDragging && _clickTimer.Started && _clickTimer.Time > DOUBLECLICK_MAX_DURATION)
 			{
 				BeginDrag(RaycastSlotUnderCursor());
 				_clickTimer.Pause();
