@@ -32,14 +32,14 @@ namespace MELLAFEN
 
         private void OnCreatureResurrected(CreatureData creatureData)
         {
-            var creurity = _creatures.GetCreature(creatureData.UniqueId);
+            var creature = _creatures.GetCreature(creatureData.UniqueId);
             // Identifies the VIP by mob class only, so any resurrected creature of that class
             // counts.
-            if (creurity.CreatureData.MobClassId == _raidMetadata.WinCondition.WinConditionParameters[0])
+            if (creature.CreatureData.MobClassId == _raidMetadata.WinCondition.WinConditionParameters[0])
             {
                 _raidMetadata.WinCondition.ProcessVipRessurected();
 
-                if (creurity is Monster monster)
+                if (creature is Monster monster)
                 {
                     // Restores the escort setup used at spawn, since a resurrected creature does
                     // not keep it.
