@@ -329,12 +329,12 @@ namespace MELLAFEN
                     _view.FreeBorders();
                     _view.FreeHitHints();
                     _view.FreeHitHints();
-                    var recordPekorka = player.CreatureData.Inventory.CurrentWeapon?.Record<WeaponRecord>();
+                    var weaponRecord = player.CreatureData.Inventory.CurrentWeapon?.Record<WeaponRecord>();
                     // A route is drawn instead of shooting hints when there is no hostile visible
                     // creature or no ranged weapon.
                     if (destinationCreature == null || destinationCreature.IsAlly(_creatures.Player) ||
                         !destinationCell.isSeen || player.CreatureData.Inventory.CurrentWeapon == null ||
-                        recordPekorka == null || recordPekorka.IsMelee)
+                        weaponRecord == null || recordPekorka.IsMelee)
                     {
                         var isExplored = destinationCell.IsExplored;
                         if (hitHintActivated)
