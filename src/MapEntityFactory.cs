@@ -128,9 +128,9 @@ namespace MELLAFEN
 
         public GameObject CreateEccolapsePrefab()
         {
-            GameObject relik = Instantiate(EccolapsePrefab);
-            _state.Resolve(relik);
-            return relik;
+            GameObject eccolapse = Instantiate(EccolapsePrefab);
+            _state.Resolve(eccolapse);
+            return eccolapse;
         }
         public DeathBloodAnimationView CreateDeathBloodAnimationView()
         {
