@@ -216,8 +216,8 @@ namespace MELLAFEN
             }
 
             // An empty inventory is passed as the flag that picks the empty-corpse highlight.
-            var bandwNoPinned = _creatureData.Inventory.Empty;
-            _creature3dView.HighlightAsCorpse(val, bandwNoPinned, _wasLooted);
+            var isEmpty = _creatureData.Inventory.Empty;
+            _creature3dView.HighlightAsCorpse(val, isEmpty, _wasLooted);
         }
 
         public void CheckLootTrigger()
