@@ -334,7 +334,7 @@ namespace MELLAFEN
                     // creature or no ranged weapon.
                     if (destinationCreature == null || destinationCreature.IsAlly(_creatures.Player) ||
                         !destinationCell.isSeen || player.CreatureData.Inventory.CurrentWeapon == null ||
-                        weaponRecord == null || recordPekorka.IsMelee)
+                        weaponRecord == null || weaponRecord.IsMelee)
                     {
                         var isExplored = destinationCell.IsExplored;
                         if (hitHintActivated)
