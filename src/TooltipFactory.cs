@@ -538,15 +538,15 @@ namespace MELLAFEN
 
                     if (winParam.Name == "SMissionsCompleted")
                     {
-                        if (factionStrategyRecord.WinConditions.TryGetValue<int>("IMissionsCompletedCount", out var absmcount))
+                        if (factionStrategyRecord.WinConditions.TryGetValue<int>("IMissionsCompletedCount", out var requiredMissions))
                         {
-                            int absmNow = 0;
+                            int completedMissions = 0;
                             if (faction.StratProgData.MissionsOfType.ContainsKey(winParam.StrVal))
                             {
-                                absmNow = faction.StratProgData.MissionsOfType[winParam.StrVal];
+                                completedMissions = faction.StratProgData.MissionsOfType[winParam.StrVal];
                             }
 
-                            AddPanelToTooltip().SetIcon("common_crown").SetMultilineName(FormatHelper.GetStrategyDesc(factionStrategyRecord.Id, "strategy.condition.SpecialMissions")).SetValue(absmNow + FormatHelper.WrapInColor($"/{absmcount}", Colors.DarkYellow));
+                            AddPanelToTooltip().SetIcon("common_crown").SetMultilineName(FormatHelper.GetStrategyDesc(factionStrategyRecord.Id, "strategy.condition.SpecialMissions")).SetValue(completedMissions + FormatHelper.WrapInColor($"/{requiredMissions}", Colors.DarkYellow));
                         }
                     }
 
