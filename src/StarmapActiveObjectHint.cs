@@ -23,13 +23,13 @@ namespace MELLAFEN
         /// </summary>
         public void SetBramfaturaMode(bool val)
         {
-            var objectDescLocka = $"spaceobject.{_spaceObjectId}.name";
-            var bramfDescLocka = $"spaceobject.{_spaceObjectId}.bramfatura.name";
+            var objectNameKey = $"spaceobject.{_spaceObjectId}.name";
+            var bramfaturaNameKey = $"spaceobject.{_spaceObjectId}.bramfatura.name";
             
-            var locKa = val ? bramfDescLocka : objectDescLocka;
-            if (Localization.HasKey(locKa))
+            var nameKey = val ? bramfaturaNameKey : objectNameKey;
+            if (Localization.HasKey(nameKey))
             {
-                _description.text = FormatHelper.ColorFirstLetter(Localization.Get(locKa), Colors.White).ToUpper();
+                _description.text = FormatHelper.ColorFirstLetter(Localization.Get(nameKey), Colors.White).ToUpper();
             }
 
             Localization.ActualizeFontAndSize(_description, TextContext.None);
