@@ -48,10 +48,10 @@ namespace MELLAFEN
 		public void ResetPosition()
 		{
 			// Centers the grid content on the screen center projected onto this rect.
-			var viewPointPoscreenPoint = Camera.main.ViewportToScreenPoint(new Vector3(0.5f, 0.5f));
+			var screenCenter = Camera.main.ViewportToScreenPoint(new Vector3(0.5f, 0.5f));
 			
 			if (!RectTransformUtility.ScreenPointToWorldPointInRectangle(
-				    (RectTransform)transform, viewPointPoscreenPoint, null, out var globPos))
+				    (RectTransform)transform, screenCenter, null, out var globPos))
 			{
 				return;
 			}
