@@ -55,8 +55,8 @@ namespace MELLAFEN
 
             // New loot marks the pile as not examined, so it reads as unseen again even if it was
             // examined before.
-            IExaminedTracker iet = itemOnFloor.Storage;
-            if (iet != null) iet.WasExamined = false;
+            IExaminedTracker examinedTracker = itemOnFloor.Storage;
+            if (examinedTracker != null) examinedTracker.WasExamined = false;
         }
 
         /// <summary>

@@ -483,9 +483,9 @@ namespace MELLAFEN
             }
 
             sortedTypes.Sort((x, y) => typePriority[x].CompareTo(typePriority[y]));
-            foreach (var kwp in typesItems)
+            foreach (var kvp in typesItems)
             {
-                kwp.Value.Sort(SortingComparsion);
+                kvp.Value.Sort(SortingComparsion);
             }
 
             for (var i = 0; i < _positions.Length; i++)

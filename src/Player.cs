@@ -229,10 +229,10 @@ namespace MELLAFEN
             {
                 // Flat bonus plus a share of max health. For example, bonus 2 with max 80 and 5
                 // percent gives 2 + round(4) = 6.
-                var hrb = CreatureData.GetHealthRegenBonus() + Mathf.RoundToInt(CreatureData.Health.MaxValue * CreatureData.GetMaxHealthRegenPercentMult());
-                if (hrb != 0)
+                var healthRegen = CreatureData.GetHealthRegenBonus() + Mathf.RoundToInt(CreatureData.Health.MaxValue * CreatureData.GetMaxHealthRegenPercentMult());
+                if (healthRegen != 0)
                 {
-                    CreatureData.Health.Restore(hrb);
+                    CreatureData.Health.Restore(healthRegen);
                 }
             }
             base.ProcessActionPoint();
