@@ -1309,9 +1309,9 @@ namespace MELLAFEN
         public static void TrySplitUsable(BasePickupItem item, BasePickupItem splitedItem)
         {
             if (!item.IsUsable || !splitedItem.IsUsable) return;
-            var dragable = item.Comp<UsableItemComponent>();
-            var splitableRecord = splitedItem.Comp<UsableItemComponent>();
-            dragable.SplitItem(splitableRecord, splitedItem.StackCount);
+            var usable = item.Comp<UsableItemComponent>();
+            var splitUsable = splitedItem.Comp<UsableItemComponent>();
+            usable.SplitItem(splitUsable, splitedItem.StackCount);
         }
 
         /// <summary>
