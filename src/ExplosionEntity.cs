@@ -343,9 +343,9 @@ namespace MELLAFEN {
                         var dir = _position.CalcDirection(creature.CreatureData.Position);
                           
                         var throwbackX = creature.CreatureData.Position.X;
-                        var thrownbackY = creature.CreatureData.Position.Y;
-                        CellPosition.ChangePositionByDir(dir, ref throwbackX, ref thrownbackY);
-                        creature.ThrowBack(throwbackX, thrownbackY);
+                        var throwbackY = creature.CreatureData.Position.Y;
+                        CellPosition.ChangePositionByDir(dir, ref throwbackX, ref throwbackY);
+                        creature.ThrowBack(throwbackX, throwbackY);
                     }
 
                     // The variable throwbackChance is reused here to hold the stun chance. Perk
