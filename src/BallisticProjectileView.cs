@@ -40,7 +40,7 @@ namespace MELLAFEN
 
             _start = bulletStartWorldPos;
             // Computes where the shot lands and how long the flight should take.
-            _cellDestination = CaculateDestination(ballistic, shooterPos, out var flyDuration, out var destination);
+            _cellDestination = CalculateDestination(ballistic, shooterPos, out var flyDuration, out var destination);
             _flyDuration = flyDuration;
             _destination = destination;
             _lastBallistic = ballistic;

@@ -21,7 +21,7 @@ namespace MELLAFEN
                 return;
             }
 
-            CaculateDestination(ballistic, shooterPos, out var flyDuration, out var destination);
+            CalculateDestination(ballistic, shooterPos, out var flyDuration, out var destination);
             // The beam lasts for the flight time plus the configured _duration, with no self-destroy.
             _beam.Initialize(bulletStartWorldPos, destination, flyDuration + _duration, false);
         }

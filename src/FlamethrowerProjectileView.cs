@@ -67,7 +67,7 @@ namespace MELLAFEN
                 if (_entities.TryGet(entityId, out Ballistic ballistic))
                 {
                     const int range = 5;
-                    var destinationCell = CaculateDestination(ballistic, shooterPos, range, out var passTileDuration, out var destination);
+                    var destinationCell = CalculateDestination(ballistic, shooterPos, range, out var passTileDuration, out var destination);
                     var position = BulletFactory.Instance.GetWorldPosCenterPivot(destinationCell);
                     _positions.Add(position);
                 }

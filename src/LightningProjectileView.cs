@@ -40,7 +40,7 @@ namespace MELLAFEN
             }
 
             _entityId = entityId;
-            _lastDestinationPos = CaculateDestination(ballistic, shooterPos, out var flyDuration, out var destination);
+            _lastDestinationPos = CalculateDestination(ballistic, shooterPos, out var flyDuration, out var destination);
             _currentProgress = 0;
             _currentFlyDuration = flyDuration;
             _lastDestination = destination;
@@ -71,7 +71,7 @@ namespace MELLAFEN
                 // When a ricochet happens, the finished leg is forced to full progress before the
                 // next leg starts from its end point.
                 _renderers[_renderers.Count - 1].UpdateVisuals(1);
-                var destinationCell = CaculateDestination(ballistic, _lastDestinationPos, out var flyDuration, out var destination);
+                var destinationCell = CalculateDestination(ballistic, _lastDestinationPos, out var flyDuration, out var destination);
                 _lastDestinationPos = destinationCell;
                 _currentProgress = 0;
                 _currentFlyDuration = flyDuration;

@@ -83,9 +83,9 @@ namespace MELLAFEN
             return _mapGrid.GetCell(cellPos, true).isSeen;
         }
 
-        protected CellPosition CaculateDestination(Ballistic ballistic, CellPosition shooterPos, out float flyDuration, out Vector3 destination)
+        protected CellPosition CalculateDestination(Ballistic ballistic, CellPosition shooterPos, out float flyDuration, out Vector3 destination)
         {
-            return CaculateDestination(ballistic, shooterPos, CALCULATE_RAY_LENGTH, out flyDuration, out destination);
+            return CalculateDestination(ballistic, shooterPos, CALCULATE_RAY_LENGTH, out flyDuration, out destination);
         }
 
         /// <summary>
@@ -93,7 +93,7 @@ namespace MELLAFEN
         /// range steps. The duration ends half a tile short: a wall hit on step 3 at 0.1 s per tile
         /// gives 0.25 s.
         /// </summary>
-        protected CellPosition CaculateDestination(Ballistic ballistic, CellPosition shooterPos, int range, out float flyDuration, out Vector3 destination)
+        protected CellPosition CalculateDestination(Ballistic ballistic, CellPosition shooterPos, int range, out float flyDuration, out Vector3 destination)
         {
             var ray = ballistic.Ray;
             
