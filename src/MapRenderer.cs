@@ -109,7 +109,7 @@ namespace MELLAFEN
         HashSet<CellPosition> _defferedLiquidRenderCells = new HashSet<CellPosition>();
         private void Update()
         {
-            ProccessDefferedLiquidRender();
+            ProcessDeferredLiquidRender();
         }
 
         private void OnLiquidUpdated(CellPosition cellPosition)
@@ -121,7 +121,7 @@ namespace MELLAFEN
         /// Draws liquid for cells whose visual delay has passed and drops them from the pending
         /// set; cells that no longer exist are dropped without drawing.
         /// </summary>
-        private void ProccessDefferedLiquidRender()
+        private void ProcessDeferredLiquidRender()
         {
             _cellPosCache.Clear();
             foreach (var cell in _defferedLiquidRenderCells)
