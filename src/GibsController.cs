@@ -77,7 +77,7 @@ namespace MELLAFEN
         {
             _bakedGibsRenderer.sharedMaterial.SetTexture("_BakedGibs", null);
             _bakedGibsRenderer.enabled = false;
-            // The texture is created at runtime, so it has to be destroyed by hand. ProccessQueue
+            // The texture is created at runtime, so it has to be destroyed by hand. ProcessQueue
             // does nothing once the field is null.
             Destroy(_mapTexture);
             _mapTexture = null;
@@ -249,7 +249,7 @@ namespace MELLAFEN
         public void OnBeforeSave()
         {
             // flush all pending orders!
-            ProccessQueue();
+            ProcessQueue();
             // Report saves get their own prefix. OnAfterLoad only knows the autosave prefix.
             var reportPrefix = _savedGameMetadata.IsReportSave ? "report_" : _savedGameMetadata.IsAutoSave ? "autosave_" : "";
             FileManager.Instance.SaveFile($"{reportPrefix}slot_{_savedGameMetadata.Slot}_dung_{_locationMetadata.LocationUniqueId}_decals.dat",
@@ -277,10 +277,10 @@ namespace MELLAFEN
 
         private void LateUpdate()
         {
-            ProccessQueue();
+            ProcessQueue();
         }
 
-        private void ProccessQueue()
+        private void ProcessQueue()
         {
             // Called before Initialize or after Release, queued orders wait until a texture
             // exists.
