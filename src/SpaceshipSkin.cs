@@ -366,14 +366,14 @@ namespace MELLAFEN
             var main = particleSystem.main;
             main.startLifetime = particleLifeTime;
             
-            SetEmmissionOverTime(particleSystem);
+            SetEmissionOverTime(particleSystem);
         }
 
         /// <summary>
         /// The rate is distance times density. For example, 0.5 units moved with a density of 20
         /// gives 10 particles per second.
         /// </summary>
-        private void SetEmmissionOverTime(ParticleSystem particleSystem)
+        private void SetEmissionOverTime(ParticleSystem particleSystem)
         {
             var distance = Vector3.Distance(_previousPosition, transform.position);
             var emission = particleSystem.emission;
