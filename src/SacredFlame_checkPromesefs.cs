@@ -25,7 +25,7 @@ namespace MELLAFEN
             {
                 // Every elevator on the map gets the same condition; Unsubscribe resets all of
                 // them.
-                elevator.SetUseCondition(ElevetorUseCondition);
+                elevator.SetUseCondition(ElevatorUseCondition);
             }
         }
         
@@ -37,7 +37,7 @@ namespace MELLAFEN
             }
         }
 
-        private bool ElevetorUseCondition()
+        private bool ElevatorUseCondition()
         {
             const int distance = 5;
             var playerPosition = _creatures.Player.CreatureData.Position;
