@@ -227,7 +227,7 @@ namespace MELLAFEN
             // The sort is ascending by price. Each panel is then moved to the front in list order,
             // so the most expensive ends up on top. For example, prices 5, 10, 20 are displayed as
             // 20, 10, 5.
-            _tradeItemsPanels.Sort(ItemPriceComparsion);
+            _tradeItemsPanels.Sort(ItemPriceComparison);
             foreach (TradeItemPanel panel in _tradeItemsPanels)
             {
                 panel.transform.SetAsFirstSibling();
@@ -467,7 +467,7 @@ namespace MELLAFEN
         /// Orders by price ascending. Equal prices are ordered by descending ordinal ItemId, so
         /// after the sibling reversal they display in ascending ID order.
         /// </summary>
-        private int ItemPriceComparsion(TradeItemPanel x, TradeItemPanel y)
+        private int ItemPriceComparison(TradeItemPanel x, TradeItemPanel y)
         {
             if (x.CurrentPrice == y.CurrentPrice)
             {

@@ -485,7 +485,7 @@ namespace MELLAFEN
             sortedTypes.Sort((x, y) => typePriority[x].CompareTo(typePriority[y]));
             foreach (var kvp in typesItems)
             {
-                kvp.Value.Sort(SortingComparsion);
+                kvp.Value.Sort(SortingComparison);
             }
 
             for (var i = 0; i < _positions.Length; i++)
@@ -824,7 +824,7 @@ namespace MELLAFEN
         /// <summary>
         /// Size-2 items sort before size-1 items, then by id in ordinal order.
         /// </summary>
-        private int SortingComparsion(BasePickupItem x, BasePickupItem y)
+        private int SortingComparison(BasePickupItem x, BasePickupItem y)
         {
             if (x.InventoryWidthSize != y.InventoryWidthSize)
             {
