@@ -251,10 +251,10 @@ namespace MELLAFEN
                             _shuttleCargoStorageView.ShuttleStorage,
                             obj.Item,
                             _spaceTime,
-                            out var isCompletedlyMerged
+                            out var emptyAfterMerge
                         ))
                     {
-                        if (isCompletedlyMerged)
+                        if (emptyAfterMerge)
                         {
                             SingletonMonoBehaviour<SoundController>.Instance.PlayUiSound(SingletonMonoBehaviour<SoundsStorage>.Instance.TakeItem, true);
                             RefreshView();
