@@ -25,8 +25,8 @@ namespace MELLAFEN
 		{
 			if (Unbreakable) return;
 
-			float lossInPecent = (float)val / MaxDurability;
-			CurrentPercent = Mathf.Clamp01(CurrentPercent - lossInPecent);
+			float lossInPercent = (float)val / MaxDurability;
+			CurrentPercent = Mathf.Clamp01(CurrentPercent - lossInPercent);
 		}
 		
 		/// <param name="restoreDurability">ставит состояние брони на 100% и сбрасывает максимальный порог выносливости</param>

@@ -17,19 +17,19 @@ namespace MELLAFEN
            cache.factionsTradePartners.Clear();
             foreach (var faction1 in factions.Values)
             {
-                AllianceRecord alianceRecord = Data.Alliances.GetRecord(faction1.CurrentAlliance);
+                AllianceRecord allianceRecord = Data.Alliances.GetRecord(faction1.CurrentAlliance);
                 cache.factionFriends.Add(faction1.Id, new List<string>());
                 cache.factionsTradePartners.Add(faction1.Id, new List<string>());
                 foreach (var faction2 in factions.Values)
                 {
                        if (!faction2.Id.Equals(faction1.Id))
                        {
-                           if (alianceRecord.TradeFactionLists.Contains(faction2.Id))
+                           if (allianceRecord.TradeFactionLists.Contains(faction2.Id))
                            {
                                cache.factionsTradePartners[faction1.Id].Add(faction2.Id);
                            }
                            
-                           if (faction2.CurrentAlliance.Equals(faction1.CurrentAlliance) && alianceRecord.AllowStrife == false)
+                           if (faction2.CurrentAlliance.Equals(faction1.CurrentAlliance) && allianceRecord.AllowStrife == false)
                            {
                                cache.factionFriends[faction1.Id].Add(faction2.Id);
                            }

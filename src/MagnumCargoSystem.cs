@@ -155,19 +155,19 @@ namespace MELLAFEN
 
         public static void RemoveSpecificCargo(MagnumCargo magnumCargo, string itemId, short count)
         {
-            foreach (ItemStorage itemStorag in magnumCargo.ShipCargo)
+            foreach (ItemStorage itemStorage in magnumCargo.ShipCargo)
             {
                 // Removes matching items across tabs, last first, until count is used up; if cargo
                 // holds too little, it removes all it has.
-                for (int i = itemStorag.Items.Count - 1; i >= 0; i--)
+                for (int i = itemStorage.Items.Count - 1; i >= 0; i--)
                 {
-                    if (itemStorag.Items[i].Id.Equals(itemId))
+                    if (itemStorage.Items[i].Id.Equals(itemId))
                     {
-                        BasePickupItem item = itemStorag.Items[i];
+                        BasePickupItem item = itemStorage.Items[i];
                         if (item.StackCount <= count)
                         {
                             count -= item.StackCount;
-                            itemStorag.Remove(itemStorag.Items[i], true);
+                            itemStorage.Remove(itemStorage.Items[i], true);
                         }
                         else
                         {

@@ -59,7 +59,7 @@ namespace MELLAFEN
         {
             var faction = _factions.Get(_station.OwnerFactionId);
            
-            var anyItemForTade = false;
+            var anyItemForTrade = false;
             // One valid item is enough to allow transfer to the station. While the recycling
             // storage is the active one and recycling is running, transfer stays disabled.
             foreach (var item in _exchangeHelper.ActiveStorage.Items)
@@ -71,11 +71,11 @@ namespace MELLAFEN
                 if (!TradeSystem.IsValidItem(faction, _station, item.Id))
                     continue;
 
-                anyItemForTade = true;
+                anyItemForTrade = true;
                 break;
             }
 
-            _transferToCargoButton.SetInteractable(anyItemForTade);
+            _transferToCargoButton.SetInteractable(anyItemForTrade);
             _transferFromCargoButton.SetInteractable(!_station.Stash.Empty);
 
             // dirty hack for sprite refresh

@@ -102,16 +102,16 @@ namespace MELLAFEN
         /// </summary>
         private void DoExchange()
         {
-            List<BasePickupItem> resOuput = new List<BasePickupItem>();
+            List<BasePickupItem> resOutput = new List<BasePickupItem>();
             foreach (var station  in _stationsInSpaceObject)
             {
                 if (_tradeShuttleDepartment.TradeShuttleStorage.Empty) break;
 
                 if (_factions.Get(station.OwnerFactionId).PlayerReputation < Data.Global.TradeMinReputationToExchange) continue;
-                TradeSystem.SellItems(apc, _factions, _itemsPrices, _statistics, station, resOuput, _tradeShuttleDepartment.TradeShuttleStorage, _difficulty, true, apc.TradeShuttleValueOfItems, out _);
-                // resOuput is never cleared between stations, so items from an earlier station are
+                TradeSystem.SellItems(apc, _factions, _itemsPrices, _statistics, station, resOutput, _tradeShuttleDepartment.TradeShuttleStorage, _difficulty, true, apc.TradeShuttleValueOfItems, out _);
+                // resOutput is never cleared between stations, so items from an earlier station are
                 // added to the result storage again on each later pass.
-                foreach (var resultItem in resOuput)
+                foreach (var resultItem in resOutput)
                 {
                     _tradeShuttleDepartment.ResultStorage.AddItemAndReshuffleOptional(resultItem);
                 }
@@ -119,11 +119,11 @@ namespace MELLAFEN
 
             if (!_tradeShuttleDepartment.TradeShuttleStorage.Empty)
             {
-                resOuput.Clear();
+                resOutput.Clear();
                 // Copies the storage items into a new list first, so RemoveAllItems below cannot
                 // change the list while it is being read.
-                resOuput = new List<BasePickupItem>(_tradeShuttleDepartment.TradeShuttleStorage.Items);
-                foreach (var resultItem in resOuput)
+                resOutput = new List<BasePickupItem>(_tradeShuttleDepartment.TradeShuttleStorage.Items);
+                foreach (var resultItem in resOutput)
                 {
                     _tradeShuttleDepartment.ResultStorage.AddItemAndReshuffleOptional(resultItem);
                 }

@@ -45,11 +45,11 @@ namespace MELLAFEN
             var stPrice = station.ConsumableItems.ContainsKey(itemId) ? station.ConsumableItems[itemId] : itemsPrices.GetPrice(itemId);
             var kfPlayerReputation = faction.PlayerReputation;
 
-            var settigns = Data.Global;
+            var settings = Data.Global;
 
             // Example: mult1 1, mult2 0.5, threshold 50, reputation 10 give a factor of 1 - 0.5 *
             // 0.4 = 0.8 of the base price.
-            var stSellPrice = stPrice * (settigns.TradeSellItemMult1 - settigns.TradeSellItemMult2 * ((settigns.TradeSellItemRepThreshold - kfPlayerReputation) / 100f));
+            var stSellPrice = stPrice * (settings.TradeSellItemMult1 - settings.TradeSellItemMult2 * ((settings.TradeSellItemRepThreshold - kfPlayerReputation) / 100f));
             
             return Mathf.RoundToInt(stSellPrice);
         }

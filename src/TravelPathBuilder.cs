@@ -118,10 +118,10 @@ namespace MELLAFEN
         private void BuildLinearPath(Vector3 startPosition, Vector3 endPosition, int pointsCount)
         {
             var distanceDot = endPosition - startPosition;
-            var dictanceTotal = distanceDot.magnitude;
+            var distanceTotal = distanceDot.magnitude;
             // Point count minus one segments are needed to reach the end, so the last interior
             // point falls short and the final step is longer.
-            _stepMagnitude = dictanceTotal / pointsCount;
+            _stepMagnitude = distanceTotal / pointsCount;
 
             var normalizedDistanceDot = distanceDot.normalized;
 

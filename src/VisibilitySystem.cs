@@ -287,8 +287,8 @@ namespace MELLAFEN
             {
                 var id = kv.Key;
                 var decoy = kv.Value;
-                var obtacle = mapObstacles.Get(id);
-                if (obtacle == null)
+                var obstacle = mapObstacles.Get(id);
+                if (obstacle == null)
                 {
                     //The decoy's obstacle is destroyed.
 
@@ -314,7 +314,7 @@ namespace MELLAFEN
                         listPool.Add(id);
                     }
                 }
-                else if (obtacle.IgnoreVisibilitySystem)
+                else if (obstacle.IgnoreVisibilitySystem)
                 {
                     //Something else hid the decoy.
                     PutRenderDecoy(decoy, mapRenderer);
