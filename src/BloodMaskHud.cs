@@ -96,11 +96,11 @@ namespace MELLAFEN
                 var color = bloodMask.color;
                 // Assumes the current curve has at least one key; the mask is only enabled after a
                 // curve is set.
-                var lastCyrveTime = _currentCurve.keys[_currentCurve.length - 1].time;
-                if (_pulseTimer.Time >= lastCyrveTime)
+                var lastCurveTime = _currentCurve.keys[_currentCurve.length - 1].time;
+                if (_pulseTimer.Time >= lastCurveTime)
                 {
                     //because curve duration is different, we want to smooth time
-                    var timeFromPrevCircle = _pulseTimer.Time - lastCyrveTime;
+                    var timeFromPrevCircle = _pulseTimer.Time - lastCurveTime;
                     _pulseTimer.Start();
                     _pulseTimer.AddTime(timeFromPrevCircle);
                 }

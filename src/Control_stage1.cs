@@ -27,8 +27,8 @@ namespace MELLAFEN
         public string GetObjectiveDescription(Color highlightColor)
         {
             string objStr = Localization.Get((GetAliveMonstersCount() > 0) ? "ui.dialog.control_defend_objective" : "ui.dialog.control_find_objective");
-            string wrapedName = @$"{DefendedCount}/{ObjectivesCount}".WrapInColor(highlightColor);
-            return @$"{objStr}<br><br>{Localization.Get("mission.Control_counter").SafeFormat(wrapedName)}";
+            string wrappedName = @$"{DefendedCount}/{ObjectivesCount}".WrapInColor(highlightColor);
+            return @$"{objStr}<br><br>{Localization.Get("mission.Control_counter").SafeFormat(wrappedName)}";
         }
 
         protected override IEnumerator ProcessScenario()

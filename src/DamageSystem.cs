@@ -483,10 +483,10 @@ namespace MELLAFEN
                 // nonzero falloff always costs at least 1 damage per cell. Example: damage 20 with
                 // falloff 0.02 gives 0.4, raised to 1, so 3 cells past range cost 3 damage.
                 dmgMod1 = dmgMod1 > 0f && dmgMod1 < 1f ? 1f : (dmgMod1 < 0f && dmgMod1 > -1f ? -1f : dmgMod1);
-                float dmgFallof = dmgMod1 * dDist;
+                float dmgFalloff = dmgMod1 * dDist;
                 // No lower bound is applied here, so a long overshoot can drive the result to zero
                 // or below; callers that need a minimum have to clamp it.
-                damage -= Mathf.RoundToInt(dmgFallof);
+                damage -= Mathf.RoundToInt(dmgFalloff);
             }
             else if (rangeBegins > 0 && distance < rangeBegins)
             {

@@ -293,16 +293,16 @@ namespace MELLAFEN
             // listed twice needs a count of at least 2.
             foreach (var price in record.UpgradePrice)
             {
-                int simularRequiredItemsCount = 0;
+                int similarRequiredItemsCount = 0;
                 foreach (var requiredItem in record.UpgradePrice)
                 {
                     if (price == requiredItem)
                     {
-                        simularRequiredItemsCount++;
+                        similarRequiredItemsCount++;
                     }
                 }
 
-                if (!skipSkillsCheck && ItemInteractionSystem.Count(mercenaries, cargo, price) < simularRequiredItemsCount)
+                if (!skipSkillsCheck && ItemInteractionSystem.Count(mercenaries, cargo, price) < similarRequiredItemsCount)
                 {
                     return false;
                 }

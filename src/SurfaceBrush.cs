@@ -39,8 +39,8 @@ namespace MELLAFEN
                 {
                     for (var y = cellPosition.Y + 2; y >= cellPosition.Y - 1; y--)
                     {
-                        MapCell neightbourCell = mapGrid.GetCell(x, y);
-                        if (neightbourCell != null && neightbourCell.IsWallSurfaceType && neightbourCell != cell)
+                        MapCell neighbourCell = mapGrid.GetCell(x, y);
+                        if (neighbourCell != null && neighbourCell.IsWallSurfaceType && neighbourCell != cell)
                             _cornerWallBrush.Draw(mapGrid, new CellPosition(x, y));
                     }
                 }

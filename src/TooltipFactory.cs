@@ -953,16 +953,16 @@ namespace MELLAFEN
 
                 AddPanelToTooltip().SetIcon("common_minus").SetMultilineName(debuffsText).SetNameColor(Colors.LightRed);
 
-                int ecolapsePenality = perkRecord.Get("IQuasiLevel").IntVal;
+                int eccolapsePenalty = perkRecord.Get("IQuasiLevel").IntVal;
                 int ultCooldown = perkRecord.Get("ICooldown").IntVal;
 
                 // Cooldown and Qmorphos penalty are scaled by the mercenary's multipliers and
                 // rounded. This needs a mercenary; the null default of this method is not guarded
                 // here.
                 ultCooldown = Mathf.RoundToInt(ultCooldown * mercenary.CreatureData.GetQmorphCooldownMult());
-                ecolapsePenality = Mathf.RoundToInt(ecolapsePenality * mercenary.CreatureData.GetQmorphLevelPenaltyMult());
+                eccolapsePenalty = Mathf.RoundToInt(eccolapsePenalty * mercenary.CreatureData.GetQmorphLevelPenaltyMult());
 
-                AddPanelToTooltip().SetIcon("common_qmorphos").LocalizeName("tooltip.Qmorphos").SetValue(FormatHelper.AddPlusPrefix(ecolapsePenality));
+                AddPanelToTooltip().SetIcon("common_qmorphos").LocalizeName("tooltip.Qmorphos").SetValue(FormatHelper.AddPlusPrefix(eccolapsePenalty));
                 AddPanelToTooltip().SetIcon("common_time").LocalizeName("tooltip.ReloadDuration").SetValue(ultCooldown.ToString());
             }
 
