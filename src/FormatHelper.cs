@@ -234,7 +234,7 @@ namespace MELLAFEN
                 .Replace("_master", string.Empty).Replace("_legend", string.Empty);
         }
 
-        public static string ToMissonSubTypeId(ProceduralMissionType missionType, FactionType beneficiary, FactionType victim, int variant)
+        public static string ToMissionSubTypeId(ProceduralMissionType missionType, FactionType beneficiary, FactionType victim, int variant)
         {
             // This mission type ignores factions and variant and uses the bare type name as its
             // id.

@@ -111,7 +111,7 @@ namespace MELLAFEN
                 MissionDifficulty = UnityEngine.Random.Range(MIN_MISSION_DIFFICULTY, MAX_MISSION_DIFFICULTY + 1),
                 ProcMissionType = missionType,
                 ProcSubTypeVariant = variant,
-                StoryId = FormatHelper.ToMissonSubTypeId(
+                StoryId = FormatHelper.ToMissionSubTypeId(
                     missionType,
                     beneficiary.FactionType,
                     victim.FactionType,
@@ -168,7 +168,7 @@ namespace MELLAFEN
                 MissionDifficulty = UnityEngine.Random.Range(MIN_MISSION_DIFFICULTY, MAX_MISSION_DIFFICULTY + 1),
                 ProcMissionType = newMissionType,
                 ProcSubTypeVariant = variant,
-                StoryId = FormatHelper.ToMissonSubTypeId(
+                StoryId = FormatHelper.ToMissionSubTypeId(
                     newMissionType,
                     beneficiary.FactionType,
                     victim.FactionType,
