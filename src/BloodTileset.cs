@@ -102,7 +102,7 @@ namespace MELLAFEN
             {
                 if (Trails[i] == tileIndex)
                 {
-                    return 2;
+                    return LiquidTrailLevel;
                 }
             }
 

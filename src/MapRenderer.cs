@@ -515,11 +515,11 @@ namespace MELLAFEN
                 if (unit.IsFloor)
                 {
                     // A trail never overwrites a stain above level 2.
-                    if (unit.LiquidLevel <= 2)
+                    if (unit.LiquidLevel <= BloodTileset.LiquidTrailLevel)
                     {
                         var index = tileset.GetTrail(direction);
                         unit.LiquidDecalsTileId = index;                       //tiles: trail
-                        unit.LiquidLevel = 2;
+                        unit.LiquidLevel = BloodTileset.LiquidTrailLevel;
                         unit.LiquidType = color;
                         LiquidUpdated?.Invoke(new CellPosition(unit.X, unit.Y));
                         UpdateLiquidRender(unit.X, unit.Y);
