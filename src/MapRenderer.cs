@@ -547,9 +547,9 @@ namespace MELLAFEN
             if (unit == null || !unit.IsFloor) return;
 
             var tileset = Data.Tilesets.GetByLiquidType(color);           
-            bloodLevel = bloodLevel >= 5 ? (byte)4 : bloodLevel;
+            bloodLevel = bloodLevel >= BloodTileset.MaxLiquidLevel ? (byte)4 : bloodLevel;
             // A level-5 stain is never overwritten by drops.
-            if (unit.LiquidLevel != 5)  //в BigBloodTile не хочется капать никак
+            if (unit.LiquidLevel != BloodTileset.MaxLiquidLevel)  //в BigBloodTile не хочется капать никак
             {
                 var index = tileset.GetBloodDrop(bloodLevel);
                 unit.LiquidDecalsTileId = index;
@@ -583,7 +583,7 @@ namespace MELLAFEN
 
             // Capping after the add also keeps the byte sum within the drop range; very large sums
             // could still wrap past 255 before the cap.
-            bloodLevel = bloodLevel >= 5 ? (byte)4 : bloodLevel;
+            bloodLevel = bloodLevel >= BloodTileset.MaxLiquidLevel ? (byte)4 : bloodLevel;
             var index = tileset.GetBloodDrop(bloodLevel);
             unit.LiquidDecalsTileId = index;
             unit.LiquidLevel = bloodLevel;
