@@ -89,9 +89,9 @@ namespace MELLAFEN
                 return true;
             }
 
-            var enemyInSimPath = false;
-            var destinationReached = false;
-            if (_aiBehaviour.MoveToPosition(xNext, yNext, ref enemyInSimPath, ref destinationReached, false, false, false, true))
+            var wasMove = false;
+            var wasAttack = false;
+            if (_aiBehaviour.MoveToPosition(xNext, yNext, ref wasMove, ref wasAttack, false, false, false, true))
             {
                 _turnLogger.Log(_owner, $"Moved to {_weaponPosition}");
                 CantMove = false;

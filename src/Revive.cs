@@ -132,8 +132,8 @@ namespace MELLAFEN
 
 			var xNext = 0;
 			var yNext = 0;
-			var enemyInSimPath = false;
-			var destinationReached = false;
+			var wasMove = false;
+			var wasAttack = false;
 			var mask = _owner.DefaultPassMask | ObstacleType.Obj | ObstacleType.Monster;
 			// Objects and monsters are added to the mask. The extra true flag is passed when the
 			// goal is the corpse cell.
@@ -144,7 +144,7 @@ namespace MELLAFEN
 				return true;
 			}
 				
-			if(!_aiBehaviour.MoveToPosition(xNext, yNext, ref enemyInSimPath, ref destinationReached, false, true, false, true))
+			if(!_aiBehaviour.MoveToPosition(xNext, yNext, ref wasMove, ref wasAttack, false, true, false, true))
 			{
 				_turnLogger.Log(_owner, "Cant move");
 				CantMove = true;

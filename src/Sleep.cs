@@ -49,8 +49,8 @@ namespace MELLAFEN
 				var x = _owner.CreatureData.Position.X;
 				var y = _owner.CreatureData.Position.Y;
 
-				var enemyInSimPath = false;
-				var destinationReached = false;
+				var wasMove = false;
+				var wasAttack = false;
 				
 				CellPosition.ChangePositionByDir(dir, ref x, ref y);
 				// This only logs. MoveToPosition is still called for the door cell.
@@ -59,7 +59,7 @@ namespace MELLAFEN
 					_turnLogger.Log(_owner, "Standing: tried to attack door");
 				}
 
-				_aiBehaviour.MoveToPosition(x, y, ref enemyInSimPath, ref destinationReached);
+				_aiBehaviour.MoveToPosition(x, y, ref wasMove, ref wasAttack);
 				_turnLogger.Log(_owner, "Roaming");
 			}
 			else
