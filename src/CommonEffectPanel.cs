@@ -523,11 +523,11 @@ namespace MELLAFEN
                     tooltip.AddPanelToTooltip().
                         SetIcon("effect_ranged_accuracy_green").
                         LocalizeName("tooltip.accuracy_modifier").
-                        SetValue(FormatHelper.To100Percent(gavaahInjectorBuff.DamageValue, true), true);
+                        SetValue(FormatHelper.To100Percent(gavaahInjectorBuff.AccuracyValue, true), true);
                     tooltip.AddPanelToTooltip().
                         SetIcon("effect_los_green").
                         LocalizeName("tooltip.SightRange").
-                        SetValue(FormatHelper.To100Percent(gavaahInjectorBuff.DamageValue, true), true);
+                        SetValue(FormatHelper.ToInt(gavaahInjectorBuff.LosBonusValue, true), true);
                     tooltip.AddPanelToTooltip()
                         .SetMultilineName(Localization.Get("ui.effect.gavaah_injector.desc"))
                         .SetNameColor(Colors.DarkYellow);

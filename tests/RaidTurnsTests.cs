@@ -180,6 +180,23 @@ namespace MELLAFEN.Tests
         }
 
         [Fact]
+        public void TheGavaahInjectorsEffectTooltipShowsItsDamageAccuracyAndSightBonuses()
+        {
+            string errors = RaidStartTests.StartStationVisit();
+            Player player = Dungeon.Get<Creatures>().Player;
+            player.CreatureData.EffectsController.Add(new GavaahInjectorBuff(0.25f, 0.1f, 2, 3));
+            errors += Game.CaptureErrors(() => Game.Run("frames 2", "hover CommonEffectPanel(Clone)", "frames 2"));
+
+            // Each row of the tooltip, a name and its value, shows that bonus of the effect.
+            string screen = Game.Screen();
+            Assert.Contains(Localization.Get("ui.effect.gavaah_injector.desc"), screen);
+            Assert.Contains($"{Localization.Get("tooltip.damage_modifier")}\n  Value: {FormatHelper.To100Percent(0.25f, true)}\n", screen);
+            Assert.Contains($"{Localization.Get("tooltip.accuracy_modifier")}\n  Value: {FormatHelper.To100Percent(0.1f, true)}\n", screen);
+            Assert.Contains($"{Localization.Get("tooltip.SightRange")}\n  Value: {FormatHelper.ToInt(2, true)}\n", screen);
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        [Fact]
         public void KeyMOpensTheMinimapOfTheRaid()
         {
             string errors = RaidStartTests.StartStationVisit();
