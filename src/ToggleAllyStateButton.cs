@@ -105,6 +105,8 @@ namespace MELLAFEN
 
         public void OnPointerClick(PointerEventData eventData)
         {
+            if (!_interactable)
+                return;
             Toggle();
         }
 

@@ -197,6 +197,30 @@ namespace MELLAFEN.Tests
         }
 
         [Fact]
+        public void AnImmobileAllysLockedFollowSwitchIgnoresAClickAndItsShootSwitchTakesOne()
+        {
+            string errors = RaidStartTests.StartStationVisit();
+            CellPosition start = Dungeon.Get<Creatures>().Player.CreatureData.Position;
+            CellPosition at = new CellPosition(start.X + 2, start.Y);
+            Monster ally = CombatTests.Spawn(at);
+            ally.CreatureData.Immobile = true;
+            errors += Game.CaptureErrors(() => Game.Run($"cell {at.X} {at.Y}", "key BackQuote", "frames 2", "type follow_ally", "key Return", "key BackQuote", "frames 2"));
+            Assert.True(ally.Behaviour.TryGetState<FollowTarget>(out var follow));
+
+            // A secondary click on the ally opens its window (the first turns the player to it).
+            errors += Game.CaptureErrors(() =>
+            {
+                ClickCell(at, "Mouse1");
+                ClickCell(at, "Mouse1");
+                Game.Run("click _followButton", "frames 2", "click _shootAtWillButton", "frames 2");
+            });
+            Assert.True(UI.IsShowing<MonsterInspectWindow>());
+            Assert.False(follow.Wait);
+            Assert.True(follow.CanShoot);
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        [Fact]
         public void KeyMOpensTheMinimapOfTheRaid()
         {
             string errors = RaidStartTests.StartStationVisit();
