@@ -111,17 +111,17 @@ namespace MELLAFEN
         }
 
         /// <summary>
-        /// Applies the visuals for _currentSide, then notifies listeners with that side.
+        /// Flips _currentSide and its visuals, then notifies listeners with the new side.
         /// </summary>
         private void Toggle()
         {
             if (_currentSide == Side.Left)
             {
-                ToggleLeft();
+                ToggleRight();
             }
             else
             {
-                ToggleRight();
+                ToggleLeft();
             }
 
             OnValueChanged?.Invoke(_currentSide);
