@@ -797,8 +797,9 @@ namespace MELLAFEN
             _resistIcons.Clear();
             var resistSheet = creature.CreatureData.ResistSheet;
             _resistList.Clear();
-            // Snapshot of the resist values read before the sheet is recomputed from the
-            // inventory. Each icon is then given this snapshot next to the recomputed keys.
+            resistSheet.RefreshResists(creature.CreatureData.Inventory);
+            // Resist values read after the sheet is recomputed from the inventory. Each icon is
+            // then given this list next to the recomputed keys.
             foreach (KeyValuePair<string, float> keyValuePair in resistSheet.CurrentResists)
             {
                 _resistList.Add(new DmgResist
@@ -807,8 +808,6 @@ namespace MELLAFEN
                     resistPercent = creature.CreatureData.GetResist(keyValuePair.Key)
                 });
             }
-
-            resistSheet.RefreshResists(creature.CreatureData.Inventory);
 
             foreach (KeyValuePair<string, float> keyValuePair in resistSheet.CurrentResists)
             {
