@@ -6,7 +6,7 @@ using UnityEngine;
 public class CornerWallTileset : BaseTileset
 {
     /// <summary>
-    /// Index drawn for every cell of type Wall, whatever its neighbours are.
+    /// Index drawn for every cell of type FacadeWall, whatever its neighbours are.
     /// </summary>
     public const byte DefaultFacadeWall = 47;
     private const byte InnerCenter = 13;
@@ -75,9 +75,9 @@ public class CornerWallTileset : BaseTileset
         }
         
         MapGrid mg = mapGrid;
-        // A wall cell always draws the facade tile and skips the neighbour checks.
+        // A facade wall cell always draws the facade tile and skips the neighbour checks.
         var t0 = mg.GetCell(x, y, true);
-        if (mg.IsCell(MapCellType.Wall, x, y))
+        if (mg.IsCell(MapCellType.FacadeWall, x, y))
         {
             return DefaultFacadeWall;
         }

@@ -58,6 +58,23 @@ namespace MELLAFEN.Tests
         }
 
         [Fact]
+        public void FilledRoomDrawsTheFacadeTileOnItsFacadeWallsOnly()
+        {
+            Game.Boot(true);
+            Game.Run("click _presetEditorButton", "click _createButton",
+                "click _widthInputField", "type 8", "click _heightInputField", "type 6",
+                "click _fillSpaceToggle", "click _createPresetButton", "frames 2");
+
+            // The row under the top wall faces the floor; the walls round it are plain.
+            MapCell facade = Editor.MapGrid.GetCell(3, 4);
+            MapCell wall = Editor.MapGrid.GetCell(0, 2);
+            Assert.Equal(MapCellType.FacadeWall, facade.Type);
+            Assert.Equal(MapCellType.Wall, wall.Type);
+            Assert.Equal(CornerWallTileset.DefaultFacadeWall, facade.GetTileIndex(1));
+            Assert.NotEqual(CornerWallTileset.DefaultFacadeWall, wall.GetTileIndex(1));
+        }
+
+        [Fact]
         public void DuplicateGetsTheNextIdAndTheTypedFolderAndLeavesTheOriginalAsSaved()
         {
             Game.Boot(true);
