@@ -80,7 +80,7 @@ namespace MELLAFEN
 		}
 		
 		[Save]
-		public float MaxPenaltyPercent { get; private set; }
+		public float MaxPenaltyPercent { get; set; }
 		[Save]
 		public int MaxDurability { get; private set; }
 		[Save]
@@ -96,7 +96,7 @@ namespace MELLAFEN
 		public bool IsBroken => CurrentPercent == 0 && Unbreakable == false;
 
 		[Save]
-		public float CurrentPercent { get; private set; } = 1f;
+		public float CurrentPercent { get; set; } = 1f;
 
 		public BreakableItemComponent() { }
 	}

@@ -206,12 +206,20 @@ namespace MELLAFEN
                     MaxDurability = brokenInitiale.MaxDurability,
                     MinDurabilityAfterRepair = brokenInitiale.MinDurabilityAfterRepair,
                     Unbreakable = brokenInitiale.Unbreakable,
-                });
+                })
+                {
+                    MaxPenaltyPercent = brokenInitiale.MaxPenaltyPercent,
+                    CurrentPercent = brokenInitiale.CurrentPercent
+                };
                 itemComponents.Add(broken);
             }
             if (initialComponent is UsableItemComponent usableInitial)
             {
-                var usable = new UsableItemComponent(usableInitial.MaxUsageValue, usableInitial.UsageCost, usableInitial.IsUsable);
+                var usable = new UsableItemComponent(usableInitial.MaxUsageValue, usableInitial.UsageCost, usableInitial.IsUsable)
+                {
+                    CurrentUsageValue = usableInitial.CurrentUsageValue,
+                    CurrentMaxUsageValue = usableInitial.CurrentMaxUsageValue
+                };
                 itemComponents.Add(usable);
             }
             // Skips the vest and expire flags if the new item already has them, so each appears at

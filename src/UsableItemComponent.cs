@@ -20,7 +20,7 @@ namespace MELLAFEN
 		public int CurrentUsageValue { get; set; }
 
 		[Save]
-		public int CurrentMaxUsageValue { get; private set; }
+		public int CurrentMaxUsageValue { get; set; }
 
 		[Save]
 		public bool IsUsable { get; private set; }
