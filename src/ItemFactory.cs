@@ -222,6 +222,15 @@ namespace MELLAFEN
                 };
                 itemComponents.Add(usable);
             }
+            if (initialComponent is AugmentationComponent augInitial)
+            {
+                var aug = new AugmentationComponent(Data.Items.GetSimpleRecord<AugmentationRecord>(initialItem.Id));
+                foreach (var sockets in augInitial.RolledImplantSockets)
+                {
+                    aug.RolledImplantSockets[sockets.Key] = sockets.Value;
+                }
+                itemComponents.Add(aug);
+            }
             // Skips the vest and expire flags if the new item already has them, so each appears at
             // most once per item.
             if (initialComponent is AllowPutInVestItemComp && !CheckComponent<AllowPutInVestItemComp>(initialItem, itemComponents))
@@ -284,6 +293,12 @@ namespace MELLAFEN
             {
                 var skullComponent = new SkullComponent();
                 _componentsCache.Add(skullComponent);
+            }
+
+            if (initialComponent is ExtendedHeightComp backpackInitialComponent)
+            {
+                var backpackComponent = new ExtendedHeightComp(backpackInitialComponent.ExtendedHeight);
+                _componentsCache.Add(backpackComponent);
             }
         }
 

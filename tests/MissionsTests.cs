@@ -112,6 +112,23 @@ namespace MELLAFEN.Tests
             Assert.True(!errors.Contains("Exception"), errors);
         }
 
+        [Fact]
+        public void ARewardsExampleHoldsTheRewardsBackpackHeightAndImplantSockets()
+        {
+            // Easy, the first of the difficulty screen's panels, doubles backpack heights.
+            Game.Boot();
+            Game.Run("key Space", "frames 2", "click _okButton", "click NewGame", "frames 2", "click _newSlotButton", "frames 2",
+                "click DifficultyPanel(Clone)#1", "frames 2", "click _startBtn", "frames 900");
+            var mission = new Mission();
+            var factory = SingletonMonoBehaviour<ItemFactory>.Instance;
+            BasePickupItem backpack = MissionSystem.AddReward(factory, mission, "backpack_small");
+            BasePickupItem augmentation = MissionSystem.AddReward(factory, mission, "aug_cyber_arm");
+
+            BasePickupItem[] examples = mission.RewardItemsExample.TakeLast(2).ToArray();
+            Assert.Equal(ItemInteractionSystem.GetBackpackHeight(backpack), ItemInteractionSystem.GetBackpackHeight(examples[0]));
+            Assert.Equal(augmentation.Comp<AugmentationComponent>().GetImplantSocketsCount(), examples[1].Comp<AugmentationComponent>()?.GetImplantSocketsCount() ?? 0);
+        }
+
         private static SpaceGameMode Space => SingletonMonoBehaviour<SpaceGameMode>.Instance;
 
         /// <summary>
