@@ -1,10 +1,11 @@
 namespace MELLAFEN
 {
 	/// <summary>
-	/// Endless effect with a chance value that is not saved, so it is reset to 0 when loaded.
+	/// Endless effect with a saved chance value.
 	/// </summary>
 	public class WoundEffectHallucinations : WoundEffect
 	{
+		[Save]
 		public float ChanceValue { get; private set; }
 
 		public override string LocalizedDesc => EffectTag;
