@@ -376,7 +376,7 @@ namespace MELLAFEN
                 return ballisticPathWithoutWallsWithLimit;
             }
 
-            switch (AmmoBallisticType.Richoshet)
+            switch (weaponItem.Comp<WeaponComponent>().OverridenAmmo.BallisticType)
             {
                 case AmmoBallisticType.Ballistic:
                     return TrajectoryCalculator.CalculateDirectWay(mapGrid, ballisticPath, shooter.CreatureData.Position, target, scatterAngle, isPrecise: isPrecise);

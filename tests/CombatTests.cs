@@ -230,6 +230,25 @@ namespace MELLAFEN.Tests
             Assert.True(!errors.Contains("Exception"), errors);
         }
 
+        [Fact]
+        public void ThePistolsHitEstimateForACellRoundAWallCornerIsNone()
+        {
+            string errors = StartRaid();
+            Player player = Dungeon.Get<Creatures>().Player;
+            Assert.True(player.CreatureData.Inventory.TakeOrEquip(SingletonMonoBehaviour<ItemFactory>.Instance.CreateForInventory("pistol_p9")));
+            // On the visit's map a room's first row (y 23) runs along a wall; the cell below its far end, before a door,
+            // lies round the wall's corner from the row's other end.
+            var from = new CellPosition(13, 23);
+            var to = new CellPosition(19, 22);
+            Assert.Equal(MapCellType.Wall, Dungeon.Get<MapGrid>().GetCell(17, 22).Type);
+
+            errors += Game.CaptureErrors(() => Game.Run("key BackQuote", "frames 2", $"cell {from.X} {from.Y}", "type tp_cursor", "key Return",
+                $"cell {to.X} {to.Y}", "type calc_hit_chance", "key Return"));
+            Assert.Equal(from, player.CreatureData.Position);
+            Assert.Contains("$ calc_hit_chance" + Environment.NewLine + "0/1", Game.Screen());
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
         private static DungeonGameMode Dungeon => SingletonMonoBehaviour<DungeonGameMode>.Instance;
 
         /// <summary>A station visit turned into a raid (a visit is peaceful), with the random rules seeded.</summary>
