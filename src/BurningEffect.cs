@@ -44,9 +44,9 @@ namespace MELLAFEN
             if (_creature == null || !IsTurnStart) return; //IsTurnStart should be checked after duration check
             base.ProcessActionPoint();
 
-            // Propagates when the roll is at or above the chance value, so a higher value means
-            // fewer spreads.
-            if (Random.Range(0f, 1f) >= Data.Global.BurningCreatureSpawnFireChance)
+            // Propagates when the roll is below the chance value, so a higher value means
+            // more spreads.
+            if (Random.Range(0f, 1f) < Data.Global.BurningCreatureSpawnFireChance)
             {
                 _fireController?.PropagateNeighbourCell(_creature.CreatureData.Position, null);
             }

@@ -66,6 +66,30 @@ namespace MELLAFEN.Tests
         }
 
         [Fact]
+        public void OneBurningAwayFromFireSpreadsNoneWhenTheSpreadChanceIsSetToNone()
+        {
+            string errors = StartRaid();
+            Player player = Dungeon.Get<Creatures>().Player;
+            FireController fire = Dungeon.Get<FireController>();
+            int health = player.CreatureData.Health.Value;
+            Data.Global.BurningCreatureSpawnFireChance = 0f;
+
+            // Set burning as an overheating weapon sets its holder, with no fire under them.
+            player.CreatureData.EffectsController.Add(new BurningEffect(5));
+            errors += Game.CaptureErrors(() =>
+            {
+                for (int i = 0; i < 4; i++)
+                {
+                    Game.Run("key Space", "frames 20");
+                }
+            });
+
+            Assert.True(player.CreatureData.Health.Value < health, "the burning did not burn");
+            Assert.Empty(fire.FireInCells);
+            Assert.True(!errors.Contains("Exception"), errors);
+        }
+
+        [Fact]
         public void AMeleeBlowHurtsTheOneBesideOnARaidAndNotOnAVisit()
         {
             string errors = RaidStartTests.StartStationVisit();
