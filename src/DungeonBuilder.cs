@@ -105,9 +105,12 @@ namespace MELLAFEN
             // Transferred monsters are spawned with the number 2, then placed next to the player
             // on free cells. The same path runs for fresh and loaded levels.
             List<Monster> transferredMonsters = _state.Get<MonsterTransfer>().SpawnMonsters(_state.Get<TurnController>(), _state.Get<Creatures>(), 2);
-            // A null result here means no radius fit every monster. The GetRandomItem call below
-            // then runs on a null set.
+            // A null result here means no radius fit every monster; they are then left unplaced.
             HashSet<MapCell> viableSpawnCells = GetViableSpawnCellsForTransfer(transferredMonsters);
+            if (viableSpawnCells == null)
+            {
+                return;
+            }
             foreach (Monster transferredMonster in transferredMonsters)
             {
                 // Each chosen cell is removed so that no two transferred monsters share a cell.
