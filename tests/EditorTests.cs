@@ -75,6 +75,19 @@ namespace MELLAFEN.Tests
         }
 
         [Fact]
+        public void TheObjectsBrushPlacesItsFirstObjectWithNoneChosenFromThePalette()
+        {
+            Game.Boot(true);
+            CreateRoom(8, 6);
+            Game.Run("click currentObstacleIcon");
+            Paint(3, 2);
+
+            MapObjectMetadata placed = Assert.Single(Editor.MapMetadata.MapObstacles);
+            Assert.Equal("crate_metal", placed.ObstacleName);
+            Assert.Equal(new CellPosition(3, 2), placed.Pos);
+        }
+
+        [Fact]
         public void DuplicateGetsTheNextIdAndTheTypedFolderAndLeavesTheOriginalAsSaved()
         {
             Game.Boot(true);
