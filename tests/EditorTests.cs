@@ -20,11 +20,15 @@ namespace MELLAFEN.Tests
 
         private static GameEditorApplication Editor => GameEditorApplication.Instance;
 
-        private static void CreateRoom(int width, int height)
+        private static void CreateRoom(int width, int height, bool fill = false)
         {
             Game.Run("click _presetEditorButton", "click _createButton",
-                "click _widthInputField", $"type {width}", "click _heightInputField", $"type {height}",
-                "click _createPresetButton", "frames 2");
+                "click _widthInputField", $"type {width}", "click _heightInputField", $"type {height}");
+            if (fill)
+            {
+                Game.Run("click _fillSpaceToggle");
+            }
+            Game.Run("click _createPresetButton", "frames 2");
         }
 
         /// <summary>Holds the left button over the cell for one frame, with the current brush.</summary>
@@ -61,9 +65,7 @@ namespace MELLAFEN.Tests
         public void FilledRoomDrawsTheFacadeTileOnItsFacadeWallsOnly()
         {
             Game.Boot(true);
-            Game.Run("click _presetEditorButton", "click _createButton",
-                "click _widthInputField", "type 8", "click _heightInputField", "type 6",
-                "click _fillSpaceToggle", "click _createPresetButton", "frames 2");
+            CreateRoom(8, 6, fill: true);
 
             // The row under the top wall faces the floor; the walls round it are plain.
             MapCell facade = Editor.MapGrid.GetCell(3, 4);
